@@ -1,0 +1,4 @@
+namespace MilaVio.Img
+{
+	public delegate void AreaChangedEventHandler( object sender, AreaChangedEventArgs args );
+}

@@ -1,0 +1,4 @@
+namespace MilaVio.Img
+{
+	public delegate void RallazoImageEventHandler( object sender, RallazoImageEventArgs args );
+}

@@ -1,0 +1,4 @@
+namespace MilaVio.Img
+{
+	public delegate void RallazoImageProcessEventHandler( object sender, RallazoImageProcessEventArgs args );
+}

@@ -1,0 +1,4 @@
+namespace MilaVio.Img.WorkingTools
+{
+	public delegate void TiltValueChangedEventHandler( object sender, TiltValueChangedEventArgs args );
+}

@@ -1,0 +1,4 @@
+namespace MilaVio.Observation.Basket
+{
+	public delegate void BasketImageEventHandler( object sender, BasketImageEventArgs args );
+}

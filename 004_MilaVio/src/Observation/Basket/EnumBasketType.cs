@@ -1,0 +1,11 @@
+namespace MilaVio.Observation.Basket
+{
+	/// <summary>
+	/// Generic is the default value.
+	/// </summary>
+	public enum EnumBasketType
+	{
+		Generic,
+		Polarimetry,
+	}
+}

@@ -1,0 +1,14 @@
+namespace MilaVio.Observation.Common
+{
+	/// <summary>
+	/// NotApplicable is the default value.
+	/// </summary>
+	public enum ERallazoStatus
+	{
+		NotApplicable,
+		Complete,
+		Incomplete,
+		Unknown,
+		Missing
+	}
+}

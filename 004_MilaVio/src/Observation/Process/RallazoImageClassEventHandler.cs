@@ -1,0 +1,4 @@
+namespace MilaVio.Observation.Process
+{
+    public delegate void RallazoImageClassEventHandler(object sender, RallazoImageClassEventArgs args);
+}

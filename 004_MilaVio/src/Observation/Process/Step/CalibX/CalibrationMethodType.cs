@@ -1,0 +1,11 @@
+namespace MilaVio.Observation.Process.Step.CalibX
+{
+	/// <summary>
+	/// AbsoluteThreshold is the default value.
+	/// </summary>
+	public enum CalibrationMethodType
+	{
+		AbsoluteThreshold,
+    RelativeThreshold
+	}
+}

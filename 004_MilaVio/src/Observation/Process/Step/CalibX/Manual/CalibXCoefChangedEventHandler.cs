@@ -1,0 +1,7 @@
+using MilaVio.Common.Bt;
+
+namespace MilaVio.Observation.Process.Step.CalibX.Manual
+{
+	public delegate void PolynomialCoefChangedEventHandler( object sender, CalibXCoefChangedEventArgs args);
+
+}

@@ -1,0 +1,10 @@
+namespace MilaVio.Sequence
+{
+	/// <summary>
+	/// Free is the default value.
+	/// </summary>
+	public enum EnumAcqSourceUserType
+	{
+		Free, Disk, Observation
+	}
+}

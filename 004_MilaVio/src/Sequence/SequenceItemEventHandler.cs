@@ -1,0 +1,4 @@
+namespace MilaVio.Sequence
+{
+	public delegate void SequenceItemEventHandler( object sender, SequenceItemEventArgs args );
+}

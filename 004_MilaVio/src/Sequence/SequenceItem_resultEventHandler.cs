@@ -1,0 +1,4 @@
+namespace MilaVio.Sequence
+{
+	public delegate void SequenceItem_resultEventHandler( object sender, SequenceItem_resultEventArgs args );
+}

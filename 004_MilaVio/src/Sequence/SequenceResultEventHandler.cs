@@ -1,0 +1,4 @@
+namespace MilaVio.Sequence
+{
+	public delegate void SequenceResultEventHandler( object sender, SequenceResultEventArgs args );
+}

@@ -1,0 +1,4 @@
+namespace MilaVio.Session
+{
+	public delegate void SelectedObservationEventHandler( object sender, SelectedObservationEventArgs args );
+}
