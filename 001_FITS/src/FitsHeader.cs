@@ -659,7 +659,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.XTENSION, out key))
                 return false;
 
-            return key.KEYVAL_STR.Trim() == FitsKeyword.XTENSION_BINTABLE;
+            return key.KEYVAL_STR.Trim() == FitsConst.XTENSION_BINTABLE;
         }
 
         /// <summary>
@@ -671,7 +671,7 @@ namespace FITS
 
             if (GetKey(FitsKeyword.XTENSION, out key))
             {
-                if (key.KEYVAL_STR.Trim() != FitsKeyword.XTENSION_IMAGE)
+                if (key.KEYVAL_STR.Trim() != FitsConst.XTENSION_IMAGE)
                     return false;
             }
 
