@@ -109,14 +109,14 @@ namespace UsisControl
             TargetParameterChanged?.Invoke(this, value);
             // Attribute index 0 carries the selected entry; the same index is used for
             // calibration.
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.set, Data.UsisName, 0, value.GetAttributeValue(0)));
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set, Data.UsisName, 0, value.GetAttributeValue(0)));
         }
 
         private void button_calibrate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             var value = Data.Clone() as USIS_Enumerator;
             value.SelectedIndex = combobox_selected.SelectedIndex;
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.calib, Data.UsisName, 0, value.GetAttributeValue(0)));
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib, Data.UsisName, 0, value.GetAttributeValue(0)));
         }
 
         private void textbox_calibration_value_TextChanged(object sender, TextChangedEventArgs e)

@@ -54,12 +54,12 @@ namespace UsisControl
             // whatever details text was there before.
             switch (property.DataType)
             {
-                case USIS_PropertyDataType.enumerator:
+                case USIS_PropertyDataType.Enumerator:
                     USIS_Enumerator enum_source = property as USIS_Enumerator;
                     label_details.Content = enum_source?.SelectedItem?.Description;
                     break;
 
-                case USIS_PropertyDataType.value:
+                case USIS_PropertyDataType.Value:
                     USIS_Value value_source = property as USIS_Value;
                     label_details.Content = $"{UsisControl.Resources.UsisControlResource.Range}: {value_source.Min}->{value_source.Max}";
                     break;
@@ -74,19 +74,19 @@ namespace UsisControl
             {
                 switch (property.DataType)
                 {
-                    case USIS_PropertyDataType.enumerator:
+                    case USIS_PropertyDataType.Enumerator:
                         target = new UC_USISP_Enumerator(ServerMode);
                         break;
 
-                    case USIS_PropertyDataType.switcher:
+                    case USIS_PropertyDataType.Switch:
                         target = new UC_USISP_Switch(ServerMode);
                         break;
 
-                    case USIS_PropertyDataType.text:
+                    case USIS_PropertyDataType.Text:
                         target = new UC_USISP_Text(ServerMode);
                         break;
 
-                    case USIS_PropertyDataType.value:
+                    case USIS_PropertyDataType.Value:
                         target = new UC_USISP_Value(ServerMode);
                         break;
                 }

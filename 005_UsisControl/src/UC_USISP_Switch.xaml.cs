@@ -175,7 +175,7 @@ namespace UsisControl
             USIS_Switch clone = this.Data.Clone() as USIS_Switch;
             clone.State = checkbox_switch.IsChecked.Value;
 
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calibrate
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib
                                                                 , this.Data.UsisName
                                                                 , EUSIS_Attribute.Value
                                                                 , clone.GetAttributeValue(EUSIS_Attribute.Value)));

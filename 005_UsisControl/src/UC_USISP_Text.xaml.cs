@@ -155,7 +155,7 @@ namespace UsisControl
             // Calibration sends the calibration textbox content, not the target textbox.
             USIS_Text clone = this.Data.Clone() as USIS_Text;
             clone.Text = this.textbox_calibration_value.Text;
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calibrate
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib
                                                                 , this.Data.UsisName
                                                                 , EUSIS_Attribute.Value
                                                                 , clone.GetAttributeValue(EUSIS_Attribute.Value)));

@@ -232,7 +232,7 @@ namespace UsisControl
             // The raw calibration text is sent as typed, without reparsing or invariant
             // formatting.
             string val = this.textbox_calibration_value.Text;
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calibrate
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib
                                                                 , this.Data.UsisName
                                                                 , EUSIS_Attribute.Value
                                                                 , val));

@@ -121,15 +121,15 @@ namespace UsisControl
                                 if (!Device.FindProperty(message.Property, out prop))
                                 {
                                     var error_code = "KeyNotFound";
-                                    OnDataToSend(new USIS_Value(), message.Command, message.Attribute, error_code, EUSIS_Status.STAT);
+                                    OnDataToSend(new USIS_Value(), message.Command, message.Attribute, error_code, EUSIS_Status.Ok);
                                     continue;
                                 }
 
                                 // The answer is sent before a set or calib is applied, so it
                                 // carries the value held before the change.
-                                OnDataToSend(prop, message.Command, message.Attribute, "C00", EUSIS_Status.STAT);
+                                OnDataToSend(prop, message.Command, message.Attribute, "C00", EUSIS_Status.Ok);
 
-                                if (message.Command == EUSIS_Command.set || message.Command == EUSIS_Command.calib)
+                                if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
                                 {
                                     Device.Update(message);
                                 }

@@ -262,6 +262,10 @@ namespace DradaBex.Device
             number = null;
             return (false);
         }
+        public double GetNumber(string vector_name, string property_name)
+        {
+            return (this.GetNumber(vector_name, property_name, 0));
+        }
         /// <summary>
         /// Returns on_error_value when either the vector or the member is missing.
         /// </summary>
