@@ -1,10 +1,6 @@
 using System.Windows.Controls;
-using MilaVio.Common.Bt;
-using MilaVio.Common.Strings;
-using MilaVio.Common.Cs;
 using OxyPlot;
 using OxyPlot.Series;
-using MilaVio.Diagnostic;
 
 namespace MilaVio.Img
 {

@@ -5,7 +5,6 @@ using MilaVio.Common.Log;
 using MilaVio.Common.Tools.LambdaToRGB;
 using MilaVio.Common.Units;
 using MilaVio.Config;
-using MilaVio.Config.Sections;
 using MilaVio.Observation;
 using MilaVio.Observation.Process.Step.CalibX;
 using MilaVio.Resources.Localization;

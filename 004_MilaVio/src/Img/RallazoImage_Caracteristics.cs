@@ -1,6 +1,5 @@
 using System;
 using FITS;
-using MilaVio.Img.Phot;
 
 namespace MilaVio.Img
 {

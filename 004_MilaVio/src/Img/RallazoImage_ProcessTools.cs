@@ -1,4 +1,3 @@
-using MilaVio.Common.Object;
 using MilaVio.Common.Tools.Isis;
 
 namespace MilaVio.Img

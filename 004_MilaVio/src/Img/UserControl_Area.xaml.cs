@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using MilaVio.Resources.Localization;
-using MilaVio.Common.Device;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Ui;
-using MilaVio.Img.Filters;
 using System.Windows.Media.Imaging;
 
 namespace MilaVio.Img

@@ -6,12 +6,9 @@ using MilaVio.Img.OxyTools;
 using System.Windows.Input;
 using MilaVio.Common.Units;
 using OxyPlot.Annotations;
-using MilaVio.Common.Maths;
 using System;
-using MilaVio.Img.OxyTools.Annotations;
 using System.Windows;
 using OxyPlot;
-using static MilaVio.Common.Tools.RallazoMessage;
 using OxyPlot.Wpf;
 using System.Linq;
 

@@ -4,8 +4,6 @@ using System.Xml;
 using System.Collections.Generic;
 using MilaVio.Common.Log;
 using MilaVio.Img;
-using MilaVio.Img.Common;
-using MilaVio.IO.Fits;
 using MilaVio.Common.Tools;
 using MilaVio.Resources.Localization;
 

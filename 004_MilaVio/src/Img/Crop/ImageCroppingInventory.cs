@@ -6,7 +6,6 @@ using MilaVio.Config;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using System.Xml;
-using MilaVio.Common.Interface;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Img.Crop

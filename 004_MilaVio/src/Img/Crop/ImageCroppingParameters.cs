@@ -2,7 +2,6 @@ using System;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Log;
 using System.Xml;
-using MilaVio.Common.Interface;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Img.Crop

@@ -1,6 +1,5 @@
 using System;
 using MilaVio.Common.Context;
-using MilaVio.Common.Img;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 

@@ -21,25 +21,13 @@ using MilaVio.Resources.Localization;
 using MilaVio.Device;
 using MilaVio.Device.USIS;
 
-using MilaVio.Common.Setting;
 
 using MilaVio.Common.Log;
 using MilaVio.Common.Context;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Persistence;
-using MilaVio.Common.Converter;
-using MilaVio.Common.Tool;
 using MilaVio.Common.Units;
-using MilaVio.Common.Trace;
-using MilaVio.Common.Fits;
-using MilaVio.Common.Math;
-using MilaVio.Common.Acquisition;
 
-using MilaVio.Star;
-using MilaVio.WorkShop.Image;
 using MilaVio.Spectrum ;
-using MilaVio.Graph.Spectrum ;
-using MilaVio.Message;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation;
 

@@ -3,7 +3,6 @@ using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
-using MilaVio.Img.AstroUtils;
 using MilaVio.Resources.Localization;
 using MilaVio.Img.WorkingTools;
 using System;

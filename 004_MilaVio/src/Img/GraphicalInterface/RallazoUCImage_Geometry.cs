@@ -1,4 +1,3 @@
-using MilaVio.Common.Tools.Geometry;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

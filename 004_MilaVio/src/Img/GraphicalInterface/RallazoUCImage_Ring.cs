@@ -1,5 +1,4 @@
 using MilaVio.Common.Units;
-using MilaVio.Common.Values;
 using MilaVio.Resources;
 using System;
 using System.Windows;

@@ -1,6 +1,5 @@
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
-using MilaVio.Common.Values;
 using MilaVio.Resources;
 using MilaVio.Resources.Localization;
 using System;

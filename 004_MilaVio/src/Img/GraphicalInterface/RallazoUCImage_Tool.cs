@@ -1,4 +1,3 @@
-using MilaVio.Common.Values;
 using System;
 using System.Windows;
 using System.Windows.Input;

@@ -2,12 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using MilaVio.Common.Bt;
 using MilaVio.Common.Units;
-using MilaVio.Common.Geometry2d;
-using MilaVio.Common.Gs.ZoomImage;
-using MilaVio.Common.Geometry;
-using MilaVio.Common.Cs;
 
 namespace MilaVio.Img.WorkingTools
 {

@@ -1,12 +1,6 @@
-using MilaVio.Common.Config;
-using MilaVio.Common.Events;
-using MilaVio.Common.Math;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
-using MilaVio.Img.ImageFx;
-using MilaVio.Img.PjTask;
-using MilaVio.Logging;
 using MilaVio.Resources.Localization;
 using System;
 using System.Windows;

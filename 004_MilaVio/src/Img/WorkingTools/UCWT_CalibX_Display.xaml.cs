@@ -1,7 +1,6 @@
 using MilaVio.Common.Units;
 using MilaVio.Config;
 using MilaVio.Img.GraphicalInterface;
-using MilaVio.Img.ImageProcess.Methods;
 using MilaVio.Observation.Process;
 using System;
 using System.Windows;
@@ -14,7 +13,6 @@ using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Step.CalibX;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Resources.Localization;
-using MilaVio.Observation.Process.Results.Common;
 
 namespace MilaVio.Img.WorkingTools
 {

@@ -1,16 +1,12 @@
 using Microsoft.Win32;
 using MilaVio.Common.Context;
-using MilaVio.Common.Interface;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
-using MilaVio.Log;
 using MilaVio.Observation;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.IO;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Resources.Localization;
-using MilaVio.Tools.Rallazo_Workflow;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using MilaVio.Common.Converters;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
 using MilaVio.Observation.Process.Params;

@@ -3,7 +3,6 @@ using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
 using MilaVio.Img.WorkingTools;
 using MilaVio.Observation.Process.Params;
-using MilaVio.Observation.Process.Session;
 using MilaVio.Resources.Localization;
 using System;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using MilaVio.Common.Processing.Fwhm;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
 using MilaVio.Resources.Localization;

@@ -1,7 +1,6 @@
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
-using MilaVio.Logging;
 using MilaVio.Resources.Localization;
 using System;
 using System.Windows;

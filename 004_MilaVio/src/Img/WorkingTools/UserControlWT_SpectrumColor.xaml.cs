@@ -1,5 +1,4 @@
 using System.Windows;
-using MilaVio.Common.GenF;
 
 namespace MilaVio.Img.WorkingTools
 {

@@ -2,14 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using MilaVio.Common.Bt;
 using MilaVio.Common.Units;
-using MilaVio.Common.Geometry2d;
-using MilaVio.Common.Gs.ZoomImage;
-using MilaVio.Common.Gs.ZoomprofilY;
 using MilaVio.Img.OxyTools;
 using OxyPlot;
-using MilaVio.Astro.DataType;
 
 namespace MilaVio.Img.WorkingToolsSpectrum
 {

@@ -1,13 +1,10 @@
 using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 using MilaVio.Algorithms.AutomaticCalibration.Results;
-using MilaVio.Algorithms.AutomaticCalibration.Tools;
 using MilaVio.Algorithms.AutomaticCalibration.UI;
-using MilaVio.Algorithms.AutomaticCalibration.UI.MainDisplay;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
-using MilaVio.GUI.MainDisplay;
 using MilaVio.Img;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum.Lines;

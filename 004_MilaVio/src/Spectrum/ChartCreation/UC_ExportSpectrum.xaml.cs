@@ -4,9 +4,7 @@ using OxyPlot.Series;
 using OxyPlot.Wpf;
 using MilaVio.Common;
 using MilaVio.Common.Context;
-using MilaVio.Common.Exceptions;
 using MilaVio.Common.Log;
-using MilaVio.Common.Maths;
 using MilaVio.Common.Tools.LambdaToRGB;
 using MilaVio.Observation;
 using MilaVio.Resources.Localization;
@@ -21,7 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using static MilaVio.Observation.RallazoObsProcess;
 using static System.Math;
 
 namespace MilaVio.Spectrum.ChartCreation

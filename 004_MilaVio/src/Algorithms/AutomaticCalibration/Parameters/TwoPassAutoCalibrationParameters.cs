@@ -3,7 +3,6 @@ using System.Xml;
 
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Log;
-using MilaVio.Common.Exceptions;
 using MilaVio.Common.Tools;
 using System.Text;
 

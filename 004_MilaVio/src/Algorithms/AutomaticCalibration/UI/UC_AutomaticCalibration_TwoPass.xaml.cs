@@ -13,7 +13,6 @@ using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 using MilaVio.Algorithms.AutomaticCalibration.Process;
 using MilaVio.Algorithms.AutomaticCalibration.Results;
 using MilaVio.Common.Context;
-using MilaVio.Common.Interface;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using MilaVio.Algorithms.AutomaticCalibration.Utils;
 using MilaVio.Algorithms.AutomaticCalibration.Process.Identification;
 using MilaVio.Algorithms.AutomaticCalibration.Results;
 

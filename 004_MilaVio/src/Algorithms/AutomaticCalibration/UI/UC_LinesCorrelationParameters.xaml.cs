@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using MilaVio.Common.Tools;
-using MilaVio.Common.StatError;
 using MilaVio.Resources.Localization;
-using MilaVio.Algorithms.SpectrumIdentification;
 using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 
 namespace MilaVio.Algorithms.AutomaticCalibration.UI {

@@ -1,7 +1,5 @@
 using MilaVio.Algorithms.CMOS.Method1;
 using MilaVio.Common.Log;
-using MilaVio.Hardware.Filters.Connectors;
-using MilaVio.Hardware.Spectrograph;
 using MilaVio.Img;
 using MilaVio.Img.WorkingTools;
 using MilaVio.Resources.Localization;

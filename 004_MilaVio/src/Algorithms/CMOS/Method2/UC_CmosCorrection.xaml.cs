@@ -1,6 +1,4 @@
 using MilaVio.Common.Log;
-using MilaVio.Hardware.Filters.Connectors;
-using MilaVio.Hardware.Spectrograph;
 using MilaVio.Img;
 using MilaVio.Img.WorkingTools;
 using MilaVio.Resources.Localization;
