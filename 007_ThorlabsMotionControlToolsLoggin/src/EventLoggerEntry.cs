@@ -21,6 +21,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
             { EventCatagory.DiagnosticExt, TraceEventType.Verbose },
             { EventCatagory.Timing, TraceEventType.Verbose },
             { EventCatagory.Header, TraceEventType.Information },
+            { EventCatagory.Fatal, TraceEventType.Critical },
         };
 
         public EventLoggerEntry(string eventId, string description, EventCatagory type = EventCatagory.Error, Exception ex = null, Dictionary<string, object> details = null, DateTime? recorded = null)

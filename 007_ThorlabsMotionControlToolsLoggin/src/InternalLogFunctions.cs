@@ -42,6 +42,9 @@ namespace Thorlabs.MotionControl.Tools.Logging
         [EventStringValue("Diagnostic Ext")]
         DiagnosticExt = 1 << 5,
 
+        /// <summary>Errors the program cannot carry on from</summary>
+        [EventStringValue("Fatal")]
+        Fatal = 1 << 6,
        
         /// <summary>
         /// Timing Infomation

@@ -1,5 +1,6 @@
 using System;
-using Ralritras.MotionControl.Tools.Logging;
+using Thorlabs.MotionControl.Tools.Common;
+using Thorlabs.MotionControl.Tools.Logging;
 
 namespace Ralritras.MotionControl.Tools.Common
 {

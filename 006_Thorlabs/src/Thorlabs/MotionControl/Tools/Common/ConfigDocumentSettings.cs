@@ -177,12 +177,12 @@ namespace Thorlabs.MotionControl.Tools.Common
         }
 
         /// <summary>
-        /// This is the config file path of the current AppDomain, normally the executable's .config
+        /// This is the config file path ConfigurationManager reads, normally the executable's .config
         /// file.
         /// </summary>
         static string GetConfigFilePath()
         {
-            return AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
         }
     }
 }

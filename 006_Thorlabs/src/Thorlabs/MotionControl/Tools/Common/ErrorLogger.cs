@@ -46,6 +46,11 @@ namespace Thorlabs.MotionControl.Tools.Common
         /// </summary>
         static readonly object _lockObject = new object();
 
+        /// <summary>
+        /// Central log that every recorded event, and any failure while recording, is forwarded to.
+        /// </summary>
+        static readonly ThorlabsLogger Logger = new ThorlabsLogger("General");
+
 
         /// <summary>
         /// Occurs when [event list changed].
