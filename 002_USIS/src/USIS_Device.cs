@@ -248,11 +248,15 @@ namespace USIS
 
         public bool Read(XmlNode node)
         {
-            // Only checks that a "Device" child exists; no value is restored from it.
+            // Restores what Write saved: Name and Description.
             if (!UsisXml.FindNode(node, "Device", out XmlNode node_device))
             {
                 return false;
             }            
+            if (UsisXml.ReadAttribute(node_device, "Name", out string name))
+                Name = name;
+            if (UsisXml.ReadAttribute(node_device, "Description", out string description))
+                Description = description;
 
             return true;
         }

@@ -25,12 +25,11 @@ namespace USIS.Message
 		}
 
 		/// <summary>
-		/// Needs at least 6 segments, although only the first four are read; extra segments are
-		/// ignored.
+		/// Needs the four segments GetFrameBytes writes; extra segments are ignored.
 		/// </summary>
 		public bool FromFrameSegments( List<byte[]> segments ) 
 		{
-			if( segments.Count < 6 ) {
+			if( segments.Count < 4 ) {
 				return false ;
 			}
 			int seg = 0 ;

@@ -47,17 +47,20 @@ namespace USIS.Message
 		}
 
 		/// <summary>
-		/// Needs at least 3 segments. For CALIB or STOP without a value, 2 segments would already
-		/// be enough, but they are rejected here.
+		/// Needs 3 segments (command, property, attribute); CALIB and STOP carry no attribute, so
+		/// 2 segments are enough for them.
 		/// </summary>
 		public bool FromFrameSegments( List<byte[]> segments ) 
 		{
-			if( segments.Count < 3 ) {
+			if( segments.Count < 2 ) {
 				return false ;
 			}		
 			int seg = 0 ;
 			string command = Encoding.ASCII.GetString( segments[seg++] ) ;
 			Command = USIS.Property.Base.USIS_Command.Parse( command ) ;
+			if( segments.Count < 3 && Command != EUSIS_Command.Calib && Command != EUSIS_Command.Stop ) {
+				return false ;
+			}
 			Property = Encoding.ASCII.GetString( segments[seg++] ) ;
 			if( Command == EUSIS_Command.Calib || Command == EUSIS_Command.Stop ) {
 				Attribute = EUSIS_Attribute.Value ;

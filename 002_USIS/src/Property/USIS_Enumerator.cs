@@ -270,8 +270,8 @@ namespace USIS.Property
         public override byte[] GetAnswerFrameBytes(EUSIS_Command command, EUSIS_Attribute attribute, string error_code, EUSIS_Status status = EUSIS_Status.Ok)
         {
             string value = "";
-            // Throws when nothing is selected, because Selection is then null.
-            value = Selection;
+            // Nothing selected answers an empty value.
+            value = Selection ?? "";
             return USIS_ReplyMessage.Create(command, UsisName, attribute, error_code, status, value.ToString()).GetFrameBytes();
 
         }
