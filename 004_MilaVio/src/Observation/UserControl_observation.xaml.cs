@@ -7,7 +7,6 @@ using System.Windows.Threading;
 
 using MilaVio.Common.Tools;
 using MilaVio.Common.Log;
-using MilaVio.Common.BaseTypes;
 using MilaVio.Observation.Basket;
 
 using MilaVio.Observation.Process.Params;

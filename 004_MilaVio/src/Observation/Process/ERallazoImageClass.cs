@@ -1,6 +1,4 @@
 using System;
-using ASCOM.DeviceInterface;
-using MilaVio.Common.Data;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Device.LightSourceSelector;

@@ -5,21 +5,16 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 
-using nom.tam.fits;
 
 using MilaVio.Algorithms.CMOS;
-using MilaVio.Algorithms.Utilities.NoiseEstimation;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Config;
-using MilaVio.Device.Context;
-using MilaVio.Device.HarwareConfiguration;
 using MilaVio.Img;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
-using MilaVio.Observation.Header;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;

@@ -5,7 +5,6 @@ using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Step;
-using MilaVio.Input.FileFormat;
 
 namespace MilaVio.Observation.Process
 {

@@ -1,10 +1,8 @@
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Params;
-using MilaVio.Input.FileFormat;
 
 using MilaVio.Img;
-using MilaVio.Img.Spectro;
 
 using FITS;
 using MilaVio.Common.Tools;

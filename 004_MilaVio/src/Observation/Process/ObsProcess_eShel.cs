@@ -13,8 +13,6 @@ using MilaVio.Common.Tools;
 using static MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
-using MilaVio.Observation.Result.Raw;
-using MilaVio.Observation.Process.Wizard;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;

@@ -1,8 +1,5 @@
 using Microsoft.Win32;
 using MilaVio.Common;
-using MilaVio.Common.Diagnostics;
-using MilaVio.Common.Resources;
-using MilaVio.Common.Themes;
 using MilaVio.Common.Tools;
 using MilaVio.Img;
 using MilaVio.Observation.Common;

@@ -9,7 +9,6 @@ using MilaVio.Resources.Localization ;
 using MilaVio.Device.Software;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.Base;
 
 
 namespace MilaVio.Observation.Definition.Context

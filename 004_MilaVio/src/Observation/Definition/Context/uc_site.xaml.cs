@@ -1,7 +1,5 @@
 using Microsoft.Win32;
 using MilaVio.Common.Context;
-using MilaVio.Common.Object;
-using MilaVio.Common.Resources;
 using MilaVio.Common.Tools;
 using System;
 using System.Windows;

@@ -1,6 +1,4 @@
 using MilaVio.Common.Context;
-using MilaVio.Common.Object;
-using MilaVio.Common.Resources;
 using MilaVio.Common.Tools;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using MilaVio.Common.Context;
-using MilaVio.Common.Resources;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using MilaVio.Observation.Basket;
-using MilaVio.Observation.FitsMetaData;
 
 namespace MilaVio.Observation.Process.Common
 {

@@ -6,7 +6,6 @@ using MilaVio.Observation.Common;
 using MilaVio.Common.Tools;
 
 using MilaVio.Observation.Process.Results;
-using Cache = MilaVio.Observation.CommonCache.RallazoObservationCache;
 
 namespace MilaVio.Observation.Process.Common
 {

@@ -7,7 +7,6 @@ using MilaVio.Common.Log;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Params;
-using MilaVio.Observation.CommonCache;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Observation.Process.Common

@@ -9,16 +9,12 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Img;
 using MilaVio.Observation.Common;
-using MilaVio.Observation.Common.Session;
 using MilaVio.Spectrum;
 using MilaVio.Resources.Localization;
-using MilaVio.Img.Proc;
-using MilaVio.Spectrum.Common.Libraries;
 using System.IO;
 using OxyPlot.Series;
 using MilaVio.Observation.Basket;
 using FITS;
-using MilaVio.Observation.Common.EasyMode;
 using OxyPlot.Wpf;
 using static MilaVio.Spectrum.RallazoSpectrumDefines;
 

@@ -8,21 +8,13 @@ using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Step.PreProcess;
-using MilaVio.Observation.Process.Step.SkyProcess;
 using MilaVio.Resources.Localization;
 using System.Xml;
 using MilaVio.Common.Tools;
 using System.Collections.Generic;
-using MilaVio.Observation.Process.Step.Spectrum;
-using MilaVio.Observation.Process.Step.Spectrum.ExtractionMethods;
 using MilaVio.Observation.Process.Step.Polarimetry;
-using MilaVio.Observation.Process.Step.Rotation;
 using MilaVio.Observation.Process.Step.Registration;
-using MilaVio.Observation.Procedure;
-using MilaVio.Observation.Process.Step.Base;
 using MilaVio.Observation.Process.Step.Final;
-using MilaVio.Observation.Process.Step.FFT;
-using MilaVio.Observation.Process.Step.MasterCreation;
 
 #endregion
 

@@ -5,12 +5,9 @@ using System.Xml;
 using MilaVio.Config;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.IO;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.Step.Echelle;
 using MilaVio.Observation.Process.Step.Geometry;
-using MilaVio.Observation.Process.Step.Projection;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Observation.Process.Params

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml;
-using MilaVio.Alpy; //for classes Alpy600ToolBox
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Img;

@@ -5,11 +5,8 @@ using System.Diagnostics;
 using MilaVio.Config;
 
 using MilaVio.Img;
-using MilaVio.Img.Tools;
-using MilaVio.Img.Management;
 
 using MilaVio.Common;
-using MilaVio.IO;
 
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
@@ -18,7 +15,6 @@ using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 
 using MilaVio.Common.Context;
-using MilaVio.Common.Context.Data;
 using System.Windows;
 using System;
 

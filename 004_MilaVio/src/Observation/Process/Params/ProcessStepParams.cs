@@ -6,19 +6,12 @@ using System.Xml;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.Xml;
-using MilaVio.Common.Tools.Xml.Converter;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition.Context;
-using MilaVio.Common.Properties;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum.Lines;
-using MilaVio.Observation.Process.ArchiveTools;
 using System.Xml.Serialization;
 using MilaVio.Observation.Process.Common;
-using StarFormat;
-using MilaVio.Observation.Process.Assistants;
-using MilaVio.ViewModel.Params;
 
 namespace MilaVio.Observation.Process.Params
 {

@@ -3,7 +3,6 @@ using System.Xml;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Observation.Common;
-using MilaVio.Observation.Common.Task;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Observation.Process.Params

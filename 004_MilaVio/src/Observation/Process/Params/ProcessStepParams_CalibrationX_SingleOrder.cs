@@ -5,11 +5,9 @@ using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.Inventory;
 using MilaVio.Resources.Localization;
 using System.Collections.Generic;
 using System.Xml;
-using MilaVio.Common.Math;
 
 namespace MilaVio.Observation.Process.Params
 {

@@ -2,19 +2,14 @@ using System;
 using System.Text;
 using System.Xml;
 
-using MilaVio.Common.Config.Session;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.Positions;
 using MilaVio.Common.Tools;
 using MilaVio.Observation.Common;
-using MilaVio.Observation.Common.Task;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.CommonTasks;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum.Lines;
-using usis.PlatformTools;
 using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 
 namespace MilaVio.Observation.Process.Params

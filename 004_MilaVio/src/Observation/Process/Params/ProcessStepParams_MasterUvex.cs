@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using MilaVio.Common;
-using MilaVio.IO;
 
 using MilaVio.Common.Tools;
 using MilaVio.Observation.Process.Common;

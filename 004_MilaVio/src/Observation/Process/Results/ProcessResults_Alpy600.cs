@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml;
 using MilaVio.Common.Log;
-using MilaVio.Common.Regression;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Img;
@@ -10,7 +9,6 @@ using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Status;
 using MilaVio.Resources.Localization;
-using MilaVio.Spectrometer.Calibration;
 
 namespace MilaVio.Observation.Process.Results
 {

@@ -1,5 +1,4 @@
 using System.Xml;
-using MilaVio.Common.Cs;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Common;
 

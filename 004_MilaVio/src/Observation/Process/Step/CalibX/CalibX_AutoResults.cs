@@ -1,7 +1,5 @@
 using MilaVio.Common.Log;
-using MilaVio.Common.Serialization;
 using MilaVio.Common.Tools;
-using MilaVio.Threading;
 
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra;

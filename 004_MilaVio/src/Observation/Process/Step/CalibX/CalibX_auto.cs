@@ -9,10 +9,8 @@ using System.Xml.Schema;
 using MilaVio.Config;
 using MilaVio.Common;
 using MilaVio.Common.Log;
-using MilaVio.Common.Files.AxisDatWriter;
 using MilaVio.Observation.Process.Params;
 using Fit = System.IO.File;
-using MilaVio.FITS;
 using MilaVio.Common.Tools;
 
 using MilaVio.Resources.Localization;

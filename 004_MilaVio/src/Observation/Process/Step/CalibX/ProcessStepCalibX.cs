@@ -3,8 +3,6 @@ using MilaVio.Observation.Process.Params;
 using MilaVio.Common.Tools;
 using MilaVio.Img;
 using MilaVio.Common.Log;
-using MilaVio.Common.Serialization;
-using MilaVio.Threading;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Common.Tools.Isis;
 using System.IO.Compression;

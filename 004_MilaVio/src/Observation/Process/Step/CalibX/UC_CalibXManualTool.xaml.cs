@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Basket;
-using MilaVio.Observation.Acquisition;
 
 using MilaVio.Img;
 using MilaVio.Common.Log;

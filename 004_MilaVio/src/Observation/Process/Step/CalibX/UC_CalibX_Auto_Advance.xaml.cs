@@ -10,7 +10,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Log;
 
 using MilaVio.Observation.Process;
-using MilaVio.Observation.Process.Actions.Auto;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Params;

@@ -1,7 +1,6 @@
 using MathNet.Numerics.LinearRegression;
 using OxyPlot;
 using MilaVio.Algorithms.AutomaticCalibration.Parameters;
-using MilaVio.Algorithms.SpectralDispersion;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Config;

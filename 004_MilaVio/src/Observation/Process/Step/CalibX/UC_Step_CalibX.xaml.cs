@@ -20,7 +20,6 @@ using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Status;
 using MilaVio.Observation.Process.Step.CalibX.Manual;
-using MilaVio.Profil;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum.Lines;
 

@@ -2,12 +2,10 @@ using Microsoft.Win32;
 using OxyPlot;
 using MilaVio.Common;
 using MilaVio.Common.Context;
-using MilaVio.Common.RallazoTypes;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Config;
 using MilaVio.Img;
-using MilaVio.Img.Filters.Rgb;
 using MilaVio.Img.WorkingTools;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
@@ -30,7 +28,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using UsisControl.Calibration.Spectrogram;
 
 namespace MilaVio.Observation.Process.Step.CalibX
 {

@@ -7,7 +7,6 @@ using MilaVio.Config;
 using MilaVio.Resources.Localization;
 using MilaVio.Algorithms.AutomaticCalibration.UI;
 using System;
-using MilaVio.Observation.Process.Calibration.Automatic;
 using MilaVio.Algorithms.AutomaticCalibration.Results;
 using System.Windows.Controls;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
 using MilaVio.Algorithms;
-using MilaVio.IO.FitsImageStandard;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Tools;
 

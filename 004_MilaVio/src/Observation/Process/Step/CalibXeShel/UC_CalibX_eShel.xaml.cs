@@ -16,21 +16,15 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Config;
 using MilaVio.Resources.Localization;
-using MilaVio.Observation.Param;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
-using MilaVio.Observation.Process.Step.ProcessingStep;
-using MilaVio.Observation.Process.Step.Alignment_1;
 using MilaVio.Common.Tools.AODL;
 using MilaVio.Common.Log;
 using MilaVio.Common.Context;
-using MilaVio.Common.Tools.LabView;
 using MilaVio.Common.Tools.GnuPlot;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Basket.FITSParser;
-using MilaVio.Common.Tools.TaskToDo;
 
 namespace MilaVio.Observation.Process.Step.CalibXeShel
 {

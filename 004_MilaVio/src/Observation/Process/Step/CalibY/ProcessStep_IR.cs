@@ -1,15 +1,12 @@
 using MilaVio.Common;
-using MilaVio.Common.ObsObjects;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Img;
 using MilaVio.Common.Units;
-using MilaVio.Common.Io;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Context;
-using MilaVio.Observation.GUI;
 
 using MilaVio.Observation.Process.Step.CalibX;
 using MilaVio.Observation.Process.Step.CalibY;

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using MilaVio.Observation;
-using MilaVio.Common.ObsObjects;
-using MilaVio.Common.Io;
 using MilaVio.Config;
 using MilaVio.Img;
 using MilaVio.Common;
@@ -18,8 +16,6 @@ using MilaVio.Common.Context;
 using MilaVio.Resources.Localization;
 using MilaVio.Observation.Process.Step.CalibY;
 
-using MilaVio.Stars;
-using MilaVio.Instru;
 
 namespace MilaVio.Observation.Process.Step.CalibY
 {

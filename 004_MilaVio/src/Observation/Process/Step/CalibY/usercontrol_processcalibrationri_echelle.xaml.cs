@@ -7,11 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 using MilaVio.Common;
-using MilaVio.Common.ObsObjects;
 using MilaVio.Observation.Basket;
 using MilaVio.Img;
-using MilaVio.Dics;
-using MilaVio.Common.Io;
 using MilaVio.Config;
 using System.Diagnostics;
 using MilaVio.Observation.Process.Params;

@@ -13,7 +13,6 @@ using MilaVio.Img;
 using MilaVio.Observation.Basket;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum;
-using MilaVio.Tools;
 
 
 namespace MilaVio.Observation.Process.Step.CalibrationDetection

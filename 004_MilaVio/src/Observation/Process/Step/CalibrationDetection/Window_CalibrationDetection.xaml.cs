@@ -1,7 +1,6 @@
 using System;
 
 using MilaVio.Common.Log;
-using MilaVio.Observation.Commands;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;

@@ -1,6 +1,5 @@
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.Process;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
 using MilaVio.Img;

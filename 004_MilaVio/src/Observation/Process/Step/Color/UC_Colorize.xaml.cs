@@ -6,7 +6,6 @@ using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Context;
-using MilaVio.Common.WorkSpaces;
 using MilaVio.Observation.Process.Common;
 using System.Security;
 using MilaVio.Observation.Process.Results;

@@ -4,18 +4,11 @@ using MilaVio.Common.Tools;
 using MilaVio.Config;
 using MilaVio.Img;
 using MilaVio.Observation.Basket;
-using MilaVio.Observation.Calibration;
-using MilaVio.Observation.Calibration.Solve;
-using MilaVio.Observation.Catalogue;
-using MilaVio.Observation.Constraint;
-using MilaVio.Observation.Equipment;
-using MilaVio.Observation.Frame;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Resources.Localization;
 using System;
-using VirtualObservatory.ASCOM;
 
 namespace MilaVio.Observation.Process.Step.Crop
 {

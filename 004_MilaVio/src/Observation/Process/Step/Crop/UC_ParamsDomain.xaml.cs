@@ -1,10 +1,6 @@
 using MilaVio.Common.Tools;
 using MilaVio.Img;
-using MilaVio.Observation.Sonde;
-using MilaVio.Observation.Constraint;
-using MilaVio.Observation.Catalogue;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Sonde.Backgrounds;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using System;
-using FITS_CS;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Common.Tools.Isis;
@@ -11,7 +10,6 @@ using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Status;
-using MilaVio.Resources.Common;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Context;
 

@@ -5,7 +5,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Units;
 using MilaVio.Config;
 using MilaVio.Img;
-using MilaVio.Img.FitsReader;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;

@@ -1,6 +1,5 @@
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Params;
-using MilaVio.Observation.Process.Process_BasketParent;
 
 namespace MilaVio.Observation.Process.Step.Geometry
 {

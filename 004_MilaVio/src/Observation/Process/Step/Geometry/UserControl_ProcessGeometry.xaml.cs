@@ -15,7 +15,6 @@ using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Tools;
-using AODL.Document.Content.Svg.DataType;
 using MilaVio.Img;
 using MilaVio.Img.WorkingTools;
 

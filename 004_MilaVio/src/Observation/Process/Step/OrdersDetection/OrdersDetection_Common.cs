@@ -1,4 +1,3 @@
-using MilaVio.Common.Math;
 using MilaVio.Common.Units;
 using MilaVio.Img;
 using System;

@@ -11,7 +11,6 @@ using MilaVio.Img;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.Parameters;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Status;
 using MilaVio.Observation.Process.Step.CalibX;

@@ -7,7 +7,6 @@ using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Step.CalibX;
-using MilaVio.Observation.Process.Step.LineTilt;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Observation.Process.Step.OrdersDetection

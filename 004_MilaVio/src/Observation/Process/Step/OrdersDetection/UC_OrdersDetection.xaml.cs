@@ -23,7 +23,6 @@ using MilaVio.Img.WorkingTools;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Step.CalibX;
 
-using LFG = MilaVio.Img.Filters.CustomProcess.Lorentzian_FitGeneration;
 
 using MilaVio.Observation.Process;
 using System.Windows.Media;

@@ -5,11 +5,9 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Tools.JM;
 using MilaVio.Common.Log;
 using MilaVio.Common.Units;
-using MilaVio.Common.Astrometry;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Resources.Localization;
-using MilaVio.Math.Integration;
 using MilaVio.Config;
 
 namespace MilaVio.Observation.Process.Step.Photometry

@@ -8,7 +8,6 @@ using System.IO;
 
 using MilaVio.Img;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.JM.GED;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Observation.Common;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using FITS;
-using MilaVio.IO.Fits;
 using MilaVio.Img;
 
 using MilaVio.Resources.Localization;

@@ -1,4 +1,3 @@
-using MilaVio.Common.Bt;
 
 namespace MilaVio.Observation.Process.Step.CalibX.Manual
 {

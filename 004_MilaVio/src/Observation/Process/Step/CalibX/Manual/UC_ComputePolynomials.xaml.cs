@@ -6,7 +6,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Tools.Isis;
 using MilaVio.Img;
 using MilaVio.Img.OxyTools;
-using MilaVio.Observation.Process.Array;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum.Calibration;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using MilaVio.Common.Bt;
 using MilaVio.Img;
 
 namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder

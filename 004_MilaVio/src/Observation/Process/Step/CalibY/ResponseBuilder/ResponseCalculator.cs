@@ -1,7 +1,6 @@
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Img;
-using MilaVio.Img.Common;
 using MilaVio.Observation.Process.Step.CalibY.ResponseBuilder.LinesRemoval;
 using MilaVio.Resources.Localization;
 using System;

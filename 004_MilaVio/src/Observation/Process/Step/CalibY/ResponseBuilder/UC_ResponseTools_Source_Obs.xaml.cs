@@ -8,8 +8,6 @@ using MilaVio.Common.Context;
 using MilaVio.Common.Tools;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Common;
-using ZViewer.Controls;
-using Component = MilaVio.Observation.Process.Details.Component;
 
 namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 {

@@ -5,7 +5,6 @@ using Microsoft.Win32;
 using MilaVio.Common;
 using MilaVio.Common.Tools;
 using System.Collections.Concurrent;
-using MilaVio.Common.Updater;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Status;
 

@@ -7,7 +7,6 @@ using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using System.Collections.Concurrent;
-using MilaVio.Common.Updater;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Status;

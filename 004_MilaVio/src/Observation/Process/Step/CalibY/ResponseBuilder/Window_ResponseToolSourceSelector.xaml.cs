@@ -4,7 +4,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Config;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.Step.CalibY.ObservationCurve;
 using MilaVio.Resources.Localization;
 using System;
 using System.Collections.Generic;
