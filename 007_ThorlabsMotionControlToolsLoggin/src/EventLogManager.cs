@@ -181,14 +181,14 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 {
                     // By default if we are overwriting a logger, clear the buffers
                     // Basically the same as RemoveLogger, but doesn't delete the key
-                    _loggerCollection[logger].StopFileLogging(true);
+                    _loggerCollection[logger].StopFileLogging(!appendLog);
                 }
 
                 // A new instance is made when the name is new or appending is off. When appending,
                 // the stopped existing logger is reused and restarted.
                 if (!IsLoggerAvailable(logger) || appendLog == false)
                 {
-                    _loggerCollection[logger] = new EventLogger(logger, filename);
+                    _loggerCollection[logger] = new EventLogger(logger, filename, false);
                 }
 
                 // Runs for both new and reused loggers, passing appendLog so an overwrite

@@ -206,6 +206,8 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 {
                 }
             }
+            // Entries queued while the last batch was being written.
+            ProcessItems(GetNextItems());
         }
 
         /// <summary>
