@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml ;
 using MilaVio.Common.Log;
-using MilaVio.Common.Persistence;
 using MilaVio.Common.Context;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Tools;

@@ -1,6 +1,5 @@
 using System.Xml;
 using System.Windows;
-using MilaVio.Diagnostic;
 
 namespace MilaVio.Device
 {

@@ -64,7 +64,7 @@ namespace MilaVio.Device
                 if (detected_device.SerialNumber.Length > 0)
                     label_serial.Content = "Serial: " + detected_device.SerialNumber;
                 else
-                    label_serial.Content = (detected_device.ConnexionParameters as Common.Com.ConnexionParameters_SerialPort).Port;
+                    label_serial.Content = (detected_device.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_SerialPort).Port;
 
                 // Called directly so the device's port picks up the current combo selection
                 // without waiting for a user change.
@@ -80,7 +80,7 @@ namespace MilaVio.Device
             if (detected_device == null)
                 return;
 
-            Common.Com.ConnexionParameters_SerialPort conparams = detected_device.ConnexionParameters as Common.Com.ConnexionParameters_SerialPort;
+            MilaVio.Common.Com.ConnexionParameters_SerialPort conparams = detected_device.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_SerialPort;
             if (conparams == null)
                 return;
 

@@ -4,12 +4,8 @@ using MilaVio.Img;
 using MilaVio.Img.Crop;
 using MilaVio.Common.Units;
 using MilaVio.Common.Com;
-using MilaVio.Common.Cs;
-using MilaVio.Common.Bt;
 using MilaVio.Device.Camera.Atik.Base;
-using MilaVio.Astro.DataType;
 using System.Windows.Controls;
-using MilaVio.Diagnostic;
 using MilaVio.Device;
 
 namespace MilaVio.Device.Camera

@@ -4,10 +4,7 @@ using System.Windows.Controls;
 
 
 using MilaVio.Resources;
-using MilaVio.Common.Structures;
-using MilaVio.Resources.Devices;
 using MilaVio.Common.Context;
-using MilaVio.Frame.Base;
 
 namespace MilaVio.Device.Camera
 {
@@ -59,7 +56,7 @@ namespace MilaVio.Device.Camera
         }
 
 
-        private void OnDeviceUpdated(object sender, Common.DeviceIdentifier e)
+        private void OnDeviceUpdated(object sender, DeviceIdentifier e)
         {
             // On ne traite que les messages destinés aux caméras
             if (e.DeviceType != ERallazoDeviceType.Camera) return;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
-using MilaVio.Common.Command;
 using Microsoft.Win32;
 using MilaVio.Common.Log;
 using MilaVio.Resources.Localization;

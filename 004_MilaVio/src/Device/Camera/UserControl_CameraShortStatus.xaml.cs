@@ -4,8 +4,6 @@ using System.Windows.Media;
 
 using MilaVio.Resources;
 using MilaVio.Resources.Localization;
-using MilaVio.Common.Structures;
-using MilaVio.Resources.Devices;
 using MilaVio.Common.Context;
 
 namespace MilaVio.Device.Camera
@@ -56,7 +54,7 @@ namespace MilaVio.Device.Camera
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnDeviceUpdated(object sender, Common.DeviceIdentifier e)
+        private void OnDeviceUpdated(object sender, DeviceIdentifier e)
         {
             // On ne traite que les messages destinés aux caméras
             if (e.DeviceType != ERallazoDeviceType.Camera) return;
@@ -77,7 +75,7 @@ namespace MilaVio.Device.Camera
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnDeviceChanged(object sender, Common.DeviceIdentifier e)
+        private void OnDeviceChanged(object sender, DeviceIdentifier e)
         {
             // Unlike the update handler this does not marshal to the dispatcher, so it relies on
             // device changes being raised on the UI thread.
@@ -165,7 +163,7 @@ namespace MilaVio.Device.Camera
 
         private void button_changeLinkedCamera_Click(object sender, RoutedEventArgs e)
         {
-            RallazoRunningContext.NotifySelectDevice(Common.DeviceIdentifier.Camera1);
+            RallazoRunningContext.NotifySelectDevice(DeviceIdentifier.Camera1);
         }
 
         /// <summary>

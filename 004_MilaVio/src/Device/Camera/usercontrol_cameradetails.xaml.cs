@@ -1,4 +1,3 @@
-using ASCOM.DeviceInterface;
 using MilaVio.Device.Camera.Atik;
 using MilaVio.Device.Camera.SBig;
 using System;

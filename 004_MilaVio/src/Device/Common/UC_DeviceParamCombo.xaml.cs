@@ -1,5 +1,4 @@
 using MilaVio.Common;
-using MilaVio.Element;
 using System;
 using System.Collections.Generic;
 using System.Linq;

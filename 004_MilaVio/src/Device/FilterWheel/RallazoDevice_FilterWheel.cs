@@ -32,7 +32,7 @@ namespace MilaVio.Device.FilterWheel
         public string TextIdentifier
         {
             // Null when the connection parameters are not of the text-identifier kind.
-            get { return (this.DetectedInfo.ConnexionParameters as Common.Com.ConnexionParameters_TextIdentifier)?.Identifier; }
+            get { return (this.DetectedInfo.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_TextIdentifier)?.Identifier; }
         }
 
         /// <summary>

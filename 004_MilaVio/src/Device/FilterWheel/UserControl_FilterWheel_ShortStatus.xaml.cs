@@ -71,7 +71,7 @@ namespace MilaVio.Device.FilterWheel
 
         private void button_changeFW_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Common.Context.RallazoRunningContext.NotifySelectDevice(DeviceIdentifier.FilterWheel1);
+            MilaVio.Common.Context.RallazoRunningContext.NotifySelectDevice(DeviceIdentifier.FilterWheel1);
         }
 
         public void Refresh()

@@ -6,12 +6,8 @@ using MilaVio.Common;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Acquisition;
-using MilaVio.Device.Stage.StageSurveillance;
-using MilaVio.Device.Stage.StageMovement;
 using MilaVio.Resources.Localization;
-using MilaVio.Processing;
 using MilaVio.Device.Camera;
-using MilaVio.Common.Wpf;
 using System.Windows.Controls;
 #endregion
 

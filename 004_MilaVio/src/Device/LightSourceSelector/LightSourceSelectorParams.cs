@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using MilaVio.Common.Tools;
-using MilaVio.General.UI.Component;
 
 namespace MilaVio.Device.LightSourceSelector
 {

@@ -23,7 +23,7 @@ namespace MilaVio.Device.LightSourceSelector
         {
             get
             {
-                return (DetectedInfo.ConnexionParameters as Common.Com.ConnexionParameters_TextIdentifier)?.Identifier;
+                return (DetectedInfo.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_TextIdentifier)?.Identifier;
             }
         }
 

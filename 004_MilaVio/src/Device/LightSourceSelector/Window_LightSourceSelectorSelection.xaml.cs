@@ -52,7 +52,7 @@ namespace MilaVio.Device.LightSourceSelector
             }
             catch (Exception error)
             {
-                RallazoLogger.LogError("Error initializing eShel calibration module selection: " + error.Message, Common.Log.LogLevel.Basic, true);
+                RallazoLogger.LogError("Error initializing eShel calibration module selection: " + error.Message, MilaVio.Common.Log.LogLevel.Basic, true);
             }
         }
 
@@ -83,14 +83,14 @@ namespace MilaVio.Device.LightSourceSelector
             {
                 button_SelectDevice.IsEnabled = true;
             }
-            else if (_selected_device_item.ConnexionParameters.CONNEXION_TYPE == Common.Com.ConnexionType.Serial)
+            else if (_selected_device_item.ConnexionParameters.CONNEXION_TYPE == MilaVio.Common.Com.ConnexionType.Serial)
             {
-                Common.Com.ConnexionParameters_SerialPort param = _selected_device_item.ConnexionParameters as Common.Com.ConnexionParameters_SerialPort;
+                MilaVio.Common.Com.ConnexionParameters_SerialPort param = _selected_device_item.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_SerialPort;
                 button_SelectDevice.IsEnabled = (param.Port.Length > 0);
             }
-            else if (_selected_device_item.ConnexionParameters.CONNEXION_TYPE == Common.Com.ConnexionType.IP)
+            else if (_selected_device_item.ConnexionParameters.CONNEXION_TYPE == MilaVio.Common.Com.ConnexionType.IP)
             {
-                Common.Com.ConnexionParameters_IP param = _selected_device_item.ConnexionParameters as Common.Com.ConnexionParameters_IP;
+                MilaVio.Common.Com.ConnexionParameters_IP param = _selected_device_item.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_IP;
                 button_SelectDevice.IsEnabled = (param.IpAddress.Length > 0);
             }
             else

@@ -1,7 +1,6 @@
 using MilaVio.Acquisition;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.UI.Windows;
 using MilaVio.Device.Rotator;
 using MilaVio.Resources.Localization;
 using System.ComponentModel;

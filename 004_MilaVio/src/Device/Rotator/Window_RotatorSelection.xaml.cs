@@ -1,11 +1,9 @@
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.UI.Windows;
 using MilaVio.Device.Rotator.NullDevice;
 using MilaVio.Resources.Localization;
 using System.Windows;
 using System.Windows.Controls;
-using ThorlabsWrapper;
 
 namespace MilaVio.Device.Rotator
 {

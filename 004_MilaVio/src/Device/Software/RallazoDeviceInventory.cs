@@ -5,6 +5,7 @@ using System.Xml;
 
 namespace MilaVio.Device.Software
 {
+    using Common = global::MilaVio.Common;
     #region About class RallazoDeviceInventory
     public class RallazoDeviceInventory
     {

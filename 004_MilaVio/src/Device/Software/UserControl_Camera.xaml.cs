@@ -1,6 +1,5 @@
 using MilaVio.Common.Tools;
 using MilaVio.Device.Camera;
-using MilaVio.Layout.Controls.Common;
 using MilaVio.Resources.Localization;
 using System;
 using System.Windows;

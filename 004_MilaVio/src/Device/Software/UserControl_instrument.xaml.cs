@@ -1,5 +1,4 @@
 using MilaVio.Common.Context;
-using MilaVio.Common.IO.Spectroscope;
 using MilaVio.Common.Log;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Resources.Localization;

@@ -1,6 +1,5 @@
 using MilaVio.Common.Tools;
 using MilaVio.Resources.Localization;
-using MilaVio.Device.Telescope;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using MilaVio.Layout.Controls.Common;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Tools;
 

@@ -22,10 +22,6 @@ using USIS.Property.Base;
 using OxyPlot;
 using OxyPlot.Axes;
 
-using Invert = USIS.Property.Invert;
-using Toggle = USIS.Property.Toggle;
-using MilaVio.Common.Config;
-using MilaVio.Common.Tools.Data;
 
 namespace MilaVio.Device.USIS
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using FITS_CS;
 
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
@@ -49,7 +48,7 @@ namespace MilaVio.Device.Camera.INDI
 			l_did.SerialNumber = "";
 			l_did.Class = typeof(IndiCamera);
 			l_did.ImageName = "indi_logo.png";
-			l_did.ConnexionParameters = new Common.Com.ConnexionParameters_IP();
+			l_did.ConnexionParameters = new MilaVio.Common.Com.ConnexionParameters_IP();
 
 			l_return.Add(l_did);
 
@@ -132,7 +131,7 @@ namespace MilaVio.Device.Camera.INDI
 		public override bool Connect(DetectedDeviceItem p_inDeviceId, bool show_connexion_dialog = false)
 		{
 			// if a detected device is given, use its parameter. else use the saved configuration if exist
-			Common.Com.ConnexionParameters_TextIdentifier l_param = p_inDeviceId.ConnexionParameters as Common.Com.ConnexionParameters_TextIdentifier;
+			MilaVio.Common.Com.ConnexionParameters_TextIdentifier l_param = p_inDeviceId.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_TextIdentifier;
 			// A non-empty identifier means the device is already known, so the dialog and saved
 			// settings are skipped.
 			if (l_param != null && l_param.Identifier != "")
@@ -153,7 +152,7 @@ namespace MilaVio.Device.Camera.INDI
             RallazoDevice_Camera l_previousDeviceCamera = new RallazoDevice_Camera();
             l_previousDeviceCamera.LoadXml(DeviceIdentifier.Camera1);
 
-            Common.Com.ConnexionParameters_IP l_previousParameter = (l_previousDeviceCamera?.DetectedInfo?.ConnexionParameters) as Common.Com.ConnexionParameters_IP;
+            MilaVio.Common.Com.ConnexionParameters_IP l_previousParameter = (l_previousDeviceCamera?.DetectedInfo?.ConnexionParameters) as MilaVio.Common.Com.ConnexionParameters_IP;
             if (l_previousParameter != null)
 			{
 				// The saved server is used only when both address and port are set.
@@ -180,7 +179,7 @@ namespace MilaVio.Device.Camera.INDI
 			{
 				// When the dialog is not shown, these are the prefilled values.
 				p_inDeviceId.Name = l_win.DeviceName;
-				p_inDeviceId.ConnexionParameters = new Common.Com.ConnexionParameters_IP()
+				p_inDeviceId.ConnexionParameters = new MilaVio.Common.Com.ConnexionParameters_IP()
 				{
 					IpAddress = l_win.IP_ADDRESS,
 					Port = l_win.Port
@@ -196,7 +195,7 @@ namespace MilaVio.Device.Camera.INDI
 			return ConnectToDevice(p_inDeviceId);
 		}
 
-		private Common.Com.ConnexionParameters_IP ConnexionParameters { get { return m_deviceId.ConnexionParameters as Common.Com.ConnexionParameters_IP; } }
+		private MilaVio.Common.Com.ConnexionParameters_IP ConnexionParameters { get { return m_deviceId.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_IP; } }
 
 		protected override bool ConnectToDevice(DetectedDeviceItem p_inDeviceId)
 		{
@@ -207,7 +206,7 @@ namespace MilaVio.Device.Camera.INDI
 			try
 			{
 				// Start the connection to the INDI server on given IP and Port
-				Common.Com.ConnexionParameters_IP l_param = p_inDeviceId.ConnexionParameters as Common.Com.ConnexionParameters_IP;
+				MilaVio.Common.Com.ConnexionParameters_IP l_param = p_inDeviceId.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_IP;
 				IndiTcpStartStatus l_status;
 				if (!m_indi_manager.Start(l_param.IpAddress, l_param.Port, 5, out l_status))
 				{
@@ -265,7 +264,7 @@ namespace MilaVio.Device.Camera.INDI
 		public void OnRefreshDataTimer(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			RefreshCharacteristics();
-			RallazoDeviceContext.Instance.NotifyDeviceUpdated(Common.Context.DeviceIdentifier.Camera1, false);
+			RallazoDeviceContext.Instance.NotifyDeviceUpdated(DeviceIdentifier.Camera1, false);
 		}
 		public void RefreshCharacteristics()
 		{

@@ -26,7 +26,7 @@ namespace MilaVio.Device.Camera.INDI
         private DradaBex.IndiCom.IndiManager IndiManager = new DradaBex.IndiCom.IndiManager();
 
         /// <summary>Sauvegarde de l'historique des adresses IP de serveurs indi</summary>
-        public Common.Tools.RallazoHistoryManager IpHistory = new Common.Tools.RallazoHistoryManager("IndiIpServerHistory.xml", 5, "Item");
+        public MilaVio.Common.Tools.RallazoHistoryManager IpHistory = new MilaVio.Common.Tools.RallazoHistoryManager("IndiIpServerHistory.xml", 5, "Item");
 
         List<DradaBex.Device.IndiDeviceBase> Device = new List<DradaBex.Device.IndiDeviceBase>();
         //-------------------------------------------------------------
@@ -233,7 +233,7 @@ namespace MilaVio.Device.Camera.INDI
             }
             catch (Exception ex)
             {
-                Common.Log.RallazoLogger.LogError(ex.Message, MilaVio.Common.Log.LogLevel.Basic, true);
+                MilaVio.Common.Log.RallazoLogger.LogError(ex.Message, MilaVio.Common.Log.LogLevel.Basic, true);
                 this.button_connect_server.IsEnabled = true;
             }
             this.Cursor = cr;

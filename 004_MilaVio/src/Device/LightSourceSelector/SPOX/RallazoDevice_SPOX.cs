@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using MilaVio.Common.Log;
 using System.Windows.Controls;
-using Utilities;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Device.LightSourceSelector.SPOX

@@ -1,7 +1,6 @@
 using System;
 using MilaVio.Common.Com;
 using USIS;
-using USIS.Parser;
 using USIS.Message;
 
 namespace MilaVio.Device.USIS.Com

@@ -6,7 +6,6 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
     using System.Windows.Media;
 
     using Resources.Localization;
-    using Common.Script;
 
     /// <summary>
     ///   Logique d'interaction pour UserControl_eShelCalibration.xaml
