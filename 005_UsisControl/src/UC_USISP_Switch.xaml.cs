@@ -85,7 +85,7 @@ namespace UsisControl
 
             // Stop needs both Writable and Stoppable, and server mode does not force it visible,
             // unlike set and calibrate.
-            checkbox_switch.Visibility = button_set.Visibility = this.Data.Writable || ServerMode ? Visibility.Visible : Visibility.Collapsed;
+            checkbox_switch_target.Visibility = button_set.Visibility = this.Data.Writable || ServerMode ? Visibility.Visible : Visibility.Collapsed;
             button_stop.Visibility = (this.Data.Writable && this.Data.Stoppable) ? Visibility.Visible : Visibility.Collapsed;
             textbox_calibration_value.Visibility = button_calibrate.Visibility = this.Data.Calibratable || ServerMode ? Visibility.Visible : Visibility.Collapsed;
         }
@@ -124,7 +124,7 @@ namespace UsisControl
         /// </summary>
         private void checkbox_switch_target_Click(object sender, RoutedEventArgs e)
         {
-            if (this.Data.State != checkbox_switch.IsChecked.Value)
+            if (this.Data.State != checkbox_switch_target.IsChecked.Value)
             {
                 EnableButtons(true);
             }
@@ -153,11 +153,9 @@ namespace UsisControl
             // value while the live property keeps the device-reported state until an update
             // arrives.
             USIS_Switch clone = this.Data.Clone() as USIS_Switch;
-            clone.State = checkbox_switch.IsChecked.Value;
+            clone.State = checkbox_switch_target.IsChecked.Value;
 
-            // Unlike the value control, this passes the live property rather than the clone
-            // holding the requested state.
-            TargetParameterChanged?.Invoke(this, this.Data);
+            TargetParameterChanged?.Invoke(this, clone);
 
             OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set
                                                                 , this.Data.UsisName
@@ -173,7 +171,7 @@ namespace UsisControl
         private void button_calibrate_Click(object sender, RoutedEventArgs e)
         {
             USIS_Switch clone = this.Data.Clone() as USIS_Switch;
-            clone.State = checkbox_switch.IsChecked.Value;
+            clone.State = checkbox_switch_target.IsChecked.Value;
 
             OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib
                                                                 , this.Data.UsisName

@@ -125,7 +125,7 @@ namespace UsisControl
             USIS_Text clone = this.Data.Clone() as USIS_Text;
             clone.Text = this.textbox_text.Text;
 
-            TargetParameterChanged?.Invoke(this, this.Data);
+            TargetParameterChanged?.Invoke(this, clone);
 
             OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set
                                                                 , this.Data.UsisName

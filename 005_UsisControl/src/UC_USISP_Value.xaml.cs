@@ -214,8 +214,6 @@ namespace UsisControl
             USIS_Value data = this.Data.Clone() as USIS_Value;
             data.Value = value;
 
-            // Unlike the switch and text controls, the clone carrying the requested value is
-            // passed here.
             TargetParameterChanged?.Invoke(this, data);
 
             OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set

@@ -125,14 +125,14 @@ namespace UsisControl
                                     continue;
                                 }
 
-                                // The answer is sent before a set or calib is applied, so it
-                                // carries the value held before the change.
-                                OnDataToSend(prop, message.Command, message.Attribute, "C00", EUSIS_Status.Ok);
-
+                                // A set or calib is applied first, so the answer carries the
+                                // value it set.
                                 if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
                                 {
                                     Device.Update(message);
                                 }
+
+                                OnDataToSend(prop, message.Command, message.Attribute, "C00", EUSIS_Status.Ok);
                             }
 
                         }
@@ -149,8 +149,8 @@ namespace UsisControl
         }
 
         /// <summary>
-        /// Listen is raised before connecting, and the listener starts even if the connection
-        /// failed; it then fails on the null stream and ends.
+        /// Listen is raised only once connected; after a failed connection the listener starts
+        /// and ends at once.
         /// </summary>
         private void TcpConnect()
         {
@@ -160,9 +160,9 @@ namespace UsisControl
             {
                 var endpoint = new IPEndPoint(IPAddress.Loopback, Port);
                 TcpClient client = new TcpClient();
-                Listen = true;
                 client.Connect(endpoint);
                 _stream = client.GetStream();
+                Listen = true;
             }
             catch (Exception ex)
             {
