@@ -174,21 +174,21 @@ namespace FITS
         public string GetFitsFormat()
         {
             StringBuilder headerBuilder = new StringBuilder();
-            // The copy is keyed by each key's own KEYWORD. If two entries carry the same KEYWORD,
-            // Add throws.
-            Dictionary<string, FitsKey> dicKeys = new Dictionary<string, FitsKey>(DIC_FITS_KEYS.Count);
+            // The copy keeps the dictionary keys, so repeated COMMENT and HISTORY cards (stored under
+            // numbered entries) are all written.
+            Dictionary<string, FitsKey> dicKeys = new Dictionary<string, FitsKey>(DIC_FITS_KEYS);
 
-            foreach (FitsKey key in DIC_FITS_KEYS.Values)
-            {
-                dicKeys.Add(key.KEYWORD, key);
-            }
-
-            // Ensure write order of essential FITS keywords, as some programs make assumptions about the structure (eg JPlanet)
+            // Ensure write order of essential FITS keywords, as some programs make assumptions about the structure (eg JPlanet).
+            // An extension starts with XTENSION, and its PCOUNT, GCOUNT (and TFIELDS) follow the axes.
+            headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.XTENSION, dicKeys));
             headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.SIMPLE, dicKeys));
             headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.BITPIX, dicKeys));
             headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.NAXIS, dicKeys));
             headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.NAXIS1, dicKeys));
             headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.NAXIS2, dicKeys));
+            headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.PCOUNT, dicKeys));
+            headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.GCOUNT, dicKeys));
+            headerBuilder.Append(FitsHeader.GetAndRemoveFitsKey(FitsKeyword.TFIELDS, dicKeys));
 
             // Add other keywords
             foreach (string key in dicKeys.Keys)
@@ -297,6 +297,15 @@ namespace FITS
                         isCompleted = true;
                         break;
                     }
+                    else if (fitsKey.TYPE == FitsKeyType.FLAG && DIC_FITS_KEYS.ContainsKey(fitsKey.KEYWORD)
+                        && (FitsKey.IsCommentary(fitsKey.KEYWORD)))
+                    {
+                        // repeated commentary cards are kept in order as COMMENT, COMMENT#2, ...
+                        int n = 2;
+                        while (DIC_FITS_KEYS.ContainsKey(fitsKey.KEYWORD + "#" + n))
+                            n++;
+                        DIC_FITS_KEYS.Add(fitsKey.KEYWORD + "#" + n, fitsKey);
+                    }
                     else
                     {
                         // add key to dictionary
@@ -305,7 +314,7 @@ namespace FITS
                 }
                 else
                 {
-                    FitsLogger.LogInformation(string.Format(FitsStrings.FailedToReadFitsKey,sKey));
+                    FitsLogger.LogInformation(string.Format(FitsStrings.FailedToReadFitsKey, sKey.Substring(0, 8).Trim(), sKey.Substring(8).Trim(), ""));
                 }
             }
 
@@ -352,28 +361,28 @@ namespace FITS
             if(!GetKey(FitsKeyword.BITPIX, out bitpix))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, ""), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.GCOUNT, out gcount))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.GCOUNT), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.GCOUNT, ""), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.PCOUNT, out pcount))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.PCOUNT), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.PCOUNT, ""), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
                 return false;
             }
 
@@ -387,7 +396,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
                     return false;
                 }
 
@@ -422,7 +431,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
                 return false;
             }
 
@@ -443,7 +452,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
                     return false;
                 }
 
@@ -481,7 +490,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.BITPIX, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, ""), false);
                 return false;
             }
 
@@ -512,7 +521,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
                 return false;
             }
 
@@ -532,7 +541,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
                     return false;
                 }
 
@@ -560,7 +569,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
                 return false;
             }
 
@@ -575,7 +584,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS1, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS1), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS1, ""), false);
                 return false;
             }
 
@@ -593,7 +602,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
                 return false;
             }
 
@@ -611,7 +620,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS2, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS2), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS2, ""), false);
                 return false;
             }
 

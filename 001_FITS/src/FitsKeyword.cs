@@ -328,9 +328,12 @@ namespace FITS
             }
 
             // The comment is added whole or not at all. If " / " plus the comment would push the
-            // line past 80 characters, it is dropped rather than shortened.
+            // line past 80 characters, it is dropped rather than shortened. A COMMENT or HISTORY
+            // card without value carries its text from column 9.
             string com = " / " + COMMENT;
-            if (COMMENT.Length > 0 && sb.ToString().Length + com.Length <= s_fitsKeyStrLen)
+            if (TYPE == FitsKeyType.FLAG && IsCommentary(KEYWORD))
+                sb.Append(COMMENT);
+            else if (COMMENT.Length > 0 && sb.ToString().Length + com.Length <= s_fitsKeyStrLen)
                 sb.Append(com);
 
             fits_string = sb.ToString();
@@ -340,6 +343,14 @@ namespace FITS
             else
                 fits_string = fits_string.PadRight(s_fitsKeyStrLen, ' ');
             return true;
+        }
+
+        /// <summary>
+        /// COMMENT and HISTORY cards hold free text and may stand several times in a header.
+        /// </summary>
+        internal static bool IsCommentary(string keyword)
+        {
+            return keyword == FitsKeyword.COMMENT || keyword == "HISTORY";
         }
 
         /// <summary>
@@ -363,6 +374,13 @@ namespace FITS
             // DETNAME is read as DETNAM, so writing the key back always uses the shorter name.
             if (p_outKey.KEYWORD == "DETNAME")
                 p_outKey.KEYWORD = FitsKeyword.DETNAM;
+
+            // a COMMENT or HISTORY card without value indicator is all text, '/' included
+            if (IsCommentary(p_outKey.KEYWORD) && p_strFitsKey.Substring(8, 2) != s_valueIndicator)
+            {
+                p_outKey.COMMENT = p_strFitsKey.Substring(8).Trim();
+                return true;
+            }
 
             // commentary
             int valIndx = p_strFitsKey.IndexOf('/');
@@ -399,16 +417,15 @@ namespace FITS
                 else
                 {
                     bool anythingFound = true;
-                    // A decimal point or "NaN" marks a real number. Anything else is tried as an
-                    // integer, so "1E5" fails int parsing and ends up as a string.
-                    if (value.Contains(".") || value.Contains("NaN"))
+                    // A decimal point, an E or D exponent or "NaN" marks a real number. Anything
+                    // else is tried as an integer.
+                    if (value.IndexOfAny(new char[] { '.', 'E', 'D' }) >= 0 || value.Contains("NaN"))
                     {
                         p_outKey.TYPE = FitsKeyType.DOUBLE;
                         double outDouble;
-                        // NumberStyles.Float takes E exponents but not D. A value written as
-                        // "1.5D-05" therefore falls back to a string, and KEYVAL_DOUBLE then
-                        // returns NaN for it.
-                        if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out outDouble))
+                        // FITS writes double exponents with D ("1.5D-05"); NumberStyles.Float
+                        // reads them as E.
+                        if (!double.TryParse(value.Replace('D', 'E'), NumberStyles.Float, CultureInfo.InvariantCulture, out outDouble))
                             anythingFound = false;
                         else
                             p_outKey.KEYVAL_DOUBLE = outDouble;

@@ -77,7 +77,7 @@ namespace FITS
             FileInfo finfo = new FileInfo(filename);
             try
             {
-                mmf = MemoryMappedFile.CreateFromFile(filename, FileMode.Open, finfo.Name, 0, MemoryMappedFileAccess.Read);
+                mmf = MemoryMappedFile.CreateFromFile(filename, FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
 
                 Stream = mmf.CreateViewStream(0, finfo.Length, MemoryMappedFileAccess.Read);
                 return true;
@@ -320,10 +320,9 @@ namespace FITS
                     int hdu_data_size;
                     if (!header.GetHduDataByteCount(out hdu_data_size))
                         return false;
-                    if (hdu_data_size == 0)
-                        break;
 
-                    // advance to next unit (hdu header)
+                    // advance to next unit (hdu header); an HDU without data (NAXIS = 0) is
+                    // followed directly by the next header
                     reader.Stream.Position += hdu_data_size;
                 }
                 return true;
@@ -350,6 +349,9 @@ namespace FITS
 
             try
             {
+                if (!FitsHDU.SeekHDU(reader.Stream, hduIndex))
+                    return false;
+
                 if (!FitsHeader.Read(reader.Stream, out p_outHeader))
                     return false;
 
@@ -472,7 +474,21 @@ namespace FITS
         private static bool ReadDataUnit_Table(Stream stream, FitsHeader header, out FitsDataBinTable fitsTable)
         {
             fitsTable = new FitsDataBinTable();
-            return false;
+            int width, rows;
+            if (!header.GetKey(FitsKeyword.NAXIS1, out width) || !header.GetKey(FitsKeyword.NAXIS2, out rows))
+                return false;
+
+            byte[] data = new byte[(long)width * rows];
+            int read, total = 0;
+            while (total < data.Length && (read = stream.Read(data, total, data.Length - total)) > 0)
+                total += read;
+            if (total < data.Length)
+            {
+                FitsLogger.LogError(String.Format(FitsStrings.FitsHeaderInvalid_missingData, FitsConst.XTENSION_BINTABLE), false);
+                return false;
+            }
+
+            return fitsTable.ReadData(header, data, "");
         }
         #endregion
 

@@ -39,9 +39,7 @@ namespace FITS.BinTable
 
         public BinTableColumnDefinition(TFORM_BinTable.TYPE dataType, int repeat, string header, string unit, string displayFormat)
         {
-            // Repeat is always set to 1 here, whatever value is passed in, so ByteCount and
-            // ToString handle one element per cell.
-            this.Repeat = 1;
+            this.Repeat = repeat;
             this.TFORM = dataType;
             this.TTYPE = header;
             this.TUNIT = unit;
@@ -64,8 +62,10 @@ namespace FITS.BinTable
             int index = 0;
             int nbBytes = TFORM_BinTable.GetTypeBitCount(TFORM) / 8;
             string res = "";
+            string text = "";
             for (int j = 0; j < Repeat; j++)
             {
+                res = "";
                 byte[] valUnit = new byte[nbBytes];
                 System.Buffer.BlockCopy(data, index, valUnit, 0, nbBytes);
                 index += nbBytes;
@@ -99,7 +99,7 @@ namespace FITS.BinTable
                             res = BitConverter.ToInt64(valUnit, 0).ToString();
                             break;
                         case TFORM_BinTable.TYPE.Character:
-                            res = BitConverter.ToChar(valUnit, 0).ToString();
+                            res = ((char)valUnit[0]).ToString();
                             break;
                         case TFORM_BinTable.TYPE.Float32:
                             Array.Reverse(valUnit);
@@ -161,8 +161,8 @@ namespace FITS.BinTable
                 }
                 else
                 {
-                    // Parse or cast failures in the TDISP formatting are logged. The row still
-                    // shows the previous res, or "" for the first element.
+                    // Parse or cast failures in the TDISP formatting are logged, and the element
+                    // shows as "".
                     try
                     {
                         switch (TFORM)
@@ -189,7 +189,7 @@ namespace FITS.BinTable
                                 res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToInt64(valUnit, 0), TDISP, TFORM);
                                 break;
                             case TFORM_BinTable.TYPE.Character:
-                                res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToChar(valUnit, 0), TDISP, TFORM);
+                                res = TDISP_BinTable.GetNumericFormatSpecifier((char)valUnit[0], TDISP, TFORM);
                                 break;
                             case TFORM_BinTable.TYPE.Float32:
                                 Array.Reverse(valUnit);
@@ -257,12 +257,15 @@ namespace FITS.BinTable
                     }
                     catch (Exception e)
                     {
-                        Log.FitsLogger.LogError(string.Format(Resources.FitsStrings.FitsBinTableValueConvertionError, e.Message), false);
+                        Log.FitsLogger.LogError(string.Format(Resources.FitsStrings.FitsBinTableValueConvertionError, TFORM, BitConverter.ToString(valUnit), e.Message), false);
                     }
                 }
+                // the elements of a repeated column are joined: characters into one string, values
+                // separated by a space
+                text += (j == 0 || TFORM == TFORM_BinTable.TYPE.Character) ? res : " " + res;
             }
             
-            return (res);
+            return TFORM == TFORM_BinTable.TYPE.Character ? text.TrimEnd('\0') : text;
         }
     }
 }

@@ -40,11 +40,12 @@ namespace FITS.FitsDefinitions
 
         /// <summary>
         /// Reads the leading digits of a TFORM, so "10E" gives 10. Without leading digits the
-        /// Substring is empty and int.Parse throws, so a bare "E" does not give 1 here.
+        /// repeat count is 1, so a bare "E" gives 1.
         /// </summary>
         public static int GetRepeatCount(string dataType)
         {
-            return int.Parse(dataType.Substring(0, GetRepeatCountNbDigit(dataType)));
+            int nbDigit = GetRepeatCountNbDigit(dataType);
+            return nbDigit == 0 ? 1 : int.Parse(dataType.Substring(0, nbDigit));
         }
 
         public static int GetRepeatCountNbDigit(string dataType)
