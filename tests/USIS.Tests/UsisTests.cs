@@ -90,7 +90,11 @@ public class UsisTests
         Assert.True(USIS_ReplyMessage.Create(ReadFrame("C00;EXPTIME;VALUE;OK;2.5*7D\n").Segments, out USIS_ReplyMessage reply));
         Assert.True(device.Update(reply));
         Assert.False(device.Update(reply)); // unchanged: no notice
-        Assert.Equal(2.5, ((USIS_Value)device.Properties["EXPTIME"]).Value);
+        var exptime = (USIS_Value)device.Properties["EXPTIME"];
+        Assert.Equal(2.5, exptime.Value);
+        // The device reached the ordered value, also for a value without a step.
+        exptime.Step = 0;
+        Assert.True(exptime.IsValidValue("2.5"));
 
         var order = new USIS_OrderMessage();
         Assert.True(order.FromFrameSegments(ReadFrame("SET;LAMP;VALUE;1*13\n").Segments));

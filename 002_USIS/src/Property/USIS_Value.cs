@@ -65,13 +65,13 @@ namespace USIS.Property
 		}
 
 		/// <summary>
-		/// A value is valid when it lies strictly within Step of the current one. With Step 0
-		/// nothing matches, not even an equal value.
+		/// A value is valid when it lies within Step of the current one; with Step 0 only an
+		/// equal value matches.
 		/// </summary>
 		public override bool IsValidValue( string value )
 		{
 			double new_value = UsisConvert.StringToDouble( value ) ;
-			return Math.Abs( Value - new_value ) < Step ;
+			return Math.Abs( Value - new_value ) <= Step ;
 		}
 
 		/// <summary>
