@@ -15,7 +15,6 @@ using OxyPlot.Series;
 using OxyPlot.Axes;
 using Microsoft.Win32;
 
-using MathNet.Numerics;
 
 using MilaVio.Resources.Localization;
 using MilaVio.Device;

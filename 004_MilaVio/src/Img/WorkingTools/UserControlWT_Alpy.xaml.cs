@@ -143,6 +143,9 @@ namespace MilaVio.Img.WorkingTools
             return true;
         }
 
+        public bool RequestMouseMoveEvent { get { return false; } }
+        public void OnMouseMove(Point pt, System.Windows.Input.MouseEventArgs e) { }
+
 
         #region IRallazoWorkingTools
         public string GetToolName()

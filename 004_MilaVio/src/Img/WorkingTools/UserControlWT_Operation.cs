@@ -1,10 +1,8 @@
 namespace MilaVio.Img.WorkingTools
 {
-    using DataFITS;
     using MilaVio.Common.Tools;
     using MilaVio.Common.Units;
     using MilaVio.Img.GraphicalInterface;
-    using MilaVio.Logging;
     using MilaVio.Resources.Localization;
     using System;
     using System.IO;

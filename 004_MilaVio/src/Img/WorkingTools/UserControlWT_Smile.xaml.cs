@@ -20,12 +20,12 @@ namespace MilaVio.Img.WorkingTools
     public class SmileValuesChangedEventArgs : EventArgs
     {
         public int Y0 { get; set; }
-        public double Radius { get; set; }
+        public double RADIUS { get; set; }
 
         public SmileValuesChangedEventArgs(int p_inY0, double p_inRadius)
         {
             Y0 = p_inY0;
-            Radius = p_inRadius;
+            RADIUS = p_inRadius;
         }
     }
 
