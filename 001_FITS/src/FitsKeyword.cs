@@ -312,9 +312,10 @@ namespace FITS
                     sb.Append(val);
                     break;
                 case FitsKeyType.STRING:
-                    // String values get no padding or quote escaping. A long value makes the line
-                    // longer than 80 characters, and the final truncation then cuts it.
-                    sb.Append(String.Format("{0}'{1}'", s_valueIndicator, KEYVAL_STR));
+                    // String values are padded to 8 characters, as FITS requires (the closing quote
+                    // is never before column 20), with no quote escaping. A long value makes the
+                    // line longer than 80 characters, and the final truncation then cuts it.
+                    sb.Append(String.Format("{0}'{1}'", s_valueIndicator, KEYVAL_STR.PadRight(8)));
                     break;
                 case FitsKeyType.BOOLEAN:
                     // Booleans are right-aligned like numbers, so T or F lands in column 30.
@@ -411,8 +412,8 @@ namespace FITS
                 {
                     p_outKey.TYPE = FitsKeyType.STRING;
                     // This assumes the closing quote is the last non-blank character. The outer
-                    // quotes are removed and the inner text is kept as it is.
-                    p_outKey.KEYVAL_STR = value.Substring(1, value.Length - 2);
+                    // quotes are removed and the trailing blanks, not significant in FITS, too.
+                    p_outKey.KEYVAL_STR = value.Substring(1, value.Length - 2).TrimEnd();
                 }
                 else
                 {
