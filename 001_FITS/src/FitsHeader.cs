@@ -297,8 +297,8 @@ namespace FITS
                         isCompleted = true;
                         break;
                     }
-                    else if (fitsKey.TYPE == FitsKeyType.FLAG && DIC_FITS_KEYS.ContainsKey(fitsKey.KEYWORD)
-                        && (FitsKey.IsCommentary(fitsKey.KEYWORD)))
+                    else if (FitsKey.IsCommentary(fitsKey.KEYWORD) && fitsKey.TYPE == FitsKeyType.FLAG
+                        && DIC_FITS_KEYS.ContainsKey(fitsKey.KEYWORD))
                     {
                         // repeated commentary cards are kept in order as COMMENT, COMMENT#2, ...
                         int n = 2;
