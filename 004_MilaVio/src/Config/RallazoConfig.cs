@@ -6,7 +6,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Log;
 using System.Management;
 using MilaVio.Img;
-using MilaVio.Camera;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Step.CalibX;
 #endregion

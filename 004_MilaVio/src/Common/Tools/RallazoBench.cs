@@ -1,4 +1,3 @@
-using FITS_CS;
 using MilaVio.Common.Log;
 using MilaVio.Img;
 using System.Diagnostics;

@@ -9,7 +9,6 @@ using MilaVio.Common.Log;
 
 using MilaVio.Config;
 
-using MilaVio.Observation.Chart;
 
 using MilaVio.Resources.Localization;
 
