@@ -75,6 +75,10 @@ public class CommonTests
         Assert.Equal(7, CommonUserSettings.ReadUserSetting("Speed", 0, map));
         Assert.Equal("stage", CommonUserSettings.ReadUserSetting("Name", ""));
         Assert.Equal(1, CommonUserSettings.ReadUserSetting("Name", 1, map));  // wrong type: default
+        CommonUserSettings.WriteUserSetting(CommonSettingsNames.EventLogSettings, new EventLogSettings { LogDiagnostics = true, LogBufferLimit = 50 });
+        var logSettings = CommonUserSettings.ReadUserSetting(CommonSettingsNames.EventLogSettings, new EventLogSettings());
+        Assert.True(logSettings.LogDiagnostics && logSettings.LogInfo);
+        Assert.Equal(50, logSettings.LogBufferLimit);
 
         EventLogManager.InitializeDefaultLogger(Path.Combine(TempDir(), "default.log"), 2, 100, 100);
         try

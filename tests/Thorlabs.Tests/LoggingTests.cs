@@ -54,8 +54,12 @@ public class LoggingTests
         logger.RecordWarning(2, "second", "x");
         logger.RecordWarning(3, "third", "x");
         Assert.Equal(new[] { "second: x", "third: x" }, logger.EventList.Select(e => e.Description));
+        logger.Settings.LogDiagnosticsExt = true;
+        logger.RecordDiagnosticExt("C1", ExtendedLoggingCatagory.CommsTx1, "Tx: 01 02");
+        var comms = Assert.IsType<ExtendedEventLogEntry>(logger.EventList.Last());
+        Assert.Equal((EventCatagory.DiagnosticExt, ExtendedLoggingCatagory.CommsTx1, 1), (comms.Type, comms.ExtendedType, logger.CurrentCommsTxCount));
         EventLogManager.StopLogger("t2", false);
-        Assert.Equal(3, File.ReadAllLines(file).Length);
+        Assert.Equal(4, File.ReadAllLines(file).Length);
 
         logger = EventLogManager.CreateLogger("t2", file, false);  // overwrite: the file starts again
         logger.RecordWarning(4, "fourth", "x");
