@@ -597,13 +597,12 @@ namespace MilaVio.Spectrum.ChartCreation
                         break;
 
                     case EnumFileType.pdf:
-                        // PDF always gets a white background; the transparent option applies only
-                        // to PNG.
+                        // PDF pages are white where the chart paints nothing; the transparent
+                        // option applies only to PNG.
                         exporter = new PdfExporter
                             {
                             Width = width,
                             Height = height,
-                            Background = OxyColors.White,
                             };
                         break;
 

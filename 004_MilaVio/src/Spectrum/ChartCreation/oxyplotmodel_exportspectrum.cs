@@ -4,6 +4,7 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Annotations;
 using System.ComponentModel;
+using OxyPlot.WindowsForms;
 using MilaVio.Common.Tools;
 
 namespace MilaVio.Spectrum.ChartCreation
