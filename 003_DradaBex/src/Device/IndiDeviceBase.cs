@@ -221,13 +221,15 @@ namespace DradaBex.Device
        
         /// <summary>
         /// A missing vector is created with only its name set, and the new value is then stored
-        /// locally before the message is built.
+        /// locally before the message is built. A known member keeps its limits and format.
         /// </summary>
         public void SetNumber(string vector_name, string property_name, double value, bool send = true) 
         {
             if (!Numbers.ContainsKey(vector_name)) Numbers.Add(vector_name, new INumberVectorProperty() { Name = vector_name });
             var v = Numbers[vector_name];
-            var prop = new INumber() { Name = property_name, value = value };
+            INumber prop;
+            if (!v.Get(property_name, out prop)) prop = new INumber() { Name = property_name };
+            prop.value = value;
             v.AddProperty(prop, true);             
 
             // The message carries every member of the vector, not just the changed one, in the
@@ -284,7 +286,10 @@ namespace DradaBex.Device
         {
             if (!this.Switches.ContainsKey(vector_name)) this.Switches.Add(vector_name, new ISwitchVectorProperty() { Name = vector_name });
             var vector = this.Switches[vector_name];
-            vector.AddProperty(new ISwitch() { Name = property_name, State = value }, true);
+            ISwitch sw;
+            if (!vector.Get(property_name, out sw)) sw = new ISwitch() { Name = property_name };
+            sw.State = value;
+            vector.AddProperty(sw, true);
             var onSwitches = new XElement[vector.Properties.Count];
             var i = 0;
             foreach(var propname in vector.Properties.Keys)

@@ -33,7 +33,7 @@ namespace DradaBex.IProperties
         public override bool Parse(XmlReader reader)
         {
             bool ret = base.Parse(reader);
-            Format = reader.GetAttribute("format");
+            Format = reader.GetAttribute("format") ?? Format;
             Int32.TryParse(reader.GetAttribute("size"), out Size);
 
             reader.Read(); // Read normally set with BLOB

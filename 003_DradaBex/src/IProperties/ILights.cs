@@ -7,7 +7,7 @@ namespace DradaBex.IProperties
     // public declared, but still used (driver)
     public class ILights : IProperty
     {
-        private IPropertyState State;
+        public IPropertyState State;
         private ILightsVectorProperty lvp = new ILightsVectorProperty();
 
         public ILights() : base(IProperyType.Lights) { }

@@ -74,17 +74,20 @@ namespace DradaBex.IProperties
         public override bool Parse(XmlReader reader)
         {
             bool ret = base.Parse(reader);
-            format = reader.GetAttribute("format");
+            format = reader.GetAttribute("format") ?? format;
             string step_txt = reader.GetAttribute("step");
             string min_txt = reader.GetAttribute("min");
             string max_txt = reader.GetAttribute("max");
             // When "min" is absent, the "minimum" and "maximum" spellings are tried, and both
             // default to "1" if absent too. A present "min" with no "max" leaves max_txt null, so
-            // max becomes 1 and the result is false.
+            // max becomes 1 and the result is false. A set or one element without any limit keeps
+            // the limits already held.
+            bool keep_limits = false;
             if ( min_txt == null )
             {
                 min_txt = reader.GetAttribute("minimum");   // Used by QSI2083
                 max_txt = reader.GetAttribute("maximum");
+                keep_limits = ( min_txt == null ) && ( max_txt == null ) && !reader.Name.StartsWith("def");
                 if ( min_txt == null ) min_txt = "1";
                 if ( max_txt == null ) max_txt = "1";
             }
@@ -93,12 +96,12 @@ namespace DradaBex.IProperties
             // TryParse zeroes its out argument.
             if ( step_txt != null )
                 Double.TryParse(step_txt, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out step);
-            if ( ! Double.TryParse(min_txt, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out min) )
+            if ( !keep_limits && ! Double.TryParse(min_txt, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out min) )
             {
                 min = 1;
                 ret = false;
             }
-            if ( ! Double.TryParse(max_txt, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out max) )
+            if ( !keep_limits && ! Double.TryParse(max_txt, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out max) )
             {
                 max = 1;
                 ret = false;

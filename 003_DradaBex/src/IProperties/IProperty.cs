@@ -37,15 +37,15 @@ namespace DradaBex.IProperties
         }
 
         /// <summary>
-        /// A missing name becomes "" and makes the result false. A missing label becomes "" without
-        /// failing, so ToString can test its length.
+        /// A missing name becomes "" and makes the result false. A missing label keeps the previous
+        /// one ("" at first) without failing, so ToString can test its length.
         /// </summary>
         public virtual bool Parse(XmlReader reader)
         {
             bool ret = true;
 
             Name = reader.GetAttribute("name");
-            Label = reader.GetAttribute("label");
+            Label = reader.GetAttribute("label") ?? Label;
 
             if ( Name == null )
             {

@@ -6,8 +6,7 @@ namespace DradaBex.IProperties
     {
         /// <summary>
         /// The first three characters of the element name are dropped: "defNumber" becomes "number"
-        /// and "oneSwitch" becomes "switch". Vector names and other kinds, lights included, return
-        /// false with null.
+        /// and "oneSwitch" becomes "switch". Vector names and other kinds return false with null.
         /// </summary>
         public static bool ParseProperty(XmlReader reader, out IProperty indi_property)
         {
@@ -26,6 +25,7 @@ namespace DradaBex.IProperties
             else if ( type_name.Contains("switch") ) indi_property = new ISwitch();
             else if ( type_name.Contains("number") ) indi_property = new INumber();
             else if ( type_name.Contains("text") ) indi_property = new IText();
+            else if ( type_name.Contains("light") ) indi_property = new ILights();
 
             if ( indi_property == null )
             {

@@ -18,9 +18,9 @@ namespace DradaBex.IndiCom
     public class IndiManager : ITextReceived, ITextToSend
     {
         /// <summary>
-        /// Static, so TextReceived calls from every IndiManager instance run one at a time.
+        /// TextReceived calls of this instance run one at a time.
         /// </summary>
-        private static object s_lock = new object();
+        private object s_lock = new object();
 
         /// <summary>
         /// Stored on TcpManager, so the level is lost when Start replaces TcpManager unless it is
@@ -107,6 +107,7 @@ namespace DradaBex.IndiCom
             TcpManager = new IndiTcpManager();
             TraceLevel = engine_log_level;
             TcpManager.StartCommunicationStatusUpdate += OnIndiCommunicationStatusUpdated;
+            TcpManager.Error += OnIndiCommunicationError;
 
             TextToSend += TcpManager.SendText;
 
@@ -139,6 +140,20 @@ namespace DradaBex.IndiCom
 
             if (CommunicationStartedStatus != null)
                 CommunicationStartedStatus.Invoke(sender, start_status);
+        }
+
+        /// <summary>
+        /// Raised by the read thread when the server is lost: its devices are removed, each with
+        /// DeviceRemoved, and CommunicationStartedStatus reports the connection as down.
+        /// </summary>
+        private void OnIndiCommunicationError(object sender, string message)
+        {
+            lock (s_lock)
+            {
+                foreach (var device_name in new List<string>(Devices.Keys))
+                    RemoveDevice(device_name);
+            }
+            CommunicationStartedStatus?.Invoke(sender, new IndiTcpStartStatus(false, new Exception(message)));
         }
 
         private void OnNewDevice(object sender, IndiDeviceBase device)
@@ -346,8 +361,7 @@ namespace DradaBex.IndiCom
                                         {
                                             // The member joins the vector read before it. With no
                                             // vector yet, it is dropped.
-                                            if (IPropertyFactory.ParseProperty(reader, out property))
-                                                vector?.AddProperty(property);
+                                            ParseMember(reader, vector);
                                         }
                                         break;
 
@@ -379,16 +393,14 @@ namespace DradaBex.IndiCom
                                         }
                                         else
                                         {
-                                            if (IPropertyFactory.ParseProperty(reader, out property))
-                                                vector?.AddProperty(property);
+                                            ParseMember(reader, vector);
                                         }
                                         break;
 
                                     case "one":
                                         // Members of new* vectors come as one* elements and attach
                                         // to the current vector like def and set members.
-                                        if (IPropertyFactory.ParseProperty(reader, out property))
-                                            vector?.AddProperty(property);
+                                        ParseMember(reader, vector);
                                         break;
 
                                     default:
@@ -437,6 +449,19 @@ namespace DradaBex.IndiCom
                 Console.WriteLine(ex.Message + Environment.NewLine + ex.StackTrace);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A member the vector already holds is updated in place, so what the element leaves out
+        /// (label, format, min, max, step) stays as defined. Other members are created.
+        /// </summary>
+        private static void ParseMember(XmlReader reader, IVectorProperty vector)
+        {
+            IProperty property;
+            if (vector != null && vector.Properties.TryGetValue(reader.GetAttribute("name") ?? "", out property))
+                property.Parse(reader);
+            else if (IPropertyFactory.ParseProperty(reader, out property))
+                vector?.AddProperty(property);
         }
 
         private IndiDeviceBase AddNewDevice(string device_name)

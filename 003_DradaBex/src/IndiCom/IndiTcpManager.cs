@@ -196,6 +196,9 @@ namespace DradaBex.IndiCom
             // Cleared before CommunicationThreadEnded is raised, so handlers already see the
             // manager as inactive.
             IsActive = false;
+            // The loop ended without Stop: the server closed or lost the connection.
+            if (!StopRequested)
+                NotifyError("INDI server connection lost");
             if (CommunicationThreadEnded != null)
                 CommunicationThreadEnded.Invoke(this, EventArgs.Empty);
         }

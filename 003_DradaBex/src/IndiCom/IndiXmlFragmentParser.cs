@@ -58,10 +58,10 @@ namespace DradaBex.IndiCom
 		}
 
 		/// <summary>
-		/// Static, so the pending fragment start is shared by every parser instance.
+		/// Chunk and position where the pending fragment starts, -1 while none is pending.
 		/// </summary>
-		static int s_start_list_index = -1;
-		static int s_start_index = -1;
+		int s_start_list_index = -1;
+		int s_start_index = -1;
 
 		/// <summary>
 		/// Scans only the last chunk, starting from its first character; earlier chunks are taken
@@ -313,18 +313,14 @@ namespace DradaBex.IndiCom
 				list_ret.Add(sb.ToString());
 
 				// now remove the used strings
-				if (end_index < sources[sources.Count - 1].Length -1)
+				// Every chunk before the last one is used up. The last chunk keeps only the text
+				// after end_index, or is removed when nothing follows.
+				sources.RemoveRange(0, sources.Count - 1);
+				if (end_index < sources[0].Length -1)
 				{
-					sources[sources.Count - 1] = sources[sources.Count - 1].Substring(end_index + 1);
+					sources[0] = sources[0].Substring(end_index + 1);
 				}
 				else
-				{
-					sources.RemoveAt(sources.Count - 1);
-				}
-
-				// Chunks before the start chunk are dropped. The last chunk keeps only the text
-				// after end_index, or is removed when nothing follows.
-				for (int i=0; i< s_start_list_index; i++)
 				{
 					sources.RemoveAt(0);
 				}

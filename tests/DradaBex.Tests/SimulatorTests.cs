@@ -1,0 +1,140 @@
+using DradaBex.Device;
+using DradaBex.IndiCom;
+using DradaBex.IProperties;
+using FITS;
+using Xunit;
+
+namespace DradaBex.Tests;
+
+/// <summary>The client's jobs against indiserver running indi_simulator_ccd.</summary>
+public class SimulatorTests : IClassFixture<IndiServer>
+{
+    const string Ccd = "CCD Simulator";
+    readonly IndiServer m_server;
+
+    public SimulatorTests(IndiServer server) => m_server = server;
+
+    IndiManager Start(IndiServer server)
+    {
+        var manager = new IndiManager();
+        Assert.True(manager.Start("127.0.0.1", server.Port, 5, out var status));
+        Assert.True(status.IsConnected);
+        return manager;
+    }
+
+    [Fact]
+    public void ConnectReceivesDevicesAndProperties()
+    {
+        var manager = new IndiManager();
+        IndiTcpStartStatus started = null;
+        IndiDeviceBase added = null;
+        manager.CommunicationStartedStatus += (s, e) => started = e;
+        manager.NewDevice += (s, d) => added = d;
+        try
+        {
+            Assert.True(manager.Start("127.0.0.1", m_server.Port, 5, out _));
+            Assert.True(Wait.Until(() => added != null && added.Texts.ContainsKey("DRIVER_INFO") && added.Numbers.ContainsKey("POLLING_PERIOD")));
+            Assert.True(started.IsConnected);
+            Assert.Equal(Ccd, added.Name);
+            Assert.Same(added, manager.Devices[Ccd]);
+            Assert.True(added.Texts["DRIVER_INFO"].Get("DRIVER_EXEC", out var exec));
+            Assert.Contains("indi_simulator_ccd", exec.text);
+        }
+        finally { manager.Stop(); }
+    }
+
+    [Fact]
+    public void ReadsAndSetsNumbersAndSwitches()
+    {
+        var manager = Start(m_server);
+        try
+        {
+            Assert.True(Wait.Until(() => manager.Devices[Ccd].Numbers.ContainsKey("POLLING_PERIOD") && manager.Devices[Ccd].Switches.ContainsKey("DEBUG")));
+            var device = manager.Devices[Ccd];
+            INumberVectorProperty period_reply = null;
+            ISwitchVectorProperty debug_reply = null;
+            device.NumberVectorReceived += (s, v) => { if (v.Name == "POLLING_PERIOD") period_reply = v; };
+            device.SwitchVectorReceived += (s, v) => { if (v.Name == "DEBUG") debug_reply = v; };
+
+            Assert.Equal(1000, device.GetNumber("POLLING_PERIOD", "PERIOD_MS"));
+            device.SetNumber("POLLING_PERIOD", "PERIOD_MS", 500);
+            device.SetSwitch("DEBUG", "ENABLE", true);
+            Assert.True(Wait.Until(() => period_reply != null && debug_reply != null));
+
+            Assert.Equal(IPropertyState.IPS_OK, period_reply.State);
+            Assert.True(device.GetNumber("POLLING_PERIOD", "PERIOD_MS", out var period));
+            // The reply carries the value only: the definition's limits, step and format stay.
+            Assert.Equal((500d, 10d, 600000d, 1000d, "%.f"), (period.value, period.min, period.max, period.step, period.format));
+            Assert.True(device.GetSwitch("DEBUG", "ENABLE", out var enable));
+            Assert.True(device.GetSwitch("DEBUG", "DISABLE", out var disable));
+            Assert.Equal((true, "Enable", false), (enable.State, enable.Label, disable.State));
+        }
+        finally { manager.Stop(); }
+    }
+
+    [Fact]
+    public void CameraExposesAndSendsAFitsImage()
+    {
+        var manager = Start(m_server);
+        try
+        {
+            Assert.True(manager.WaitForCamera(Ccd, 10000, out var camera));
+            IBLOB image = null;
+            INumberVectorProperty temperature_reply = null;
+            camera.DeviceBase.BLOBVectorReceived += (s, v) => { if (v.Get("CCD1", out var blob) && blob.BLOB.Length > 0) image = blob; };
+            camera.DeviceBase.NumberVectorReceived += (s, v) => { if (v.Name == "CCD_TEMPERATURE") temperature_reply = v; };
+            camera.Connected = true;
+            Assert.True(Wait.Until(() => camera.Connected && camera.FullWidth == 1280 && camera.MaxBinX == 4));
+
+            camera.BinX = 2;
+            camera.BinY = 2;
+            camera.StartX = 0;
+            camera.StartY = 0;
+            camera.Width = 640;
+            camera.Height = 480;
+            camera.CoolerStarted = true;
+            camera.CCDTemperature = -10;
+            var binning = camera.DeviceBase.Numbers["CCD_BINNING"];
+            Assert.True(Wait.Until(() => binning.State == IPropertyState.IPS_OK && temperature_reply != null && camera.CoolerStarted));
+            Assert.NotEqual(IPropertyState.IPS_ALERT, temperature_reply.State);
+            Assert.Equal((2, 4, 640, 480), (camera.BinX, camera.MaxBinX, camera.Width, camera.Height));
+
+            camera.StartExposure(0.1);
+            Assert.True(Wait.Until(() => image != null, 20000));
+            Assert.Equal(".fits", image.Format);
+            Assert.True(image.DecompressBLOB(out var fits));
+            Assert.True(FitsReader.LoadImage_int(fits, 1, "CCD1", out var pixels, out var header));
+            Assert.Equal(320 * 240, pixels.Length);
+        }
+        finally { manager.Stop(); }
+    }
+
+    [Fact]
+    public void StopsAndReportsALostServer()
+    {
+        using var server = new IndiServer();
+        var manager = new IndiManager();
+        var removed = new List<IndiDeviceBase>();
+        IndiTcpStartStatus status = null;
+        manager.DeviceRemoved += (s, d) => removed.Add(d);
+        manager.CommunicationStartedStatus += (s, e) => status = e;
+        Assert.True(manager.Start("127.0.0.1", server.Port, 5, out _));
+        Assert.True(Wait.Until(() => status != null && manager.Devices.ContainsKey(Ccd)));
+        var stopped = manager.TcpManager;
+        manager.Stop();
+        Assert.Empty(manager.Devices);
+        Assert.True(Wait.Until(() => !stopped.IsActive));
+        // A stop is not a lost server.
+        Assert.True(status.IsConnected);
+
+        Assert.True(manager.Start("127.0.0.1", server.Port, 5, out _));
+        string error = null;
+        manager.TcpManager.Error += (s, e) => error = e;
+        Assert.True(Wait.Until(() => manager.Devices.ContainsKey(Ccd)));
+        server.Kill();
+        Assert.True(Wait.Until(() => status != null && !status.IsConnected));
+        Assert.NotNull(error);
+        Assert.Empty(manager.Devices);
+        Assert.Equal(Ccd, Assert.Single(removed).Name);
+    }
+}
