@@ -185,7 +185,7 @@ namespace MilaVio.Common.Log
         /// </summary>
         /// <param name="p_txt">text</param>
         /// <param name="p_lvl">level</param>
-        public void Error(string p_txt, LogLevel p_lvl, bool p_inShowDialog)
+        public void Error(string p_txt, LogLevel p_lvl = LogLevel.Basic, bool showMessageBox = false)
         {
             // TIMESTAMP is set here explicitly, although the LogItem constructor also sets it to
             // the current time.
@@ -195,7 +195,7 @@ namespace MilaVio.Common.Log
                 TIMESTAMP = DateTime.Now,
                 TYPE = ELogType.Error,
                 LOG = p_txt
-            }, p_inShowDialog);
+            }, showMessageBox);
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace MilaVio.Common.Log
         /// </summary>
         /// <param name="p_txt">text</param>
         /// <param name="p_lvl">level</param>
-        public void Error(Observation.Process.Common.ERallazoProcessStep step, string p_txt, bool p_inShowDialog)
+        public void Error(Observation.Process.Common.ERallazoProcessStep step, string p_txt, bool p_inShowDialog = false)
         {
             // This overload always logs at the Basic level, whatever the current Level is.
             LogText(new LogItemProcess
@@ -232,7 +232,7 @@ namespace MilaVio.Common.Log
             }, show_dialog);
         }
 
-        public void Warning(string p_txt, LogLevel p_lvl, bool p_inShowDialog)
+        public void Warning(string p_txt, LogLevel p_lvl = LogLevel.Basic, bool p_inShowDialog = false)
         {
             LogText(new LogItem
             {
@@ -243,7 +243,7 @@ namespace MilaVio.Common.Log
             }, p_inShowDialog);
         }
 
-        public void Info(Observation.Process.Common.ERallazoProcessStep p_process_step, string p_txt, LogLevel p_lvl, bool p_is_status_log_only, bool show_dialog)
+        public void Info(Observation.Process.Common.ERallazoProcessStep p_process_step, string p_txt, LogLevel p_lvl = LogLevel.Basic, bool p_is_status_log_only = false, bool showMessageBox = false)
         {
             LogText(new LogItemProcess
             {
@@ -253,7 +253,7 @@ namespace MilaVio.Common.Log
                 TYPE = ELogType.Information,
                 LOG = p_txt,
                 STATUS_LOG_ONLY = p_is_status_log_only
-            }, show_dialog);
+            }, showMessageBox);
         }
 
         public void Info(string p_txt, LogLevel p_lvl, bool p_inShowDialog)
@@ -281,17 +281,22 @@ namespace MilaVio.Common.Log
             INSTANCE.Error(p_txt);
         }
 
-        public static void LogError(string p_txt, LogLevel p_lvl, bool p_inShowDialog = false)
+        public static void LogError(string p_txt, LogLevel p_lvl = LogLevel.Basic, bool showMessageBox = false)
         {
-            INSTANCE.Error(p_txt, p_lvl, p_inShowDialog);
+            INSTANCE.Error(p_txt, p_lvl, showMessageBox);
         }
 
-        public static void LogWarning(string p_txt, LogLevel p_lvl, bool p_inShowDialog)
+        public static void LogError(string p_txt, bool show_with_message)
+        {
+            INSTANCE.Error(p_txt, LogLevel.Basic, show_with_message);
+        }
+
+        public static void LogWarning(string p_txt, LogLevel p_lvl = LogLevel.Basic, bool p_inShowDialog = false)
         {
             INSTANCE.Warning(p_txt, p_lvl, p_inShowDialog);
         }
 
-        public static void LogInfo(string p_txt, LogLevel p_lvl, bool p_inShowDialog)
+        public static void LogInfo(string p_txt, LogLevel p_lvl, bool p_inShowDialog = false)
         {
             INSTANCE.Info(p_txt, p_lvl, p_inShowDialog);
         }

@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace MilaVio.Common.Tools
 {
-    public class RallazoXmlTools
+    public static class RallazoXmlTools
     {
 		#region "methods"
 
@@ -34,7 +34,7 @@ namespace MilaVio.Common.Tools
 		/// <summary>
 		/// find a node by its name. create it if necessary and asked
 		/// </summary>
-		public static XmlNode FindNode(XmlNode node, String name, bool create)
+		public static XmlNode FindNode(this XmlNode node, String name, bool create = false)
 		{
 			XmlNode node_found;
 			FindNode(node, name, create, out node_found);
@@ -46,7 +46,7 @@ namespace MilaVio.Common.Tools
 		/// Returns true when a node is found or created. On any exception, logs it and returns
 		/// false with node_found left null.
 		/// </summary>
-		public static bool FindNode(XmlNode node, String name, bool create, out XmlNode node_found)
+		public static bool FindNode(this XmlNode node, String name, bool create, out XmlNode node_found)
 		{
 			// Encoding lets names containing spaces or other characters not allowed in XML be
 			// matched against, and created as, valid element names.
@@ -86,7 +86,7 @@ namespace MilaVio.Common.Tools
 		#endregion // read
 
 		#region "write"
-		public static XmlNode AddNode(XmlNode node, string name)
+		public static XmlNode AddNode(this XmlNode node, string name)
 		{
 			// An XmlDocument has no OwnerDocument, so the node itself is used to create the
 			// element; the new element goes last among the children.
@@ -102,30 +102,30 @@ namespace MilaVio.Common.Tools
 		#region "write"
 
 		#region "public"
-		public static bool SetAttribute(XmlNode node, String name, bool value, bool replace)
+		public static bool SetAttribute(this XmlNode node, String name, bool value, bool replace = true)
 		{
 			// A bool is stored as 1 or 0, which the bool reader parses back with any nonzero value
 			// meaning true.
 			return SetAttribute(node, name, value ? 1 : 0, replace);
 		}
-		public static bool SetAttribute(XmlNode node, String name, int value, bool replace)
+		public static bool SetAttribute(this XmlNode node, String name, int value, bool replace = true)
 		{
 			// Invariant culture keeps the output the same on any user locale, e.g. 1.5 is always
 			// written "1.5", never "1,5".
 			return SetAttribute(node, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture), replace);
 		}
-		public static bool SetAttribute(XmlNode node, String name, Decimal value, bool replace)
+		public static bool SetAttribute(this XmlNode node, String name, Decimal value, bool replace = true)
 		{
 			return SetAttribute(node, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture), replace);
 		}
-		public static bool SetAttribute(XmlNode node, String name, double value, bool replace)
+		public static bool SetAttribute(this XmlNode node, String name, double value, bool replace = true)
 		{
 			return SetAttribute(node, name, value.ToString(System.Globalization.CultureInfo.InvariantCulture), replace);
 		}
 		/// <summary>
 		/// Returns false only after logging an exception.
 		/// </summary>
-		public static bool SetAttribute(XmlNode p_xmlNode, String p_strAttributeName, String p_strAttributeValue, bool replace)
+		public static bool SetAttribute(this XmlNode p_xmlNode, String p_strAttributeName, String p_strAttributeValue, bool replace = true)
 		{
 			string xmlcomp_name = XmlConvert.EncodeName(p_strAttributeName);
 			try
@@ -164,7 +164,7 @@ namespace MilaVio.Common.Tools
 		/// Returns false with an empty value when the attribute is absent. A node without an
 		/// attribute collection also returns false, through the catch.
 		/// </summary>
-		public static bool ReadAttribute(XmlNode node, String name, out String value)
+		public static bool ReadAttribute(this XmlNode node, String name, out String value)
 		{
 			string xmlcomp_name = XmlConvert.EncodeName(name);
 			value = "";
@@ -182,7 +182,7 @@ namespace MilaVio.Common.Tools
 			}
 			catch { return false; }
 		}
-		public static bool ReadAttribute(XmlNode node, String name, out double value)
+		public static bool ReadAttribute(this XmlNode node, String name, out double value)
 		{
 			value = 0;
 			String stringValue;
@@ -193,7 +193,7 @@ namespace MilaVio.Common.Tools
                 return false;
 			return true;
 		}
-		public static bool ReadAttribute(XmlNode node, String name, out decimal attribute)
+		public static bool ReadAttribute(this XmlNode node, String name, out decimal attribute)
 		{
 			attribute = 0;
 			String stringValue;
@@ -208,7 +208,7 @@ namespace MilaVio.Common.Tools
 			attribute = value;
 			return true;
 		}
-		public static bool ReadAttribute(XmlNode node, String name, out int value)
+		public static bool ReadAttribute(this XmlNode node, String name, out int value)
 		{
 			// -1 survives only when the attribute is missing. Text that fails to parse leaves 0,
 			// because TryParse resets the out value.
@@ -221,7 +221,7 @@ namespace MilaVio.Common.Tools
 				return false;
 			return true;
 		}
-		public static bool ReadAttribute(XmlNode node, String name, out bool value)
+		public static bool ReadAttribute(this XmlNode node, String name, out bool value)
 		{
 			value = false;
 			String stringValue;
@@ -240,7 +240,7 @@ namespace MilaVio.Common.Tools
 		#endregion // read
 		#endregion // attributes
 
-        public static XmlNode AddElemWithAttribute(XmlNode node, String node_name, String attribute_name, double value)
+        public static XmlNode AddElemWithAttribute(this XmlNode node, String node_name, String attribute_name, double value)
         {
             return AddElemWithAttribute(node, node_name, attribute_name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
@@ -249,7 +249,7 @@ namespace MilaVio.Common.Tools
         /// Returns null when node_root is null. Only the element name is XML-encoded; the attribute
         /// name is used as given.
         /// </summary>
-        public static XmlNode AddElemWithAttribute(XmlNode node_root, String node_name, String attribute_name, String value)
+        public static XmlNode AddElemWithAttribute(this XmlNode node_root, String node_name, String attribute_name, String value)
         {
             if (node_root == null)
                 return null;
