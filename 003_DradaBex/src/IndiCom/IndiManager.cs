@@ -71,16 +71,22 @@ namespace DradaBex.IndiCom
         }
 
         /// <summary>
-        /// TcpManager.Stop only sets a flag, so the read thread may still deliver text afterwards.
-        /// Devices are cleared without raising DeviceRemoved.
+        /// TcpManager.Stop only sets a flag; the read thread drops what it reads afterwards, and
+        /// the lock lets the text being parsed finish first. Devices are cleared without raising
+        /// DeviceRemoved, and a partly received message is dropped.
         /// </summary>
         public void Stop()
         {
-            // Disconnect socket
-            TcpManager.Stop(); // Note Stop() does not raise Disconnect event
+            lock (s_lock)
+            {
+                // Disconnect socket
+                TcpManager.Stop(); // Note Stop() does not raise Disconnect event
 
-            // Clear devices dictionary
-            Devices.Clear();
+                // Clear devices dictionary
+                Devices.Clear();
+                MessageBuffer.Clear();
+                m_indi_xml_fragment_parser = new IndiXmlFragmentParser();
+            }
         }
 
         public void StartAsync(string address, int port)

@@ -91,7 +91,7 @@ namespace DradaBex.IndiCom
 
         /// <summary>
         /// Closes the log and sets StopRequested. The read thread sees the flag only when Read
-        /// returns or times out, so it ends a little later.
+        /// returns or times out, so it ends a little later, without handing on what it read.
         /// </summary>
         public void Stop()
         {
@@ -175,6 +175,9 @@ namespace DradaBex.IndiCom
                             int n = m_stream.Read(_buffer, 0, _buffer.Length);
                             // Zero bytes means the server closed the connection, so the loop ends.
                             if (n == 0)
+                                break;
+                            // Text read after Stop is dropped: the manager has cleared its devices.
+                            if (StopRequested)
                                 break;
                             string text = Encoding.UTF8.GetString(_buffer, 0, n);
                             manager.TextReceived(text);
