@@ -2,7 +2,7 @@ using FITS;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.Window_progressInfo;
+using static MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition;

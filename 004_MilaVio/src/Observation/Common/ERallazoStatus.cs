@@ -9,6 +9,13 @@ namespace MilaVio.Observation.Common
 		Complete,
 		Incomplete,
 		Unknown,
-		Missing
+		Missing,
+		// A step that failed: the worst status, so it wins in RallazoStatus.Evolve.
+		Error,
+		failureFinished = Error,
+		StatusFailure = Error,
+		Ko = Error,
+		NotComputed = Error,
+		Ok = Complete
 	}
 }

@@ -10,7 +10,7 @@ using MilaVio.Algorithms.CMOS;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.Window_progressInfo;
+using static MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Config;
 using MilaVio.Img;
 using MilaVio.Observation.Basket;

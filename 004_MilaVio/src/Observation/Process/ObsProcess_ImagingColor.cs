@@ -1,4 +1,4 @@
-using MilaVio.Common.Tools.Window_progressInfo;
+using static MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Results;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.Window_progressInfo;
+using static MilaVio.Common.Tools.Window_progressInfo;
 using MilaVio.Img;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process.Common;

@@ -7,7 +7,7 @@ using MilaVio.Config;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
-using MilaVio.Common.Tools.Window_progressInfo;
+using static MilaVio.Common.Tools.Window_progressInfo;
 
 using MilaVio.Img;
 using MilaVio.Resources.Localization;

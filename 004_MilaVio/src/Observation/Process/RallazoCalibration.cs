@@ -39,16 +39,16 @@ namespace MilaVio.Observation.Process
         }
 
 
-        public Common.ERallazoStatus Status
+        public Observation.Common.ERallazoStatus Status
         {
             get
             {
                 // Only the case "no image and no note" is Incomplete: turning the image off
                 // demands a written reason. Image on is Complete whatever the note holds.
                 if (!this.UseImage && this.Note.Length == 0)
-                    return Common.ERallazoStatus.Incomplete;
+                    return Observation.Common.ERallazoStatus.Incomplete;
                 else
-                    return Common.ERallazoStatus.Complete;
+                    return Observation.Common.ERallazoStatus.Complete;
             }
         }
         /// <summary>
@@ -167,12 +167,12 @@ namespace MilaVio.Observation.Process
         /// passed through to the referenced observation, which may add to it while checking its own
         /// sources.
         /// </summary>
-        public Common.ERallazoStatus Status(ref List<string> p_lstObsNameUsed)
+        public Observation.Common.ERallazoStatus Status(ref List<string> p_lstObsNameUsed)
         {
             switch (this.IRKind)
             {
                 case EInstrumentalResponseKind.Empty:
-                    return Common.ERallazoStatus.Complete;
+                    return Observation.Common.ERallazoStatus.Complete;
 
                 case EInstrumentalResponseKind.FileBased:
                     return this.Status_FileBased();
@@ -181,37 +181,37 @@ namespace MilaVio.Observation.Process
                     return Status_ObservationBased(ref p_lstObsNameUsed);
 
                 default:
-                    return Common.ERallazoStatus.Missing;
+                    return Observation.Common.ERallazoStatus.Missing;
             }
 
 
         }
 
-        public Common.ERallazoStatus Status_FileBased()
+        public Observation.Common.ERallazoStatus Status_FileBased()
         {
             // The file must exist at the time of the call; a file moved or deleted later turns the
             // status back to Missing without any change to this object.
             if (this.RefFileName.Length > 0 && (new FileInfo(this.RefFileName)).Exists == true)
             {
-               return Common.ERallazoStatus.Complete;
+               return Observation.Common.ERallazoStatus.Complete;
             }
           
-           return Common.ERallazoStatus.Missing;
+           return Observation.Common.ERallazoStatus.Missing;
         }
         /// <summary>
         /// Missing for an empty name or a name absent from the current session; otherwise the
         /// referenced observation's own source status is returned. This reads the running context,
         /// so the result depends on which session is loaded.
         /// </summary>
-        public Common.ERallazoStatus Status_ObservationBased(ref List<string> p_lstObsNameUsed)
+        public Observation.Common.ERallazoStatus Status_ObservationBased(ref List<string> p_lstObsNameUsed)
         {
             // si le nom de la réponse est vide : missing
             if (this.RefObservationName.Length == 0)
-                return Common.ERallazoStatus.Missing;
+                return Observation.Common.ERallazoStatus.Missing;
 
             // si la session ne contient pas d'obs correspondante : missing
             if (RallazoRunningContext.Instance.Session.OBSERVATIONS.ContainsKey(this.RefObservationName) == false)
-                return Common.ERallazoStatus.Missing;
+                return Observation.Common.ERallazoStatus.Missing;
 
             return RallazoRunningContext.Instance.Session.OBSERVATIONS[this.RefObservationName].GetStatus_SourceData(ref p_lstObsNameUsed);
         }

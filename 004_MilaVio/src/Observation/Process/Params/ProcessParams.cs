@@ -58,7 +58,7 @@ namespace MilaVio.Observation.Process.Params
         /// <summary>
         /// CMOS step setup
         /// </summary>
-        public Step.CMOSCorrection.ProcessStepParams_CMOS CMOS
+        public ProcessStepParams_CMOS CMOS
         {
             get
             {
@@ -67,7 +67,7 @@ namespace MilaVio.Observation.Process.Params
                     return null;
                 }
 
-                return StepParamsMgr[ERallazoProcessStep.CMOS] as Step.CMOSCorrection.ProcessStepParams_CMOS;
+                return StepParamsMgr[ERallazoProcessStep.CMOS] as ProcessStepParams_CMOS;
             }
         }
 
@@ -91,7 +91,7 @@ namespace MilaVio.Observation.Process.Params
                         ((ProcessStepParams)new Step.MasterCreation.ProcessStepParams_Master());
                     break;
                 case ERallazoProcessStep.CMOS:
-                    ret = new Step.CMOSCorrection.ProcessStepParams_CMOS();
+                    ret = new ProcessStepParams_CMOS();
                     break;
                 case ERallazoProcessStep.geometry:
                     ret = new Step.Geometry.ProcessStepParams_Geometry();

@@ -6,6 +6,7 @@ using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Resources.Localization;
 using MilaVio.Spectrum;
+using MilaVio.Spectrum.Lines;
 using System;
 using System.Text;
 using System.Xml;

@@ -1,7 +1,7 @@
 using MathNet.Numerics.LinearAlgebra.Single;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools.AuDela;
-using MilaVio.Common.Tools.AuDela.tt;
+using static MilaVio.Common.Tools.AuDela.tt;
 using MilaVio.Common.Units;
 using MilaVio.Img;
 using MilaVio.Observation.Process.Common;
