@@ -483,11 +483,11 @@ namespace MilaVio
         {
             try
             {
-                // The sequence editor is created lazily on first use and then reused, so its state
+                // The sequence editor is the running context's one, taken on first use and then reused, so its state
                 // persists between openings.
                 if (m_winSequenceEditor == null)
                 {
-                    m_winSequenceEditor = new Sequence.Window_SequencesEditor();
+                    m_winSequenceEditor = RallazoRunningContext.Instance.WinSeqsEditor;
                     m_winSequenceEditor.Icon = (System.Windows.Media.ImageSource)RallazoRunningContext.IconApp;
                 }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using MilaVio.Common;
-using MilaVio.Common.Configuration;
 using MilaVio.Device;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Log;
@@ -12,14 +11,10 @@ using FITS;
 using MilaVio.Common.Tools;
 using MilaVio.Device.Camera;
 using MilaVio.Device.USIS;
-using MilaVio.Device.Telescope;
-using MilaVio.Device.Focus;
 using MilaVio.Device.Rotator;
 using MilaVio.Sequence;
-using MilaVio.Sequence.Serialize;
 using MilaVio.Config;
 
-using USIS.Filter;
 using USIS.Property;
 using MilaVio.Acquisition;
 
@@ -381,7 +376,7 @@ namespace MilaVio.Acquisition
                 if (!p_seqDeviceToUse.ContainsKey(seqDevice))
                 {
                     RallazoLogger.LogError(string.Format(RallazoStrings.AcqSourceRunner_missingDevice,
-                                            ((RallazoDeviceType)seqDevice.DeviceType).Name())
+                                            RallazoDeviceType.Name(seqDevice.DeviceType))
                                             );
                     return false;
                 }
@@ -432,7 +427,7 @@ namespace MilaVio.Acquisition
 
 
             //Démarrer la caméra avec suivi itétractif visuel
-            if (isRunSucceeded && cameraId.DeviceType != ERallazoDeviceType.Undefined && STOP_Requested == false)
+            if (isRunSucceeded && cameraId.DeviceType != ERallazoDeviceType.Null && STOP_Requested == false)
             {
                 // Camera parameters are read from Camera1 even though the camera actually run is
                 // cameraId, the first camera key found; both must exist in DicDeviceParams.

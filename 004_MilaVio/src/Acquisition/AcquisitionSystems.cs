@@ -1,6 +1,5 @@
 using FITS;
 using MilaVio.Acquisition.Customer;
-using MilaVio.Common.Io;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Device;

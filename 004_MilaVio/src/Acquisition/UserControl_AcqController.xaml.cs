@@ -12,8 +12,6 @@ using MilaVio.Sequence;
 using MilaVio.Device.Camera;
 using System.Windows.Threading;
 using System.Timers;
-using MilaVio.Device.Mount;
-using MilaVio.Device.FlipMirror;
 
 namespace MilaVio.Acquisition
 {

@@ -21,7 +21,6 @@ using MilaVio.Common.Tools;
 using MilaVio.Common.Log;
 using FITS;
 using MilaVio.Observation.Process.Common;
-using MilaVio.Observation.Process.Chart;
 using MilaVio.Common.Units;
 
 namespace MilaVio.Acquisition
@@ -380,8 +379,8 @@ namespace MilaVio.Acquisition
 
             // Display the pilot label
             label_pilot.Content = EAcqSourceType.Name(p_seqLink.SOURCE_ID.SOURCE_TYPE);
-            // The disconnect button is collapsed when the source is already of type Context.
-            button_disconnect.Visibility = p_seqLink.SOURCE_ID.SOURCE_TYPE == EAcqSourceType.Context ? Visibility.Collapsed: Visibility.Visible;
+            // The disconnect button is collapsed when the source is the manual disk source, the one it switches back to.
+            button_disconnect.Visibility = p_seqLink.SOURCE_ID.SOURCE_TYPE == EnumAcqSourceType.Manual ? Visibility.Collapsed: Visibility.Visible;
             
             // Give content to the acq controller
             uc_acqPilot.SetAcqSource(p_seqLink);

@@ -1,6 +1,5 @@
 using MilaVio.Common.Log;
 using MilaVio.Resources.Localization;
-using MilaVio.Report.Document;
 
 namespace MilaVio.Report
 {

@@ -68,11 +68,9 @@ namespace MilaVio.Sequence
             {
                 switch (process.Definition.ID.Type)
                 {
-                    case MilaVio.Observation.Process.ERallazoProcessType.ACQUISITION:
-                    case MilaVio.Observation.Process.ERallazoProcessType.DATA_REDUCTION:
-                    case MilaVio.Observation.Process.ERallazoProcessType.TARGET_INFO:
-                    case MilaVio.Observation.Process.ERallazoProcessType.POST_ACQUISITION:
-                    case MilaVio.Observation.Process.ERallazoProcessType.INSTRUMENT :
+                    case MilaVio.Observation.Process.ERallazoProcessType.Unknown:
+                        break;
+                    default:
                     {
                         var seq = RallazoSequence_Observation.CreateSequence(process.Definition.Name, process.Definition);
 

@@ -2,8 +2,6 @@
 
 using System;
 using MilaVio.Acquisition;
-using MilaVio.Common.ObservationData;
-using MilaVio.Task;
 
 #endregion
 

@@ -96,18 +96,14 @@ namespace MilaVio.Sequence
                 RallazoSequence_Observation seqObs = m_sequence as RallazoSequence_Observation;
                 ObsProcessDefinition proc = RallazoRunningContext.Instance.ProcessInventory.GetProcess(seqObs.PROCESS_TYPE);
                 label_processVal.Content = proc.Name;
-                // Device selection is offered only for acquisition, polarimetry and spectroscopy
-                // processes. Exposure, the wizard and any other process type hide it.
+                // Device selection is offered for every imaging, polarimetry and spectroscopy
+                // process; an unknown process type hides it.
                 switch (seqObs.PROCESS_TYPE.Type)
                 {
-                    case ERallazoProcessType.Acquisition:
-                    case ERallazoProcessType.Polarimetry:
-                    case ERallazoProcessType.Spectroscopy:
-                        ucDevicesParams.ShowDeviceSelection = true; break;
-                    case ERallazoProcessType.Exposure:
-                    case ERallazoProcessType.AcquisitionWizard:
-                    default:
+                    case ERallazoProcessType.Unknown:
                         ucDevicesParams.ShowDeviceSelection = false; break;
+                    default:
+                        ucDevicesParams.ShowDeviceSelection = true; break;
                 }
             }
             else

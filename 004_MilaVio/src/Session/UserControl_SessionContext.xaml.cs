@@ -7,6 +7,7 @@ using MilaVio.Config;
 using MilaVio.Device;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process;
+using MilaVio.Sequence;
 using MilaVio.Sequence.Disk;
 using System;
 using System.Collections.Generic;
@@ -317,8 +318,8 @@ namespace MilaVio.Session
         private void button_select_device_Click(object sender, RoutedEventArgs e)
         {
             RallazoRunningContext context = RallazoRunningContext.Instance;
-            RallazoSequence_ItemBase seq = context.SOURCE_ACQ_ITEM_DISK.SEQUENCE_ITEM;
-            DeviceParam param = seq.DicDeviceParams;
+            SequenceItem seq = context.SOURCE_ACQ_ITEM_DISK.SEQUENCE_ITEM;
+            DevicesParametersDictionary param = seq.DicDeviceParams;
             Window_deviceList window = new Window_deviceList(param.GetDeviceList());
             // ShowDialog returns bool?; the cast throws if it returns null. The device list change
             // fires OnDeviceListChanged, which refreshes the list.

@@ -9,11 +9,8 @@ using System.Windows.Media;
 
 using System.IO;
 
-using MilaVio.Image;
-using MilaVio.Session.Fits;
 using MilaVio.Observation.Process;
 using MilaVio.Common.Log;
-using MilaVio.Common.Plan;
 using System.Timers;
 using MilaVio.Common.Context;
 using MilaVio.Common.Tools;
@@ -22,8 +19,6 @@ using MilaVio.Observation;
 
 namespace MilaVio.Session
 {
-    public delegate void SelectedObservationEventHandler(object sender, SelectedObservationEventArgs e);
-
     /// <summary>
     /// Logique d'interaction pour UserControl_session.xaml
     /// </summary>
@@ -425,9 +420,9 @@ namespace MilaVio.Session
                     break;
             }
 
-            // New observation is enabled only when the session has a non-NULL process type whose
+            // New observation is enabled only when the session has a known process type whose
             // inventory definition has a non-empty name.
-            button_ObservationNew.IsEnabled = SessionData.ProcessId.Type != ERallazoProcessType.NULL && RallazoRunningContext.Instance.ProcessInventory[SessionData.ProcessId].Definition.Name.Length > 0 ? true : false;
+            button_ObservationNew.IsEnabled = SessionData.ProcessId.Type != ERallazoProcessType.Unknown && RallazoRunningContext.Instance.ProcessInventory[SessionData.ProcessId].Definition.Name.Length > 0 ? true : false;
         }
 
         void OnExternalNoteChanged(object source, EventArgs e)
@@ -772,8 +767,8 @@ namespace MilaVio.Session
 
             foreach (Observation.Process.Common.ERallazoProcessStep type in Observation.Process.Params.Win_StepParametersSelection.Selected.Keys)
             {
-                // Undefined is not a real step, so it is skipped.
-                if (type == Observation.Process.Common.ERallazoProcessStep.Undefined)
+                // unknown is not a real step, so it is skipped.
+                if (type == Observation.Process.Common.ERallazoProcessStep.unknown)
                     continue;
                 // Both reading and writing use order -1 of the parameter sets, and each value is
                 // duplicated so source and target stay independent.
@@ -808,19 +803,5 @@ namespace MilaVio.Session
         }
 
     }
-
-    #region Event arguments definition
-    /// <summary>
-    /// NewObservation is true only when the event follows creating an observation.
-    /// </summary>
-    public class SelectedObservationEventArgs : EventArgs
-    {
-        public bool NewObservation;
-        public SelectedObservationEventArgs(bool newobs)
-        {
-            NewObservation = newobs;
-        }
-    }
-    #endregion
 
 }

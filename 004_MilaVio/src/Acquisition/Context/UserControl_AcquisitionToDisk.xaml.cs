@@ -1,7 +1,6 @@
 using MilaVio.Common.Com;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
-using MilaVio.Common.PixStream;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
 using MilaVio.Resources.Localization;

@@ -22,6 +22,6 @@ namespace MilaVio.Acquisition.Customer
         /// <summary>
         /// Customer kind
         /// </summary>
-        public AcqCustomerType CustomerType = (AcqCustomerType)(RallazoEnum<EAcqCustomerType>)EAcqCustomerType.Disk;
+        public AcqCustomerType CustomerType = new AcqCustomerType();
     }
 }

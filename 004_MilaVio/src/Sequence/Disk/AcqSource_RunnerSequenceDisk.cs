@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using FITS;
 using MilaVio.Device.LightSourceSelector;
 using MilaVio.Img;
-using MilaVio.Hardware;
 using MilaVio.Common.Context;
 using MilaVio.Common.Tools;
 

@@ -1,18 +1,13 @@
 namespace MilaVio.Sequence.Disk
 {
-    using MilaVio.Common.IO;
     using MilaVio.Common.Log;
     using MilaVio.Common.Tools;
     using MilaVio.Config;
     using MilaVio.Device;
     using MilaVio.Device.Camera;
     using MilaVio.Device.FilterWheel;
-    using MilaVio.Device.LightwaveLaser;
-    using MilaVio.Device.LightwaveLaser.KLD;
     using MilaVio.Device.Rotator;
-    using MilaVio.Device.Telescope;
     using MilaVio.Resources.Localization;
-    using MilaVio.Sequence.Link;
     using System;
     using System.IO;
     using System.Windows.Controls;

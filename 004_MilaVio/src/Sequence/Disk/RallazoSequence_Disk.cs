@@ -9,9 +9,7 @@ namespace MilaVio.Sequence.Disk
     using MilaVio.Device.Camera;
     using MilaVio.Device.FilterWheel;
     using MilaVio.Device.Rotator;
-    using MilaVio.Device.Telescope;
     using MilaVio.Resources.Localization;
-    using MilaVio.Device.LightwaveLaser;
 
 
     public class RallazoSequence_Disk : RallazoSequence

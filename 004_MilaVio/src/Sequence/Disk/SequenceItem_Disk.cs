@@ -9,7 +9,6 @@ namespace MilaVio.Sequence.Disk
     using System.Xml;
     using MilaVio.Common.Context;
     using MilaVio.Resources.Localization;
-    using MilaVio.Device.LightwaveLaser;
 
     /// <summary>
     /// Disk step of a sequence; files go to Folder as RootName followed by a decimal index, with no

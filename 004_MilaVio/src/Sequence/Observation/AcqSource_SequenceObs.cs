@@ -2,7 +2,6 @@ using System;
 using MilaVio.Acquisition;
 using MilaVio.Device.Camera;
 using MilaVio.Device;
-using MilaVio.Device.Filterwheel;
 using MilaVio.Sequence;
 using MilaVio.Observation.Process;
 using MilaVio.Device.Rotator;

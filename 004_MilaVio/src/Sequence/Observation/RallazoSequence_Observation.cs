@@ -9,9 +9,9 @@ using MilaVio.Device;
 using MilaVio.Device.Camera;
 using MilaVio.Device.Rotator;
 using MilaVio.Device.LightSourceSelector;
-using MilaVio.Hardware;
 using MilaVio.Observation.Basket;
 using MilaVio.Observation.Process;
+using MilaVio.Observation;
 
 namespace MilaVio.Sequence.Observation
 {
