@@ -1,4 +1,3 @@
-using CSharpFITS;
 using FITS;
 using MathNet.Numerics.Statistics;
 using MilaVio.Common.Log;

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using MiscUtil;
 using nom.tam.fits;
-using nom.tam.util;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
@@ -33,16 +32,16 @@ namespace MilaVio.Img
                     }
                     switch (key.TYPE)
                     {
-                        case FITS.FitsKeyType.BOOL:
+                        case FITS.FitsKeyType.BOOLEAN:
                             p_fitsHeader.AddValue(key.KEYWORD, key.KEYVAL_BOOL, key.COMMENT);
                             break;
-                        case FITS.FitsKeyType.FLOAT:
+                        case FITS.FitsKeyType.DOUBLE:
                             p_fitsHeader.AddValue(key.KEYWORD, key.KEYVAL_DOUBLE, key.COMMENT);
                             break;
-                        case FITS.FitsKeyType.INFO:
+                        case FITS.FitsKeyType.FLAG:
                             p_fitsHeader.AddValue(key.KEYWORD, "", key.COMMENT);
                             break;
-                        case FITS.FitsKeyType.INT:
+                        case FITS.FitsKeyType.INTEGER:
                             p_fitsHeader.AddValue(key.KEYWORD, key.KEYVAL_INT, key.COMMENT);
                             break;
                         case FITS.FitsKeyType.STRING:

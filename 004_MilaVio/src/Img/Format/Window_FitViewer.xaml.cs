@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MilaVio.Img.Format;
 using MilaVio.Common.Units;
-using MiscUtil.IO;
 
 namespace MilaVio.Img.Format
 {
