@@ -621,10 +621,14 @@ namespace MilaVio.Config
             get
             {
                 // The folder is read as text and wrapped on every call. Nothing checks that the
-                // directory exists.
-                return new DirectoryInfo(m_ini.IniReadValue(RallazoConfig.Context_section,
+                // directory exists. Callers join file names to it both with and without a
+                // backslash of their own, so it always ends with one.
+                string folder = m_ini.IniReadValue(RallazoConfig.Context_section,
                 	                    RallazoConfig.Context_Folder,
-                	                    DefaultUserContextFolder));
+                	                    DefaultUserContextFolder);
+                if (!folder.EndsWith("\\"))
+                    folder += "\\";
+                return new DirectoryInfo(folder);
             }
             set
             {

@@ -282,9 +282,9 @@ namespace MilaVio.Config
 
         private void textbox_folderTemplate_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // The stored template folder always ends with a backslash, for both typed and picked
+            // The stored template folder always ends with one backslash, for both typed and picked
             // paths.
-            RallazoConfig.INSTANCE.TemplateFolder = textbox_folderTemplate.Text + "\\";
+            RallazoConfig.INSTANCE.TemplateFolder = textbox_folderTemplate.Text.TrimEnd('\\') + "\\";
         }
 
         private void textbox_UsisFolder_TextChanged(object sender, TextChangedEventArgs e)
