@@ -60,7 +60,7 @@ namespace MilaVio.Device
                     // enumerating it would invalidate the enumerator.
                     foreach (string pid in param.Properties.Keys)
                     {
-                        if (!param.Properties[pid].ParameterUsage.Contains(EUSIS_Usage.PARAM))
+                        if (!param.Properties[pid].ParameterUsage.Contains(EUSIS_Usage.acquisition))
                             ids_delete.Add(pid);
                     }
                     foreach (string pid in ids_delete)
@@ -71,8 +71,8 @@ namespace MilaVio.Device
                     {
                         // Only enumerator properties flagged LIGHT_SOURCE are retargeted; if no
                         // item matches the identifier, the previous selection stays.
-                        if (p.ParameterUsage.Contains(EUSIS_Usage.LIGHT_SOURCE))
-                            if (p.DataType == (USIS_PropertyDataType.ENUMERATOR))
+                        if (p.ParameterUsage.Contains(EUSIS_Usage.light_source))
+                            if (p.DataType == (USIS_PropertyDataType.Enumerator))
                             {
                                 string light_source = UsisParams.LightSourceToIdentifier(ERallazoImageClass.LightSource(image_type));
                                 USIS_Enumerator e = (USIS_Enumerator)p;

@@ -85,7 +85,7 @@ namespace MilaVio.Device.USIS
       WinUsisSimulator _simulator;
       // GetSimulator returning false means no simulator is registered under this name yet, so one
       // is started and the IP port is replaced by the port it listens on.
-      if ((p_inDeviceId.ConnexionParameters.CONNEXION_TYPE == ConnexionType.Ip) &&
+      if ((p_inDeviceId.ConnexionParameters.CONNEXION_TYPE == ConnexionType.IP) &&
           (UsisSimulatorManager.GetSimulator(Device.Name, out _simulator) == false))
       {
         // The simulator gets a duplicate, so its properties are separate objects from this
@@ -108,7 +108,7 @@ namespace MilaVio.Device.USIS
       //Init communication
       switch (p_inDeviceId.ConnexionParameters.CONNEXION_TYPE)
       {
-        case ConnexionType.Ip:      CommunicationManager = new USIS_IpComMgr(); break;
+        case ConnexionType.IP:      CommunicationManager = new USIS_IpComMgr(); break;
         case ConnexionType.Serial:  CommunicationManager = new USIS_SerialComMgr();  break;
       }
 
@@ -123,7 +123,7 @@ namespace MilaVio.Device.USIS
           // Reads every property once after connecting, so the device model starts from the
           // instrument's current values.
           foreach (USIS_Property prop in Device.Properties.Values)
-            RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.ProtocolRead, prop.UsisName), false);
+            RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.Get, prop.UsisName), false);
         }
 
         return Connected;
@@ -153,13 +153,13 @@ namespace MilaVio.Device.USIS
         USIS_Property usis_parameter = usis_params.Properties[usis_property];
 
         // Only properties with a Target usage are written; the others are logged and skipped.
-        if (usis_parameter.ParameterUsage.Contains(EUSIS_Usage.Target) == false)
+        if (usis_parameter.ParameterUsage.Contains(EUSIS_Usage.acquisition) == false)
         {
           RallazoLogger.LogWarning( string.Format( Resources.Localization.RallazoStrings.UsisNonAcquisitionParametersWarning, usis_property), LogLevel.Basic, false );
           continue;
         }
 
-        USIS_OrderMessage message = USIS_OrderMessage.Create(EUSIS_Command.ProtocolWrite, usis_parameter.UsisName, EUSIS_Attribute.NoAttribute, usis_parameter.GetAttributeValue(EUSIS_Attribute.NoAttribute));
+        USIS_OrderMessage message = USIS_OrderMessage.Create(EUSIS_Command.Set, usis_parameter.UsisName, EUSIS_Attribute.Value, usis_parameter.GetAttributeValue(EUSIS_Attribute.Value));
         // Stops at the first failed write and marks the whole run as failed.
         if (RequestOrder(message, false) == false)
         {
@@ -195,7 +195,7 @@ namespace MilaVio.Device.USIS
         // The flag is checked and set under the lock, so only one request can be in flight.
         if (_requestInProgress)
         {
-          if (order_message.Command == EUSIS_Command.ProtocolOrder)
+          if (order_message.Command == EUSIS_Command.Stop)
           {
             if (order_message.Property == OrderMessage.Property || order_message.Property == "ALL")
             { // call to INVERT of corresponding property or stop all
@@ -237,7 +237,7 @@ namespace MilaVio.Device.USIS
         bool sucess = true;
 
         // send a request 
-        if (order_message.Command == EUSIS_Command.ProtocolCall && order_message.Property.ToLower() == "reboot")
+        if (order_message.Command == EUSIS_Command.System && order_message.Property.ToLower() == "reboot")
         {
           // A reboot is sent without waiting for a reply, because the firmware restarts.
           CommunicationManager.SendRequest(order_message);
@@ -247,7 +247,7 @@ namespace MilaVio.Device.USIS
           RequestReply(order_message, out USIS_ReplyMessage reply);
 
           // waiting updating loop
-          if (order_message.Command == EUSIS_Command.ProtocolWrite || order_message.Command == EUSIS_Command.ProtocolTrigg)
+          if (order_message.Command == EUSIS_Command.Set || order_message.Command == EUSIS_Command.Calib)
           {
             // Writes and triggers poll with reads until the reply is no longer Busy, the command
             // timeout passes (CommandTimeout_s 5 gives 5000 ms), a read gets no answer, or a stop
@@ -265,7 +265,7 @@ namespace MilaVio.Device.USIS
               }
               // Waits CommunicationDelay_ms between two polls.
               Thread.CurrentThread.Join(Device.CommunicationDelay_ms); // wait communication delay between two request 
-              if (RequestReply(USIS_OrderMessage.Create(EUSIS_Command.ProtocolRead, order_message.Property, order_message.Attribute), out reply) == false)
+              if (RequestReply(USIS_OrderMessage.Create(EUSIS_Command.Get, order_message.Property, order_message.Attribute), out reply) == false)
                 break;
             }
           }
@@ -276,7 +276,7 @@ namespace MilaVio.Device.USIS
           // the flag is cleared for the next request.
           if (StopRequest)
           {
-            RequestReply(USIS_OrderMessage.Create(EUSIS_Command.ProtocolOrder, order_message.Property, order_message.Attribute), out reply);
+            RequestReply(USIS_OrderMessage.Create(EUSIS_Command.Stop, order_message.Property, order_message.Attribute), out reply);
             sucess = true;
             StopRequest = false;
           }

@@ -191,7 +191,7 @@ namespace MilaVio.Device.USIS
     {
       // "ALL" stops all motors; when a request is running it only sets the stop flag that ends
       // that request's wait.
-      var thread = new System.Threading.Tasks.Task(() => Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.ProtocolOrder, "ALL")));
+      var thread = new System.Threading.Tasks.Task(() => Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.Stop, "ALL")));
       thread.Start();
     }
 
@@ -201,7 +201,7 @@ namespace MilaVio.Device.USIS
       {
         var thread = new System.Threading.Tasks.Task(() =>
         {
-          Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.ProtocolCall, "REBOOT"));
+          Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.System, "REBOOT"));
           // The reboot gets no reply, so 500 ms pass before the link is closed.
           System.Threading.Thread.CurrentThread.Join(500); // wait reboot
           Device.Disconnect();

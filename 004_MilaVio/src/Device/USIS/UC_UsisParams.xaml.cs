@@ -85,7 +85,7 @@ namespace MilaVio.Device.USIS
                     UserControl ucProp = m_dicUcProperties[key];
                     switch (prop.DataType)
                     {
-                        case USIS_PropertyDataType.Number:
+                        case USIS_PropertyDataType.Value:
                             (ucProp as UC_DeviceParamDouble).SetTarget(prop);
                             break;
 
@@ -166,12 +166,12 @@ namespace MilaVio.Device.USIS
             foreach (USIS_Property p in USIS_PARAMS.Properties.Values)
             {
                 // Just show writable property
-                if (p.ParameterUsage.Contains(EUSIS_Usage.Control) && p.Writable)
+                if (p.ParameterUsage.Contains(EUSIS_Usage.acquisition) && p.Writable)
                 {
                     UserControl ctrl = null;
                     switch (p.DataType)
                     {
-                        case USIS_PropertyDataType.Number:
+                        case USIS_PropertyDataType.Value:
                             {
                                 USIS_Value val = p as USIS_Value;
 

@@ -63,9 +63,9 @@ namespace MilaVio.Device.USIS
     {
       foreach (var prop in Device.Device.Properties.Values)
       {
-        if (prop.ParameterUsage.Usages.Contains(global::USIS.Property.EUSIS_Usage.Control) == false)
+        if (prop.ParameterUsage.Usages.Contains(global::USIS.Property.EUSIS_Usage.monitoring) == false)
           continue;
-        Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.ProtocolRead, prop.UsisName), true);
+        Device.RequestOrder(global::USIS.Message.USIS_OrderMessage.Create(global::USIS.Property.Base.EUSIS_Command.Get, prop.UsisName), true);
       }
     }
 
@@ -94,7 +94,7 @@ namespace MilaVio.Device.USIS
 
         foreach (global::USIS.Property.USIS_Property prop in Device.Device.Properties.Values)
         {
-          if (prop.ParameterUsage.Contains(global::USIS.Property.EUSIS_Usage.Control) == false)
+          if (prop.ParameterUsage.Contains(global::USIS.Property.EUSIS_Usage.monitoring) == false)
             continue;
 
           var ctrl = new UC_UsisMonitorItem();

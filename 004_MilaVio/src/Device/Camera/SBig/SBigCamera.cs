@@ -267,9 +267,9 @@ namespace MilaVio.Device.Camera.SBig
 
             // Prepare exposure
             SBigDrv.StartExposureParams2 seParams = new SBigDrv.StartExposureParams2();
-            seParams.ccd = (ushort)(SBigDrv.GENERAL.CCD_IMAGING); // CCD_IMAGING main CCD
+            seParams.ccd = (ushort)(SBigDrv.CCD_REQUEST.CCD_IMAGING); // CCD_IMAGING main CCD
             seParams.abgState = (ushort)SBigDrv.ABG_STATE7.ABG_LOW7; // No action on ABG
-            seParams.openShutter = (ushort)(SBigDrv.GENERAL.SC_OPEN_SHUTTER); // Open shutter
+            seParams.openShutter = (ushort)(SBigDrv.SHUTTER_COMMAND.SC_OPEN_SHUTTER); // Open shutter
             // The crop values are in unbinned sensor pixels here. GetImage divides the same values
             // by the binning.
             seParams.top = (ushort)(this.Crop.VerticalCropEnabled ? this.Crop.StartY : 0);
@@ -353,7 +353,7 @@ namespace MilaVio.Device.Camera.SBig
 
             int[] outArr;
             SBigDrv.StartReadoutParams srParams = new SBigDrv.StartReadoutParams();
-            srParams.ccd = (ushort)(SBigDrv.GENERAL.CCD_IMAGING); // main CCD
+            srParams.ccd = (ushort)(SBigDrv.CCD_REQUEST.CCD_IMAGING); // main CCD
 
             // Image origin
             srParams.left = (ushort)(this.Crop.HorizontalCropEnabled ? this.Crop.StartX : 0);

@@ -153,16 +153,15 @@ namespace MilaVio.Device.USIS.Simulator
                         if (message.FromFrameSegments(frame.Segments) == true)
                         {
                             if (DEVICE.Device.FindProperty(message.Property, out USIS_Property property) == false)
-                                OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Error);
+                                OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Alert);
                             else
                             {
-                                // Set and SendKey get an asynchronous to-do answer and only then
-                                // update the device; other commands get a Done answer with no
-                                // change.
-                                var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.SendKey ? EUSIS_Status.ToDoAsync : EUSIS_Status.Done;
+                                // Set and Calib get a Busy answer and only then update the
+                                // device; other commands get an Ok answer with no change.
+                                var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib ? EUSIS_Status.Busy : EUSIS_Status.Ok;
 
                                 OnDataToSend(property, message.Command, message.Attribute, "C00", status);
-                                if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.SendKey)
+                                if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
                                     DEVICE.Device.Update(message);
                             }
                         }
