@@ -20,6 +20,10 @@ namespace MilaVio.Common.Tools.AuDela
         /// <summary>
         /// Registration & Transformation (no registration)
         /// </summary>
-        TT_REGITRANS_NEVER = 3
+        TT_REGITRANS_NEVER = 3,
+        /// <summary>
+        /// Registration & Transformation (translation found by matching the stars)
+        /// </summary>
+        TT_REGITRANS_AUTO = 4
     }
 }
