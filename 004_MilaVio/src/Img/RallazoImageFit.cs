@@ -137,7 +137,7 @@ namespace MilaVio.Img {
 					}
 					// The ISIS writer is only chosen for 2D images; 1D spectra skip it and go to
 					// CSharpFITS unless the Rallazo writer is configured.
-					if(m_fitsSource == FitsSource.IsisCodeUsed && Height > 1) {
+					if(m_fitsSource == FitsSource.ISIS && Height > 1) {
 						success = SaveFIT_ISIS(fileinfo, overwrite);
 					}
 					else if(m_fitsSource == FitsSource.Rallazo) {
@@ -178,6 +178,9 @@ namespace MilaVio.Img {
 					header.exptime = Exposure_ms / 1000d;
 					header.cdelt1 = PixelLambdaStep_Angstrom;
 					header.crval1 = PixelLambdaStart_Angstrom;
+					header.naxis = 2;
+					header.naxis1 = Width;
+					header.naxis2 = Height;
 
 					float[] data = new float[DATA.Length];
 					for(int i = DATA.Length; (i--) != 0;) {
@@ -315,7 +318,7 @@ namespace MilaVio.Img {
 			else {
 				bool usingIsis = false;
 				switch(m_fitsSource) {
-					case FitsSource.IsisCodeUsed: usingIsis = LoadFIT_ISIS(filename); break;
+					case FitsSource.ISIS: usingIsis = LoadFIT_ISIS(filename); break;
 					case FitsSource.Rallazo: usingIsis = LoadFIT_RALLAZO(filename, indexHDU); break;
 				}
 				// Any failure of the configured reader, or a source with no case here, falls back

@@ -557,7 +557,7 @@ namespace MilaVio.Img
 			}
 			catch (Exception e)
 			{
-				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoImageProcess_Divide_Error, e.Message), LogLevel.Basic, RallazoLogger.POPUP_USER);
+				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoImageProcess_Divide_Error, e.Message), LogLevel.Basic, true);
 				return false;
 			}
 
@@ -626,7 +626,7 @@ namespace MilaVio.Img
 			}
 			catch (Exception e)
 			{
-				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoImage_Processtools_Median_Error, e.Message), LogLevel.Basic, RallazoLogger.POPUP_USER);
+				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoImage_Processtools_Median_Error, e.Message), LogLevel.Basic, true);
 			}
 			return ret;
 		}

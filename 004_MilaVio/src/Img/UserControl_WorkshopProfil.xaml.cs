@@ -340,7 +340,7 @@ namespace MilaVio.Img
         /// <summary>
         /// Set a new profile
         /// </summary>
-        public void SetCurve(int id, RallazoImageProcess image, string legend, EAduUnit adu_type)
+        public void SetCurve(int id, RallazoImageProcess image, string legend, EAduUnit adu_type = EAduUnit.Unknown)
         {
             SetCurve(id, image, legend, 0, adu_type);
         }
@@ -353,7 +353,7 @@ namespace MilaVio.Img
         /// <summary>
         /// Set a new spectrum or profile for display
         /// </summary>
-        public void SetCurve(int id, RallazoImageProcess image, string legend, int brushId, EAduUnit adu_type)
+        public void SetCurve(int id, RallazoImageProcess image, string legend, int brushId, EAduUnit adu_type = EAduUnit.Unknown)
         {
             // Create event args
             RallazoImageProcessEventArgs args = new RallazoImageProcessEventArgs(image, id, legend);

@@ -1,4 +1,5 @@
 using FITS;
+using FITS.BinTable;
 using MilaVio.Common.Context;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;

@@ -49,6 +49,10 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
 
         private readonly int ui_button_index = 10;
 
+        // Curve ids and annotation groups of the profile display (as in UC_AutomaticCalibration).
+        private enum CURVE_INDEX { ICURVE_S_NM_SMOOTHED_CONTINUUM_CORRECTED = 0, ICURVE_S_NM_SPECTRUM = 1, ICURVE_PIX_ADU_EXTRACTED_SMOOTHED_SPECTRUM = 2 }
+        private enum AXE { IAXISX1 = 3, IAXISX2 = 4, IAXISX3 = 5 }
+
         public UC_AutomaticCalibration_TwoPass()
         {
             InitializeComponent();
@@ -451,10 +455,10 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                             return;
 
                         ReferenceLines = calibrationX.ReferenceLines;
-                        // Subtypes up to and including UL_600L_2IM_2066x512 use the 600 atlas, and
-                        // every later subtype uses the 1200 atlas. This depends on the numeric
-                        // order of EUvexConfiguration.
-                        if (observation.Process.ProcessIdentifier.Subtype <= (int)EUvexConfiguration.UL_600L_2IM_2066x512)
+                        // Subtypes up to and including Uvex_600 use the 600 atlas, and every later
+                        // subtype uses the 1200 atlas. This depends on the numeric order of the
+                        // Uvex subtypes.
+                        if (observation.Process.ProcessIdentifier.Subtype <= RallazoProcessId.Uvex_600.Subtype)
                             m_calibration_reference_filename = RallazoConfig.INSTANCE.CalibrationReferenceFile_ArNe_Uvex_600;
                         else
                             m_calibration_reference_filename = RallazoConfig.INSTANCE.CalibrationReferenceFile_ArNe_Uvex_1200;
