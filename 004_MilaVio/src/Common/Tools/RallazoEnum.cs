@@ -67,6 +67,33 @@ namespace MilaVio.Common.Tools
             return Value.GetHashCode();
         }
 
+        public static implicit operator RallazoEnum<T>(T value)
+        {
+            return new RallazoEnum<T>(value);
+        }
+
+        public static explicit operator T(RallazoEnum<T> value)
+        {
+            return value.Value;
+        }
+
+        /// <summary>
+        /// Two wrappers are equal when they hold the same value (or are both null).
+        /// </summary>
+        public static bool operator ==(RallazoEnum<T> left, RallazoEnum<T> right)
+        {
+            if (ReferenceEquals(left, right))
+                return true;
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+                return false;
+            return left.Value.Equals(right.Value);
+        }
+
+        public static bool operator !=(RallazoEnum<T> left, RallazoEnum<T> right)
+        {
+            return !(left == right);
+        }
+
         public static bool operator ==(RallazoEnum<T> left, T right)
         {
             return !ReferenceEquals(left, null) && left.Value.Equals(right);

@@ -34,27 +34,28 @@ namespace MilaVio.Common.Tools
 		/// <summary>
 		/// find a node by its name. create it if necessary and asked
 		/// </summary>
-		public static XmlNode FindNode(this XmlNode node, String name, bool create = false)
+		public static XmlNode FindNode(this XmlNode node, String name, bool create = false, bool exactName = true)
 		{
 			XmlNode node_found;
-			FindNode(node, name, create, out node_found);
+			FindNode(node, name, create, out node_found, exactName);
 			return node_found;
 		}
 
 		/// <summary>
 		/// Only the node itself and its direct children are searched, and the first match wins.
 		/// Returns true when a node is found or created. On any exception, logs it and returns
-		/// false with node_found left null.
+		/// false with node_found left null. exactName false matches names whatever their case.
 		/// </summary>
-		public static bool FindNode(this XmlNode node, String name, bool create, out XmlNode node_found)
+		public static bool FindNode(this XmlNode node, String name, bool create, out XmlNode node_found, bool exactName = true)
 		{
+			StringComparison comparison = exactName ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 			// Encoding lets names containing spaces or other characters not allowed in XML be
 			// matched against, and created as, valid element names.
 			String xmlcomp_name = XmlConvert.EncodeName(name);
 			node_found = null;
 			try
 			{
-				if (node.Name == name)
+				if (string.Equals(node.Name, name, comparison))
 				{
 					node_found = node;
 					return true;
@@ -63,7 +64,7 @@ namespace MilaVio.Common.Tools
 					for (int i = 0; i < node.ChildNodes.Count; ++i)
 					{
 						XmlNode xmlnode = node.ChildNodes[i];
-						if (xmlnode.Name == xmlcomp_name)
+						if (string.Equals(xmlnode.Name, xmlcomp_name, comparison))
 						{
 							node_found = xmlnode;
 							return true;
