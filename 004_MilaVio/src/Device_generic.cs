@@ -181,7 +181,7 @@ namespace MilaVio
                 OnRunEnded?.Invoke(sender, new DeviceRunEventArgs(p_results, p_params));
             }
 
-            public virtual bool StartRun(IDeviceParams p_params)
+            public virtual bool StartRun(IDeviceParams p_params = null)
             {
                 StartAcquisitionDate = DateTime.Now;
                 // The flag is cleared here so that a Stop from an earlier run does not end this

@@ -12,7 +12,7 @@ namespace MilaVio.Device
 	{
 		event EventHandler<IDeviceParams> OnParamChanged;
 
-		void SetSource( IDeviceParams param, bool isSequenceDefine );
+		void SetSource( IDeviceParams param, bool isSequenceDefine = false );
 		void SetTarget( IDeviceParams param );
 		bool DisplayDeviceName { get; set; }
 		bool DisplayDefineCheckBox { get; set; }

@@ -70,7 +70,7 @@ namespace MilaVio.Common.Com
                         {
                             int readen_len = stream.Read(buffer, 0, buffer.Length);
 
-                            if (RallazoLogger.INSTANCE.Level >= EErrorLevel.critical)
+                            if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
                             {
                                 string str = BitConverter.ToString(buffer, 0, readen_len);
                                 RallazoLogger.LogInfo("recv bytes: " + str);
@@ -132,7 +132,7 @@ namespace MilaVio.Common.Com
 
             STREAM.Write(data, 0, data.Length);
 
-            if (RallazoLogger.INSTANCE.Level >= EErrorLevel.critical)
+            if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
             {
                 string str = BitConverter.ToString(data);
                 RallazoLogger.LogInfo("Send bytes: " + str);

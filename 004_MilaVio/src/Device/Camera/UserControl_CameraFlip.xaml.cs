@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 
 
-using MilaVio.Resources;
+using MilaVio.Resources.Localization;
 using MilaVio.Common.Context;
 
 namespace MilaVio.Device.Camera

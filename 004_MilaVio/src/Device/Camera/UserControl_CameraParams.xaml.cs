@@ -67,7 +67,7 @@ namespace MilaVio.Device.Camera
 
 		#region api implementation
 
-		public void SetSource(IDeviceParams deviceParams, bool p_sequenceDef)
+		public void SetSource(IDeviceParams deviceParams, bool p_sequenceDef = false)
 		{
 			DataContext = deviceParams;
 			RefreshUI();

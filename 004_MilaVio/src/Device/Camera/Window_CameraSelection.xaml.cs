@@ -109,10 +109,10 @@ namespace MilaVio.Device.Camera
         /// </summary>
         private void LoadStrings()
         {
-            Title = Resources.Localization.RallazoStrings.WinCamSel_Title;
-            label_detectedDevice.Content = Resources.Localization.RallazoStrings.WinCamSel_DetectedDevice;
-            button_cancel.Content = Resources.Localization.RallazoStrings.WinCamSel_buttonCancel;
-            button_SelectDevice.Content = Resources.Localization.RallazoStrings.WinCamSel_buttonConnect;
+            Title = MilaVio.Resources.Localization.RallazoStrings.WinCamSel_Title;
+            label_detectedDevice.Content = MilaVio.Resources.Localization.RallazoStrings.WinCamSel_DetectedDevice;
+            button_cancel.Content = MilaVio.Resources.Localization.RallazoStrings.WinCamSel_buttonCancel;
+            button_SelectDevice.Content = MilaVio.Resources.Localization.RallazoStrings.WinCamSel_buttonConnect;
         }
         #endregion
 

@@ -25,7 +25,7 @@ namespace MilaVio.Device.FilterWheel
         /// <summary>
         /// Trigger this class to use given information
         /// </summary>
-        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition)
+        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition = false)
         {
             // The data context is set first, because PARAMS reads it back from there.
             DataContext = deviceParams;

@@ -45,7 +45,7 @@ namespace MilaVio.Device.LightSourceSelector
         /// Sets DataContext first because PARAMS reads it; a null or non-LightSourceSelectorParams
         /// argument leaves the checkbox and combo as they were.
         /// </summary>
-        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition)
+        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition = false)
         {
             DataContext = deviceParams;
             m_isSequenceDefinition = isSequenceDefinition;

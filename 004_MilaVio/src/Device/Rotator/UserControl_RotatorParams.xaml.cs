@@ -34,7 +34,7 @@ namespace MilaVio.Device.Rotator
         }
 
         //_________________________________________________________________________________________
-        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition) 
+        public void SetSource(IDeviceParams deviceParams, bool isSequenceDefinition = false) 
         {
             // DataContext is set before the null check, so an unsuitable source still replaces the
             // old one.

@@ -396,7 +396,7 @@ namespace MilaVio.Device.USIS
       bool result = true;
 
       // retrieve node containing device properties
-      XmlNode usis_root_node = RallazoXmlTools.FindNode(node, name: "USIS", required: false);
+      XmlNode usis_root_node = RallazoXmlTools.FindNode(node, name: "USIS", create: false);
       // A missing USIS node makes the read fail and leaves the device settings unchanged.
       if (usis_root_node == null)
         return false;

@@ -52,7 +52,7 @@ namespace MilaVio.Device.USIS
         /// DataContext must be set first: USIS_PARAMS is only a cast of DataContext, and every
         /// later step reads it.
         /// </summary>
-        public void SetSource(IDeviceParams deviceParams, bool p_sequenceDef)
+        public void SetSource(IDeviceParams deviceParams, bool p_sequenceDef = false)
         {
             DataContext = deviceParams;
 

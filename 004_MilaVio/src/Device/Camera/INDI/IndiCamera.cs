@@ -150,7 +150,7 @@ namespace MilaVio.Device.Camera.INDI
 			Win_IndiNavigator l_win = new Win_IndiNavigator();
             // The saved Camera1 settings prefill the server in the navigator window.
             RallazoDevice_Camera l_previousDeviceCamera = new RallazoDevice_Camera();
-            l_previousDeviceCamera.LoadXml(DeviceIdentifier.Camera1);
+            l_previousDeviceCamera.LoadXml(DeviceIdentifier.Camera1.DeviceNumber);
 
             MilaVio.Common.Com.ConnexionParameters_IP l_previousParameter = (l_previousDeviceCamera?.DetectedInfo?.ConnexionParameters) as MilaVio.Common.Com.ConnexionParameters_IP;
             if (l_previousParameter != null)
@@ -310,7 +310,7 @@ namespace MilaVio.Device.Camera.INDI
 			// Abort
 			const string ll_ABORT = "CCD_ABORT_EXPOSURE";
 			// Abort is offered only when the abort switch is writable.
-			if (m_camera.DeviceBase.Switches.ContainsKey(ll_ABORT) && (m_camera.DeviceBase.Switches[ll_ABORT].Permission == IPermission.ReadWrite))
+			if (m_camera.DeviceBase.Switches.ContainsKey(ll_ABORT) && (m_camera.DeviceBase.Switches[ll_ABORT].Permission == IPermission.IP_RW))
 			{
 				m_CanAbortExposure = true;
 			}
@@ -370,7 +370,7 @@ namespace MilaVio.Device.Camera.INDI
 			else
 			{
 				m_CanGetCCDTemperature = true;
-				m_CanSetCoolerTemperature = (l_coolerTemperature.Permission == IPermission.ReadWrite);
+				m_CanSetCoolerTemperature = (l_coolerTemperature.Permission == IPermission.IP_RW);
 				// A writable temperature set point is enough to allow cooler activation even
 				// without a COOLER_ON switch.
 				if (!m_CanActivateCooler && m_CanSetCoolerTemperature)
@@ -395,7 +395,7 @@ namespace MilaVio.Device.Camera.INDI
 				{
 					m_CoolerPower = ((INumber)l_cooler_power.Properties["CCD_COOLER_VALUE"]).value;
 				}
-				m_CanSetCoolerPower = (l_cooler_power.Permission == IPermission.ReadWrite);
+				m_CanSetCoolerPower = (l_cooler_power.Permission == IPermission.IP_RW);
 			}
 
 			// In case of ...
@@ -687,7 +687,7 @@ namespace MilaVio.Device.Camera.INDI
 			if (number_vector.Name == "CCD_EXPOSURE")
 			{
 				// An Alert state on the exposure property requests that the run stop.
-				if (number_vector.State == IPropertyState.PropertyAlert)
+				if (number_vector.State == IPropertyState.IPS_ALERT)
 				{
 					StopRequest = true;
 				}

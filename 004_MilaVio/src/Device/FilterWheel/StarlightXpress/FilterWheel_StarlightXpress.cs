@@ -98,7 +98,7 @@ namespace MilaVio.Device.FilterWheel.StarlightXpress
             }
         }
 
-        ConnexionParameters_TextIdentifier ConnexionParameters { get { return base.ConnexionParameters as ConnexionParameters_TextIdentifier; } }
+        ConnexionParameters_TextIdentifier ConnexionParameters { get { return DetectedInfo.ConnexionParameters as ConnexionParameters_TextIdentifier; } }
 
         public FilterWheel_StarlightXpress()
             : base()

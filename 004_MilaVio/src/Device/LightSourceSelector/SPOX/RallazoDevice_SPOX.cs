@@ -278,7 +278,7 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
                 notify = true;
             }
             if (notify)
-                RallazoDeviceContext.Instance.NotifyDeviceUpdated(DeviceIdentifier.LightSource1);
+                RallazoDeviceContext.Instance.NotifyDeviceUpdated(DeviceIdentifier.LightSource1, false);
 
         }
 

@@ -158,7 +158,7 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
 
             m_serialPort.Write(text);
 
-            if (RallazoLogger.INSTANCE.Level > LogLevel.None)
+            if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
                 RallazoLogger.LogInfo("SPOX command: " + text.Replace("\r", @"\r").Replace("\n", @"\n"), LogLevel.Expert, false);
 
             return true;

@@ -151,7 +151,7 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
             // user action.
             this.Device.SaveXml(1);
 
-            RallazoDeviceContext.Instance.NotifyDeviceUpdated(DeviceIdentifier.Rotator1, isUserAction: true);
+            RallazoDeviceContext.Instance.NotifyDeviceUpdated(DeviceIdentifier.Rotator1, p_save: true);
         }
 
         private void textbox_velocity_TextChanged(object sender, TextChangedEventArgs e)

@@ -95,7 +95,7 @@ namespace MilaVio.Device.USIS.Com
 
                     if (numberOfBytesRead > 0)
                     {
-                        if (RallazoLogger.INSTANCE.Level > LogLevel.Debug)
+                        if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
                         {
                             RallazoLogger.LogInfo(messageReceived);
                         }
@@ -147,7 +147,7 @@ namespace MilaVio.Device.USIS.Com
                 USIS_Log.LogError("USIS SendRequest error: " + e.Message, false);
             }
 
-            if (RallazoLogger.INSTANCE.Level > LogLevel.Debug)
+            if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
             {
                 RallazoLogger.LogInfo(System.Text.Encoding.UTF8.GetString(data));
             }
@@ -166,7 +166,7 @@ namespace MilaVio.Device.USIS.Com
             NetworkStream nwStream = _tcpClient.GetStream();
             nwStream.Write(data, 0, data.Length);
 
-            if (RallazoLogger.INSTANCE.Level > LogLevel.Debug)
+            if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
             {
                 RallazoLogger.LogInfo(System.Text.Encoding.UTF8.GetString(data));
             }
