@@ -34,6 +34,9 @@ namespace MilaVio.Observation.Process.Common
     echelleCalibX,
     blaze,
 		Final,
-		echelleFinal
+		echelleFinal,
+		// Older names of the same steps.
+		crop = Crop, calibWavelength = calibX, calibY = calibIR, stacked = stack, skyed = sky,
+		orderDetection = ordersDetection, none = unknown, Undefined = unknown
 	}
 }

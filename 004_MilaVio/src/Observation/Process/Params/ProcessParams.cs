@@ -48,7 +48,7 @@ namespace MilaVio.Observation.Process.Params
         {
             // The base class seeds a hot-pixel object under the master key; ProcessParams_Imaging
             // replaces it with a Master object.
-            StepParamsMgr.Set(ERallazoProcessStep.master, new Step.Base.ProcessStepParams_HotPixels());
+            StepParamsMgr.Set(ERallazoProcessStep.master, new ProcessStepParams_HotPixels());
         }
 
         #endregion Constructors
@@ -87,17 +87,17 @@ namespace MilaVio.Observation.Process.Params
                     // Only Uvex processes get the Uvex master type; an unknown process id gets the
                     // plain Master type.
                     ret = (process_id.Type == ERallazoProcessType.Uvex) ?
-                        ((ProcessStepParams)new Step.MasterCreation.ProcessStepParams_MasterUvex()) :
-                        ((ProcessStepParams)new Step.MasterCreation.ProcessStepParams_Master());
+                        ((ProcessStepParams)new ProcessStepParams_MasterUvex()) :
+                        ((ProcessStepParams)new ProcessStepParams_Master());
                     break;
                 case ERallazoProcessStep.CMOS:
                     ret = new ProcessStepParams_CMOS();
                     break;
                 case ERallazoProcessStep.geometry:
-                    ret = new Step.Geometry.ProcessStepParams_Geometry();
+                    ret = new ProcessStepParams_Geometry();
                     break;
                 case ERallazoProcessStep.extraction:
-                    ret = new Step.Spectrum.ProcessStepParams_Extraction();
+                    ret = new ProcessStepParams_Extraction();
                     break;
                 case ERallazoProcessStep.calibX:
                     ret = new Params.ProcessStepParams_CalibrationX_SingleOrder();
@@ -105,22 +105,22 @@ namespace MilaVio.Observation.Process.Params
                 case ERallazoProcessStep.echelleCalibX:
                     // The echelle calibration reuses the single-order type with the automatic
                     // method and its own calibration parameters.
-                    ret = new Params.ProcessStepParams_CalibrationX_SingleOrder(EWavelengthCalibrationMethod.automatic, new Step.Spectrum.Calibration.StepParams_CalibrationParameters(), true);
+                    ret = new Params.ProcessStepParams_CalibrationX_SingleOrder(EWavelengthCalibrationMethod.automatic, new StepParams_CalibrationParameters(), true);
                     break;
                 case ERallazoProcessStep.calibIR:
-                    ret = new Step.Spectrum.ProcessStepParams_Intensity();
+                    ret = new ProcessStepParams_Intensity();
                     break;
                 case ERallazoProcessStep.echelleCalibIR:
-                    ret = new Step.EchelleSpectra.ProcessStepParams_Intensity_Echelle();
+                    ret = new ProcessStepParams_Intensity_Echelle();
                     break;
                 case ERallazoProcessStep.Scale:
-                    ret = new Step.Final.ProcessStepParams_Scaling();
+                    ret = new ProcessStepParams_Scaling();
                     break;
                 case ERallazoProcessStep.Crop:
-                    ret = new Step.Final.ProcessStepParams_Crop();
+                    ret = new ProcessStepParams_Crop();
                     break;
                 case ERallazoProcessStep.colorization:
-                    ret = new Step.Base.ProcessStepParams_Colorization();
+                    ret = new ProcessStepParams_Colorization();
                     break;
                 case ERallazoProcessStep.flat:
                     ret = null;
@@ -129,19 +129,19 @@ namespace MilaVio.Observation.Process.Params
                     ret = null;
                     break;
                 case ERallazoProcessStep.hotPixel:
-                    ret = new Step.Base.ProcessStepParams_HotPixels();
+                    ret = new ProcessStepParams_HotPixels();
                     break;
                 case ERallazoProcessStep.ordersDetection:
-                    ret = new Step.EchelleSpectra.ProcessStepParams_Orders();
+                    ret = new ProcessStepParams_Orders();
                     break;
                 case ERallazoProcessStep.geometryEchelle:
-                    ret = new Step.EchelleSpectra.ProcessStepParams_GeometryEchelle();
+                    ret = new ProcessStepParams_GeometryEchelle();
                     break;
                 case ERallazoProcessStep.photometry:
-                    ret = new Step.Photometry.ProcessStepParams_Photometry();
+                    ret = new ProcessStepParams_Photometry();
                     break;
                 case ERallazoProcessStep.polarimetry:
-                    ret = new Step.Polarimetry.ProcessStepParams_Polarimetry();
+                    ret = new ProcessStepParams_Polarimetry();
                     break;
                 case ERallazoProcessStep.preprocess:
                     ret = null;
@@ -452,9 +452,9 @@ namespace MilaVio.Observation.Process.Params
 
                     if (!StepParamsMgr.ContainsKey(ERallazoProcessStep.master) || !(StepParamsMgr[ERallazoProcessStep.master] is ProcessStepParams_Master))
                     {
-                        StepParamsMgr.Set(ERallazoProcessStep.master, new Step.MasterCreation.ProcessStepParams_Master());
+                        StepParamsMgr.Set(ERallazoProcessStep.master, new ProcessStepParams_Master());
                     }
-                    ((Step.MasterCreation.ProcessStepParams_Master)StepParamsMgr[ERallazoProcessStep.master]).HotPixelNbSigmaThreshold = hot.NB_SIGMA;
+                    ((ProcessStepParams_Master)StepParamsMgr[ERallazoProcessStep.master]).HotPixelNbSigmaThreshold = hot.NB_SIGMA;
 
                     StepParamsMgr.Remove(ERallazoProcessStep.hotPixel, -1);
                 }
@@ -509,7 +509,7 @@ namespace MilaVio.Observation.Process.Params
 
         public ProcessParams_Imaging()
         {
-            StepParamsMgr.Set(ERallazoProcessStep.master, new Step.MasterCreation.ProcessStepParams_Master());
+            StepParamsMgr.Set(ERallazoProcessStep.master, new ProcessStepParams_Master());
             StepParamsMgr.Set(ERallazoProcessStep.registration, new ProcessStepParams_Registration());
         }
 

@@ -226,15 +226,14 @@ namespace MilaVio.Observation.Process.Step.Final
 			RallazoImageProcess image					= null;
 			switch (Commons.UiContext.Observation.Process.ProcessIdentifier.Type)
 				{
-				case ERallazoProcessType.Alpy600_merged:
-				case ERallazoProcessType.Alpy600_unmerged:
+				case ERallazoProcessType.Alpy600:
 					{
 						ProcessResults_Alpy600 results	= (Commons.UiContext.Observation.Process.Results as ProcessResults_Alpy600);
 						image							= results.SpectrumObject;
 						break;
 					}
-				case ERallazoProcessType.eShel_dual:
-				case ERallazoProcessType.eShel_simple:
+				case ERallazoProcessType.eShel:
+				case ERallazoProcessType.Whoppshel:
 				{
 					ProcessParams_Echelle processParams = Commons.UiContext.Observation.Process.Params as ProcessParams_Echelle;
 					image							= new RallazoImageProcess();

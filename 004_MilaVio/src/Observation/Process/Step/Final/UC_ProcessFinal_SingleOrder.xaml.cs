@@ -185,7 +185,7 @@ namespace MilaVio.Observation.Process.Step.Final
             switch( Commons.UiContext.Observation.Process.ProcessIdentifier.Type )
             {
                 // Both Alpy types keep their result in the Alpy600 results class.
-                case ERallazoProcessType.Alpy200:
+                case ERallazoProcessType.Lisa:
                 case ERallazoProcessType.Alpy600:
                     l_monoOrder = (Commons.UiContext.Observation.Process.Results as Results.ProcessResults_Alpy600).SpectrumObject;
                     break;
