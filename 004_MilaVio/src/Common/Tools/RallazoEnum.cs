@@ -41,6 +41,15 @@ namespace MilaVio.Common.Tools
         }
 
         /// <summary>
+        /// The member name of the value; setting it to a name that is no member throws.
+        /// </summary>
+        public string EnumName
+        {
+            get { return GetEnumName(Value); }
+            set { Value = (T)Enum.Parse(typeof(T), value); }
+        }
+
+        /// <summary>
         /// Every member of the enum, in declaration value order.
         /// </summary>
         public static T[] Values()
@@ -72,7 +81,7 @@ namespace MilaVio.Common.Tools
             return new RallazoEnum<T>(value);
         }
 
-        public static explicit operator T(RallazoEnum<T> value)
+        public static implicit operator T(RallazoEnum<T> value)
         {
             return value.Value;
         }

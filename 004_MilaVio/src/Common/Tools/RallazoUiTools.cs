@@ -15,7 +15,7 @@ namespace MilaVio.Common.Tools
 	/// <summary>
 	/// Providing n usefull functions related to the UI
 	/// </summary>
-	class RallazoUiTools
+	static class RallazoUiTools
 	{
 
 		#region FUNCTIONS
@@ -50,7 +50,7 @@ namespace MilaVio.Common.Tools
 		/// <summary>
 		/// Escape "_"
 		/// </summary>
-		public static string TxtToLabel(string input)
+		public static string TxtToLabel(this string input)
 		{
 			// WPF treats a single underscore in a label as an access-key marker, so it is doubled
 			// to show it literally.
@@ -62,7 +62,7 @@ namespace MilaVio.Common.Tools
 		/// <summary>
 		/// Remove "_"
 		/// </summary>
-		public static string LabelToTxt(string input)
+		public static string LabelToTxt(this string input)
 		{
 			if (input == null)
 				return "";
