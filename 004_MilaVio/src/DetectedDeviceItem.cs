@@ -51,7 +51,7 @@ namespace MilaVio
                 RallazoXmlTools.SetAttribute(localXmlNode, "ImageName", ImageName, true);
                 ConnexionParametersIO.Write(localXmlNode, ConnexionParameters);
                 // Type.ToString gives a name without the assembly. ReadXml resolves it with
-                // Type.GetType, which returns null for a name it cannot resolve.
+                // Type.GetType; a name it cannot resolve fails the read.
                 RallazoXmlTools.SetAttribute(localXmlNode, "Class", Class.ToString(), true);
                 return true;
             }
@@ -105,7 +105,15 @@ namespace MilaVio
                         if (RallazoXmlTools.ReadAttribute(localXmlNode, "ImageName", out string image_name))
                             ImageName = image_name;
                         if (RallazoXmlTools.ReadAttribute(localXmlNode, "Class", out string cls))
-                            Class = Type.GetType(cls);
+                        {
+                            // A class that no longer resolves keeps the current one and fails the
+                            // read, so the saved device is not created.
+                            Type saved_class = Type.GetType(cls);
+                            if (saved_class != null)
+                                Class = saved_class;
+                            else
+                                loadSucceeded = false;
+                        }
                         if (RallazoXmlTools.ReadAttribute(localXmlNode, "VendorName", out string s))
                             VendorName = s;
                         if (ConnexionParametersIO.Read(localXmlNode, out IConnexionParameters conn_params))

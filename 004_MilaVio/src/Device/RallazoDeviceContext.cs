@@ -147,9 +147,9 @@ namespace MilaVio.Device
                         if (this.LightSourceSelector.Connect(temp_cal.DetectedInfo, false))
                         {
                             string identifier = (temp_cal.DetectedInfo.ConnexionParameters as MilaVio.Common.Com.ConnexionParameters_TextIdentifier)?.Identifier;
-                            // No null check on TextIdentifier here. A null throws and jumps to the
-                            // catch, ending the startup sequence.
-                            if (this.LightSourceSelector.TextIdentifier.CompareTo(identifier) == 0)
+                            // Serial light sources have no text identifier on either side, and
+                            // match as such.
+                            if (string.Equals(this.LightSourceSelector.TextIdentifier, identifier))
                             {
                                 this.LightSourceSelector.LoadXml(1);
                             }

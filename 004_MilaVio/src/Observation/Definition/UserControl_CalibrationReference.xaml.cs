@@ -4,6 +4,8 @@ using MilaVio.Observation.Process.Params;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
+using MilaVio.Graphics.Tools;
+using MilaVio.Observation.Process.Dispersion;
 
 namespace MilaVio.Observation.Definition
 {

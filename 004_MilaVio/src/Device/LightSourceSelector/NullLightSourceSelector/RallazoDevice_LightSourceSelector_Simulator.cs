@@ -8,11 +8,6 @@ namespace MilaVio.Device.LightSourceSelector.NullLightSourceSelector
 {
     public class RallazoDevice_LightSourceSelector_Simulator : RallazoDevice_LightSourceSelector
     {
-        public override string GetFilename(int device_num)
-        {
-            return "LightSourceSelector_Simulator.xml";
-        }
-
         public RallazoDevice_LightSourceSelector_Simulator() { }
 
         public static DetectedDeviceItem GetDetectedItem()

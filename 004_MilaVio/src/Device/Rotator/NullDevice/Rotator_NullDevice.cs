@@ -16,7 +16,7 @@ namespace MilaVio.Device.Rotator.NullDevice
         //__________________________________________________________________________________________
         private decimal m_currentAngle;
         /// <summary>
-        /// Before any rotation the end span is zero, so IsPositioned reports false.
+        /// Before any rotation the end span is zero, so IsPositioned reports true.
         /// </summary>
         private DateTime m_dtRotateStart = DateTime.Now;
         private TimeSpan m_tsRotateEnd;
@@ -84,8 +84,8 @@ namespace MilaVio.Device.Rotator.NullDevice
         //_______________________________________________________________________________________
         override public bool IsPositioned()
         {
-            // True only while the simulated move time is still running.
-            if (DateTime.Now - m_dtRotateStart < m_tsRotateEnd)
+            // True once the simulated move time has run out.
+            if (DateTime.Now - m_dtRotateStart >= m_tsRotateEnd)
                 return true;
 
             return false;
