@@ -87,7 +87,8 @@ namespace MilaVio.Common.Tools
         }
 
         /// <summary>
-        /// Two wrappers are equal when they hold the same value (or are both null).
+        /// Two wrappers are equal when they hold the same value (or are both null); a bare value
+        /// compares through the conversion above.
         /// </summary>
         public static bool operator ==(RallazoEnum<T> left, RallazoEnum<T> right)
         {
@@ -101,26 +102,6 @@ namespace MilaVio.Common.Tools
         public static bool operator !=(RallazoEnum<T> left, RallazoEnum<T> right)
         {
             return !(left == right);
-        }
-
-        public static bool operator ==(RallazoEnum<T> left, T right)
-        {
-            return !ReferenceEquals(left, null) && left.Value.Equals(right);
-        }
-
-        public static bool operator !=(RallazoEnum<T> left, T right)
-        {
-            return !(left == right);
-        }
-
-        public static bool operator ==(T left, RallazoEnum<T> right)
-        {
-            return right == left;
-        }
-
-        public static bool operator !=(T left, RallazoEnum<T> right)
-        {
-            return !(right == left);
         }
     }
 }
