@@ -441,7 +441,7 @@ namespace MilaVio.Common.Context
         /// <summary>
         /// Spectrometry parameters last set by the spectrometry working tool.
         /// </summary>
-        public ProcessParams_Spectrometry PARAMS_SPECTRO { get; set; }
+        public ProcessParams PARAMS_SPECTRO { get; set; }
 
         /// <summary>
         /// @Deprecated Should use: UiGlobalContext.ActiveObservation
