@@ -61,6 +61,8 @@ namespace MilaVio.Acquisition
             ucSeqItem.ShowDeviceSelection = false;
             ucSeqItem.OnDeviceChanged += OnRequiredDeviceChanged;
             ucSeqItem.OnParamChanged += OnSequenceItemParamChanged;
+            ucButtonGo.Start += ucButtonGo_Start;
+            ucButtonGo.Stop += ucButtonGo_Stop;
 
             RallazoDeviceContext.Instance.OnNewDevice += OnDeviceChanged;
             // Runs once by hand so the Go button reflects the devices present when the control is

@@ -109,6 +109,7 @@ namespace MilaVio.Acquisition
             uc_acqPilot.OnAcqSourceDataUpdated += AcqSourceDataUpdated;
             uc_acqPilot.OnAcqStart += AcqSourceStart;
             uc_acqPilot.OnAcqEnd += AcqSourceEnd;
+            uc_image.Drop += uc_image_Drop;
             AcquisitionEvent.Instance.NewImageAvailable += OnNewImageAcquired;
 
             LoadStrings();

@@ -46,6 +46,7 @@ namespace MilaVio.Sequence
             }
             ucDevicesParams.ShowDeviceSelection = true;
             ucDevicesParams.ShowDefineCheckBox = true;
+            ucDevicesParams.OnParamChanged += ucDevicesParams_OnParamChanged;
             this.Title = Localization.RallazoStrings.WndSeqEditor_Title;
             label_name.Content = Localization.RallazoStrings.WndSeqCreator_LabelName;
             label_process.Content = Localization.RallazoStrings.WndSeqCreator_Label_Process;

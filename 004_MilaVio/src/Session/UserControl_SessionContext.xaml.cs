@@ -95,6 +95,9 @@ namespace MilaVio.Session
 
             // local needed event registration
           	this.ucDataReductionProcess.ParamsChanged += this.OnProcessParametersChanged;
+            this.ucContext.OnStatusChanged += this.ucContext_OnStatusChanged;
+            this.ucContext.OnDataChanged += this.ucContext_OnDataChanged;
+            this.ucProcessSelector.ProcessChanged += this.ucProcessSelector_ProcessChanged;
             // Subscribes to a singleton's event and never unsubscribes, so the singleton keeps
             // this control alive and keeps refreshing it.
             RallazoRunningContext.Instance.SOURCE_ACQ_ITEM_DISK.SEQUENCE_ITEM.DicDeviceParams.OnChanged += this.OnDeviceListChanged;

@@ -36,6 +36,7 @@ namespace MilaVio.Acquisition.Context
             StartingIndex = 1;
 
             InitializeComponent();
+            ucFilename.TextChanged += ucFilename_TextChanged;
 
             AcquisitionEvent.Instance.NewImageAvailable += OnNewImageAcquired;
         }
