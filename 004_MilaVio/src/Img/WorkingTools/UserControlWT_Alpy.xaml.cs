@@ -3,6 +3,7 @@ using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
 using MilaVio.Img.WorkingTools;
 using MilaVio.Observation.Process.Params;
+using MilaVio.Observation.Process.Session;
 using MilaVio.Resources.Localization;
 using System;
 using System.Windows;
@@ -142,9 +143,6 @@ namespace MilaVio.Img.WorkingTools
         {
             return true;
         }
-
-        public bool RequestMouseMoveEvent { get { return false; } }
-        public void OnMouseMove(Point pt, System.Windows.Input.MouseEventArgs e) { }
 
 
         #region IRallazoWorkingTools

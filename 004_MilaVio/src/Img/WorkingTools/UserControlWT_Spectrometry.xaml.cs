@@ -151,9 +151,6 @@ namespace MilaVio.Img.WorkingTools
             return true;
         }
 
-        public bool RequestMouseMoveEvent { get { return false; } }
-        public void OnMouseMove(Point pt, System.Windows.Input.MouseEventArgs e) { }
-
         public string GetToolName()
         {
             return UserControlWT_Spectrometry.ToolName;

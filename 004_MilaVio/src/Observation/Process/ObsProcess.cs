@@ -206,7 +206,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public void UpdateStatus(ERallazoProcessStep step, RallazoBasket basket, bool result, bool reset_followers)
+		public void UpdateStatus(ERallazoProcessStep step, RallazoBasket basket, bool result, bool reset_followers = true)
 		{
 			// A successful result takes the configured status for the step. Any failure is stored
 			// as failureFinished.
@@ -223,7 +223,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public void UpdateStatus(ERallazoProcessStep step, RallazoBasket basket, int image_num, bool result, bool reset_followers)
+		public void UpdateStatus(ERallazoProcessStep step, RallazoBasket basket, int image_num, bool result, bool reset_followers = true)
 		{
 			ERallazoStatus status = result ? Params.GetStatus(step) : ERallazoStatus.failureFinished;
 
@@ -235,7 +235,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public void UpdateStatus(ERallazoProcessStep step, BasketId basket_id, bool result, bool reset_followers)
+		public void UpdateStatus(ERallazoProcessStep step, BasketId basket_id, bool result, bool reset_followers = true)
 		{
 			ERallazoStatus status = result ? Params.GetStatus(step) : ERallazoStatus.failureFinished;
 			this.Results.STATUS_MGR.Update(step, basket_id, status, DateTime.Now, reset_followers);
@@ -245,7 +245,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public void UpdateStatus(ERallazoProcessStep step, BasketId basket_id, int image_num, bool result, bool reset_followers)
+		public void UpdateStatus(ERallazoProcessStep step, BasketId basket_id, int image_num, bool result, bool reset_followers = true)
 		{
 			ERallazoStatus status = result ? Params.GetStatus(step) : ERallazoStatus.failureFinished;
 
@@ -258,7 +258,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public virtual void UpdateStatus(int order, ERallazoProcessStep step, BasketId basket_id, bool result, bool reset_followers)
+		public virtual void UpdateStatus(int order, ERallazoProcessStep step, BasketId basket_id, bool result, bool reset_followers = true)
 		{
 			ERallazoStatus status = result ? Params.GetStatus(step, order) : ERallazoStatus.failureFinished;
 			this.Results.STATUS_MGR.Update(order, step, basket_id, status, DateTime.Now, reset_followers);
@@ -268,7 +268,7 @@ namespace MilaVio.Observation.Process
 		/// <summary>
 		/// Update all master status to status
 		/// </summary>
-		public virtual void UpdateStatus(int order, ERallazoProcessStep step, BasketId basket_id, int image, bool result, bool reset_followers)
+		public virtual void UpdateStatus(int order, ERallazoProcessStep step, BasketId basket_id, int image, bool result, bool reset_followers = true)
 		{
 			ERallazoStatus status = result ? Params.GetStatus(step, order) : ERallazoStatus.failureFinished;
 

@@ -606,7 +606,7 @@ namespace MilaVio.Observation.Process
         {
           //smile first
           bool bLoopSuccess = ProcessStep_Geometry.Smile(arImage[nIndex], ParamsAlpy.Geometry.Smile_y0_px,
-            ParamsAlpy.Geometry.Smile_radius_px, showProgress: false);
+            ParamsAlpy.Geometry.Smile_radius_px, true);
           if (!bLoopSuccess)
           {
             tracer.Error(ERallazoProcessStep.geometry, String.Format(RallazoStrings.RallazoObservationProcess_GeometrySmile_Error, basket.Header.Id.ToString(), nIndex), true);
@@ -642,7 +642,7 @@ namespace MilaVio.Observation.Process
           }
 
           // The count passed is one-based, so it tells how many images have been done so far.
-          UpdateStatus(ERallazoProcessStep.geometry, basket, (nIndex + 1), bLoopSuccess, IsStepConclusive: true);
+          UpdateStatus(ERallazoProcessStep.geometry, basket, (nIndex + 1), bLoopSuccess, true);
 
           if (!bLoopSuccess)
             bSuccess = bLoopSuccess;

@@ -80,6 +80,9 @@ namespace MilaVio.Observation.Process.Params
 
         #endregion _properties
 
+        // The general (-1) step parameters, under the name this class reads them by.
+        private ProcessStepParamsDictionary PROCESS_STEP_PARAMS { get { return StepParamsMgr.Get(-1, true); } }
+
         public ProcessParams_Spectrometry()
         {
             // Adding a key that is already present throws, so each step is registered exactly once
