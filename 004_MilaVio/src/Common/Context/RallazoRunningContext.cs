@@ -66,13 +66,13 @@ namespace MilaVio.Common.Context
             // The three statistics and histogram tools are added once here, so every image shown
             // in IMAGE_WS_2D shares them.
             UserControlWT_Stats wtStats = new UserControlWT_Stats();
-            IMAGE_WS_2D.AddTools(wtStats);
+            IMAGE_WS_2D.AddTools(wtStats, false, false);
 
             UserControlWT_Histogram wtHisto = new UserControlWT_Histogram();
-            IMAGE_WS_2D.AddTools(wtHisto);
+            IMAGE_WS_2D.AddTools(wtHisto, false, false);
 
             UCWT_CmosHistogram wtHistoCmos = new UCWT_CmosHistogram();
-            IMAGE_WS_2D.AddTools(wtHistoCmos);
+            IMAGE_WS_2D.AddTools(wtHistoCmos, false, false);
 
             IMAGE_WS_2D.ShowLoadButton(false);
 
