@@ -171,7 +171,7 @@ namespace MilaVio.Img
             m_imgToolMgr.SetActiveTool(m_defaultToolId);
             this.Tool = m_defaultTool;
         }
-        public void RegisterWorkingTool(UIElement p_tool, bool p_inPosLeft)
+        public void RegisterWorkingTool(UIElement p_tool, bool p_inPosLeft = true)
         {
             if (p_inPosLeft)
             {

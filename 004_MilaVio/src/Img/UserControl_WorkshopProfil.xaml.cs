@@ -514,7 +514,7 @@ namespace MilaVio.Img
                         {
                             stackpanel_tools.Children.RemoveAt(idx);
                             p_ucTools.Unlink(uc_display_curve);
-                            stackpanel_tools.Children.Remove(p_ucTools);
+                            stackpanel_tools.Children.Remove((UIElement)p_ucTools);
 
                             if (p_removeSeparator && idx > 0 && (stackpanel_tools.Children[idx - 1] is Separator))
                             {
@@ -547,7 +547,7 @@ namespace MilaVio.Img
 
             // Each tool is linked to a new, empty area.
             p_ucTools.Link(new RallazoAreaInt());
-            stackpanel_tools.Children.Add(p_ucTools);
+            stackpanel_tools.Children.Add((UIElement)p_ucTools);
 
             ButtonBase btn;
             if (p_ucTools.UseToggleButton())

@@ -735,7 +735,7 @@ namespace MilaVio.Img.OxyTools
 			}
 		}
 
-		public void UpdateModel(Int32 key, Boolean refresh)
+		public void UpdateModel(Int32 key, Boolean refresh = true)
 		{
 			if (!m_dicSpectrum.ContainsKey(key))
 				return;

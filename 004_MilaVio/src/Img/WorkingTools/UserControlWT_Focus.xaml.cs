@@ -186,7 +186,7 @@ namespace MilaVio.Img.WorkingTools
 			{
 				case focus_method.contrast:
 
-					MilaVio.Common.Units.RallazoImageStats<int> imgStats = new Common.Units.RallazoImageStats<int>(Display.CurrentImage, WorkingArea);
+					RallazoImageStats<int> imgStats = new RallazoImageStats<int>(Display.CurrentImage, WorkingArea);
 					focusValue = imgStats.ComputeFocus();
 
 					break;
@@ -194,7 +194,7 @@ namespace MilaVio.Img.WorkingTools
 				case focus_method.fwhm_x:
 				case focus_method.fwhm_y:
 
-					MilaVio.Common.Tools.RallazoFWHM rallazoFWHM = new Common.Tools.RallazoFWHM();
+					RallazoFWHM rallazoFWHM = new RallazoFWHM();
 					rallazoFWHM.Compute(Display.CurrentImage, WorkingArea);
 
 					// Both FWHM choices run the same computation and keep only one axis.

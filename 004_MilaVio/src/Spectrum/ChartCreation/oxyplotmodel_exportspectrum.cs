@@ -122,7 +122,7 @@ namespace MilaVio.Spectrum.ChartCreation
 
             for (double lambda = lambda_min; lambda < lambda_max; lambda += lambda_step)
             {
-                LambdaToRGB.LambdaToRGB_method2.wavelengthToRGB(lambda, out double r, out double g, out double b);
+                Common.Tools.LambdaToRGB.LambdaToRGB_method2.wavelengthToRGB(lambda, out double r, out double g, out double b);
                 // Each component is multiplied by 255, and the byte cast then drops the fraction.
                 r *= 255.0;
                 g *= 255.0;

@@ -139,11 +139,11 @@ namespace MilaVio.Spectrum.Lines
         {
             FileInfo _file;
 
-            if (!RallazoFileDlg.ShowDialog(open: true
-                    , format: RallazoFileDlg.Filter_TXT
-                    , bHistory: true
-                    , strFolder: RallazoRunningContext.Instance.Session.Folder.FullName
-                    , file: out _file))
+            if (!RallazoFileDlg.ShowDialog(p_loadDlg: true
+                    , p_filter: RallazoFileDlg.Filter_TXT
+                    , p_showFileExistWarning: true
+                    , p_defaultFileName: RallazoRunningContext.Instance.Session.Folder.FullName
+                    , fileName: out _file))
                 return;
 
             this.LinesSet.LoadTxt(_file.FullName);
@@ -157,12 +157,12 @@ namespace MilaVio.Spectrum.Lines
 
             // The folder argument also carries the suggested file name, e.g. list "Ne" gives
             // "<session folder>\Ne calibration lines.txt".
-            if (!RallazoFileDlg.ShowDialog(open: false
-                    , format: RallazoFileDlg.Filter_TXT
-                    , bHistory: true
-                    , strFolder: RallazoRunningContext.Instance.Session.Folder.FullName
+            if (!RallazoFileDlg.ShowDialog(p_loadDlg: false
+                    , p_filter: RallazoFileDlg.Filter_TXT
+                    , p_showFileExistWarning: true
+                    , p_defaultFileName: RallazoRunningContext.Instance.Session.Folder.FullName
                     + @"\" + string.Format(this.LinesSet.Name + " calibration lines.txt")
-                    , file: out _file))
+                    , fileName: out _file))
                 return;
 
             this.LinesSet.RecordTxt(_file.FullName, true);
