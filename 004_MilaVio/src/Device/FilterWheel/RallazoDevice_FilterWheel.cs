@@ -107,6 +107,23 @@ namespace MilaVio.Device.FilterWheel
         }
 
         /// <summary>
+        /// A null or non-FilterWheelParams argument yields Succeeded false and FILTER 0 without
+        /// touching the device. The initializers run in order, so the two timestamps bracket the
+        /// rotation.
+        /// </summary>
+        public override IDeviceResults Run(IDeviceParams p_params)
+        {
+            FilterWheelParams p = p_params as FilterWheelParams;
+            return new FilterWheelResults() 
+                {
+                    dtStarted = DateTime.Now,
+                    Succeeded = (p != null) ? this.Rotate(p) : false,
+                    FILTER = (p != null) ? p.FILTER : 0,
+                    dtEnded = DateTime.Now
+                };
+        }
+
+        /// <summary>
         /// Abort the current movement
         /// </summary>
         public virtual void Abort()

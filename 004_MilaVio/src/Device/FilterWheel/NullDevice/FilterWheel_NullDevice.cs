@@ -106,18 +106,5 @@ namespace MilaVio.Device.FilterWheel.NullDevice
             Thread.CurrentThread.Join(m_tsRotateEnd);
             return true;
         }
-
-        //__________________________________________________________________________________________
-        override public IDeviceResults Run(IDeviceParams p_params)
-        {
-            FilterWheelParams p = p_params as FilterWheelParams;
-            return new FilterWheelResults()
-            {
-                dtStarted = DateTime.Now,
-                Succeeded = (p != null) ? this.Rotate(p) : false,
-                FILTER = (p != null) ? p.FILTER : 0,
-                dtEnded = DateTime.Now
-            };
-        }
     }
 }
