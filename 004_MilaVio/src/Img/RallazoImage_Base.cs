@@ -170,8 +170,8 @@ namespace MilaVio.Img
                     arNew[nb] = this.DATA[ob];
                 }
             }
-            var t = this.Width; this.Width = this.Height; this.Height = t;
-            t = this.BinningX;
+            // Like Rotate_90, the caller swaps Width and Height when it takes the new data.
+            var t = this.BinningX;
             this.BinningX = this.BinningY;
             this.BinningY = t;
             return arNew;
