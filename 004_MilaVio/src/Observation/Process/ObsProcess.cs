@@ -17,6 +17,7 @@ using MilaVio.Observation.Basket;
 using MilaVio.Observation.Common;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
+using MilaVio.Observation.Process.Step.CalibX;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Step.Master;
 using MilaVio.Resources.Localization;
@@ -1121,7 +1122,7 @@ namespace MilaVio.Observation.Process
 			{
 				// Calibration baskets skip flat division only when the grid calibration method is
 				// configured. Every other basket type is always divided.
-				if ((p_basket.Header.Id.RallazoType.Value != EnumRallazoImageClass.Calibration) || (RallazoConfig.INSTANCE.CalibX_Method_Threshold != CalibrationMethodeX.GridCalibration))
+				if ((p_basket.Header.Id.RallazoType.Value != EnumRallazoImageClass.Calibration) || (RallazoConfig.INSTANCE.CalibX_Method_Threshold != CalibrationMethodType.GridCalibration))
 				{
 					if (p_img.Length != pFlat.Length)
 					{
@@ -1336,13 +1337,13 @@ namespace MilaVio.Observation.Process
 						}
 					}
 
-					if (parametersCmos.CorrectionMethod != CmosSensorCorrectionMethod.NONE)
+					if (parametersCmos.CorrectionMethod != CmosSensorCorrectionMethod.None)
 					{
 						tracer.Info(ERallazoProcessStep.CMOS, string.Format(RallazoStrings.ProcessStepComputed_CMOS, basket.Header.Id.ToString()), LogLevel.Basic, false, false);
 					}
 				}
 			}
-			if ((parametersCmos.CorrectionMethod == CmosSensorCorrectionMethod.NONE) && parametersCmos.BinningActive && parametersCmos.Binning > 1)
+			if ((parametersCmos.CorrectionMethod == CmosSensorCorrectionMethod.None) && parametersCmos.BinningActive && parametersCmos.Binning > 1)
 			{
 				tracer.Info(ERallazoProcessStep.CMOS, RallazoStrings.ProcessStepComputed_CMOS_nothingToDo, LogLevel.Basic, false, false);
 			}
@@ -1360,7 +1361,7 @@ namespace MilaVio.Observation.Process
 		{
 			bool result = true;
 			ProcessStepParams_CMOS parametersCmos = (this.Params.GetStep(-1, ERallazoProcessStep.CMOS, false)) as ProcessStepParams_CMOS;
-			if (parametersCmos.CorrectionMethod == CmosSensorCorrectionMethod.NONE)
+			if (parametersCmos.CorrectionMethod == CmosSensorCorrectionMethod.None)
 			{
 				return true;
 			}

@@ -72,8 +72,8 @@ namespace MilaVio.Observation.Process
       // declared between them also counts as a sub-step.
       if (step == ERallazoProcessStep.geometry ||
       step >= ERallazoProcessStep.extraction && step <= ERallazoProcessStep.calibY ||
-      step == ERallazoProcessStep.calibX_v2 ||
-      step == ERallazoProcessStep.calibY_v2)
+      step == ERallazoProcessStep.calibX ||
+      step == ERallazoProcessStep.calibIR)
       {
         return true;
       }

@@ -101,10 +101,7 @@ namespace MilaVio.Observation.Process
             // Geometry, the preprocess variants, extraction and stack count as sub-steps here; any
             // other step is left to the base class.
             if (step == ERallazoProcessStep.geometry
-                || step == ERallazoProcessStep.preprocess_dark
-                || step == ERallazoProcessStep.preprocess_flat
-                || step == ERallazoProcessStep.preprocess_offset
-                || step == ERallazoProcessStep.preprocess_object
+                || step == ERallazoProcessStep.preprocess
                 || step == ERallazoProcessStep.extraction
                 || step == ERallazoProcessStep.stack) {
                 return true;

@@ -1166,7 +1166,7 @@ namespace MilaVio.Observation.Process
                         }
                     }
 
-                    if (cmos.CorrectionMethod != ENoiseCorrectionMethod.NONE)
+                    if (cmos.CorrectionMethod != ProcessStepParams_CMOS.CmosSensorCorrectionMethod.None)
                     {
                         tracer.Info(ERallazoProcessStep.CMOS, string.Format(RallazoStrings.ProcessStepComputed_CMOS, basket.Header.Id.ToString()));
                     }
@@ -1175,7 +1175,7 @@ namespace MilaVio.Observation.Process
             }
 
             // This message appears only when binning is done but no noise correction was applied.
-            if (cmos.CorrectionMethod == ENoiseCorrectionMethod.NONE && cmos.BinningActive && cmos.Binning > 1)
+            if (cmos.CorrectionMethod == ProcessStepParams_CMOS.CmosSensorCorrectionMethod.None && cmos.BinningActive && cmos.Binning > 1)
             {
                 tracer.Info(ERallazoProcessStep.CMOS, RallazoStrings.ProcessStepComputed_CMOS_nothingToDo);
             }
@@ -2117,7 +2117,7 @@ namespace MilaVio.Observation.Process
             ids.Add(st);
             ids.Add(order_num);
 
-            Results.STATUS_MGR.Update(ids, status, DateTime.Now);
+            Results.STATUS_MGR.Update(ids, status, DateTime.Now, false);
 
             // Any new detection result clears the X calibration status, because X calibration
             // depends on these passes.

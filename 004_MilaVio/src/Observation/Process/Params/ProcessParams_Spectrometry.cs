@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml;
+using MilaVio.Alpy; //for classes Alpy600ToolBox
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Img;
@@ -79,9 +80,6 @@ namespace MilaVio.Observation.Process.Params
         }
 
         #endregion _properties
-
-        // The general (-1) step parameters, under the name this class reads them by.
-        private ProcessStepParamsDictionary PROCESS_STEP_PARAMS { get { return StepParamsMgr.Get(-1, true); } }
 
         public ProcessParams_Spectrometry()
         {

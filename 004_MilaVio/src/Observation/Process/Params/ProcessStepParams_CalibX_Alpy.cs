@@ -1,3 +1,4 @@
+using MilaVio.Spectrum.Lines;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -299,7 +300,7 @@ namespace MilaVio.Observation.Process.Params
                 // parameters of the Alpy600 compatibility process is used.
                 if (version < 3)
                 {
-                  ProcessStepParams_CalibX_Alpy_Auto inst = (MilaVio.Common.Context.RallazoRunningContext.Instance.ProcessInventory.GetProcess(new RallazoProcessId(ERallazoProcessType.Alpy600, 1, "Compatibility")).ProcessStepDefaultParams[-1][Process.Common.ERallazoProcessStep.calibX] as ProcessStepParams_CalibX_Alpy).MethodParams as ProcessStepParams_CalibX_Alpy_Auto;
+                  ProcessStepParams_CalibX_Alpy_Auto inst = (MilaVio.Common.Context.RallazoRunningContext.Instance.ProcessInventory.GetProcess(new RallazoProcessId(ERallazoProcessType.Alpy600, 1)).ProcessStepDefaultParams[-1][Process.Common.ERallazoProcessStep.calibX] as ProcessStepParams_CalibX_Alpy).MethodParams as ProcessStepParams_CalibX_Alpy_Auto;
                   MethodParams = inst.Duplicate();
                 }
                 else

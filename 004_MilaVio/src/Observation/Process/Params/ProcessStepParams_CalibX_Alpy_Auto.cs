@@ -223,9 +223,9 @@ namespace MilaVio.Observation.Process.Params
 						}
 						// Assumes the session's default parameters contain an entry for order -1,
 						// and that the method parameters of its calibX step are Alpy Auto.
-						if (RallazoRunningContext.Instance.Session.ProcessDefinition.ProcessStepDefaultParams[-1].ContainsKey(ERallazoProcessStep.calibX))
+						if (RallazoRunningContext.Instance.ProcessInventory.GetProcess(RallazoRunningContext.Instance.Session.ProcessId).ProcessStepDefaultParams[-1].ContainsKey(ERallazoProcessStep.calibX))
 						{
-							ProcessStepParams_CalibX_Alpy plotParams = RallazoRunningContext.Instance.Session.ProcessDefinition.ProcessStepDefaultParams[-1][ERallazoProcessStep.calibX] as ProcessStepParams_CalibX_Alpy;
+							ProcessStepParams_CalibX_Alpy plotParams = RallazoRunningContext.Instance.ProcessInventory.GetProcess(RallazoRunningContext.Instance.Session.ProcessId).ProcessStepDefaultParams[-1][ERallazoProcessStep.calibX] as ProcessStepParams_CalibX_Alpy;
 							ProcessStepParams_CalibX_Alpy_Auto plotAutoParams = plotParams.MethodParams as ProcessStepParams_CalibX_Alpy_Auto;
 							this.ReferencesLines = plotAutoParams.ReferencesLines.Duplicate();
 						}

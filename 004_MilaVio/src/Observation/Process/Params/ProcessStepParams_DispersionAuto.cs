@@ -5,9 +5,12 @@ using MilaVio.Observation.Common;
 using MilaVio.Common.Log;
 using MilaVio.Resources.Localization;
 using MilaVio.Common.Context;
+using MilaVio.Rendering;
+using MilaVio.Common.Profiles;
 using MilaVio.Common.Tools;
 using MilaVio.Spectrum;
 using MilaVio.Observation.Process.Common;
+using MilaVio.Observation.Process.Data;
 
 namespace MilaVio.Observation.Process.Params
 {

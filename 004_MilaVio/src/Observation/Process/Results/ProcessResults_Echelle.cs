@@ -255,7 +255,7 @@ namespace MilaVio.Observation.Process.Results
             if (child is ProcessStatusNode)
             {
               var currentNode = (ProcessStatusNode)child;
-              switch (currentNode.ElementType)
+              switch (currentNode.ElementType.Value)
               {
                 case EProcessStatusType.Order:
                   {

@@ -59,7 +59,7 @@ namespace MilaVio.Observation.Process.Results
 		{
 			base.InitStatusManager(add_cmos_step);
 
-            ProcessStatusNode img_leaf = ProcessStatusNode.CreateImageNode();
+            ProcessStatusNode img_leaf = ProcessStatusNode.CreateImageNode(1);
 
             //master nodes
             ProcessStatusNode preps_obj = new ProcessStatusNode(EProcessStatusType.Basket, BasketId.Object1, EProcessStatusType.Image, img_leaf);

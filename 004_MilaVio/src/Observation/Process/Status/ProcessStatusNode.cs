@@ -180,7 +180,7 @@ namespace MilaVio.Observation.Process.Status
 
                 if (include_children)
                     foreach (var key in Children.Keys)
-                        clone.Children.Add(key, Children[key].Duplicate());
+                        clone.Children.Add(key, Children[key].Duplicate(include_children));
             }
             catch (Exception e)
             {

@@ -6,6 +6,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 	public enum CalibrationMethodType
 	{
 		AbsoluteThreshold,
-    RelativeThreshold
+    RelativeThreshold,
+    // Calibration on a grid of lines: calibration images are then not divided by the flat.
+    GridCalibration
 	}
 }

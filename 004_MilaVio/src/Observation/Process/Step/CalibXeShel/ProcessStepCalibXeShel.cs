@@ -2,6 +2,7 @@ using MathNet.Numerics.LinearAlgebra;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Img;
+using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Step.CalibX;
