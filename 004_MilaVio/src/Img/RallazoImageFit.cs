@@ -70,7 +70,7 @@ namespace MilaVio.Img {
 		/// Exceptions raised while building the FileInfo, such as an invalid path, are logged and
 		/// reported as false.
 		/// </summary>
-		public bool Save(string filename, bool overwrite, bool append = false) {
+		public bool Save(string filename, bool overwrite = true, bool append = false) {
 			try {
 				return Save(new FileInfo(filename), overwrite, append);
 			}
@@ -171,7 +171,7 @@ namespace MilaVio.Img {
 				// Pixel types wider than 32 bits are narrowed to float and written with wavelength
 				// calibration; narrower types are written as a 32-bit 2D image with bscale 1 and
 				// bzero 0.
-				if(GetBitsPerPixel() > 32) {
+				if(Math.Abs(GetBitsPerPixel()) > 32) {
 					FileFITS.FITS header = new FileFITS.FITS();
 					// Exposure_ms is divided by 1000, so EXPTIME is in seconds, e.g. 1500 ms gives
 					// 1.5.
