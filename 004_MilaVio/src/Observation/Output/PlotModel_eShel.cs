@@ -186,7 +186,7 @@ namespace MilaVio.Observation.Output
                 }
                 else
                 {
-                    LambdaToRGB.LambdaToRGB_method2.wavelengthToRGB(x, out R, out G, out B);
+                    MilaVio.Common.Tools.LambdaToRGB.LambdaToRGB_method2.wavelengthToRGB(x, out R, out G, out B);
                 }
                 // Each component is multiplied by 255 and cast to byte, so wavelengthToRGB is
                 // expected to return values in 0..1.

@@ -447,7 +447,7 @@ namespace MilaVio.Observation.Process
                                     // The checks short-circuit in that order, so Load is never
                                     // attempted when Merge is off.
                                     bool merge = ((processPrm.Final.Merge) && (this.Commons.UiContext.Observation.Process.GetFinalFilename(-1, out finalFile) &&
-                                        finalAbscissaSpectrum.Load(finalFile.FullName, lazyData: true)));
+                                        finalAbscissaSpectrum.Load(finalFile.FullName, true)));
                                     // Without a merged spectrum, the profile falls back to the
                                     // order currently selected in the context. If that order was
                                     // not produced, the spectrum becomes null and no profile is

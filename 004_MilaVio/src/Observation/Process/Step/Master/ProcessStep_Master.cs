@@ -287,7 +287,7 @@ namespace MilaVio.Observation.Process.Step.Master
             p_outIndexes = new Dictionary<int, int>();
 
             var l_processImg = new RallazoImageProcess(p_img);
-            Tuple<double, double> l_statResult = l_processImg.DATA.MeanStandardDeviation();
+            var l_statResult = l_processImg.DATA.MeanStandardDeviation();
 
             var l_avg = l_statResult.Item1;
             var l_sigma = l_statResult.Item2;

@@ -29,7 +29,7 @@ namespace MilaVio.Observation.Process.Step.Registration
         private tt_ima_series_stat m_imgRefStats = null;
         private tt_imgobjstats m_imgRefStats2 = null;
         private TT_TBL_OBJELIST m_objListRef = null;
-        private TT_TBL_PIXELIST m_pixelListRef = null;
+        private TT_TBL_PIXELIST m_pixelListRef;
 
         /// <summary>
         /// Applique les corrections géométriques sur une image

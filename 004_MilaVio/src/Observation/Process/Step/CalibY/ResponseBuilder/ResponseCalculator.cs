@@ -258,7 +258,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 							RallazoLinearFunction linear_func = null;
 							if (!double.IsNaN(y1) && !double.IsNaN(y2))
 							{
-								linear_func = new Common.Tools.RallazoLinearFunction(range.X1, range.X2, y1, y2);
+								linear_func = new MilaVio.Common.Tools.RallazoLinearFunction(range.X1, range.X2, y1, y2);
 							}
 							// With an unknown left value the response is cut at X2, with an
 							// unknown right value it is cut at X1; only with both values is the

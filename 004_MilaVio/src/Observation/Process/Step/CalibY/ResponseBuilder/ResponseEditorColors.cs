@@ -36,7 +36,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
 		public static Brush C(byte A, byte R, byte G, byte B)
 		{
-			return new SolidColorBrush(Color.FromArgb(A, R, G, B));
+			return new SolidColorBrush(System.Windows.Media.Color.FromArgb(A, R, G, B));
 		}
 		public static Brush C(byte R, byte G, byte B)
 		{

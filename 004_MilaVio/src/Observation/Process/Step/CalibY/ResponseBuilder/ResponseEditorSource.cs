@@ -33,7 +33,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 			// The curve is written beside the source file with its extension replaced by
 			// "_IR.fit".
 			filename = fi.FullName.Substring(0, fi.FullName.Length - fi.Extension.Length) + "_IR.fit";
-			return response.Save(filename, saveHeader: true, strict: false);
+			return response.Save(filename, true);
 		}
 
 		public ResponseEditorSource(string filename)
@@ -42,7 +42,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 			RallazoImageProcess ip = new RallazoImageProcess();
 			// An unreadable file leaves the scale at 1; otherwise it is the midpoint of the
 			// wavelength range, e.g. 4000 to 7000 Å gives 5500.
-			if (!ip.Load(filename, strict: true))
+			if (!ip.Load(filename, true))
 			{
 				ScaleCoefficientLambda = 1;
 				return;

@@ -42,8 +42,8 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 						// listeners are not notified.
 						Spectrum = echelleProcess.ResultsEshel.DicBasketOrderSpectrum[BasketId.Object1][m_order];
 
-						LowBound = Spectrum.PixelLambdaStart_Angstrom;
-						HighBound = Spectrum.PixelLambdaEnd_Angstrom;
+						Boundarie_Low = Spectrum.PixelLambdaStart_Angstrom;
+						Boundarie_High = Spectrum.PixelLambdaEnd_Angstrom;
 						Name = String.Format("{0} Order{1}", Observation.Name, m_order);
 
 						if (Updated != null) { Updated.Invoke(this, null); }
@@ -56,8 +56,8 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 			}
 		}
 		public RallazoImageProcess Spectrum { get; private set; }
-		public double LowBound { get; private set; }
-		public double HighBound { get; private set; }
+		public double Boundarie_Low { get; private set; }
+		public double Boundarie_High { get; private set; }
 		public string Name { get; private set; }
 
 		/// <summary>
