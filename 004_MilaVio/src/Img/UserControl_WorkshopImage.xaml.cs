@@ -214,7 +214,7 @@ namespace MilaVio.Img
         /// Update all tools according to current context (display, alpy, ...)
         /// </summary>
         /// <param name="p_obs"></param>
-        public void SetContext(RallazoObservation p_obs, bool showTool, EventHandler p_hDataUpdated)
+        public void SetContext(RallazoObservation p_obs, bool showTool = true, EventHandler p_hDataUpdated = null)
         {
             this.ObservationContext = p_obs;
 

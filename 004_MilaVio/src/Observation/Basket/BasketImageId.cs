@@ -35,7 +35,7 @@ namespace MilaVio.Observation.Basket
             return new BasketImageId(new BasketId(new ERallazoImageClass(imgClass), basketNum), imgNum);
         }
 
-        public static BasketImageId GetId(BasketId basketId, int imgNum)
+        public static BasketImageId GetId(BasketId basketId, int imgNum = -1)
         {
             return new BasketImageId(basketId, imgNum);
         }

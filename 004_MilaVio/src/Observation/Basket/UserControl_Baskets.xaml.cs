@@ -267,7 +267,7 @@ namespace MilaVio.Observation.Basket
                 uc_basket.SetSource(Commons.UiContext, _basket);
 
                 // display / hide params TabPage
-                if (_basket.Header.ClassType.Value == Process.EnumRallazoImageClass.Object)
+                if (_basket.Header.Id.RallazoType.Value == Process.EnumRallazoImageClass.Object)
                     separator_main.Visibility = uc_params.Visibility = label_params.Visibility = System.Windows.Visibility.Collapsed;
                 else
                 {

@@ -146,7 +146,7 @@ namespace MilaVio.Observation.Output
 
                 if (image.Load(spectrum_filename))
                 {
-                    uc_merged_graph.SetContext(Commons.UiContext.Observation, image);
+                    uc_merged_graph.SetContext(Commons.UiContext.Observation, image, -1);
                 }
             }
         }

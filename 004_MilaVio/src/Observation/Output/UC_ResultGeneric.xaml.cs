@@ -264,7 +264,7 @@ namespace MilaVio.Observation.Output
             // wavelength axis in angstroms.
             image.PixelLambdaStart_Angstrom = c[0];
             image.PixelLambdaStep_Angstrom = c[1];
-            image.Colorize(true);
+            image.Colorize(true, image.PixelLambdaStart_Angstrom, image.PixelLambdaEnd_Angstrom, false);
 
             RallazoRunningContext.Instance.IMAGE_WS_2D.SetCurrentImage(image);
             Commons.Viewer.SetContent(RallazoRunningContext.Instance.IMAGE_WS_2D, "Test color");

@@ -34,9 +34,9 @@ namespace MilaVio.Observation.Output
             // one and does not overlay it.
             OxyplotModel.Clear();
             Spectrum = spectrum;         
-            OxyplotModel.AddCurve(id: 1, spectrum: Spectrum, color: System.Windows.Media.Brushes.SeaGreen.ToOxyColor(), name: $"{Order}", belongsToInspector: true);
+            OxyplotModel.AddCurve(1, Spectrum, System.Windows.Media.Brushes.SeaGreen.ToOxyColor(), $"{Order}", true);
             OxyplotModel.ShowAxisLegend(false);
-            OxyplotModel.Fit();
+            OxyplotModel.Fit(true, true, false);
             // The horizontal axis is tinted with visible spectrum colours between the spectrum's
             // start and end wavelengths, with 10 as the last argument.
             OxyplotModel.SetHorizontalAxisVisibleSpectralColor(Spectrum.PixelLambdaStart_Angstrom, Spectrum.PixelLambdaEnd_Angstrom, 10);

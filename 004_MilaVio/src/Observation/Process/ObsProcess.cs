@@ -1488,6 +1488,15 @@ namespace MilaVio.Observation.Process
 			return returnValue;
 		}
 
+		/// <summary>
+		/// Full name of the final file of the whole observation (all orders).
+		/// </summary>
+		public string GetFinalFilename()
+		{
+			GetFinalFilename(-1, out FileInfo fi);
+			return fi.FullName;
+		}
+
 		//-------------------------------------
 		/// <summary>
 		/// Get filename corresponding to 'final' or 'echelleFinal' process step

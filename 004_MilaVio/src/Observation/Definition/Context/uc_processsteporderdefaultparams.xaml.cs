@@ -100,7 +100,7 @@ namespace MilaVio.Observation.Definition.Context
                             listbox_parameters.Items.Add(m_ucCalibX);
                             break;
                         case ERallazoProcessStep.echelleCalibX:
-                            ProcessStepParams_CalibrationX_Auto aparams = ProcessParams[processStep] as ProcessStepParams_CalibrationX_Auto;
+                            ProcessStepParams_CalibrationX_SingleOrder aparams = ProcessParams[processStep] as ProcessStepParams_CalibrationX_SingleOrder;
                             break;
 
 						case ERallazoProcessStep.ordersDetection:

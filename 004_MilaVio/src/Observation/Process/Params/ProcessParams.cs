@@ -168,7 +168,7 @@ namespace MilaVio.Observation.Process.Params
 
         #endregion CreateStepParams
 
-        public virtual ProcessStepParams GetStep(int order, ERallazoProcessStep step, bool create)
+        public virtual ProcessStepParams GetStep(int order, ERallazoProcessStep step, bool create = false)
         {
             return GetProcessStepParameters(order, RallazoProcessId.Unknown, step, create);
         }

@@ -109,15 +109,15 @@ namespace MilaVio.Observation.Process.Step.CalibX
             int val;
             double dval;
 
-            if (Common.Tools.RallazoConvert.TryParse(this.textbox_backRate.Text, out dval))
+            if (MilaVio.Common.Tools.RallazoConvert.TryParse(this.textbox_backRate.Text, out dval))
                 this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.BackgroundRate = dval;
 
             if (int.TryParse(this.textbox_minIdLines.Text, out val))
                 this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.MinimalIdendifiedLineCount = val;
             if (int.TryParse(this.textbox_polyDegree.Text, out val))
                 this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.CalibXPolynomialDegree = val;
-            if (Common.Tools.RallazoConvert.TryParse(this.textbox_residualTolerance.Text, out dval))
-                this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.ResidualTolerance_nm = dval;
+            if (MilaVio.Common.Tools.RallazoConvert.TryParse(this.textbox_residualTolerance.Text, out dval))
+                this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.ResidualTolerance_nm = (int)dval;
             if (int.TryParse(this.textbox_section.Text, out val))
                 this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.SectionWidth_pixel = val;
             // ThresholdSigmaCoef is read as an integer here and in its TextChanged check, so "2.5"
@@ -189,7 +189,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
         private void textbox_double_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             double val;
-            e.Handled = !Common.Tools.RallazoConvert.TryParse(e.Text, out val);
+            e.Handled = !MilaVio.Common.Tools.RallazoConvert.TryParse(e.Text, out val);
         }
         #endregion
 
@@ -297,7 +297,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
             bool ok = true;
 
             double val;
-            if (!Common.Tools.RallazoConvert.TryParse(this.textbox_backRate.Text, out val))
+            if (!MilaVio.Common.Tools.RallazoConvert.TryParse(this.textbox_backRate.Text, out val))
             {
                 this.textbox_backRate.Background = Brushes.Coral;
                 ok = false;
@@ -339,7 +339,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
             bool ok = true;
 
             double val;
-            if (!Common.Tools.RallazoConvert.TryParse(this.textbox_residualTolerance.Text, out val))
+            if (!MilaVio.Common.Tools.RallazoConvert.TryParse(this.textbox_residualTolerance.Text, out val))
             {
                 this.textbox_residualTolerance.Background = Brushes.Coral; ok = false;
             }

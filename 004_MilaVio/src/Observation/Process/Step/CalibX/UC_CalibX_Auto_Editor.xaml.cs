@@ -338,7 +338,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // Echelle processes use line correlation and other processes use automatic peak
             // detection. Both run on the Calibration1 basket.
             ProcessExecContext context = ProcessExecContext.GetContext(
-                process.ProcessIdentifier.IsEchelle() ? ERallazoProcessStep.CalibX_linesCorrelation : ERallazoProcessStep.CalibX_peakDetectionAuto,
+                process.ProcessIdentifier.IsEchelle() ? ERallazoProcessStep.echelleCalibX : ERallazoProcessStep.calibX,
                 BasketImageId.GetId(BasketId.Calibration1),
                 order);
 

@@ -65,7 +65,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
         }
 
         //**********************************************************************
-        public void SetContext(EWavelengthCalibrationMethod method, UiContext_Observation context, object step_params_calibration)
+        public void SetContext(EWavelengthCalibrationMethod method, UiContext_Observation context, object step_params_calibration = null)
         {
             Commons.UiContext = context;
             Method = method;

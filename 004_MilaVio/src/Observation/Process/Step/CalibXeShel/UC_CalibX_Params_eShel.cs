@@ -136,7 +136,7 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
             else ok = false;
 
             if (RallazoConvert.TryParse(textbox_residualTolerance.Text, out value_double))
-                PARAMETERS_CALIBX_AUTO.LinesCorrelationParameters.ResidualTolerance_nm = value_double;
+                PARAMETERS_CALIBX_AUTO.LinesCorrelationParameters.ResidualTolerance_nm = (int)value_double;
             else ok = false;
 
             if (int.TryParse(textbox_section.Text, out value_int))

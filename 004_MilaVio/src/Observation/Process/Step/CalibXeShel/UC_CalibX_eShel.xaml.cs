@@ -452,7 +452,7 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 
                 for (int order = process_eshel.ParamsEshel.Orders.Min; order <= process_eshel.ParamsEshel.Orders.Max; order++)
                 {
-                    bool automatic_calibration = process_eshel.ParamsEshel.CalibrationX(order).Automatic;
+                    bool automatic_calibration = process_eshel.ParamsEshel.CalibrationX(order).Method == ProcessStepParams_CalibX_Echelle.WavelengthCalibrationMethod.automatic;
 
                     // The indexer throws if an order in the range has no calibration result. The
                     // catch below then logs the error, and no document is saved.

@@ -131,7 +131,7 @@ namespace MilaVio.Observation.Process.Step.CalibY
       // Echelle files are named per order; other process types pass -1 for the order.
       if (Commons.UiContext.Observation.Process.ProcessIdentifier.IsEchelle())
       {
-        ProcessResults_Echelle processResult = ((ObsProcess_eShel)Commons.UiContext.Observation.Process).Results;
+        ProcessResults_Echelle processResult = ((ObsProcess_eShel)Commons.UiContext.Observation.Process).ResultsEshel;
         file_object = new FileInfo(Commons.UiContext.Observation.Process.GetFilename(basket.Id, ERallazoProcessStep.echelleCalibX, -1, Commons.UiContext.Order.Order));
         file_ir = new FileInfo(Commons.UiContext.Observation.Process.GetFilename(basket.Id, ERallazoProcessStep.calibIR, -1, Commons.UiContext.Order.Order));
       }

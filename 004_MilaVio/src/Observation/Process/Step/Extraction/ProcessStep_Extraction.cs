@@ -128,7 +128,7 @@ namespace MilaVio.Observation.Process.Step.Extraction
                                 {
                                     RallazoImageAcq rallazoImageAcq = new RallazoImageAcq();
                                     rallazoImageAcq.Load(destFilename, true);
-                                    rallazoImageAcq.Save(new System.IO.FileInfo(destFilename + "int.fit"));
+                                    rallazoImageAcq.Save(new System.IO.FileInfo(destFilename + "int.fit"), true);
                                 }
                             }
                         }

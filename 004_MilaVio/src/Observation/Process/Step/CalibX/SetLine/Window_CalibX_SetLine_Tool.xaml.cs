@@ -212,7 +212,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             }
 
             // show raw (=unprocessed by the tool) spectrum
-            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, Common.Units.EAduUnit.Unknown);
+            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, MilaVio.Common.Units.EAduUnit.Unknown);
             ucRawSpectrum.Visibility = Visibility.Visible;
             ucCalibratedSpectrum.Visibility = Visibility.Collapsed;
 
@@ -345,7 +345,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             if(!ProcessStepCalibX.GetCalibrationCoefficients_SetLine(
                 m_spectrum_calibration,
                 m_spectrum_object,
-                new ProcessStepParams_CalibrationX_SingleOrder(EWavelengthCalibrationMethod.set_line, Parameters),
+                new ProcessStepParams_CalibrationX_SingleOrder(EWavelengthCalibrationMethod.set_line, Parameters, false),
                 RallazoLogger.INSTANCE,
                 out var coefs, out _, out _))
             {
@@ -360,8 +360,8 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             cal_spectrum.CopyFrom(Spectrum);
             if(ProcessStepCalibX.CalibrateX(cal_spectrum, coefs, false, RallazoLogger.INSTANCE))
             {
-                ucCalibratedSpectrum.SetCurve(1, cal_spectrum, "Calibrated", 2, Common.Units.EAduUnit.Unknown);
-                ucCalibratedSpectrum.ShowCurve(1);
+                ucCalibratedSpectrum.SetCurve(1, cal_spectrum, "Calibrated", 2, MilaVio.Common.Units.EAduUnit.Unknown);
+                ucCalibratedSpectrum.ShowCurve(1, true);
             }
         }
 
@@ -516,7 +516,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             // Each change of source replaces the raw curve; the calibrated preview stays as it was
             // until it is recomputed.
             Parameters.SourceSpectrum = BasketId.Calibration1.Duplicate();
-            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, Common.Units.EAduUnit.Unknown);
+            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, MilaVio.Common.Units.EAduUnit.Unknown);
             ShowSpectrum(false);
         }
 
@@ -531,7 +531,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             }
 
             Parameters.SourceSpectrum = BasketId.Object1.Duplicate();
-            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, Common.Units.EAduUnit.Unknown);
+            ucRawSpectrum.SetCurve(3, Spectrum, RallazoStrings.Spectrum, MilaVio.Common.Units.EAduUnit.Unknown);
             ShowSpectrum(false);
         }
     }

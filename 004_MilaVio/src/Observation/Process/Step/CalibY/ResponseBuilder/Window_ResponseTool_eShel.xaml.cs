@@ -248,7 +248,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
         {
             if (spectrum != null)
             {
-                uc_display.SetCurve(id, spectrum, legend, brush_id, Common.Units.EAduUnit.Unknown);
+                uc_display.SetCurve(id, spectrum, legend, brush_id, MilaVio.Common.Units.EAduUnit.Unknown);
             }
             else
             {
@@ -479,18 +479,18 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                                 // plus the order number) so that each order's curve stays distinct
                                 // within its group. This holds only while order numbers stay below
                                 // 100.
-                                uc_display.SetGroupedSpectrum(1, 100 + num_order, result.m_spectrum_source_bounded, m_source_data.Name, Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum(1, 100 + num_order, result.m_spectrum_source_bounded, m_source_data.Name, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
                                 uc_display.CreateSpectrumButton(2, label_reference.Content.ToString());
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.Response, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(3, 200 + num_order, result.m_spectrum_response, RallazoStrings.Win_IrTools_RiCurve, Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum(3, 200 + num_order, result.m_spectrum_response, RallazoStrings.Win_IrTools_RiCurve, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.Response_smooth, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(4, 300 + num_order, result.ResponseSpectrum, RallazoStrings.Win_IrTools_RiCurveSmoothed, Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum(4, 300 + num_order, result.ResponseSpectrum, RallazoStrings.Win_IrTools_RiCurveSmoothed, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.source_result, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(5, 400 + num_order, result.m_spectrum_source_corrected, RallazoStrings.Win_IrTools_SourceCorrected, Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum(5, 400 + num_order, result.m_spectrum_source_corrected, RallazoStrings.Win_IrTools_SourceCorrected, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
                             }
 
                             if (checkbox_telluric_bands.IsChecked.Value)
@@ -663,7 +663,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                 // requested. This relies on UpdateProcessParameters having set that window.
                 ref_spc.Bound(ResponseCalculatorParameters.Parameters[-1].CropThresholdLow, ResponseCalculatorParameters.Parameters[-1].CropThresholdHigh);
             }
-            uc_display.SetGroupedSpectrum(2, 500, ref_spc, label_reference.Content.ToString(), Common.Units.EAduUnit.Unknown, ResponseEditorColors.C(10, 10, 10));
+            uc_display.SetGroupedSpectrum(2, 500, ref_spc, label_reference.Content.ToString(), MilaVio.Common.Units.EAduUnit.Unknown, ResponseEditorColors.C(10, 10, 10));
         }
         
         /// <summary>
