@@ -17,6 +17,7 @@ using MilaVio.Observation.Process.Step.Scaling;
 using MilaVio.Observation.Process.Step.OrderExtraction;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
+using MilaVio.Resources.Style;
 
 namespace MilaVio.Observation.Process
 {

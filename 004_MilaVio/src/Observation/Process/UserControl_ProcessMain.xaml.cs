@@ -698,7 +698,7 @@ namespace MilaVio.Observation.Process
             {
                 for (int i = 0; i < aBasket.Count; i++)
                 {
-                    fits.readFits32r(aBasket[i] + "flt.fit", out isis_img, out properties);
+                    fits.LoadImage(aBasket[i] + "flt.fit", out isis_img, out properties);
                 }
             }
             chrono.Stop();

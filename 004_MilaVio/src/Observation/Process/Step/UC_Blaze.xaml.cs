@@ -83,7 +83,7 @@ namespace MilaVio.Observation.Process.Step
         {
             // The step status is reset and saved before listeners are told, so they see the
             // persisted state.
-            ProcessStepStatus status = Commons.UiContext.Observation.Process.Results.STATUS_MGR.Get(m_stepTarget);
+            var status = Commons.UiContext.Observation.Process.Results.STATUS_MGR.Get(m_stepTarget);
             status.ResetStatus();
             Commons.UiContext.Observation.Save();
             Commons.NotifyDataChanged(null);

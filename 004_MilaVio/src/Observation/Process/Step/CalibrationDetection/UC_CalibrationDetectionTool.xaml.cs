@@ -382,13 +382,13 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                 // ReSharper disable once RedundantAssignment
                 ProcessStepResults_CalibrationPass results = null;
                 if (!ProcessStepCalibXeShel.ProcessCalibrationDetection(
-                    order_ref                         : Commons.UiContext.Order.Order,
+                    order                             : Commons.UiContext.Order.Order,
                     spectrum                          : m_data.Spectrum.DATA,
-                    detection_params_allorders        : single_calibration_parameters,
-                    detection_params_single           : params_autodetection,
-                    calibration_params                : ParamsCalibX_OrderTarget,
+                    parameters_calib_reference        : single_calibration_parameters,
+                    params_autocalib_first_pass       : params_autodetection,
+                    params_autocalib_full_range       : ParamsCalibX_OrderTarget,
                     tracer                            : Commons.UiContext.Observation.Process.Results.TRACER,
-                    results                           : out results)) e.Result = false;
+                    result                            : out results)) e.Result = false;
                 else
                 {
                     /* Update results data */

@@ -369,13 +369,13 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
         //--------------------------------------------------------------------------//
         void Button_process_primary_Click(object sender, RoutedEventArgs e)
         {
-            Process(MilaVio.Observation.Process.Common.OrderTarget.Get(ParamsCalibDetection.Primary.Order));
+            Process(MilaVio.Observation.Process.Common.OrderTarget.Get(ParamsCalibDetection.Primary.Order, false));
         }
 
         //--------------------------------------------------------------------------//
         void Button_process_secondary_Click(object sender, RoutedEventArgs e)
         {
-            Process(MilaVio.Observation.Process.Common.OrderTarget.Get(ParamsCalibDetection.Secondary.Order));
+            Process(MilaVio.Observation.Process.Common.OrderTarget.Get(ParamsCalibDetection.Secondary.Order, false));
         }
         //--------------------------------------------------------------------------//
 
@@ -402,7 +402,7 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                     Commons.Viewer.SetContent(RallazoRunningContext.Instance.IMAGE_DP_1D, title);
                     // The viewer is cleared after SetContent, so only this spectrum is left in it.
                     RallazoRunningContext.Instance.IMAGE_DP_1D.RemoveAll();
-                    RallazoRunningContext.Instance.IMAGE_DP_1D.AddSpectrum(image, 0, file_info.Name);
+                    RallazoRunningContext.Instance.IMAGE_DP_1D.AddSpectrum(image, 0, file_info.Name, MilaVio.Common.Units.EAduUnit.Unknown);
                 }
             }
             catch (Exception ex)
@@ -445,7 +445,7 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
 
             // Annotations are drawn even when DisplayFile returned early, on whatever the viewer
             // holds.
-            viewer.uc_display_curve.FitToScreen();
+            viewer.uc_display_curve.FitToScreen(true, true);
         }
 
         //--------------------------------------------------------------------------//
@@ -475,7 +475,7 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                     Brushes.BlueViolet);
             }
 
-            viewer.uc_display_curve.FitToScreen();
+            viewer.uc_display_curve.FitToScreen(true, true);
         }
     }
 }

@@ -220,7 +220,7 @@ namespace MilaVio.Observation.Process.Step.Color
                     // Get result
                     ObsProcess_ImagingColor process = (ObsProcess_ImagingColor)Commons.UiContext.Observation.Process;
                     ProcessResults_ImagingColor result = (ProcessResults_ImagingColor)process.Results;
-                    RallazoImage img = result.imgColorized;
+                    RallazoImageProcess img = result.imgColorized;
                     DisplayImage(img.GetImageAcq(), string.Format(RallazoStrings.FreeDesk_Colorization, Commons.UiContext.Observation.Name, "process result"));
 
                 }
@@ -234,7 +234,7 @@ namespace MilaVio.Observation.Process.Step.Color
 
         private void DisplayImage(RallazoImageAcq img, string title)
         {
-            IImageWorkSpace imageWorkSpace = RallazoRunningContext.Instance.IMAGE_WS_2D;
+            var imageWorkSpace = RallazoRunningContext.Instance.IMAGE_WS_2D;
             imageWorkSpace.SetCurrentImage(img);
             // Restitution à l'écran
             imageWorkSpace.SetContext(Commons.UiContext.Observation, true);

@@ -229,7 +229,7 @@ namespace MilaVio.Observation.Process.Step.Crop
             {
                 // Echelle crop runs on the first object basket for the selected order, and
                 // OrderAll is copied from the UI selection into the context.
-                var basketId = BasketImageId.GetId(EnumRallazoImageClass.Object, 1);
+                var basketId = BasketImageId.GetId(EnumRallazoImageClass.Object, 1, -1);
                 context = ProcessExecContext.GetContext(ERallazoProcessStep.Crop, basketId, this.Commons.UiContext.Order);
                 context.Order.OrderAll = this.Commons.UiContext.Order.OrderAll;
             }

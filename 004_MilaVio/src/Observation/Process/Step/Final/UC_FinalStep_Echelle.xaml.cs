@@ -262,11 +262,11 @@ namespace MilaVio.Observation.Process.Step.Final
 
 			// Raw ADU levels are plotted unchanged when the process keeps them; otherwise the
 			// profile is scaled with the inverse correction.
-			ucProfil.SetCurve(curveID						: (int)ESpectrumId.Spectrum,
-							  spectralProfil				: image,
-							  title							: title,
-							  offsetProfil					: 0,
-							  correctionType				: Commons.UiContext.Observation.Process.Params.KeepRawAduLevel ? EAduUnit.Raw : EAduUnit.ScaleInvert);
+			ucProfil.SetCurve((int)ESpectrumId.source_result,
+							  image,
+							  title,
+							  0,
+							  Commons.UiContext.Observation.Process.Params.KeepRawAduLevel ? EAduUnit.Raw : EAduUnit.ScaleInvert);
 			Commons.Viewer.SetContent		(ucProfil, title);
 
 			LinesBalmer.DisplayBalmerLines(ucProfil);

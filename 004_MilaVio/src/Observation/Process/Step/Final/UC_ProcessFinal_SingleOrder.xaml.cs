@@ -198,7 +198,7 @@ namespace MilaVio.Observation.Process.Step.Final
                     break;
             }
 
-            ucProfil.SetCurve( IMAGE_PROFILE.RAW_16BITS, l_monoOrder, l_obs.Name, EAduUnit.Unknown );
+            ucProfil.SetCurve( 0, l_monoOrder, l_obs.Name, EAduUnit.Unknown );
 
             Commons.Viewer.SetContent( ucProfil, l_frameName );
             ShowBalmerLine( ucProfil );
@@ -213,7 +213,7 @@ namespace MilaVio.Observation.Process.Step.Final
             // lines
             int lLayerId = 10, lZindex = 10;
             // Air wavelengths of the Balmer series, 15 lines as requested by the argument.
-            SpectralLineCollection l_lines = LinesBalmer.BalmerSpectralLines_air( 15 );
+            SpectralLine[] l_lines = LinesBalmer.BalmerSpectralLines_air( 15 );
             foreach( SpectralLine l_line in l_lines )
             {
                 uc.SetAnnotationAxialLine( lLayerId, lZindex, true, l_line.Wavelength, 1, LineStyle.Dash, true, RallazoStrings.WndRIB_BalmerLines, l_line.NameWithWavelength(), false, Brushes.BlueViolet );

@@ -57,13 +57,12 @@ namespace MilaVio.Observation.Process.Step.Geometry
         private RallazoImageProcess GetImage(bool p_Calib)
         {
             RallazoImageProcess outp = null;
-            // true selects the calibration basket and its prelFlatAveIst file; false selects the
-            // main basket and its prelAveDpk file. Null is returned when the basket or the image
-            // is missing.
+            // true selects the calibration basket, false the main basket; the preprocessed image of
+            // that basket is read. Null is returned when the basket or the image is missing.
             RallazoBasket basket = (p_Calib) ? this.OBSERVATION.Baskets.GetBasket_CalibObject() : this.OBSERVATION.Baskets.GetBasket_MainObject();
             if (basket != null)
             {
-                RallazoImageLibrary.Instance.GetImage(new System.IO.FileInfo(this.OBSERVATION.Process.GetFilename(basket.Header.Id, (p_Calib) ? ERallazoProcessStep.prelFlatAveIst : ERallazoProcessStep.prelAveDpk, -1, -1)).FullName, out outp);
+                RallazoImageLibrary.Instance.GetImage(new System.IO.FileInfo(this.OBSERVATION.Process.GetFilename(basket.Header.Id, ERallazoProcessStep.preprocess, -1, -1)).FullName, out outp);
             }
             return outp;
         }

@@ -88,7 +88,7 @@ namespace MilaVio.Observation.Process.Step.Geometry
             }
             uc_tilt.SetContext(context, new ContextGeometrySubStep(this.ParamsGeometry, m_basketObject));
             uc_smile.SetContext(context, new ContextGeometrySubStep(this.ParamsGeometry, m_basketCalib));
-            ERallazoProcessStep previousStep = this.Commons.UiContext.Observation.Process.IsCMOS ? ERallazoProcessStep.localnorm : ERallazoProcessStep.cfa;
+            ERallazoProcessStep previousStep = this.Commons.UiContext.Observation.Process.IsCMOS ? ERallazoProcessStep.CMOS : ERallazoProcessStep.preprocess;
             uc_basketMain.SetContext(context, new UiContextParams_BasketNavigator(m_basketObject, ERallazoProcessStep.geometry, false, previousStep, false));
             uc_basketCali.SetContext(context, new UiContextParams_BasketNavigator(m_basketCalib, ERallazoProcessStep.geometry, false, previousStep, false));
         }

@@ -129,8 +129,8 @@ namespace MilaVio.Observation.Process.Step.Master
             // strings produced during processing.
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
             ObsProcess l_process = (ObsProcess)e.Argument;
-            // A flat basket is processed as the flat step, every other basket as the dark step.
-            ERallazoProcessStep l_step = ( m_basket.Header.Id.RallazoType.Value == EnumRallazoImageClass.Flat ) ? ERallazoProcessStep.flat : ERallazoProcessStep.dark;
+            // A flat basket is processed as the flat step, every other basket as the master step.
+            ERallazoProcessStep l_step = ( m_basket.Header.Id.RallazoType.Value == EnumRallazoImageClass.Flat ) ? ERallazoProcessStep.flat : ERallazoProcessStep.master;
             e.Result = l_process.ProcessStep( ProcessExecContext.GetContext( l_step, l_process.Params.BASKET_IMAGE_ID ) );
             // Runs after the step so the process is ended on every normal return.
             l_process.EndProcess();

@@ -148,10 +148,10 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 			this.uc_basketFlat.Viewer2D = uc_basketCali.Viewer2D = uc_basketMain.Viewer2D = m_viewer2d;
             this.uc_basketFlat.Viewer1D = uc_basketCali.Viewer1D = uc_basketMain.Viewer1D = m_viewer1d;
 
-            // On CMOS the previous step is cosmics, otherwise darkField. The same rule is used for
+            // On CMOS the previous step is CMOS, otherwise preprocess. The same rule is used for
             // the calibration basket on the next line.
-            this.uc_basketMain.SetContext(this.Commons.UiContext, new UiContextParams_BasketNavigator(this.Commons.UiContext.Observation.Baskets.GetBasket_MainObject(), ERallazoProcessStep.ordersSeparation, isUpgradeableBasket: true, executableStep_IsDesmile: false, isState_Previous: (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.cosmics : ERallazoProcessStep.darkField, isBasket_NoInput: false, isBasket_NoOutput: false));
-			this.uc_basketCali.SetContext(this.Commons.UiContext, new UiContextParams_BasketNavigator(this.Commons.UiContext.Observation.Baskets.GetBasket_CalibObject(), ERallazoProcessStep.ordersSeparation, isUpgradeableBasket: true, executableStep_IsDesmile: false, isState_Previous: (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.cosmics : ERallazoProcessStep.darkField, isBasket_NoInput: false, isBasket_NoOutput: false));
+            this.uc_basketMain.SetContext(this.Commons.UiContext, new UiContextParams_BasketNavigator(this.Commons.UiContext.Observation.Baskets.GetBasket_MainObject(), ERallazoProcessStep.ordersSeparation, true, false, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.CMOS : ERallazoProcessStep.preprocess, false, false));
+			this.uc_basketCali.SetContext(this.Commons.UiContext, new UiContextParams_BasketNavigator(this.Commons.UiContext.Observation.Baskets.GetBasket_CalibObject(), ERallazoProcessStep.ordersSeparation, true, false, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.CMOS : ERallazoProcessStep.preprocess, false, false));
 
 			// At least one flat basket is assumed to exist; an empty list throws here and again in
 			// Refresh.
@@ -160,11 +160,11 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 				(
                     this.Commons.UiContext.Observation,
 					backetRef.Name, 
-					fiSrc: new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.cosmics : ERallazoProcessStep.straighten, -1, -1)), 
-					targetAlgo: false, 
-					fiTrg: new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, ERallazoProcessStep.ordersSeparation, -1, -1)), 
-					forceRef: false,
-					reference: ERallazoProcessStep.ordersSeparation
+					new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.CMOS : ERallazoProcessStep.master, -1, -1)), 
+					false, 
+					new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, ERallazoProcessStep.ordersSeparation, -1, -1)), 
+					false,
+					ERallazoProcessStep.ordersSeparation
 				);
 			this.m_lastBasketUC = this.uc_basketMain;
 
@@ -220,11 +220,11 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 				(
                     this.Commons.UiContext.Observation,
 					backetRef.Name, 
-					fiSrc: new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.cosmics : ERallazoProcessStep.straighten, -1, -1)), 
-					targetAlgo: false, 
-					fiTrg: fiSrc, 
-					forceRef: false,
-					reference: ERallazoProcessStep.ordersSeparation
+					new FileInfo(this.Commons.UiContext.Observation.Process.GetFilename(backetRef.Id, (ProcessEchelle.IsCMOS) ? ERallazoProcessStep.CMOS : ERallazoProcessStep.master, -1, -1)), 
+					false, 
+					fiSrc, 
+					false,
+					ERallazoProcessStep.ordersSeparation
 				);
 		}
 

@@ -131,9 +131,9 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
                 // below and null is returned.
                 var referenceBasket = observation.Baskets.GetBaskets_Flat()[0];
 
-                // A CMOS observation keeps its master flat under a different processing step, so
-                // the file name is looked up under whichever step applies.
-                ERallazoProcessStep step = ProcessEshel.IsCMOS ? ERallazoProcessStep.masterCalibration_BeforeOE : ERallazoProcessStep.masterFlatBeforeOE_CA;
+                // A CMOS observation keeps its master flat under the CMOS step, so the file name is
+                // looked up under whichever step applies.
+                ERallazoProcessStep step = ProcessEshel.IsCMOS ? ERallazoProcessStep.CMOS : ERallazoProcessStep.master;
 
                 // The two -1 arguments are passed as they stand; the name comes from the process,
                 // and the file may not exist yet.
@@ -201,7 +201,7 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
         private void OnParamsOrdersChanged(object sender, EventArgs e)
         {
             // Read
-            ProcessStepParams_OrdersDetection paramOrderDetection = m_ucwtOrders.ParamsOrdersDetection;
+            ProcessStepParams_OrdersDetectionAuto paramOrderDetection = m_ucwtOrders.ParamsOrdersDetection;
             if (paramOrderDetection == null) return;
 
             ObsProcess_eShel process_eshel = m_commons.UiContext.Observation.Process as ObsProcess_eShel;

@@ -202,9 +202,9 @@ namespace MilaVio.Observation.Process.Step.Registration
 
             if (needNotify)
             {
-                // When the process type is not proc this saves once here, and NotifyStatusChanged
+                // When the process type is known this saves once here, and NotifyStatusChanged
                 // saves again.
-                if (this.Commons.UiContext.Observation.Process.ProcessIdentifier.Type != ObsProcessIdentifier.EType.proc)
+                if (this.Commons.UiContext.Observation.Process.ProcessIdentifier.Type != ERallazoProcessType.Unknown)
                     this.Commons.UiContext.Observation.Save();
                 this.NotifyStatusChanged();
             }

@@ -20,6 +20,8 @@ using MilaVio.Config;
 using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 
+using MilaVio.Observation.Process.Results;
+
 namespace MilaVio.Observation.Process.Step.Stack
 {
     /// <summary>
@@ -132,7 +134,7 @@ namespace MilaVio.Observation.Process.Step.Stack
 
             if (Commons.UiContext.Observation.Process.ProcessIdentifier.IsEchelle())
             {
-                Observation.ObsProcess_eShel po_eShel = Commons.UiContext.Observation.Process as Observation.ObsProcess_eShel;
+                ObsProcess_eShel po_eShel = Commons.UiContext.Observation.Process as ObsProcess_eShel;
 
                 if (po_eShel != null)
                 {
@@ -186,11 +188,11 @@ namespace MilaVio.Observation.Process.Step.Stack
             ProcessExecContext ctxt;
             if (Commons.UiContext.Observation.Process.ProcessIdentifier.IsEchelle())
             {
-                ProcessParams_Stack prmstk = po.Params as ProcessParams_Stack;
+                ProcessParams prmstk = po.Params as ProcessParams;
 
-                Observation.ObsProcess_eShel po_eShel = Commons.UiContext.Observation.Process as Observation.ObsProcess_eShel;
+                ObsProcess_eShel po_eShel = Commons.UiContext.Observation.Process as ObsProcess_eShel;
 
-                eShel_FlatResults results = po_eShel.Results;
+                ProcessResults_Echelle results = po_eShel.ResultsEshel;
 
                 BasketImageId id = prmstk.BASKET_IMAGE_ID;
                 // For echelle, every image of the basket is stacked, across the UI's order
@@ -203,7 +205,7 @@ namespace MilaVio.Observation.Process.Step.Stack
             else
             {
                 // The -1 image index here selects the whole basket.
-                ctxt = ProcessExecContext.GetContext(ERallazoProcessStep.stack, Basket.BasketImageId.GetId((po.Params as ProcessParams_Stack).BASKET_IMAGE_ID.Basket_Id, -1));
+                ctxt = ProcessExecContext.GetContext(ERallazoProcessStep.stack, Basket.BasketImageId.GetId((po.Params as ProcessParams).BASKET_IMAGE_ID.Basket_Id, -1));
             }
             
             e.Result = po.ProcessStep(ctxt);
@@ -241,7 +243,7 @@ namespace MilaVio.Observation.Process.Step.Stack
         private void button_ComputeClicked(Object sender, BasketImageEventArgs e)
         {
             ObsProcess po = Commons.UiContext.Observation.GetComputeProcess();
-            ProcessParams_Stack prmstk = po.Params as ProcessParams_Stack;
+            ProcessParams prmstk = po.Params as ProcessParams;
 
             // A copy is stored so later changes to the event's ID do not reach the running
             // process.
