@@ -55,6 +55,8 @@ namespace MilaVio.Config
 			// The field starts at 1, so it is reset before summing cores over every processor
 			// returned by the WMI query. Two sockets of 4 cores each give 8. If the query returns
 			// no rows, the count stays 0.
+			// WMI exists only on Windows; elsewhere the query has no rows.
+			if (OperatingSystem.IsWindows())
 			foreach (ManagementBaseObject item in new ManagementObjectSearcher("Select * from Win32_Processor").Get())
 			{
 				// NumberOfCores counts physical cores, not logical processors, so hyperthreaded
@@ -1606,11 +1608,19 @@ namespace MilaVio.Config
                     {
                         // The message box needs a WPF-capable thread, because this runs wherever
                         // INSTANCE is first touched.
-                        System.Windows.MessageBox.Show("RallazoConfig::constructor : " + e.Message, "error");
+                        ShowError("RallazoConfig::constructor : " + e.Message);
                     }
                 }
                 return m_instance;
             }
+        }
+
+        /// <summary>
+        /// Kept out of INSTANCE so that reading the configuration needs WPF only when it fails.
+        /// </summary>
+        static void ShowError(string text)
+        {
+            System.Windows.MessageBox.Show(text, "error");
         }
         #endregion
 
