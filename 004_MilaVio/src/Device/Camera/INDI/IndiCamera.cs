@@ -731,12 +731,12 @@ namespace MilaVio.Device.Camera.INDI
 		}
 
 		// CUSTOM SETTINGS
-		System.Windows.Window winInformation = new System.Windows.Window();
+		System.Windows.Window winInformation;
 
 		public override bool EditCustomProperty()
 		{
 			// Closes any previous viewer so only one is open at a time.
-			winInformation.Close();
+			winInformation?.Close();
 
 			UC_IndiViewer ui = new UC_IndiViewer();
 			winInformation = new Window() { Content = ui };
