@@ -96,11 +96,21 @@ namespace Privito.Tests
             for (int i = 0; i < acq.DATA.Length; i++) acq.DATA[i] = (int)Math.Round(img.DATA[i] * 100);
 
             RallazoIsisProcessing.l_ori(acq, 1, 5, W, 35, out double angle);
-            Assert.Equal(Math.Atan(0.05) * 180 / Math.PI, angle, 1);
+            Assert.Equal(Math.Atan(-0.05) * 180 / Math.PI, angle, 1);
 
             ProcessStep_Geometry.ApplyTilt(img, angle);
             for (int x = 20; x < 180; x += 20)
                 Assert.InRange(RowCentroid(img, x) - RowCentroid(img, 100), -0.05, 0.05);
+
+            // A slanted line x = 100 + 0.1 (y - 20) is measured (as the slant tool does) as atan(-0.1).
+            var slanted = new RallazoImageProcess();
+            slanted.Init(W, H);
+            for (int y = 0; y < H; y++)
+                for (int x = 0; x < W; x++)
+                    slanted.DATA[y * W + x] = 1000 * Gauss(x, 100 + 0.1 * (y - 20), 1.2);
+            Assert.True(ProcessStep_Geometry.ApplySlant(slanted, Math.Atan(-0.1) * 180 / Math.PI));
+            double[] columns = Enumerable.Range(0, H).Select(y => Enumerable.Range(0, W).Sum(x => x * slanted.DATA[y * W + x]) / Enumerable.Range(0, W).Sum(x => slanted.DATA[y * W + x])).ToArray();
+            Assert.True(columns.Max() - columns.Min() < 0.05);
         }
 
         [Fact]

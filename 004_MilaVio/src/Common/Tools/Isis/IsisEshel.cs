@@ -35,7 +35,7 @@ namespace MilaVio.Common.Tools.Isis
 
         /// <summary>
         /// Moves row `line` (0-based) of the image by a fractional number of columns:
-        /// new(x) = old(x + shift). order 1 interpolates linearly, any other order cubically.
+        /// new(x) = old(x - shift). order 1 interpolates linearly, any other order cubically.
         /// </summary>
         public static void translate_line_eshel(double[] data, int width, int height, int line, double shift, int order)
         {

@@ -47,8 +47,9 @@ namespace MilaVio.Common.Tools.Isis
 
         /// <summary>
         /// Tilt of a spectrum trace in the box (x0,y0)-(x1,y1): the row centroid of every column
-        /// is fitted by a line, and its angle to the x axis is returned in degrees. Applying the
-        /// column shifts (x - Xc)·tan(angle) with translate_col straightens the trace.
+        /// is fitted by a line y = a + s·x, and the correction angle atan(-s) is returned in
+        /// degrees (the sign convention of the slant measure): moving column x by
+        /// (x - Xc)·tan(angle) with translate_col straightens the trace.
         /// </summary>
         public static void l_ori(RallazoImageAcq p_img, int x0, int y0, int x1, int y1, out double angle)
         {
@@ -75,7 +76,7 @@ namespace MilaVio.Common.Tools.Isis
             }
             if (xs.Count < 2) return;
             double[] line = Fit.PolynomialWeighted(xs.ToArray(), ys.ToArray(), ws.ToArray(), 1);
-            angle = Math.Atan(line[1]) * 180.0 / Math.PI;
+            angle = Math.Atan(-line[1]) * 180.0 / Math.PI;
         }
 
         /// <summary>
@@ -137,14 +138,14 @@ namespace MilaVio.Common.Tools.Isis
                 double dy = (j + 1) - y0;
                 double shift = dy * dy / (2.0 * radius);
                 Array.Copy(p_img.DATA, j * w, row, 0, w);
-                double[] res = Shift(row, shift, interpolatedSpline ? 3 : 1);
+                double[] res = Shift(row, -shift, interpolatedSpline ? 3 : 1);
                 Array.Copy(res, 0, p_img.DATA, j * w, w);
             }
         }
 
         /// <summary>
         /// Moves the content of column col (0-based) by a fractional number of rows:
-        /// new(y) = old(y + shift); what comes from outside the image is 0.
+        /// new(y) = old(y - shift); what comes from outside the image is 0.
         /// </summary>
         public static void translate_col(RallazoImageProcess p_img, int col, double shift)
         {
@@ -467,14 +468,14 @@ namespace MilaVio.Common.Tools.Isis
 
         #region helpers
 
-        /// <summary>new[i] = old[i + shift]; order 1 is linear, any other cubic; 0 outside.</summary>
+        /// <summary>Moves the values by shift: new[i] = old[i - shift]; order 1 is linear, any other cubic; 0 outside.</summary>
         internal static double[] Shift(double[] v, double shift, int order)
         {
             int n = v.Length;
             double[] res = new double[n];
             for (int i = 0; i < n; i++)
             {
-                double pos = i + shift;
+                double pos = i - shift;
                 if (pos < 0 || pos > n - 1) { res[i] = 0; continue; }
                 int k = (int)Math.Floor(pos);
                 double t = pos - k;
