@@ -1,0 +1,184 @@
+using FITS;
+using MilaVio.Algorithms.AutomaticCalibration.Parameters;
+using MilaVio.Algorithms.AutomaticCalibration.Process;
+using MilaVio.Algorithms.CMOS;
+using MilaVio.Common.Log;
+using MilaVio.Common.Units;
+using MilaVio.Img;
+using MilaVio.Img.OxyTools;
+using MilaVio.Observation.Process;
+using MilaVio.Spectrum.Lines;
+using OxyPlot;
+using OxyPlot.WindowsForms;
+using Xunit;
+
+namespace Privito.Tests
+{
+    /// <summary>
+    /// The image and spectrum tools of the main window (FITS viewer, rotate folder, cropping,
+    /// CMOS correction, wavelength calibration, charts) on FITS files written here.
+    /// </summary>
+    public class ImagesAndSpectraTests : IDisposable
+    {
+        readonly string m_dir = Directory.CreateTempSubdirectory("privito_img").FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(m_dir, true);
+        }
+
+        string PathOf(string name)
+        {
+            return Path.Combine(m_dir, name);
+        }
+
+        static RallazoImageAcq Ramp(int width, int height)
+        {
+            RallazoImageAcq image = new RallazoImageAcq();
+            image.Init(width, height);
+            for (int i = 0; i < image.DATA.Length; i++)
+                image.DATA[i] = 100 + i;
+            return image;
+        }
+
+        [Fact]
+        public void FitViewer_ListsTheHdusAndLoadsTheSelectedOne()
+        {
+            string file = PathOf("two.fit");
+            Assert.True(Ramp(4, 3).Save(file, true));
+            RallazoImageAcq second = Ramp(2, 2);
+            second.DATA[3] = 7;
+            Assert.True(second.Save(file, true, true));
+
+            Assert.True(FitsReader.LoadHeaders(file, out List<FitsHeader> headers));
+            Assert.Equal(2, headers.Count);
+            RallazoImageProcess image = new RallazoImageProcess();
+            Assert.True(image.Load(file, 2, true));
+            Assert.Equal(new double[] { 100, 101, 102, 7 }, image.DATA);
+        }
+
+        [Fact]
+        public void RotateFolder_SavesTheImageTurnedWithItsAxesSwapped()
+        {
+            string file = PathOf("rot.fit");
+            RallazoImageAcq source = Ramp(4, 3);
+            Assert.True(source.Save(file, true));
+
+            // as the main window's "Rotate FITS folder" does for each file
+            RallazoImageAcq im = new RallazoImageAcq();
+            Assert.True(im.Load(file, true));
+            im.DATA = im.Rotate_270();
+            int x = im.Width;
+            im.Width = im.Height;
+            im.Height = x;
+            Assert.True(im.Save(file, true, false));
+
+            RallazoImageAcq rotated = new RallazoImageAcq();
+            Assert.True(rotated.Load(file, true));
+            Assert.Equal(3, rotated.Width);
+            Assert.Equal(4, rotated.Height);
+            // column c of row r comes from row c, column (3 - r) of the source
+            for (int r = 0; r < 4; r++)
+                for (int c = 0; c < 3; c++)
+                    Assert.Equal(source.GetAtUnsafe(3 - r, c), rotated.GetAtUnsafe(c, r));
+        }
+
+        [Fact]
+        public void Crop_KeepsTheAreaAndRecordsItsOffset()
+        {
+            string file = PathOf("crop.fit");
+            RallazoImageAcq image = Ramp(6, 4);
+            Assert.True(image.Crop(new RallazoAreaInt() { Left = 2, Right = 4, Bottom = 1, Top = 2 }));
+            Assert.True(image.Save(file, true));
+
+            RallazoImageAcq cropped = new RallazoImageAcq();
+            Assert.True(cropped.Load(file, true));
+            Assert.Equal(3, cropped.Width);
+            Assert.Equal(2, cropped.Height);
+            Assert.Equal(new[] { 108, 109, 110, 114, 115, 116 }, cropped.DATA);
+            Assert.True(cropped.m_header.GetKey("CROP_X", out int crop_x));
+            Assert.Equal(3, crop_x);
+        }
+
+        [Fact]
+        public void CmosCorrection_ReplacesATelegraphPixelByTheMedianOfItsNeighbours()
+        {
+            RallazoImageAcq image = new RallazoImageAcq();
+            image.Init(5, 5);
+            Array.Fill(image.DATA, 100);
+            image.DATA[12] = 1000;
+
+            Assert.True(CMOSTelegraphCorrection.CMED(image, 3, out RallazoImageAcq corrected));
+
+            Assert.All(corrected.DATA, v => Assert.Equal(100, v));
+            Assert.Equal(1000, image.DATA[12]);
+        }
+
+        [Fact]
+        public void AutomaticCalibration_FindsTheDispersionOfASyntheticLamp()
+        {
+            // lamp lines seen through a dispersion of 3 A/pixel starting at 4000 A
+            double[] lines = { 4158.59, 4510.73, 5400.56, 5852.49, 6143.06, 6402.25, 6678.28, 6965.43, 7067.22, 7383.98 };
+            double[] spectrum = new double[1200];
+            foreach (double lambda in lines)
+            {
+                double center = (lambda - 4000) / 3;
+                for (int p = 0; p < spectrum.Length; p++)
+                    spectrum[p] += 1000 * Math.Exp(-0.5 * Math.Pow((p - center) / 1.5, 2));
+            }
+            for (int p = 0; p < spectrum.Length; p++)
+                spectrum[p] += 50 + 0.02 * p;
+
+            LinesSet lines_set = new LinesSet("lamp", ERallazoProcessType.Alpy600, lines);
+            AutomaticCalibrationProcess process = new AutomaticCalibrationProcess(spectrum, new AutoCalibrationParameters(), lines_set, RallazoLogger.INSTANCE);
+
+            Assert.True(process.Process());
+            // the polynomial numbers the pixels from 1
+            for (int p = 100; p < spectrum.Length; p += 400)
+                Assert.InRange(AutomaticCalibrationProcess.polynome(p + 1, process.Results.Coefficients) - (4000 + 3 * p), -1, 1);
+        }
+
+        static RallazoImageProcess Spectrum(double start, double step, int count, Func<double, double> intensity)
+        {
+            RallazoImageProcess spectrum = new RallazoImageProcess();
+            spectrum.Init(count, 1);
+            spectrum.PixelLambdaStart_Angstrom = start;
+            spectrum.PixelLambdaStep_Angstrom = step;
+            for (int i = 0; i < count; i++)
+                spectrum.DATA[i] = intensity(start + i * step);
+            return spectrum;
+        }
+
+        [Fact]
+        public void ResponseCurve_IsTheObservedSpectrumOverTheReference()
+        {
+            Func<double, double> star = l => 1 + l / 10000;
+            Func<double, double> instrument = l => 0.5 + (l - 4500) / 4000;
+            RallazoImageProcess reference = Spectrum(4000, 2, 1501, star);
+            RallazoImageProcess response = Spectrum(4500, 1.5, 1001, l => star(l) * instrument(l));
+
+            Assert.True(response.Divide(reference));
+
+            for (int i = 0; i < response.Width; i += 100)
+                Assert.Equal(instrument(4500 + 1.5 * i), response.DATA[i], 3);
+        }
+
+        [Fact]
+        public void SpectrumChart_IsExportedToPng()
+        {
+            RallazoImageProcess spectrum = Spectrum(6500, 0.5, 200, l => 1 + Math.Sin(l / 10));
+            RallazoOxyPlotModel_spectrum chart = new RallazoOxyPlotModel_spectrum();
+            OxyPlot.Series.LineSeries curve = chart.SetCurve(1, spectrum, OxyColors.SeaGreen, "spectrum", true, EAduUnit.Unknown);
+            chart.Fit(true, true, false);
+            Assert.Equal(200, curve.Points.Count);
+            Assert.Equal(6599.5, curve.Points[199].X);
+
+            string file = PathOf("chart.png");
+            new OxyPlot.Wpf.PngExporter { Width = 400, Height = 300 }.ExportToFile(chart.PlotModel, file);
+
+            byte[] png = File.ReadAllBytes(file);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
+            Assert.True(png.Length > 1000);
+        }
+    }
+}
