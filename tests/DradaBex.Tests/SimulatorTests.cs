@@ -95,9 +95,10 @@ public class SimulatorTests : IClassFixture<IndiServer>
             camera.CoolerStarted = true;
             camera.CCDTemperature = -10;
             var binning = camera.DeviceBase.Numbers["CCD_BINNING"];
-            Assert.True(Wait.Until(() => binning.State == IPropertyState.IPS_OK && temperature_reply != null && camera.CoolerStarted));
+            Assert.True(Wait.Until(() => binning.State == IPropertyState.IPS_OK && temperature_reply != null && camera.CoolerStarted
+                && (camera.BinX, camera.Width, camera.Height) == (2, 640, 480)));
             Assert.NotEqual(IPropertyState.IPS_ALERT, temperature_reply.State);
-            Assert.Equal((2, 4, 640, 480), (camera.BinX, camera.MaxBinX, camera.Width, camera.Height));
+            Assert.Equal(4, camera.MaxBinX);
 
             camera.StartExposure(0.1);
             Assert.True(Wait.Until(() => image != null, 20000));
