@@ -202,9 +202,8 @@ namespace MilaVio.Observation.Process
         {
             if (p_inNode == null) return false;
 
-            // Writing needs a "ProcessId" node under the given node, otherwise it returns false
-            // without writing anything.
-            XmlNode node = RallazoXmlTools.FindNode(p_inNode, "ProcessId");
+            // The "ProcessId" node under the given node is created when absent.
+            XmlNode node = RallazoXmlTools.FindNode(p_inNode, "ProcessId", true);
             if (node == null) return false;
 
             // Version 3.0 makes ReadXml take the "Subtype" attribute and the invariant type name.
