@@ -1,6 +1,9 @@
 using MilaVio.Common.Tools.Isis;
 using MilaVio.Img;
+using MilaVio.Common.Log;
+using MilaVio.Observation.Process.Step.Blaze;
 using MilaVio.Observation.Process.Step.Geometry;
+using MilaVio.Observation.Process.Step.Master;
 using Xunit;
 
 namespace Privito.Tests
@@ -140,6 +143,27 @@ namespace Privito.Tests
             }).ToArray();
             Assert.True(centres.Max() - centres.Min() < 0.2);
             Assert.True(ProcessStep_Geometry.Smile(img, 20, 0, true));
+        }
+
+        [Fact]
+        public void MasterFlat_IsNormalisedByItsLevelAtTheSpectrum_AndTheBlazeSmoothed()
+        {
+            var flat = new RallazoImageProcess();
+            flat.Init(W, H);
+            for (int y = 0; y < H; y++)
+                for (int x = 0; x < W; x++)
+                    flat.DATA[y * W + x] = (y >= 15 && y <= 25) ? 2000 * (1 + 0.001 * x) : 10;
+            ProcessStep_Master.NormalizeFlat(flat, 20, new RallazoLogger());
+            Assert.Equal(1, flat.DATA[20 * W + 100], 6);
+
+            double[] blaze = Enumerable.Range(0, 100).Select(i => 1000 * Math.Sin(Math.PI * (i + 10) / 120)).ToArray();
+            double[] noisy = blaze.Select((v, i) => v + (i % 2 == 0 ? 50 : -50)).ToArray();
+            Assert.True(ProcessStep_Blaze.DetectBlaze(noisy, true, new RallazoLogger(), out double[] smooth));
+            Assert.Equal(50, noisy[40] - blaze[40]);
+            for (int i = 5; i < 95; i++) Assert.InRange(smooth[i] - blaze[i], -5, 5);
+            double[] data = blaze.Select(v => 3 * v).ToArray();
+            Assert.True(ProcessStep_Blaze.Rectify(data, blaze, new RallazoLogger()));
+            Assert.All(data, v => Assert.Equal(3, v, 9));
         }
 
         [Fact]

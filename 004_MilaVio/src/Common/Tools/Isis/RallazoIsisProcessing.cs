@@ -10,7 +10,7 @@ namespace MilaVio.Common.Tools.Isis
     /// ISIS spectral algorithms on long-slit images: geometry (tilt, smile), sky background,
     /// optimal extraction, line position, resampling and division of spectra.
     /// Pixel coordinates passed to and returned by these methods are 1-based (FITS numbering),
-    /// as in ISIS: pixel 1 is array index 0.
+    /// as in ISIS: pixel 1 is array index 0 (except where a method says otherwise).
     /// </summary>
     public class RallazoIsisProcessing
     {
@@ -162,16 +162,17 @@ namespace MilaVio.Common.Tools.Isis
         #region background
 
         /// <summary>
-        /// Level of a flat at its spectrum: median of row posY over columns x1..x2.
+        /// Level of a flat at its spectrum: median of row posY over columns x1..x2 (array indices,
+        /// as the callers compute them from the image size and the traced order rows).
         /// </summary>
         public static void GetBackground(RallazoImageProcess p_img, int x1, int x2, int posY, out double value)
         {
             int w = p_img.Width, h = p_img.Height;
             if (x2 < x1) { int t = x1; x1 = x2; x2 = t; }
-            x1 = Clamp(x1, 1, w); x2 = Clamp(x2, 1, w);
-            int row = Clamp(posY, 1, h) - 1;
+            x1 = Clamp(x1, 0, w - 1); x2 = Clamp(x2, 0, w - 1);
+            int row = Clamp(posY, 0, h - 1);
             double[] values = new double[x2 - x1 + 1];
-            for (int x = x1; x <= x2; x++) values[x - x1] = p_img.DATA[row * w + x - 1];
+            for (int x = x1; x <= x2; x++) values[x - x1] = p_img.DATA[row * w + x];
             value = hmedian(ref values);
         }
 
