@@ -37,6 +37,6 @@ namespace MilaVio.Observation.Process.Common
 		echelleFinal,
 		// Older names of the same steps.
 		crop = Crop, calibWavelength = calibX, calibY = calibIR, stacked = stack, skyed = sky,
-		orderDetection = ordersDetection, none = unknown, Undefined = unknown
+		orderDetection = ordersDetection, none = unknown
 	}
 }
