@@ -36,7 +36,7 @@ namespace MilaVio.Observation.Process.Common
 		Final,
 		echelleFinal,
 		// Older names of the same steps.
-		crop = Crop, calibWavelength = calibX, calibY = calibIR, stacked = stack, skyed = sky,
-		orderDetection = ordersDetection, none = unknown
+		crop = Crop, calibWavelength = calibX, calibY = calibIR, stacked = stack,
+		none = unknown
 	}
 }
