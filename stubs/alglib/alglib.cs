@@ -46,10 +46,6 @@ public class alglib
     public class polynomialfitreport
     {
         public polynomialfitreport innerobj { get { return this; } }
-        public double taskrcond;
-        public double rmserror;
-        public double avgerror;
-        public double avgrelerror;
         public double maxerror;
     }
 
@@ -76,23 +72,9 @@ public class alglib
             double[] ys = y.Take(n).ToArray();
             p.c = Fit.Polynomial(t, ys, m - 1);
 
-            double sum2 = 0.0, sum = 0.0, sumrel = 0.0, maxerr = 0.0;
-            int nrel = 0;
+            double maxerr = 0.0;
             for (int i = 0; i < n; i++)
-            {
-                double err = Math.Abs(p.Calc(x[i]) - y[i]);
-                sum2 += err * err;
-                sum += err;
-                maxerr = Math.Max(maxerr, err);
-                if (y[i] != 0.0)
-                {
-                    sumrel += err / Math.Abs(y[i]);
-                    nrel++;
-                }
-            }
-            rep.rmserror = Math.Sqrt(sum2 / n);
-            rep.avgerror = sum / n;
-            rep.avgrelerror = nrel > 0 ? sumrel / nrel : 0.0;
+                maxerr = Math.Max(maxerr, Math.Abs(p.Calc(x[i]) - y[i]));
             rep.maxerror = maxerr;
             info = 1;
         }

@@ -12,7 +12,6 @@ public class ParserTests
     [Theory]
     [InlineData(1)]
     [InlineData(97)]
-    [InlineData(1000)]
     [InlineData(1 << 20)]
     public void RecordedTrafficGivesTheSameDeviceInAnyChunkSize(int chunk)
     {

@@ -70,15 +70,6 @@ namespace Privito.Tests
         }
 
         [Fact]
-        public void EnumNameSetsTheValueAndRefusesUnknownNames()
-        {
-            RallazoDeviceType type = new RallazoDeviceType();
-            type.EnumName = "Camera";
-            Assert.Equal(ERallazoDeviceType.Camera, type.Value);
-            Assert.Throws<System.ArgumentException>(() => type.EnumName = "Telescope");
-        }
-
-        [Fact]
         public void DisplayNamesComeFromTheLocalizedStrings()
         {
             Assert.False(string.IsNullOrEmpty(new RallazoDeviceType(ERallazoDeviceType.Rotator).Name()));

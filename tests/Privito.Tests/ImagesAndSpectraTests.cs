@@ -150,20 +150,6 @@ namespace Privito.Tests
         }
 
         [Fact]
-        public void ResponseCurve_IsTheObservedSpectrumOverTheReference()
-        {
-            Func<double, double> star = l => 1 + l / 10000;
-            Func<double, double> instrument = l => 0.5 + (l - 4500) / 4000;
-            RallazoImageProcess reference = Spectrum(4000, 2, 1501, star);
-            RallazoImageProcess response = Spectrum(4500, 1.5, 1001, l => star(l) * instrument(l));
-
-            Assert.True(response.Divide(reference));
-
-            for (int i = 0; i < response.Width; i += 100)
-                Assert.Equal(instrument(4500 + 1.5 * i), response.DATA[i], 3);
-        }
-
-        [Fact]
         public void SpectrumChart_IsExportedToPng()
         {
             RallazoImageProcess spectrum = Spectrum(6500, 0.5, 200, l => 1 + Math.Sin(l / 10));

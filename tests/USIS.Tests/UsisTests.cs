@@ -10,10 +10,10 @@ namespace USIS.Tests;
 
 public class UsisTests
 {
-    // The device definition shipped with the programs (002_USIS/Templates, copied to Templates/ of the output).
-    static USIS_Device LoadShipped()
+    // A plain device definition with one property of each data type (Data/USIS_Demo.yaml).
+    static USIS_Device LoadDemo()
     {
-        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Templates", "USIS_Demo.yaml"), out USIS_Device[] devices));
+        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Data", "USIS_Demo.yaml"), out USIS_Device[] devices));
         return Assert.Single(devices);
     }
 
@@ -29,9 +29,9 @@ public class UsisTests
     }
 
     [Fact]
-    public void ShippedYaml_LoadsOnePropertyOfEachType()
+    public void Yaml_LoadsOnePropertyOfEachType()
     {
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         Assert.Equal("USIS Demo", device.Name);
         Assert.Equal(30, device.CommandTimeout_s);
 
@@ -82,7 +82,7 @@ public class UsisTests
     [Fact]
     public void ReplyAndOrder_UpdateDevice_RaiseDataUpdated()
     {
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         int raised = 0;
         device.Properties["EXPTIME"].DataUpdated += (s, e) => raised++;
         device.Properties["LAMP"].DataUpdated += (s, e) => raised++;
@@ -106,7 +106,7 @@ public class UsisTests
     [Fact]
     public void DeviceSideAnswer()
     {
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         Assert.Equal("C00;EXPTIME;VALUE;OK;1*65\n", Encoding.ASCII.GetString(device.Properties["EXPTIME"].GetAnswerFrameBytes(EUSIS_Command.Get, EUSIS_Attribute.Value, "C00")));
 
         // An enumerator with nothing selected answers an empty value.
@@ -118,7 +118,7 @@ public class UsisTests
     [Fact]
     public void FitsKeys()
     {
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         ((USIS_Value)device.Properties["EXPTIME"]).Value = 2.5;
         Assert.True(device.Properties["EXPTIME"].GetFitsKey(out var key));
         Assert.Equal(("EXPTIME", 2.5, "Exposure time [s]"), (key.KEYWORD, key.KEYVAL_DOUBLE, key.COMMENT));
@@ -129,7 +129,7 @@ public class UsisTests
     [Fact]
     public void XmlSaveAndRestore()
     {
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         device.Name = "Saved name";
         ((USIS_Value)device.Properties["EXPTIME"]).Value = 2.5;
         ((USIS_Switch)device.Properties["LAMP"]).State = true;
@@ -141,7 +141,7 @@ public class UsisTests
         foreach (USIS_Property p in device.Properties.Values)
             Assert.True(p.Write(root));
 
-        USIS_Device restored = LoadShipped();
+        USIS_Device restored = LoadDemo();
         Assert.True(restored.Read(root));
         foreach (USIS_Property p in restored.Properties.Values)
             Assert.True(p.Read(root));
@@ -165,7 +165,7 @@ public class UsisTests
         }
 
         // Unknown property: nothing is updated.
-        USIS_Device device = LoadShipped();
+        USIS_Device device = LoadDemo();
         Assert.False(device.FindProperty("NOPE", out _));
         Assert.False(device.Update(USIS_ReplyMessage.Create(EUSIS_Command.Get, "NOPE", EUSIS_Attribute.Value, "C00", EUSIS_Status.Ok, "1")));
 

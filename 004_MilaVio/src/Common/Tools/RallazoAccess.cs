@@ -31,14 +31,6 @@ namespace MilaVio.Observation.Common
 
         public event AccessEventHandler AccessibilityChanged;
 
-        /// <summary>
-        /// True while nobody holds edit access.
-        /// </summary>
-        public bool Accessible
-        {
-            get { lock (m_lock) { return !m_editing; } }
-        }
-
         public void Register(AccessEventHandler handler)
         {
             AccessibilityChanged += handler;
