@@ -1,0 +1,45 @@
+using MilaVio.Common.Com;
+using MilaVio.Device.USIS;
+using MilaVio.Device.USIS.Com;
+using UsisDevice;
+using USIS;
+using USIS.Message;
+using USIS.Property.Base;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>
+/// The USIS controller (008, issue 13): its device list and its Stop all and Update firmware orders, through
+/// RallazoDevice_USIS as MainWindow uses it. MainWindow opens a serial port through RallazoDevice_USIS.Connect,
+/// whose ConnectToDevice names the WPF simulator window, so the device's link is given here as an IP link to the
+/// device stand-in.
+/// </summary>
+public class UsisControllerTests
+{
+    [Fact]
+    public void StopAllAndRebootOrdersReachTheDevice()
+    {
+        // as MainWindow.ReadUsisDevices: every device of every *.yaml of the device folder
+        var devices = new List<RallazoDevice_USIS>();
+        foreach (FileInfo file in new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "Data")).GetFiles("*.yaml"))
+            if (USIS_Device.ReadDevice_Yaml(file.FullName, out USIS_Device[] read))
+                devices.AddRange(read.Select(device => new RallazoDevice_USIS() { Device = device }));
+        RallazoDevice_USIS usis = Assert.Single(devices);
+
+        using var stand_in = new UsisDeviceServer(usis.Device.Duplicate());
+        stand_in.Start();
+        var link = new USIS_IpComMgr();
+        Assert.True(link.Connect(new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = stand_in.Port }));
+        usis.CommunicationManager = link;
+        try
+        {
+            usis.RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.Stop, "ALL", EUSIS_Attribute.Value, ""), false);
+            Assert.True(usis.RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.System, "REBOOT", EUSIS_Attribute.Value, ""), false));
+            Assert.True(SpinWait.SpinUntil(() => { lock (stand_in.Device) return stand_in.Orders.Count == 2; }, 5000));
+            Assert.Equal((EUSIS_Command.Stop, "ALL"), (stand_in.Orders[0].Command, stand_in.Orders[0].Property));
+            Assert.Equal((EUSIS_Command.System, "REBOOT"), (stand_in.Orders[1].Command, stand_in.Orders[1].Property));
+        }
+        finally { link.Disconnect(); }
+    }
+}
