@@ -55,7 +55,7 @@ public class AcquisitionTests : IDisposable
     string[] SessionFiles(string pattern) => Directory.GetFiles(m_folder.Parent.FullName, m_folder.Name + "\\" + pattern);
 
     /// <summary>As the session window does: created from the session's context and process, saved, added, then opened from its file.</summary>
-    [Fact(Skip = "RallazoObject.XmlWrite (Observation/Definition/RallazoObject.cs) looks for its Object node without creating it: the saved observation lacks it and Load fails")]
+    [Fact]
     public void Observation_created_in_the_session_is_opened_from_its_file()
     {
         RallazoSession session = m_context.Session;

@@ -3,6 +3,8 @@ using System.Xml;
 using MilaVio.Common.Com;
 using MilaVio.Device;
 using MilaVio.Device.Camera;
+using MilaVio.Device.FilterWheel;
+using MilaVio.Device.FilterWheel.NullDevice;
 using MilaVio.Device.LightSourceSelector;
 using MilaVio.Device.LightSourceSelector.NullLightSourceSelector;
 using MilaVio.Device.Rotator;
@@ -18,12 +20,12 @@ using Xunit;
 
 namespace Privito.Tests;
 
-/// <summary>Devices that run here: the INDI camera on a simulated CCD, the USIS link to the device stand-in, the null rotator, the light-source simulator.</summary>
+/// <summary>Devices that run here: the INDI camera on a simulated CCD, the USIS link to the device stand-in, the null rotator and filter wheel, the light-source simulator.</summary>
 public class DeviceTests
 {
     static USIS_Device DemoDevice()
     {
-        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Data", "USIS_Demo.yaml"), out USIS_Device[] devices));
+        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Templates", "USIS_Demo.yaml"), out USIS_Device[] devices));
         return devices[0];
     }
 
@@ -89,6 +91,19 @@ public class DeviceTests
         Assert.False(rotator.IsPositioned());
         Assert.True(SpinWait.SpinUntil(rotator.IsPositioned, 3000));
         Assert.Equal(2m, rotator.POSITION);
+    }
+
+    [Fact]
+    public void NullFilterWheelTurnsToAnExistingSlot()
+    {
+        var wheel = new FilterWheel_NullDevice();
+        Assert.True(wheel.Connect(FilterWheel_NullDevice.GetDetectedItem()));
+        var result = (FilterWheelResults)wheel.Run(new FilterWheelParams() { FILTER = 2 });
+        Assert.True(result.Succeeded);
+        Assert.Equal(2, wheel.FILTER);
+        Assert.True(wheel.StartRotate(new FilterWheelParams() { FILTER = 3 }));
+        Assert.Equal(0, wheel.FILTER);
+        Assert.False(wheel.Run(new FilterWheelParams() { FILTER = FilterWheel_NullDevice.FilterCount + 1 }).Succeeded);
     }
 
     /// <summary>The start reads the saved light source through the base class, so the simulator must be saved to that file.</summary>

@@ -22,7 +22,7 @@ public class UsisControllerTests
     {
         // as MainWindow.ReadUsisDevices: every device of every *.yaml of the device folder
         var devices = new List<RallazoDevice_USIS>();
-        foreach (FileInfo file in new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "Data")).GetFiles("*.yaml"))
+        foreach (FileInfo file in new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "Templates")).GetFiles("*.yaml"))
             if (USIS_Device.ReadDevice_Yaml(file.FullName, out USIS_Device[] read))
                 devices.AddRange(read.Select(device => new RallazoDevice_USIS() { Device = device }));
         RallazoDevice_USIS usis = Assert.Single(devices);

@@ -10,10 +10,10 @@ namespace USIS.Tests;
 
 public class UsisTests
 {
-    // A plain device definition with one property of each data type (Data/USIS_Demo.yaml).
+    // A plain device definition with one property of each data type (002_USIS/Templates/USIS_Demo.yaml, copied to Templates/).
     static USIS_Device LoadDemo()
     {
-        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Data", "USIS_Demo.yaml"), out USIS_Device[] devices));
+        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Templates", "USIS_Demo.yaml"), out USIS_Device[] devices));
         return Assert.Single(devices);
     }
 

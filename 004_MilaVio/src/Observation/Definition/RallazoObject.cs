@@ -98,9 +98,7 @@ namespace MilaVio.Observation.Definition
             bool bSuccess = true;
             try
             {
-                XmlNode nodeObj = RallazoXmlTools.FindNode(p_xmlObservation, s_strObservationObject);
-                // The write fails if the Object node is not already present; this method does not
-                // create it.
+                XmlNode nodeObj = RallazoXmlTools.FindNode(p_xmlObservation, s_strObservationObject, true);
                 if (nodeObj == null) return false;
 
                 RallazoXmlTools.SetAttribute(nodeObj, "Name", Name);
