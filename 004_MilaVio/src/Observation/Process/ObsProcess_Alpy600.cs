@@ -109,10 +109,9 @@ namespace MilaVio.Observation.Process
           break;
 
         case ERallazoProcessStep.geometry:
-          // This relies on enum order: the step declared right after CMOS, or right after
-          // preprocess, is taken as the input of geometry. Reordering ERallazoProcessStep changes
-          // which files are loaded.
-          step = (MilaVio.Observation.Process.Common.ERallazoProcessStep)((this.IsCMOS) ? (ERallazoProcessStep.CMOS + 1) : (ERallazoProcessStep.preprocess + 1));
+          // Geometry straightens the CMOS-corrected images on a CMOS sensor, the pre-processed
+          // ones otherwise.
+          step = (this.IsCMOS) ? ERallazoProcessStep.CMOS : ERallazoProcessStep.preprocess;
           break;
 
         case ERallazoProcessStep.extraction:

@@ -168,8 +168,8 @@ namespace MilaVio.Observation.Process
         {
             switch (Type)
             {
-                case ERallazoProcessType.Alpy600:
-                case ERallazoProcessType.Lisa:                
+                case ERallazoProcessType.eShel:
+                case ERallazoProcessType.Whoppshel:
                     return true;
 
                 default:

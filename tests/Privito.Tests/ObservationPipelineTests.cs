@@ -1,0 +1,141 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using FITS;
+using MilaVio.Common.Context;
+using MilaVio.Observation;
+using MilaVio.Observation.Basket;
+using MilaVio.Observation.Common;
+using MilaVio.Observation.Definition;
+using MilaVio.Observation.Definition.Context;
+using MilaVio.Observation.Process;
+using MilaVio.Observation.Process.Common;
+using MilaVio.Observation.Process.Params;
+using MilaVio.Session;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>
+/// Observation processing end to end (issue 11), on small FITS images written here into a session folder:
+/// an observation is made as the session window makes it and run as the process panel runs it.
+/// RallazoRunningContext's constructor builds WPF windows, so the context is given without them: what its
+/// constructor and Init set that these jobs read, the WPF fields left null.
+/// </summary>
+[Collection("session file")]
+public class ObservationPipelineTests : IDisposable
+{
+    const int W = 200, H = 60, Row = 30;
+    static readonly FieldInfo s_instance = typeof(RallazoRunningContext).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+
+    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-obs-");
+    readonly DirectoryInfo m_folder;
+    readonly RallazoRunningContext m_context = (RallazoRunningContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoRunningContext));
+
+    public ObservationPipelineTests()
+    {
+        m_folder = m_root.CreateSubdirectory("session");
+        typeof(RallazoRunningContext).GetField("m_dicProcessParameters", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(m_context, new Dictionary<RallazoProcessId, ProcessParams>());
+        m_context.UiGlobalContext = new UiContext();
+        m_context.ProcessInventory = new RallazoProcessInventory();
+        m_context.ProcessInventory.Robot();
+        m_context.Observers = new RallazoObservers();
+        m_context.ObservationSites = new RallazoSites();
+        m_context.Session = new RallazoSession { ProcessId = RallazoProcessId.Alpy600 };
+        Assert.True(m_context.Session.SetWorkingFolder(m_folder));
+        s_instance.SetValue(null, m_context);
+    }
+
+    public void Dispose()
+    {
+        s_instance.SetValue(null, null);
+        m_root.Delete(true);
+    }
+
+    /// <summary>The program joins the session folder and a file name with a backslash, a plain character here.</summary>
+    string InSession(string name) => m_folder.FullName + "\\" + name;
+
+    static double Gauss(double x, double c, double sigma) => Math.Exp(-(x - c) * (x - c) / (2 * sigma * sigma));
+
+    /// <summary>A raw camera frame written with 001_FITS: offset 100, dark current 10 per second, plus the light.</summary>
+    void WriteFrame(string name, double exptime, Func<int, int, double> light)
+    {
+        var data = new int[W * H];
+        for (int y = 0; y < H; y++)
+            for (int x = 0; x < W; x++)
+                data[y * W + x] = (int)Math.Round(100 + 10 * exptime + light(x, y));
+        var header = new FitsHeader();
+        header.SetKey("NAXIS", 2);
+        header.SetKey("NAXIS1", W);
+        header.SetKey("NAXIS2", H);
+        header.SetKey("EXPTIME", exptime);
+        header.SetKey("DATE-OBS", "2026-01-02T03:04:05");
+        Assert.True(FitsWriter.Write(InSession(name), header, data));
+    }
+
+    /// <summary>A slit spectrum along the rows around Row: a continuum and emission lines at the given columns.</summary>
+    static Func<int, int, double> Spectrum(double continuum, params double[] lines) =>
+        (x, y) => Gauss(y, Row, 2) * (continuum + lines.Sum(c => 3000 * Gauss(x, c, 1.5)));
+
+    RallazoObservation CreateObservation(RallazoProcessId id, params (EnumRallazoImageClass type, string file)[] images)
+    {
+        m_context.Session.ProcessId = id;
+        RallazoObservation obs = RallazoObservation.CreateObservation("Star", new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
+        foreach (var (type, file) in images)
+            obs.Baskets.Values.First(b => b.Header.Id.RallazoType.Value == type).Add(file);
+        m_context.UiGlobalContext[obs.Name] = new UiContext_Observation() { Observation = obs };
+        return obs;
+    }
+
+    /// <summary>
+    /// One step on all baskets through ObsProcess.ProcessStep, obsolete files kept as the orders panel keeps them:
+    /// deleting them (and ComputeProcess, which resets the status that way) goes through
+    /// Window_progressInfo.Duplicate_FileInfo, a class nested in a WPF window that cannot load here.
+    /// </summary>
+    static bool Step(RallazoObservation obs, ERallazoProcessStep step) =>
+        obs.Process.ProcessStep(new ProcessExecContext() { Step = step, DeleteProcessObsoletesFiles = false });
+
+    [Fact]
+    public void Alpy600_process_all_gives_the_calibrated_spectrum_and_its_log()
+    {
+        WriteFrame("offset.fit", 0, (x, y) => 0);
+        WriteFrame("dark.fit", 10, (x, y) => 0);
+        WriteFrame("flat.fit", 10, Spectrum(2000));
+        WriteFrame("object.fit", 10, Spectrum(500, 60, 140));
+        WriteFrame("lamp.fit", 10, Spectrum(0, 40, 100, 170));
+        RallazoObservation obs = CreateObservation(RallazoProcessId.Alpy600,
+            (EnumRallazoImageClass.Offset, "offset.fit"), (EnumRallazoImageClass.Dark, "dark.fit"), (EnumRallazoImageClass.Flat, "flat.fit"),
+            (EnumRallazoImageClass.Object, "object.fit"), (EnumRallazoImageClass.Calibration, "lamp.fit"));
+        var p = (ProcessParams_Alpy)obs.Process.Params;
+        p.Extraction.SpectrumArea.Bottom = Row - 8;
+        p.Extraction.SpectrumArea.Top = Row + 8;
+        p.CalibrationX.Method = EWavelengthCalibrationMethod.manual;
+        p.CalibrationX.MethodParams = new ProcessStepParams_CalibX_manual(new double[] { 3800, 24, 0, 0, 0 }, 0.1);
+
+        foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP)
+            Assert.True(Step(obs, step), step.ToString());
+
+        BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
+        foreach (ERallazoProcessStep step in new[] { ERallazoProcessStep.preprocess, ERallazoProcessStep.geometry, ERallazoProcessStep.extraction })
+            Assert.True(File.Exists(obs.Process.GetFilename(objectId, step, 0)), step.ToString());
+        Assert.True(File.Exists(obs.Process.GetFilename(objectId, ERallazoProcessStep.stack)));
+
+        // The final spectrum, dated from the images: wavelength = 3800 + 24 * pixel (1-based), scaled to 1 on the continuum.
+        string final = obs.Process.GetFinalFilename();
+        Assert.EndsWith("Star_20260102T030410.fit", final);
+        Assert.True(File.Exists(final));
+        var spectrum = File.ReadLines(Path.ChangeExtension(final, ".dat"))
+            .Select(l => l.Split(' ').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToArray();
+        Assert.Equal(1, spectrum.First(v => v[0] >= 6675)[1], 2);
+        var peaks = spectrum.Where((v, i) => i > 0 && i < spectrum.Length - 1 && v[1] > 2 && v[1] >= spectrum[i - 1][1] && v[1] >= spectrum[i + 1][1]).Select(v => v[0]).ToArray();
+        Assert.Equal(2, peaks.Length);
+        Assert.Equal(3800 + 24 * 61, peaks[0], 6.0);
+        Assert.Equal(3800 + 24 * 141, peaks[1], 6.0);
+
+        // The log file follows the tracer on a timer.
+        string log = obs.Process.ProcessTracer.GetCurrentFilename();
+        for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllText(log).Contains(";crop;")); i++)
+            Thread.Sleep(100);
+        Assert.Contains("a0 = 3800, a1 = 24", File.ReadAllText(log));
+    }
+}
