@@ -58,8 +58,6 @@ namespace AODL.Document.Content
     {
         private readonly List<IContent> m_items = new List<IContent>();
         public void Add(IContent content) { m_items.Add(content); }
-        public int Count { get { return m_items.Count; } }
-        public IContent this[int index] { get { return m_items[index]; } }
         public IEnumerator<IContent> GetEnumerator() { return m_items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return m_items.GetEnumerator(); }
     }
@@ -156,28 +154,23 @@ namespace AODL.Document.Content.Text
 
     public enum Headings
     {
-        Heading,
-        Heading_20_1,
-        Heading_20_2,
-        Heading_20_3
+        Heading
     }
 
+    /// <summary>A first-level heading (the one level the program writes).</summary>
     public class Header : IContent
     {
-        private readonly Headings m_level;
         public ITextCollection TextContent { get; set; } = new TextCollection();
 
         public Header(IDocument document, Headings heading)
         {
-            m_level = heading;
         }
 
         public XmlNode Write(XmlDocument xml)
         {
             XmlElement e = Ns.Elem(xml, "text", "h");
-            int level = m_level == Headings.Heading ? 1 : (int)m_level;
-            Ns.Attr(e, "text", "style-name", m_level == Headings.Heading ? "Heading" : m_level.ToString());
-            Ns.Attr(e, "text", "outline-level", level.ToString());
+            Ns.Attr(e, "text", "style-name", "Heading");
+            Ns.Attr(e, "text", "outline-level", "1");
             foreach (IText t in TextContent) e.AppendChild(t.Write(xml));
             return e;
         }
@@ -357,12 +350,8 @@ namespace AODL.Document.TextDocuments
 
         private XmlDocument BuildContentXml()
         {
-            var xml = new XmlDocument();
-            xml.AppendChild(xml.CreateXmlDeclaration("1.0", "UTF-8", null));
-            XmlElement root = Ns.Elem(xml, "office", "document-content");
-            DeclareNamespaces(root);
-            Ns.Attr(root, "office", "version", "1.2");
-            xml.AppendChild(root);
+            XmlElement root;
+            XmlDocument xml = NewOfficeXml("document-content", out root);
             XmlElement auto = Ns.Elem(xml, "office", "automatic-styles");
             foreach (ParagraphStyle s in Styles) auto.AppendChild(s.Write(xml));
             root.AppendChild(auto);
@@ -376,12 +365,8 @@ namespace AODL.Document.TextDocuments
 
         private static XmlDocument BuildStylesXml()
         {
-            var xml = new XmlDocument();
-            xml.AppendChild(xml.CreateXmlDeclaration("1.0", "UTF-8", null));
-            XmlElement root = Ns.Elem(xml, "office", "document-styles");
-            DeclareNamespaces(root);
-            Ns.Attr(root, "office", "version", "1.2");
-            xml.AppendChild(root);
+            XmlElement root;
+            XmlDocument xml = NewOfficeXml("document-styles", out root);
             XmlElement styles = Ns.Elem(xml, "office", "styles");
             foreach (string name in new[] { "Standard", "Heading" })
             {
@@ -427,11 +412,18 @@ namespace AODL.Document.TextDocuments
             return xml;
         }
 
-        private static void DeclareNamespaces(XmlElement root)
+        /// <summary>An ODF 1.2 XML part whose root office:rootName declares the namespaces used.</summary>
+        private static XmlDocument NewOfficeXml(string rootName, out XmlElement root)
         {
+            var xml = new XmlDocument();
+            xml.AppendChild(xml.CreateXmlDeclaration("1.0", "UTF-8", null));
+            root = Ns.Elem(xml, "office", rootName);
             foreach (var p in new[] { new[] { "office", Ns.Office }, new[] { "style", Ns.Style }, new[] { "text", Ns.Text },
                 new[] { "draw", Ns.Draw }, new[] { "fo", Ns.Fo }, new[] { "svg", Ns.Svg }, new[] { "xlink", Ns.XLink } })
                 root.SetAttribute("xmlns:" + p[0], p[1]);
+            Ns.Attr(root, "office", "version", "1.2");
+            xml.AppendChild(root);
+            return xml;
         }
 
         private static void WriteEntry(ZipArchive zip, string name, byte[] data, CompressionLevel level)

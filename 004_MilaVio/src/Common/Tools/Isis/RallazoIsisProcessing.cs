@@ -54,26 +54,10 @@ namespace MilaVio.Common.Tools.Isis
         public static void l_ori(RallazoImageAcq p_img, int x0, int y0, int x1, int y1, out double angle)
         {
             angle = 0.0;
-            double[] data = ToDouble(p_img.DATA);
-            int w = p_img.Width, h = p_img.Height;
-            SortBox(ref x0, ref y0, ref x1, ref y1, w, h);
-
             var xs = new List<double>();
             var ys = new List<double>();
             var ws = new List<double>();
-            for (int x = x0; x <= x1; x++)
-            {
-                double min = double.MaxValue;
-                for (int y = y0; y <= y1; y++) min = Math.Min(min, data[(y - 1) * w + x - 1]);
-                double sum = 0, sumy = 0;
-                for (int y = y0; y <= y1; y++)
-                {
-                    double v = data[(y - 1) * w + x - 1] - min;
-                    sum += v; sumy += v * y;
-                }
-                if (sum <= 0) continue;
-                xs.Add(x); ys.Add(sumy / sum); ws.Add(sum);
-            }
+            Centroids(p_img, x0, y0, x1, y1, true, xs, ys, ws);
             if (xs.Count < 2) return;
             double[] line = Fit.PolynomialWeighted(xs.ToArray(), ys.ToArray(), ws.ToArray(), 1);
             angle = Math.Atan(-line[1]) * 180.0 / Math.PI;
@@ -87,26 +71,11 @@ namespace MilaVio.Common.Tools.Isis
         public static void compute_smile(RallazoImageAcq p_img, int x0, int y0, int x1, int y1, out double outX0, out double outY0, out double outRadius)
         {
             outX0 = 0; outY0 = 0; outRadius = 0;
-            double[] data = ToDouble(p_img.DATA);
-            int w = p_img.Width, h = p_img.Height;
-            SortBox(ref x0, ref y0, ref x1, ref y1, w, h);
-
+            SortBox(ref x0, ref y0, ref x1, ref y1, p_img.Width, p_img.Height);
             var ys = new List<double>();
             var xs = new List<double>();
             var ws = new List<double>();
-            for (int y = y0; y <= y1; y++)
-            {
-                double min = double.MaxValue;
-                for (int x = x0; x <= x1; x++) min = Math.Min(min, data[(y - 1) * w + x - 1]);
-                double sum = 0, sumx = 0;
-                for (int x = x0; x <= x1; x++)
-                {
-                    double v = data[(y - 1) * w + x - 1] - min;
-                    sum += v; sumx += v * x;
-                }
-                if (sum <= 0) continue;
-                ys.Add(y); xs.Add(sumx / sum); ws.Add(sum);
-            }
+            Centroids(p_img, x0, y0, x1, y1, false, ys, xs, ws);
             outY0 = (y0 + y1) / 2.0;
             if (ys.Count < 3)
             {
@@ -523,19 +492,39 @@ namespace MilaVio.Common.Tools.Isis
                 if (!rows.Contains(y)) rows.Add(y);
         }
 
+        /// <summary>
+        /// Centroid, above its minimum, of every column (byColumn: along y) or every row (along x) of
+        /// the box (x0,y0)-(x1,y1), clamped to the image; adds the column/row, the centroid and the
+        /// summed signal of each line that has signal.
+        /// </summary>
+        private static void Centroids(RallazoImageAcq p_img, int x0, int y0, int x1, int y1, bool byColumn,
+            List<double> lines, List<double> centres, List<double> weights)
+        {
+            int w = p_img.Width;
+            SortBox(ref x0, ref y0, ref x1, ref y1, w, p_img.Height);
+            int a0 = byColumn ? x0 : y0, a1 = byColumn ? x1 : y1;
+            int b0 = byColumn ? y0 : x0, b1 = byColumn ? y1 : x1;
+            for (int a = a0; a <= a1; a++)
+            {
+                double min = double.MaxValue;
+                for (int b = b0; b <= b1; b++) min = Math.Min(min, byColumn ? p_img.DATA[(b - 1) * w + a - 1] : p_img.DATA[(a - 1) * w + b - 1]);
+                double sum = 0, sumb = 0;
+                for (int b = b0; b <= b1; b++)
+                {
+                    double v = (byColumn ? p_img.DATA[(b - 1) * w + a - 1] : p_img.DATA[(a - 1) * w + b - 1]) - min;
+                    sum += v; sumb += v * b;
+                }
+                if (sum <= 0) continue;
+                lines.Add(a); centres.Add(sumb / sum); weights.Add(sum);
+            }
+        }
+
         private static void SortBox(ref int x0, ref int y0, ref int x1, ref int y1, int w, int h)
         {
             if (x1 < x0) { int t = x0; x0 = x1; x1 = t; }
             if (y1 < y0) { int t = y0; y0 = y1; y1 = t; }
             x0 = Clamp(x0, 1, w); x1 = Clamp(x1, 1, w);
             y0 = Clamp(y0, 1, h); y1 = Clamp(y1, 1, h);
-        }
-
-        private static double[] ToDouble(int[] data)
-        {
-            double[] res = new double[data.Length];
-            for (int i = 0; i < data.Length; i++) res[i] = data[i];
-            return res;
         }
 
         private static int Clamp(int v, int min, int max)
