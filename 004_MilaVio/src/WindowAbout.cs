@@ -43,7 +43,7 @@ namespace MilaVio
         {
             // AbsoluteUri throws on a relative NavigateUri; the shell opens absolute links in the
             // default browser.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             // Marked handled so WPF does not try its own navigation.
             e.Handled = true;
         }
@@ -52,7 +52,7 @@ namespace MilaVio
         {
             // The address is a relative Uri, where AbsoluteUri would throw, so the raw text
             // becomes the recipient, with a fixed subject and empty body.
-            System.Diagnostics.Process.Start(string.Format("mailto:{0}?subject={1}&body={2}", e.Uri.OriginalString, "Privito", ""));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(string.Format("mailto:{0}?subject={1}&body={2}", e.Uri.OriginalString, "Privito", "")) { UseShellExecute = true });
             e.Handled = true;
         }
     }

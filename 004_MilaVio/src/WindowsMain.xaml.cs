@@ -84,6 +84,7 @@ namespace MilaVio
             ucLog.SetShowDateCheckState(RallazoConfig.INSTANCE.WindowsLogViewer_ShowDate);
             ucLog.SetShowTimeCheckState(RallazoConfig.INSTANCE.WindowsLogViewer_ShowTime);
             ucLog.SetShowTypeCheckState(RallazoConfig.INSTANCE.WindowsLogViewer_ShowType);
+            ucLog.SetShowPlvlCheckState(RallazoConfig.INSTANCE.WindowsLogViewer_ShowPlvl);
 
             ucLog.ShowDate += new EventHandlerBool(this.OnShowDate);
             ucLog.ShowTime += new EventHandlerBool(this.OnShowTime);

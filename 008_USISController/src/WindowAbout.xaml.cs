@@ -39,7 +39,7 @@ namespace USIS_Controller
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // The shell opens the absolute URI in the default browser.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             // Marking it handled stops WPF from also navigating within the window.
             e.Handled = true;
         }

@@ -144,7 +144,10 @@ namespace MilaVio.Sequence
         /// </summary>
         private void Window_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
+            // Clearing raises SelectionChanged with no selection, so the remembered row is kept aside.
+            int l_selectedIndex = m_selectedIndex;
             this.listbox_seq.Items.Clear();
+            m_selectedIndex = l_selectedIndex;
             if (this.Visibility == Visibility.Visible)
             {
 

@@ -68,11 +68,11 @@ namespace MilaVio.Session
             // A folder change from anywhere in the program reloads this panel.
             RallazoRunningContext.Instance.OnSessionFolderChanged += OnSessionFolderChanged;
 
-            // The timer is configured here with a one-second repeating interval, but it is not
-            // started here.
+            // The notes file is checked every second, so edits made outside reach the note box.
             m_timerCheckNotesFile.AutoReset = true;
             m_timerCheckNotesFile.Elapsed += OnTimer_CheckNotesFile;
             m_timerCheckNotesFile.Interval = 1000;
+            m_timerCheckNotesFile.Start();
         }
 
         void OnSessionFolderChanged(object source, string folder)
