@@ -44,6 +44,9 @@ public class ObservationPipelineTests : IDisposable
         m_context.Session = new RallazoSession { ProcessId = RallazoProcessId.Alpy600 };
         Assert.True(m_context.Session.SetWorkingFolder(m_folder));
         s_instance.SetValue(null, m_context);
+        // The processes size their worker pool from the core count, which RallazoConfig asks WMI for: none here.
+        Type config = typeof(RallazoRunningContext).Assembly.GetType("MilaVio.Config.RallazoConfig");
+        config.GetField("ProcessorCoreCount").SetValue(config.GetProperty("INSTANCE").GetValue(null), Environment.ProcessorCount);
     }
 
     public void Dispose()
@@ -137,5 +140,38 @@ public class ObservationPipelineTests : IDisposable
         for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllText(log).Contains(";crop;")); i++)
             Thread.Sleep(100);
         Assert.Contains("a0 = 3800, a1 = 24", File.ReadAllText(log));
+    }
+
+    /// <summary>Three stars; the frames are taken with the field moved by (dx, dy) pixels.</summary>
+    static Func<int, int, double> Stars(int dx, int dy) =>
+        (x, y) => 5000 * Gauss(x, 50 + dx, 1.5) * Gauss(y, 20 + dy, 1.5) + 3000 * Gauss(x, 120 + dx, 1.5) * Gauss(y, 40 + dy, 1.5)
+            + 2000 * Gauss(x, 160 + dx, 1.5) * Gauss(y, 15 + dy, 1.5);
+
+    [Fact]
+    public void Imaging_registers_the_moved_frames_and_stacks_them_on_the_first()
+    {
+        WriteFrame("offset.fit", 0, (x, y) => 0);
+        WriteFrame("dark.fit", 10, (x, y) => 0);
+        WriteFrame("flat.fit", 10, (x, y) => 2000);
+        WriteFrame("m1.fit", 10, Stars(0, 0));
+        WriteFrame("m2.fit", 10, Stars(4, -3));
+        WriteFrame("m3.fit", 10, Stars(-5, 2));
+        RallazoObservation obs = CreateObservation(RallazoProcessId.Image,
+            (EnumRallazoImageClass.Offset, "offset.fit"), (EnumRallazoImageClass.Dark, "dark.fit"), (EnumRallazoImageClass.Flat, "flat.fit"),
+            (EnumRallazoImageClass.Object, "m1.fit"), (EnumRallazoImageClass.Object, "m2.fit"), (EnumRallazoImageClass.Object, "m3.fit"));
+
+        foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP)
+            Assert.True(Step(obs, step), step.ToString());
+
+        BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
+        for (int i = 0; i < 3; i++)
+            Assert.True(File.Exists(obs.Process.GetFilename(objectId, ERallazoProcessStep.registration, i)));
+        Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.stack), 1, out double[] stack, out FitsHeader header));
+        Assert.True(File.Exists(obs.Process.GetFinalFilename()));
+        // Cropped to what all frames share (5 columns and 3 rows off each side of the moves); the brightest star,
+        // 5000 on each frame, sums to three times that at its place on the first frame.
+        Assert.Equal((W - 10) * (H - 6), stack.Length);
+        Assert.InRange(stack.Max(), 14850, 15150);
+        Assert.Equal((20 - 3) * (W - 10) + 50 - 5, Array.IndexOf(stack, stack.Max()));
     }
 }

@@ -40,6 +40,8 @@ namespace MilaVio.Observation.Process.Results
 
 		public ProcessResults_Imaging()
 		{
+			// Object1 is the luminance stack; ProcessResults_ImagingColor adds Object2 to Object4.
+			Stack.Add( BasketId.Object1, new ProcessResults_Stack() );
 		}
 
 		public override void InitStatusManager( bool add_cmos )
