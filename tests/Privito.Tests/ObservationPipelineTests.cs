@@ -174,4 +174,51 @@ public class ObservationPipelineTests : IDisposable
         Assert.InRange(stack.Max(), 14850, 15150);
         Assert.Equal((20 - 3) * (W - 10) + 50 - 5, Array.IndexOf(stack, stack.Max()));
     }
+
+    /// <summary>What the basket and process panels set is in the observation file and comes back when it is opened.</summary>
+    [Fact]
+    public void Observation_file_keeps_baskets_and_process_settings()
+    {
+        RallazoObservation obs = CreateObservation(RallazoProcessId.Alpy600,
+            (EnumRallazoImageClass.Object, "object1.fit"), (EnumRallazoImageClass.Object, "object2.fit"), (EnumRallazoImageClass.Calibration, "lamp.fit"));
+        var p = (ProcessParams_Alpy)obs.Process.Params;
+        p.Extraction.SpectrumArea.Bottom = 22;
+        p.Extraction.SpectrumArea.Top = 38;
+        p.CalibrationX.Method = EWavelengthCalibrationMethod.manual;
+        p.CalibrationX.MethodParams = new ProcessStepParams_CalibX_manual(new double[] { 3800, 24, 0.5, 0, 0 }, 0.1);
+        Assert.True(obs.Save());
+
+        var opened = new RallazoObservation();
+        Assert.True(opened.Load(obs.GetFilename().FullName));
+        Assert.Equal("Star", opened.Name);
+        Assert.Equal(RallazoProcessId.Alpy600, opened.Process.ProcessIdentifier);
+        Assert.Equal(new[] { "object1.fit", "object2.fit" }, opened.Baskets.GetBasket_MainObject());
+        Assert.Equal(new[] { "lamp.fit" }, opened.Baskets.Values.Single(b => b.Header.Id.RallazoType.Value == EnumRallazoImageClass.Calibration));
+        var back = Assert.IsType<ProcessParams_Alpy>(opened.Process.Params);
+        Assert.Equal((22.0, 38.0), (back.Extraction.SpectrumArea.Bottom, back.Extraction.SpectrumArea.Top));
+        Assert.Equal(EWavelengthCalibrationMethod.manual, back.CalibrationX.Method);
+        Assert.Equal(new double[] { 3800, 24, 0.5, 0, 0 }, Assert.IsType<ProcessStepParams_CalibX_manual>(back.CalibrationX.MethodParams).CalibCoef);
+    }
+
+    /// <summary>A step panel's run on one basket: the dark master alone, the median of its frames, nothing else computed.</summary>
+    [Fact]
+    public void One_step_on_one_basket_computes_only_its_master()
+    {
+        WriteFrame("offset.fit", 0, (x, y) => 0);
+        WriteFrame("dark1.fit", 10, (x, y) => 0);
+        WriteFrame("dark2.fit", 10, (x, y) => 2);
+        WriteFrame("dark3.fit", 10, (x, y) => x == 7 && y == 9 ? 5000 : 4);
+        RallazoObservation obs = CreateObservation(RallazoProcessId.Alpy600, (EnumRallazoImageClass.Offset, "offset.fit"),
+            (EnumRallazoImageClass.Dark, "dark1.fit"), (EnumRallazoImageClass.Dark, "dark2.fit"), (EnumRallazoImageClass.Dark, "dark3.fit"));
+
+        ProcessExecContext context = ProcessExecContext.GetContext(ERallazoProcessStep.master, EnumRallazoImageClass.Dark, -1);
+        context.DeleteProcessObsoletesFiles = false;
+        Assert.True(obs.Process.ProcessStep(context));
+
+        BasketId dark = obs.Baskets.Values.Single(b => b.Header.Id.RallazoType.Value == EnumRallazoImageClass.Dark).Header.Id;
+        BasketId offset = obs.Baskets.Values.Single(b => b.Header.Id.RallazoType.Value == EnumRallazoImageClass.Offset).Header.Id;
+        Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(dark, ERallazoProcessStep.master), 1, out double[] master, out _));
+        Assert.All(master, v => Assert.Equal(202, v, 3));
+        Assert.False(File.Exists(obs.Process.GetFilename(offset, ERallazoProcessStep.master)));
+    }
 }
