@@ -170,6 +170,15 @@ namespace MilaVio.Sequence
         {
 
             dicSequence.Remove(id);
+            // The items below move up, so keys and IDs stay 0..n-1 in list order, as the editor's
+            // rows, the sequence run and GetNewId read them.
+            List<SequenceItem> items = new List<SequenceItem>(dicSequence.Values);
+            dicSequence.Clear();
+            for (int i = 0; i < items.Count; i++)
+            {
+                items[i].ID = i;
+                dicSequence.Add(i, items[i]);
+            }
             GenerateDefaultParams();
         }
 

@@ -287,6 +287,9 @@ namespace MilaVio.Sequence
             var temp = m_sequence.dicSequence[seqNum];
             m_sequence.dicSequence[seqNum] = m_sequence.dicSequence[seqNum - 1];
             m_sequence.dicSequence[seqNum - 1] = temp;
+            // Each item's ID follows its key, so removing by ID removes the row shown.
+            m_sequence.dicSequence[seqNum].ID = seqNum;
+            m_sequence.dicSequence[seqNum - 1].ID = seqNum - 1;
             // SetSource resets the selection to row 0, so the moved item is selected again
             // afterwards.
             SetSource(m_sequence);
@@ -303,6 +306,8 @@ namespace MilaVio.Sequence
             var temp = m_sequence.dicSequence[seqNum];
             m_sequence.dicSequence[seqNum] = m_sequence.dicSequence[seqNum + 1];
             m_sequence.dicSequence[seqNum + 1] = temp;
+            m_sequence.dicSequence[seqNum].ID = seqNum;
+            m_sequence.dicSequence[seqNum + 1].ID = seqNum + 1;
             SetSource(m_sequence);
             listbox_sequenceItem.SelectedIndex = seqNum + 1;
         }

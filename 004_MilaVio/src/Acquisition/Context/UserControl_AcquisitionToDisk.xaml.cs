@@ -65,6 +65,7 @@ namespace MilaVio.Acquisition.Context
         private void Refresh()
         {
             ucFilename.Text = RootFilename;
+            textbox_startingIndex.Text = StartingIndex.ToString();
         }
 
         /// <summary>
