@@ -37,13 +37,15 @@ public class DeviceTests
         camera.DetectedInfo.Name = "CCD Simulator";
         camera.DetectedInfo.ConnexionParameters = new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = server.Port };
         Assert.True(camera.Reconnect());
+        camera.Rotate = true;
         try
         {
             Assert.True(camera.StartExposure(100));
             Assert.True(SpinWait.SpinUntil(camera.IsImageReady, 20000));
             Assert.True(camera.GetImage(out RallazoImageAcq image, out _, out _));
-            Assert.Equal(camera.CCDSizeX, image.Width);
-            Assert.Equal(camera.CCDSizeY, image.Height);
+            Assert.NotEqual(camera.CCDSizeX, camera.CCDSizeY);
+            Assert.Equal(camera.CCDSizeY, image.Width);
+            Assert.Equal(camera.CCDSizeX, image.Height);
         }
         finally { camera.Disconnect(); }
     }

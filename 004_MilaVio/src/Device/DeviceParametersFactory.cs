@@ -69,7 +69,7 @@ namespace MilaVio.Device
                     // la valeur choisie depémd du type d'image
                     foreach(USIS_Property p in param.Properties.Values)
                     {
-                        // Only enumerator properties flagged LIGHT_SOURCE are retargeted; if no
+                        // Only enumerator properties with the light_source usage are retargeted; if no
                         // item matches the identifier, the previous selection stays.
                         if (p.ParameterUsage.Contains(EUSIS_Usage.light_source))
                             if (p.DataType == (USIS_PropertyDataType.Enumerator))

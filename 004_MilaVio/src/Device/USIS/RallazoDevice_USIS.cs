@@ -152,7 +152,7 @@ namespace MilaVio.Device.USIS
       {
         USIS_Property usis_parameter = usis_params.Properties[usis_property];
 
-        // Only properties with a Target usage are written; the others are logged and skipped.
+        // Only properties with the acquisition usage are written; the others are logged and skipped.
         if (usis_parameter.ParameterUsage.Contains(EUSIS_Usage.acquisition) == false)
         {
           RallazoLogger.LogWarning( string.Format( Resources.Localization.RallazoStrings.UsisNonAcquisitionParametersWarning, usis_property), LogLevel.Basic, false );
@@ -185,7 +185,7 @@ namespace MilaVio.Device.USIS
 
     /// <summary>
     /// Sends one order and waits for its reply. Returns optional when another request is already
-    /// running. A ProtocolOrder for the busy property or for "ALL" sets StopRequest instead, which
+    /// running. A Stop order for the busy property or for "ALL" sets StopRequest instead, which
     /// ends the running wait loop.
     /// </summary>
     public bool RequestOrder(USIS_OrderMessage order_message, bool optional = false)

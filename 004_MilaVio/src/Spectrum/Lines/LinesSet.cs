@@ -457,8 +457,6 @@ namespace MilaVio.Spectrum.Lines
 			}
 		}
 
-		public LinesSet(string name, RallazoProcessType process_type, List<double> lines) : this(name, process_type.Value, lines) { }
-
 		public LinesSet(string name, ERallazoProcessType process_type, SpectralLine[] lines)
 		{
 			Name = name;

@@ -644,7 +644,7 @@ namespace MilaVio.Device.Camera.INDI
 			{
 				if (Rotate)
 				{
-					l_image_received.Rotate_90();
+					l_image_received.Rotate();
 				}
 				if (FlipX)
 				{
