@@ -31,7 +31,7 @@ namespace MilaVio.Common.Tools
             PipeDirection direction = p_mode == ServerMode.InboundOnly ? PipeDirection.In
                                     : p_mode == ServerMode.OutboundOnly ? PipeDirection.Out
                                     : PipeDirection.InOut;
-            return new NamedPipeStream(new NamedPipeServerStream(p_pipeName, direction, 1,
+            return new NamedPipeStream(new NamedPipeServerStream(p_pipeName, direction, NamedPipeServerStream.MaxAllowedServerInstances,
                 PipeTransmissionMode.Byte, PipeOptions.Asynchronous));
         }
 
