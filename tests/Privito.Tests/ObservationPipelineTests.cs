@@ -4,12 +4,12 @@ using FITS;
 using MilaVio.Common.Context;
 using MilaVio.Observation;
 using MilaVio.Observation.Basket;
-using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
+using MilaVio.Observation.Process.Results;
 using MilaVio.Session;
 using Xunit;
 
@@ -17,7 +17,7 @@ namespace Privito.Tests;
 
 /// <summary>
 /// Observation processing end to end (issue 11), on small FITS images written here into a session folder:
-/// an observation is made as the session window makes it and run as the process panel runs it.
+/// an observation is made as the session window makes it and run step by step as the step panels run it.
 /// RallazoRunningContext's constructor builds WPF windows, so the context is given without them: what its
 /// constructor and Init set that these jobs read, the WPF fields left null.
 /// </summary>
@@ -36,11 +36,8 @@ public class ObservationPipelineTests : IDisposable
         m_folder = m_root.CreateSubdirectory("session");
         typeof(RallazoRunningContext).GetField("m_dicProcessParameters", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(m_context, new Dictionary<RallazoProcessId, ProcessParams>());
-        m_context.UiGlobalContext = new UiContext();
         m_context.ProcessInventory = new RallazoProcessInventory();
         m_context.ProcessInventory.Robot();
-        m_context.Observers = new RallazoObservers();
-        m_context.ObservationSites = new RallazoSites();
         m_context.Session = new RallazoSession { ProcessId = RallazoProcessId.Alpy600 };
         Assert.True(m_context.Session.SetWorkingFolder(m_folder));
         s_instance.SetValue(null, m_context);
@@ -86,7 +83,6 @@ public class ObservationPipelineTests : IDisposable
         RallazoObservation obs = RallazoObservation.CreateObservation("Star", new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
         foreach (var (type, file) in images)
             obs.Baskets.Values.First(b => b.Header.Id.RallazoType.Value == type).Add(file);
-        m_context.UiGlobalContext[obs.Name] = new UiContext_Observation() { Observation = obs };
         return obs;
     }
 
@@ -99,7 +95,7 @@ public class ObservationPipelineTests : IDisposable
         obs.Process.ProcessStep(new ProcessExecContext() { Step = step, DeleteProcessObsoletesFiles = false });
 
     [Fact]
-    public void Alpy600_process_all_gives_the_calibrated_spectrum_and_its_log()
+    public void Alpy600_steps_give_the_calibrated_spectrum_and_its_log()
     {
         WriteFrame("offset.fit", 0, (x, y) => 0);
         WriteFrame("dark.fit", 10, (x, y) => 0);
@@ -166,7 +162,7 @@ public class ObservationPipelineTests : IDisposable
         BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
         for (int i = 0; i < 3; i++)
             Assert.True(File.Exists(obs.Process.GetFilename(objectId, ERallazoProcessStep.registration, i)));
-        Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.stack), 1, out double[] stack, out FitsHeader header));
+        Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.stack), 1, out double[] stack, out _));
         Assert.True(File.Exists(obs.Process.GetFinalFilename()));
         // Cropped to what all frames share (5 columns and 3 rows off each side of the moves); the brightest star,
         // 5000 on each frame, sums to three times that at its place on the first frame.
@@ -220,5 +216,49 @@ public class ObservationPipelineTests : IDisposable
         Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(dark, ERallazoProcessStep.master), 1, out double[] master, out _));
         Assert.All(master, v => Assert.Equal(202, v, 3));
         Assert.False(File.Exists(obs.Process.GetFilename(offset, ERallazoProcessStep.master)));
+    }
+
+    /// <summary>Four echelle orders along the rows 12, 24, 36 and 48; each order carries the same spectrum.</summary>
+    static Func<int, int, double> Orders(double continuum, params double[] lines) =>
+        (x, y) => new[] { 12, 24, 36, 48 }.Sum(r => Gauss(y, r, 1.5)) * (continuum + lines.Sum(c => 3000 * Gauss(x, c, 1.5)));
+
+    /// <summary>
+    /// The eShel steps from the masters to the extraction, each order on its own. The orders are given as the
+    /// detection leaves them (and the observation file keeps them): the detection step itself finds the order rows
+    /// with CalibX_auto.Detection_Raies, which pairs line bounds in System.Windows.Point (WindowsBase, not here).
+    /// </summary>
+    [Fact]
+    public void EShel_separates_and_extracts_each_detected_order()
+    {
+        WriteFrame("offset.fit", 0, (x, y) => 0);
+        WriteFrame("dark.fit", 10, (x, y) => 0);
+        WriteFrame("flat.fit", 10, Orders(2000));
+        WriteFrame("object.fit", 10, Orders(500, 70));
+        WriteFrame("lamp.fit", 10, Orders(0, 40, 100, 170));
+        RallazoObservation obs = CreateObservation(RallazoProcessId.eShel,
+            (EnumRallazoImageClass.Offset, "offset.fit"), (EnumRallazoImageClass.Dark, "dark.fit"), (EnumRallazoImageClass.Flat, "flat.fit"),
+            (EnumRallazoImageClass.Object, "object.fit"), (EnumRallazoImageClass.Calibration, "lamp.fit"));
+        var eshel = (ObsProcess_eShel)obs.Process;
+        eshel.ParamsEshel.Orders.Min = 39;
+        eshel.ParamsEshel.Orders.Max = 42;
+
+        Assert.True(Step(obs, ERallazoProcessStep.master));
+        Assert.True(Step(obs, ERallazoProcessStep.preprocess));
+        foreach (var (order, row) in new[] { (42, 12), (41, 24), (40, 36), (39, 48) })
+            eshel.ResultsEshel.Orders[order] = new ProcessStepResults_OrderDetection(W / 2, row) { Order = order, Polynomial = new double[] { row, 0, 0, 0, 0, 0 }, MinX = 0, MaxX = W - 1 };
+        eshel.ResultsEshel.InitResults_Orders(39, 42, obs.Baskets);
+        foreach (ERallazoProcessStep step in new[] { ERallazoProcessStep.ordersSeparation, ERallazoProcessStep.geometryEchelle, ERallazoProcessStep.extraction })
+            Assert.True(Step(obs, step), step.ToString());
+
+        // Each order's spectrum: the continuum summed across the order (500 a row at its centre), the line 7 times it.
+        BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
+        for (int order = 39; order <= 42; order++)
+        {
+            Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.extraction, 0, order), 1, out double[] spectrum, out _));
+            Assert.Equal(W, spectrum.Length);
+            Assert.InRange(spectrum[150], 0.97 * 500 * Math.Sqrt(2 * Math.PI) * 1.5, 1.01 * 500 * Math.Sqrt(2 * Math.PI) * 1.5);
+            Assert.Equal(70, Array.IndexOf(spectrum, spectrum.Max()));
+            Assert.Equal(7, spectrum[70] / spectrum[150], 1);
+        }
     }
 }
