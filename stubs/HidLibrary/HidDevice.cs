@@ -31,7 +31,7 @@ namespace HidLibrary
 
     public class HidDeviceData
     {
-        public enum ReadStatus { Success, WaitTimedOut, WaitFail, NoDataRead, ReadError, NotConnected }
+        public enum ReadStatus { Success, WaitTimedOut, ReadError, NotConnected }
     }
 
     public class HidReport
