@@ -7,6 +7,7 @@ using MilaVio.Common.Units;
 using MilaVio.Img;
 using MilaVio.Img.OxyTools;
 using MilaVio.Observation.Process;
+using MilaVio.Observation.Process.Step.CalibY.ResponseBuilder;
 using MilaVio.Spectrum.Lines;
 using OxyPlot;
 using OxyPlot.WindowsForms;
@@ -147,6 +148,30 @@ namespace Privito.Tests
             for (int i = 0; i < count; i++)
                 spectrum.DATA[i] = intensity(start + i * step);
             return spectrum;
+        }
+
+        /// <summary>The response curve builder's path: a source spectrum file over a reference (ResponseCalculator is internal).</summary>
+        [Fact]
+        public void ResponseCurve_OfASpectrumFileIsItsRatioToTheReference()
+        {
+            Func<double, double> star = l => 1 + l / 10000;
+            Func<double, double> instrument = l => 0.5 + (l - 4500) / 4000;
+            string file = PathOf("source.fit");
+            Assert.True(Spectrum(4500, 1.5, 1001, l => star(l) * instrument(l)).Save(file, true));
+
+            var privito = typeof(RallazoImageProcess).Assembly;
+            const string ns = "MilaVio.Observation.Process.Step.CalibY.ResponseBuilder.";
+            object source = Activator.CreateInstance(privito.GetType(ns + "ResponseEditorSource_File"), file);
+            var parameters = new ResponseCalculatorParameters();
+            parameters.Parameters[-1] = new ResponseCalculatorOrderParameters { Crop = false, RemoveBalmerLines = false, FilterSize = 0, SmoothCoefficient = 0 };
+            object[] args = { source, Spectrum(4000, 2, 1501, star), -1, -1, parameters, null };
+            Assert.True((bool)privito.GetType(ns + "ResponseCalculator").GetMethod("ComputeSingle").Invoke(null, args));
+
+            var response = (RallazoImageProcess)args[5].GetType().GetField("ResponseSpectrum").GetValue(args[5]);
+            Assert.Equal(1001, response.Width);
+            double k = response.DATA[0] / instrument(4500);
+            for (int i = 0; i < response.Width; i += 100)
+                Assert.Equal(1, response.DATA[i] / instrument(4500 + 1.5 * i) / k, 3);
         }
 
         [Fact]

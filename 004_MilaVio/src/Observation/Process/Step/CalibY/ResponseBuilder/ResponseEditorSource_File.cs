@@ -44,6 +44,9 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                 ScaleCoefficientLambda = 1d;
                 return;
             }
+            Spectrum = image;
+            LowBound = image.PixelLambdaStart_Angstrom;
+            HighBound = image.PixelLambdaEnd_Angstrom;
             // Scale at the middle of the file's wavelength span. For example, a span of 4000 to
             // 7000 Å gives 5500 Å.
             ScaleCoefficientLambda = (image.PixelLambdaStart_Angstrom + image.PixelLambdaEnd_Angstrom) / 2d;
