@@ -160,7 +160,7 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 			if (ParamsCalibX_OrderTarget == null) { return; }
 			label_order.Content = context.Order.Order;
 			m_data.Spectrum = GetImage(m_order, ERallazoProcessStep.blaze);
-			m_data.Image = GetImage(m_order, ERallazoProcessStep.geometryEchelle)?.GetImageAcq(); //we read straylight, in order to use straylight 3 for m_order=-1, normally called raw_spectrum
+			m_data.Image = GetImage(m_order, ERallazoProcessStep.geometryEchelle)?.GetImageAcq();
 			if (ParamsCalibX_OrderTarget == null) { return; }
 			Display();
 		}
