@@ -21,6 +21,8 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>Devices that run here: the INDI camera on a simulated CCD, the USIS link to the device stand-in, the null rotator and filter wheel, the light-source simulator.</summary>
+// The INDI simulator tests share one collection with the acquisition test, so their servers and drivers do not run side by side.
+[Collection("session file")]
 public class DeviceTests
 {
     static USIS_Device DemoDevice()

@@ -78,10 +78,10 @@ namespace Privito.Tests
             Assert.True(rotated.Load(file, true));
             Assert.Equal(3, rotated.Width);
             Assert.Equal(4, rotated.Height);
-            // column c of row r comes from row c, column (3 - r) of the source
+            // the other way from Rotate_90: column c of row r comes from row (2 - c), column r of the source
             for (int r = 0; r < 4; r++)
                 for (int c = 0; c < 3; c++)
-                    Assert.Equal(source.GetAtUnsafe(3 - r, c), rotated.GetAtUnsafe(c, r));
+                    Assert.Equal(source.GetAtUnsafe(r, 2 - c), rotated.GetAtUnsafe(c, r));
         }
 
         [Fact]

@@ -164,8 +164,8 @@ namespace MilaVio.Img
                 for (int x = 0; x < this.Height; ++x)
                 {
                     var ob = x * this.Width + y;
-                    var yn = this.Width - y - 1;
-                    var xn = x;
+                    var yn = y;
+                    var xn = this.Height - x - 1;
                     var nb = yn * this.Height + xn;
                     arNew[nb] = this.DATA[ob];
                 }
