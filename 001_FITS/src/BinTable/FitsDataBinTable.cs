@@ -86,68 +86,65 @@ namespace FITS.BinTable
         /// </summary>
         internal bool ReadData(FitsHeader header, byte[] data, string filename)
         {
-            FitsDataBinTable fitsBinTable = this;
+            int sizeLine;
+            int nbLines;
+            int nbCols;
+            // read the bin definition
+            if (!header.GetKey("NAXIS1", out sizeLine))
             {
-                int sizeLine;
-                int nbLines;
-                int nbCols;
-                // read the bin definition
-                if (!header.GetKey("NAXIS1", out sizeLine))
-                {
-                    return false;
-                }
-                if (!header.GetKey("NAXIS2", out nbLines))
-                {
-                    return false;
-                }
-                if (!header.GetKey("TFIELDS", out nbCols))
-                {
-                    return false;
-                }
-                // read the columns definition
-                for (int i = 0; i < nbCols; i++)
-                {
-                    // FITS column keys are numbered from 1, for example TFORM1.
-                    string iCol = (i + 1).ToString();
-                    string nomColTFORM = "TFORM" + iCol;
-                    string tform;
-                    if (!header.GetKey(nomColTFORM, out tform))
-                    {
-                        Log.FitsLogger.LogError(string.Format(Resources.FitsStrings.RequiredFitsKeyNotFoundInFile, nomColTFORM, filename), false);
-                        return false;
-                    }
-                    int repeat = TFORM_BinTable.GetRepeatCount(tform);
-                    TFORM_BinTable.TYPE type = TFORM_BinTable.ConvertStringToType(tform.Substring(TFORM_BinTable.GetRepeatCountNbDigit(tform)));
-                    string display;
-                    // TDISP, TTYPE and TUNIT are optional. The results of their lookups are
-                    // ignored.
-                    header.GetKey("TDISP" + iCol, out display);
-                    string nomType, unit;
-                    header.GetKey("TTYPE" + iCol, out nomType);
-                    header.GetKey("TUNIT" + iCol, out unit);
-                    fitsBinTable.ColumnsDefinition.Add(new BinTableColumnDefinition(type, repeat, nomType, unit, display));
-                }
-
-                // read each row
-                for (int i = 0; i < nbLines; i++)
-                {
-                    fitsBinTable.Rows.Add(new BinTableRow());
-                    fitsBinTable.Rows[i].Data.Capacity = nbCols;
-                    // Each row starts at a multiple of NAXIS1. Columns are taken in order from
-                    // that offset, so the column byte counts must add up to no more than NAXIS1.
-                    int index = sizeLine * i;
-                    for (int j = 0; j < nbCols; j++)
-                    {
-                        int pCur = fitsBinTable.ColumnsDefinition[j].ByteCount();
-                        byte[] col = new byte[pCur];
-                        // copy the column bytes into their own buffer
-                        System.Buffer.BlockCopy(data, index, col, 0, pCur);
-                        fitsBinTable.Rows[i].Data.Add(col);
-                        index += pCur;
-                    }
-                }
-                return true;
+                return false;
             }
+            if (!header.GetKey("NAXIS2", out nbLines))
+            {
+                return false;
+            }
+            if (!header.GetKey("TFIELDS", out nbCols))
+            {
+                return false;
+            }
+            // read the columns definition
+            for (int i = 0; i < nbCols; i++)
+            {
+                // FITS column keys are numbered from 1, for example TFORM1.
+                string iCol = (i + 1).ToString();
+                string nomColTFORM = "TFORM" + iCol;
+                string tform;
+                if (!header.GetKey(nomColTFORM, out tform))
+                {
+                    Log.FitsLogger.LogError(string.Format(Resources.FitsStrings.RequiredFitsKeyNotFoundInFile, nomColTFORM, filename), false);
+                    return false;
+                }
+                int repeat = TFORM_BinTable.GetRepeatCount(tform);
+                TFORM_BinTable.TYPE type = TFORM_BinTable.ConvertStringToType(tform.Substring(TFORM_BinTable.GetRepeatCountNbDigit(tform)));
+                string display;
+                // TDISP, TTYPE and TUNIT are optional. The results of their lookups are
+                // ignored.
+                header.GetKey("TDISP" + iCol, out display);
+                string nomType, unit;
+                header.GetKey("TTYPE" + iCol, out nomType);
+                header.GetKey("TUNIT" + iCol, out unit);
+                ColumnsDefinition.Add(new BinTableColumnDefinition(type, repeat, nomType, unit, display));
+            }
+
+            // read each row
+            for (int i = 0; i < nbLines; i++)
+            {
+                Rows.Add(new BinTableRow());
+                Rows[i].Data.Capacity = nbCols;
+                // Each row starts at a multiple of NAXIS1. Columns are taken in order from
+                // that offset, so the column byte counts must add up to no more than NAXIS1.
+                int index = sizeLine * i;
+                for (int j = 0; j < nbCols; j++)
+                {
+                    int pCur = ColumnsDefinition[j].ByteCount();
+                    byte[] col = new byte[pCur];
+                    // copy the column bytes into their own buffer
+                    System.Buffer.BlockCopy(data, index, col, 0, pCur);
+                    Rows[i].Data.Add(col);
+                    index += pCur;
+                }
+            }
+            return true;
         }
 
         /// <summary>
