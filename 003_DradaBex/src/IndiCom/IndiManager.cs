@@ -262,7 +262,6 @@ namespace DradaBex.IndiCom
                 var reader = XmlReader.Create(new StringReader(xml), settings);
 
                 IVectorProperty vector = null;
-                IProperty property = null;
                 IndiDeviceBase device = null;
 
                 switch (TraceLevel)
