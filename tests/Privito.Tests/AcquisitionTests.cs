@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using FITS;
 using MilaVio.Acquisition;
-using MilaVio.Common.Com;
 using MilaVio.Common.Context;
 using MilaVio.Device;
 using MilaVio.Device.Camera;
@@ -80,10 +79,7 @@ public class AcquisitionTests : IDisposable
     public void Acquisition_to_disk_writes_the_INDI_camera_images_with_their_header()
     {
         using var server = new DradaBex.Tests.IndiServer();
-        var camera = (RallazoDevice_Camera)Activator.CreateInstance(typeof(RallazoDevice_Camera).Assembly.GetType("MilaVio.Device.Camera.INDI.IndiCamera"));
-        camera.DetectedInfo.Name = "CCD Simulator";
-        camera.DetectedInfo.ConnexionParameters = new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = server.Port };
-        Assert.True(camera.Reconnect());
+        RallazoDevice_Camera camera = IndiCameraSetup.Connect(server);
 
         var source = new AcqSource_ItemDisk();
         source.ITEM_DISK.RootName = "M42";

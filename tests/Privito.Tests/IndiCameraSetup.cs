@@ -1,0 +1,18 @@
+using MilaVio.Common.Com;
+using MilaVio.Device.Camera;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>The INDI camera of 004, connected to the CCD simulator of the given test server.</summary>
+static class IndiCameraSetup
+{
+    public static RallazoDevice_Camera Connect(DradaBex.Tests.IndiServer server)
+    {
+        var camera = (RallazoDevice_Camera)Activator.CreateInstance(typeof(RallazoDevice_Camera).Assembly.GetType("MilaVio.Device.Camera.INDI.IndiCamera"));
+        camera.DetectedInfo.Name = "CCD Simulator";
+        camera.DetectedInfo.ConnexionParameters = new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = server.Port };
+        Assert.True(camera.Reconnect());
+        return camera;
+    }
+}
