@@ -1,5 +1,3 @@
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using FITS;
 using MilaVio.Acquisition;
 using MilaVio.Common.Context;
@@ -9,7 +7,6 @@ using MilaVio.Observation;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process;
-using MilaVio.Observation.Process.Params;
 using MilaVio.Sequence;
 using MilaVio.Sequence.Disk;
 using MilaVio.Session;
@@ -19,32 +16,22 @@ namespace Privito.Tests;
 
 /// <summary>
 /// Observations of a session and the acquisition to disk (issue 12). Both reach the session through
-/// RallazoRunningContext.Instance, whose constructor builds WPF controls and windows; the context is
-/// therefore given here without them: what its constructor and Init set that these jobs read (the process
-/// inventory, the process parameters, the session) and nothing else.
+/// RallazoRunningContext.Instance, given here without its WPF constructor (RunningContextSetup).
 /// </summary>
 [Collection("session file")]
 public class AcquisitionTests : IDisposable
 {
-    static readonly FieldInfo s_instance = typeof(RallazoRunningContext).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-
     readonly DirectoryInfo m_folder = Directory.CreateTempSubdirectory("privito-acq-");
-    readonly RallazoRunningContext m_context = (RallazoRunningContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoRunningContext));
+    readonly RallazoRunningContext m_context;
 
     public AcquisitionTests()
     {
-        typeof(RallazoRunningContext).GetField("m_dicProcessParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(m_context, new Dictionary<RallazoProcessId, ProcessParams>());
-        m_context.ProcessInventory = new RallazoProcessInventory();
-        Assert.True(m_context.ProcessInventory.Robot());
-        m_context.Session = new RallazoSession { ProcessId = RallazoProcessId.Image };
-        Assert.True(m_context.Session.SetWorkingFolder(m_folder));
-        s_instance.SetValue(null, m_context);
+        m_context = RunningContextSetup.Install(RallazoProcessId.Image, m_folder);
     }
 
     public void Dispose()
     {
-        s_instance.SetValue(null, null);
+        RunningContextSetup.Remove();
         foreach (string file in SessionFiles("*"))
             File.Delete(file);
         m_folder.Delete(true);
