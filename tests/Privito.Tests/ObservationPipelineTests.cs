@@ -1,5 +1,3 @@
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using FITS;
 using MilaVio.Common.Context;
 using MilaVio.Observation;
@@ -10,7 +8,6 @@ using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
-using MilaVio.Session;
 using Xunit;
 
 namespace Privito.Tests;
@@ -18,29 +15,21 @@ namespace Privito.Tests;
 /// <summary>
 /// Observation processing end to end (issue 11), on small FITS images written here into a session folder:
 /// an observation is made as the session window makes it and run step by step as the step panels run it.
-/// RallazoRunningContext's constructor builds WPF windows, so the context is given without them: what its
-/// constructor and Init set that these jobs read, the WPF fields left null.
+/// RallazoRunningContext's constructor builds WPF windows, so the context is given without them (RunningContextSetup).
 /// </summary>
 [Collection("session file")]
 public class ObservationPipelineTests : IDisposable
 {
     const int W = 200, H = 60, Row = 30;
-    static readonly FieldInfo s_instance = typeof(RallazoRunningContext).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
 
     readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-obs-");
     readonly DirectoryInfo m_folder;
-    readonly RallazoRunningContext m_context = (RallazoRunningContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoRunningContext));
+    readonly RallazoRunningContext m_context;
 
     public ObservationPipelineTests()
     {
         m_folder = m_root.CreateSubdirectory("session");
-        typeof(RallazoRunningContext).GetField("m_dicProcessParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(m_context, new Dictionary<RallazoProcessId, ProcessParams>());
-        m_context.ProcessInventory = new RallazoProcessInventory();
-        m_context.ProcessInventory.Robot();
-        m_context.Session = new RallazoSession { ProcessId = RallazoProcessId.Alpy600 };
-        Assert.True(m_context.Session.SetWorkingFolder(m_folder));
-        s_instance.SetValue(null, m_context);
+        m_context = RunningContextSetup.Install(RallazoProcessId.Alpy600, m_folder);
         // The processes size their worker pool from the core count, which RallazoConfig asks WMI for: none here.
         Type config = typeof(RallazoRunningContext).Assembly.GetType("MilaVio.Config.RallazoConfig");
         config.GetField("ProcessorCoreCount").SetValue(config.GetProperty("INSTANCE").GetValue(null), Environment.ProcessorCount);
@@ -48,7 +37,7 @@ public class ObservationPipelineTests : IDisposable
 
     public void Dispose()
     {
-        s_instance.SetValue(null, null);
+        RunningContextSetup.Remove();
         m_root.Delete(true);
     }
 
