@@ -35,10 +35,7 @@ public class DeviceTests
     public void IndiCameraExposesAFitsImage()
     {
         using var server = new DradaBex.Tests.IndiServer();
-        var camera = (RallazoDevice_Camera)Activator.CreateInstance(typeof(RallazoDevice_Camera).Assembly.GetType("MilaVio.Device.Camera.INDI.IndiCamera"));
-        camera.DetectedInfo.Name = "CCD Simulator";
-        camera.DetectedInfo.ConnexionParameters = new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = server.Port };
-        Assert.True(camera.Reconnect());
+        var camera = IndiCameraSetup.Connect(server);
         camera.Rotate = true;
         try
         {
