@@ -75,13 +75,9 @@ public class ObservationPipelineTests : IDisposable
         return obs;
     }
 
-    /// <summary>
-    /// One step on all baskets through ObsProcess.ProcessStep, obsolete files kept as the orders panel keeps them:
-    /// deleting them (and ComputeProcess, which resets the status that way) goes through
-    /// Window_progressInfo.Duplicate_FileInfo, a class nested in a WPF window that cannot load here.
-    /// </summary>
+    /// <summary>One step on all baskets through ObsProcess.ProcessStep, as a step panel runs it.</summary>
     static bool Step(RallazoObservation obs, ERallazoProcessStep step) =>
-        obs.Process.ProcessStep(new ProcessExecContext() { Step = step, DeleteProcessObsoletesFiles = false });
+        obs.Process.ProcessStep(new ProcessExecContext() { Step = step });
 
     [Fact]
     public void Alpy600_steps_give_the_calibrated_spectrum_and_its_log()
@@ -100,8 +96,8 @@ public class ObservationPipelineTests : IDisposable
         p.CalibrationX.Method = EWavelengthCalibrationMethod.manual;
         p.CalibrationX.MethodParams = new ProcessStepParams_CalibX_manual(new double[] { 3800, 24, 0, 0, 0 }, 0.1);
 
-        foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP)
-            Assert.True(Step(obs, step), step.ToString());
+        // "Process all" of the process panel.
+        Assert.True(obs.Process.ComputeProcess());
 
         BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
         foreach (ERallazoProcessStep step in new[] { ERallazoProcessStep.preprocess, ERallazoProcessStep.geometry, ERallazoProcessStep.extraction })
@@ -211,11 +207,7 @@ public class ObservationPipelineTests : IDisposable
     static Func<int, int, double> Orders(double continuum, params double[] lines) =>
         (x, y) => new[] { 12, 24, 36, 48 }.Sum(r => Gauss(y, r, 1.5)) * (continuum + lines.Sum(c => 3000 * Gauss(x, c, 1.5)));
 
-    /// <summary>
-    /// The eShel steps from the masters to the extraction, each order on its own. The orders are given as the
-    /// detection leaves them (and the observation file keeps them): the detection step itself finds the order rows
-    /// with CalibX_auto.Detection_Raies, which pairs line bounds in System.Windows.Point (WindowsBase, not here).
-    /// </summary>
+    /// <summary>The eShel steps from the masters to the extraction: the orders found on the flat, then each order on its own.</summary>
     [Fact]
     public void EShel_separates_and_extracts_each_detected_order()
     {
@@ -230,21 +222,30 @@ public class ObservationPipelineTests : IDisposable
         var eshel = (ObsProcess_eShel)obs.Process;
         eshel.ParamsEshel.Orders.Min = 39;
         eshel.ParamsEshel.Orders.Max = 42;
+        // The reference order the user points at on the flat: order 40 on row 36.
+        var reference = eshel.ParamsEshel.Orders.Detection.OrderReference;
+        (reference.Order, reference.PositionX, reference.PositionY) = (40, W / 2, 36);
 
-        Assert.True(Step(obs, ERallazoProcessStep.master));
-        Assert.True(Step(obs, ERallazoProcessStep.preprocess));
-        foreach (var (order, row) in new[] { (42, 12), (41, 24), (40, 36), (39, 48) })
-            eshel.ResultsEshel.Orders[order] = new ProcessStepResults_OrderDetection(W / 2, row) { Order = order, Polynomial = new double[] { row, 0, 0, 0, 0, 0 }, MinX = 0, MaxX = W - 1 };
-        eshel.ResultsEshel.InitResults_Orders(39, 42, obs.Baskets);
-        foreach (ERallazoProcessStep step in new[] { ERallazoProcessStep.ordersSeparation, ERallazoProcessStep.geometryEchelle, ERallazoProcessStep.extraction })
+        foreach (ERallazoProcessStep step in new[] { ERallazoProcessStep.master, ERallazoProcessStep.preprocess, ERallazoProcessStep.ordersDetection,
+            ERallazoProcessStep.ordersSeparation, ERallazoProcessStep.geometryEchelle, ERallazoProcessStep.extraction })
             Assert.True(Step(obs, step), step.ToString());
+
+        // Numbered from the reference, the order number falling as the row grows; traced straight along the row from the first column.
+        foreach (var (order, row) in new[] { (42, 12), (41, 24), (40, 36), (39, 48) })
+        {
+            ProcessStepResults_OrderDetection detected = eshel.ResultsEshel.Orders[order];
+            Assert.Equal(row, detected.VerticalPosition_Y, 1);
+            Assert.Equal(row, detected.Polynomial[0], 1);
+            Assert.Equal(0, detected.MinX);
+        }
 
         // Each order's spectrum: the continuum summed across the order (500 a row at its centre), the line 7 times it.
         BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
         for (int order = 39; order <= 42; order++)
         {
             Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.extraction, 0, order), 1, out double[] spectrum, out _));
-            Assert.Equal(W, spectrum.Length);
+            // The order runs over the columns it was traced on.
+            Assert.Equal(eshel.ResultsEshel.Orders[order].MaxX - eshel.ResultsEshel.Orders[order].MinX + 1, spectrum.Length);
             Assert.InRange(spectrum[150], 0.97 * 500 * Math.Sqrt(2 * Math.PI) * 1.5, 1.01 * 500 * Math.Sqrt(2 * Math.PI) * 1.5);
             Assert.Equal(70, Array.IndexOf(spectrum, spectrum.Max()));
             Assert.Equal(7, spectrum[70] / spectrum[150], 1);

@@ -11,8 +11,7 @@ namespace Privito.Tests
     /// <summary>
     /// The ISIS spectral algorithms of the observation processing (extraction, sky, geometry,
     /// line position, resampling, division, echelle orders) on synthetic long-slit and echelle
-    /// images. The whole ObsProcess pipeline needs RallazoRunningContext, which builds WPF windows,
-    /// so it cannot run here.
+    /// images; the whole pipeline is run in ObservationPipelineTests.
     /// </summary>
     public class ObservationProcessingTests
     {
