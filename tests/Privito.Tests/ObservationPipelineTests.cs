@@ -80,7 +80,7 @@ public class ObservationPipelineTests : IDisposable
         obs.Process.ProcessStep(new ProcessExecContext() { Step = step });
 
     [Fact]
-    public void Alpy600_steps_give_the_calibrated_spectrum_and_its_log()
+    public void Alpy600_process_all_gives_the_calibrated_spectrum_and_its_log()
     {
         WriteFrame("offset.fit", 0, (x, y) => 0);
         WriteFrame("dark.fit", 10, (x, y) => 0);
