@@ -87,7 +87,7 @@ namespace FITS
         /// Reads only the NAXIS1 x NAXIS2 bytes of the main table, so any heap after it is not
         /// read. Row width 40 and 10 rows give 400 bytes.
         /// </summary>
-        public static bool ReadHDUBinaryTable(Stream stream, int indexHDU, out FitsHeader header, out byte[] data)
+        public static bool ReadHDUBinaryTable(Stream stream, int indexHDU, out FitsHeader header, out byte[] data, string fileName = "")
         {
             header = null;
             data = new byte[0];
@@ -96,7 +96,7 @@ namespace FITS
                 return false;
 
              // lire l'en-tête
-            if (!FitsHeader.Read(stream, out header))
+            if (!FitsHeader.Read(stream, out header, fileName, indexHDU))
                 return false;
 
             FitsKey nAxis1;

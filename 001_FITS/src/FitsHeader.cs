@@ -17,6 +17,11 @@ namespace FITS
 
         public Dictionary<string, FitsKey> DIC_FITS_KEYS;
 
+        /// <summary>
+        /// File and HDU index the header was read from, named in its log messages.
+        /// </summary>
+        internal string m_source = "";
+
         #endregion
 
         #region ctor
@@ -237,11 +242,15 @@ namespace FITS
         /// <summary>
         /// Reads whole 2880-byte blocks until one holds END, so the stream ends on a block boundary
         /// where the data unit starts. A short block fails, and the partly filled header is still
-        /// returned.
+        /// returned. The file name and HDU index only name the header in log messages.
         /// </summary>
-        public static bool Read(Stream p_inStream, out FitsHeader p_outHeader)
+        public static bool Read(Stream p_inStream, out FitsHeader p_outHeader, string p_fileName = "", int p_hduIndex = 0)
         {
+            // the header read holds the file's cards only
             p_outHeader = new  FitsHeader();
+            p_outHeader.Clear();
+            if (p_fileName.Length > 0)
+                p_outHeader.m_source = string.Format("{0} (HDU {1})", p_fileName, p_hduIndex);
 
             byte[] headerBlock = new byte[s_fitsDataBlockLen];
 
@@ -251,7 +260,7 @@ namespace FITS
                 // check remaining size
                 if (p_inStream.Read(headerBlock, 0, s_fitsDataBlockLen) < s_fitsDataBlockLen)
                 {
-                    FitsLogger.LogError(FitsStrings.FitsHeaderInvalid_missingData, false);
+                    FitsLogger.LogError(string.Format(FitsStrings.FitsHeaderInvalid_missingData, p_outHeader.m_source), false);
                     return false;
                 }
 
@@ -361,28 +370,28 @@ namespace FITS
             if(!GetKey(FitsKeyword.BITPIX, out bitpix))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, m_source), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.GCOUNT, out gcount))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.GCOUNT, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.GCOUNT, m_source), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.PCOUNT, out pcount))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.PCOUNT, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.PCOUNT, m_source), false);
                 return false;
             }
 
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, m_source), false);
                 return false;
             }
 
@@ -396,7 +405,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, m_source), false);
                     return false;
                 }
 
@@ -431,7 +440,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, m_source), false);
                 return false;
             }
 
@@ -452,7 +461,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, m_source), false);
                     return false;
                 }
 
@@ -490,7 +499,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.BITPIX, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.BITPIX, m_source), false);
                 return false;
             }
 
@@ -521,7 +530,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, m_source), false);
                 return false;
             }
 
@@ -541,7 +550,7 @@ namespace FITS
                 if (!GetKey(label, out key))
                 {
                     FitsLogger.LogError(
-                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, ""), false);
+                        string.Format(FitsStrings.RequiredFitsKeyNotFound, label, m_source), false);
                     return false;
                 }
 
@@ -569,7 +578,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, m_source), false);
                 return false;
             }
 
@@ -584,7 +593,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS1, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS1, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS1, m_source), false);
                 return false;
             }
 
@@ -602,7 +611,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS, m_source), false);
                 return false;
             }
 
@@ -620,7 +629,7 @@ namespace FITS
             if (!GetKey(FitsKeyword.NAXIS2, out key))
             {
                 FitsLogger.LogError(
-                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS2, ""), false);
+                    string.Format(FitsStrings.RequiredFitsKeyNotFound, FitsKeyword.NAXIS2, m_source), false);
                 return false;
             }
 

@@ -384,9 +384,17 @@ namespace FITS
             }
 
             // commentary
-            int valIndx = p_strFitsKey.IndexOf('/');
-            // Everything after the first '/' becomes the comment, and the value is taken only from
-            // the text before it.
+            // A quoted string ends at its closing quote ('' is a quote inside it). Everything after
+            // the first '/' past it becomes the comment, and the value is taken only from the text
+            // before that '/'.
+            int valIndx = 0;
+            if (p_strFitsKey.Substring(8, 2) == s_valueIndicator && p_strFitsKey.Substring(10).TrimStart().StartsWith('\''))
+            {
+                valIndx = p_strFitsKey.IndexOf('\'') + 1;
+                while ((valIndx = p_strFitsKey.IndexOf('\'', valIndx) + 1) > 0 && valIndx < p_strFitsKey.Length && p_strFitsKey[valIndx] == '\'')
+                    valIndx++;
+            }
+            valIndx = p_strFitsKey.IndexOf('/', valIndx);
             if (valIndx >= 0)
                 p_outKey.COMMENT = p_strFitsKey.Substring(valIndx + 1).Trim(new char[] { ' ' });
 

@@ -184,7 +184,7 @@ namespace FITS
                 if (!FitsHDU.SeekHDU(stream, hdu_index))
                     return false;
 
-                if (!FitsHeader.Read(stream, out header))
+                if (!FitsHeader.Read(stream, out header, filename, hdu_index))
                     return false;
 
                 if (!header.IsHduTypeImage())
@@ -271,7 +271,7 @@ namespace FITS
                     return false;
 
                 // gets the new header
-                if (!FitsHeader.Read(reader.Stream, out p_outHeader))
+                if (!FitsHeader.Read(reader.Stream, out p_outHeader, filename, indexHDU))
                     return false;
                 
                 if (!p_outHeader.IsExtensionBinTable())
@@ -311,7 +311,7 @@ namespace FITS
             {
                 while (reader.Stream.Position < reader.Stream.Length)
                 {
-                    if (!FitsHeader.Read(reader.Stream, out header))
+                    if (!FitsHeader.Read(reader.Stream, out header, filename, lstHeader.Count + 1))
                         return false;
 
                     lstHeader.Add(header);
@@ -352,7 +352,7 @@ namespace FITS
                 if (!FitsHDU.SeekHDU(reader.Stream, hduIndex))
                     return false;
 
-                if (!FitsHeader.Read(reader.Stream, out p_outHeader))
+                if (!FitsHeader.Read(reader.Stream, out p_outHeader, filename, hduIndex))
                     return false;
 
                 return true;
@@ -403,7 +403,7 @@ namespace FITS
             if (!FitsHDU.SeekHDU(stream, hdu_index))
                 return false;
 
-            if (!FitsHeader.Read(stream, out header))
+            if (!FitsHeader.Read(stream, out header, fits_name, hdu_index))
                 return false;
 
             if (!header.IsHduTypeImage())
@@ -488,7 +488,7 @@ namespace FITS
                 return false;
             }
 
-            return fitsTable.ReadData(header, data, "");
+            return fitsTable.ReadData(header, data, header.m_source);
         }
         #endregion
 
@@ -585,12 +585,17 @@ namespace FITS
 
         private static bool ReadDataUnit_Image16i(Stream stream, FitsHeader header, double[] buffer)
         {
-            // reuse the integer version
+            double bscale, bzero;
+            header.GetLinearCoef(out bscale, out bzero);
+
+            // reuse the integer version for the raw values (a header without BSCALE/BZERO), then
+            // scale them as doubles
             int[] intBuffer = new int[buffer.Length];
-            if (!ReadDataUnit_Image16i(stream, header, intBuffer) )
+            if (!ReadDataUnit_Image16i(stream, new FitsHeader(), intBuffer) )
                 return false;
 
-            intBuffer.CopyTo(buffer, 0);
+            for (int i = 0; i < buffer.Length; i++)
+                buffer[i] = intBuffer[i] * bscale + bzero;
             return true;
         }
 

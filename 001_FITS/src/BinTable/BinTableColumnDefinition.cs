@@ -47,11 +47,12 @@ namespace FITS.BinTable
         }
 
         /// <summary>
-        /// For example Integer32 with Repeat 1 gives 32/8*1 = 4 bytes. Bit gives 0.
+        /// For example Integer32 with Repeat 1 gives 32*1/8 = 4 bytes. Bits fill whole bytes: 3X
+        /// gives 1.
         /// </summary>
         public int ByteCount()
         {
-            return TFORM_BinTable.GetTypeBitCount(TFORM) / 8 * Repeat;
+            return (TFORM_BinTable.GetTypeBitCount(TFORM) * Repeat + 7) / 8;
         }
 		
 		/// <summary>
@@ -76,10 +77,11 @@ namespace FITS.BinTable
                     switch (TFORM)
                     {
                         case TFORM_BinTable.TYPE.Logical:
-                            res = BitConverter.ToBoolean(valUnit, 0).ToString();
+                            res = (valUnit[0] == 'T').ToString();
                             break;
                         case TFORM_BinTable.TYPE.Bit:
-                            res = BitConverter.ToChar(valUnit, 0).ToString();
+                            // element j is bit j, from the most significant bit of the first byte
+                            res = ((data[j / 8] >> (7 - j % 8)) & 1).ToString();
                             break;
                         case TFORM_BinTable.TYPE.UnsignedByte:
                             res = valUnit[0].ToString();
@@ -145,10 +147,10 @@ namespace FITS.BinTable
                             res = string.Format("{0} {1}", val1, val2);
                             break;
                         case TFORM_BinTable.TYPE.Array64:
-                            byte[] pFirst64 = new byte[4];
-                            System.Buffer.BlockCopy(valUnit, 0, pFirst64, 0, 4);
-                            byte[] pSec64 = new byte[4];
-                            System.Buffer.BlockCopy(valUnit, 4, pSec64, 0, 4);
+                            byte[] pFirst64 = new byte[8];
+                            System.Buffer.BlockCopy(valUnit, 0, pFirst64, 0, 8);
+                            byte[] pSec64 = new byte[8];
+                            System.Buffer.BlockCopy(valUnit, 8, pSec64, 0, 8);
                             Array.Reverse(pFirst64);
                             Array.Reverse(pSec64);
                             long val164 = BitConverter.ToInt64(pFirst64, 0);
@@ -168,10 +170,10 @@ namespace FITS.BinTable
                         switch (TFORM)
                         {
                             case TFORM_BinTable.TYPE.Logical:
-                                res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToBoolean(valUnit, 0), TDISP, TFORM);
+                                res = TDISP_BinTable.GetNumericFormatSpecifier(valUnit[0] == 'T', TDISP, TFORM);
                                 break;
                             case TFORM_BinTable.TYPE.Bit:
-                                res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToChar(valUnit, 0), TDISP, TFORM);
+                                res = TDISP_BinTable.GetNumericFormatSpecifier((byte)((data[j / 8] >> (7 - j % 8)) & 1), TDISP, TFORM);
                                 break;
                             case TFORM_BinTable.TYPE.UnsignedByte:
                                 res = TDISP_BinTable.GetNumericFormatSpecifier(valUnit[0], TDISP, TFORM);
@@ -189,8 +191,8 @@ namespace FITS.BinTable
                                 res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToInt64(valUnit, 0), TDISP, TFORM);
                                 break;
                             case TFORM_BinTable.TYPE.Character:
-                                res = TDISP_BinTable.GetNumericFormatSpecifier((char)valUnit[0], TDISP, TFORM);
-                                break;
+                                // the column's characters are one string, shown whole (Aw)
+                                return TDISP_BinTable.GetNumericFormatSpecifier(System.Text.Encoding.ASCII.GetString(data).TrimEnd('\0'), TDISP, TFORM);
                             case TFORM_BinTable.TYPE.Float32:
                                 Array.Reverse(valUnit);
                                 res = TDISP_BinTable.GetNumericFormatSpecifier(BitConverter.ToSingle(valUnit, 0), TDISP, TFORM);
@@ -239,10 +241,10 @@ namespace FITS.BinTable
                                 res = string.Format("{0} {1}", ss1, ss2);
                                 break;
                             case TFORM_BinTable.TYPE.Array64:
-                                byte[] pFirst64 = new byte[4];
-                                System.Buffer.BlockCopy(valUnit, 0, pFirst64, 0, 4);
-                                byte[] pSec64 = new byte[4];
-                                System.Buffer.BlockCopy(valUnit, 4, pSec64, 0, 4);
+                                byte[] pFirst64 = new byte[8];
+                                System.Buffer.BlockCopy(valUnit, 0, pFirst64, 0, 8);
+                                byte[] pSec64 = new byte[8];
+                                System.Buffer.BlockCopy(valUnit, 8, pSec64, 0, 8);
                                 Array.Reverse(pFirst64);
                                 Array.Reverse(pSec64);
                                 long val164 = BitConverter.ToInt64(pFirst64, 0);

@@ -55,7 +55,7 @@ namespace FITS.BinTable
                 }
                 try
                 {
-                    if (!FitsHDU.ReadHDUBinaryTable(reader.Stream, indexHDU, out header, out data))
+                    if (!FitsHDU.ReadHDUBinaryTable(reader.Stream, indexHDU, out header, out data, f.FullName))
                     {
                         Log.FitsLogger.LogError(string.Format(Resources.FitsStrings.FitsHeaderReadErrorInFile, f.FullName, ""), false);
                         return false;

@@ -174,8 +174,7 @@ namespace FITS.FitsDefinitions
             switch (sType)
             {
                 case TDISP_Character:
-                        // Substring throws when the text is shorter than w.
-                        res = value.ToString().Substring(0, w).PadLeft(w);
+                        res = value.ToString().PadLeft(w).Substring(0, w);
                     break;
                 case TDISP_Logical:
                     res = ((bool)value ? "T" : "F").PadLeft(int.Parse(sWidth));
@@ -295,14 +294,14 @@ namespace FITS.FitsDefinitions
         
         /// <summary>
         /// Splits a code such as "F8.3" into type "F", width "8" and digits "3". An "E" inside the
-        /// remainder splits off the exponent digits, as in "E12.4E3". Without a dot, only the type
-        /// is set and w and d stay empty.
+        /// remainder splits off the exponent digits, as in "E12.4E3". Without a dot, as in "I6",
+        /// the remainder is the width and d is 0.
         /// </summary>
         private static bool GetTDispAttribute(string tdisp, out string sType, out string w, out string m, out string d, out string e)
         {
             sType = "";
             w = "";
-            d = "";
+            d = "0";
             e = "";
 
             m = "1";
@@ -347,6 +346,11 @@ namespace FITS.FitsDefinitions
                         // m = (d) so one digit
                         d = m = remain;
                     }
+            }
+            else
+            {
+                // for instance I6: the width alone
+                w = remain;
             }
             return true;
         }

@@ -135,8 +135,8 @@ namespace FITS.FitsDefinitions
         }
 
         /// <summary>
-        /// Size in bits of one element. Bit returns 1, so byte counts worked out as bits/8 round it
-        /// down to 0. Unknown gives 0.
+        /// Size in bits of one element; Bit returns 1. A P descriptor is two 32-bit integers and a Q
+        /// descriptor two 64-bit ones. Unknown gives 0.
         /// </summary>
         public static int GetTypeBitCount(TYPE tform)
         {
@@ -167,10 +167,10 @@ namespace FITS.FitsDefinitions
                     return 128;
                 case TFORM_BinTable.TYPE.Array32:
                     /* array descriptor - 32bit */
-                    return 32;
+                    return 64;
                 case TFORM_BinTable.TYPE.Array64:
                     /* array descriptor - 64bit */
-                    return 64;
+                    return 128;
                 default:
                     return 0;
             }
