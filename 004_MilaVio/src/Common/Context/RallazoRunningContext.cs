@@ -431,19 +431,6 @@ namespace MilaVio.Common.Context
         }
 
         /// <summary>
-        /// The session under the name the process steps use.
-        /// </summary>
-        public RallazoSession ActiveSession
-        {
-            get { return Session; }
-        }
-
-        /// <summary>
-        /// Spectrometry parameters last set by the spectrometry working tool.
-        /// </summary>
-        public ProcessParams PARAMS_SPECTRO { get; set; }
-
-        /// <summary>
         /// @Deprecated Should use: UiGlobalContext.ActiveObservation
         /// </summary>
         public RallazoObservation ActiveObservation

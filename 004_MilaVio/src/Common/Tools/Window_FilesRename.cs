@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using MilaVio.Common.Context;
@@ -13,7 +14,8 @@ namespace MilaVio.Common.Tools
     /// <summary>
     /// Tools > Files: finds, in the session folder and below, the FITS files whose name starts with
     /// the typed root, and renames them root_001.fit, root_002.fit... (Audela) or root_0001.fit...
-    /// (Isis), skipping numbers already taken. After a rename the list is emptied.
+    /// (Isis), skipping numbers already taken; a file already so named keeps its name. After a
+    /// rename the list is emptied.
     /// </summary>
     public class Window_FilesRename : Window
     {
@@ -71,42 +73,11 @@ namespace MilaVio.Common.Tools
             m_rename.Click += (s, e) => Rename();
         }
 
-        /// <summary>
-        /// The new names for the files of the session folder whose name starts with p_root.
-        /// </summary>
-        public static List<KeyValuePair<FileInfo, string>> Plan(DirectoryInfo p_folder, string p_root, int p_digits)
-        {
-            List<KeyValuePair<FileInfo, string>> plan = new List<KeyValuePair<FileInfo, string>>();
-            if (string.IsNullOrWhiteSpace(p_root) || p_folder == null || !p_folder.Exists)
-                return plan;
-
-            foreach (var group in p_folder.EnumerateFiles(p_root + "*.fit*", SearchOption.AllDirectories)
-                                           .OrderBy(f => f.FullName, StringComparer.OrdinalIgnoreCase)
-                                           .GroupBy(f => f.DirectoryName))
-            {
-                HashSet<string> taken = new HashSet<string>(group.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
-                int number = 1;
-                foreach (FileInfo file in group)
-                {
-                    string name;
-                    do
-                    {
-                        name = p_root + "_" + number.ToString(new string('0', p_digits)) + file.Extension;
-                        number++;
-                    }
-                    while (taken.Contains(name) && !string.Equals(name, file.Name, StringComparison.OrdinalIgnoreCase));
-                    taken.Add(name);
-                    plan.Add(new KeyValuePair<FileInfo, string>(file, name));
-                }
-            }
-            return plan;
-        }
-
         private void Preview()
         {
             try
             {
-                m_plan = Plan(RallazoRunningContext.Instance.Session.Folder, m_root.Text.Trim(), m_isis.IsChecked == true ? 4 : 3);
+                m_plan = FilesRename.Plan(RallazoRunningContext.Instance.Session.Folder, m_root.Text.Trim(), m_isis.IsChecked == true ? 4 : 3);
             }
             catch (Exception ex)
             {
@@ -137,6 +108,49 @@ namespace MilaVio.Common.Tools
             }
             m_plan = new List<KeyValuePair<FileInfo, string>>();
             m_list.ItemsSource = m_plan;
+        }
+    }
+
+    /// <summary>
+    /// Tools > Files' plan, out of the window so that it loads without WPF.
+    /// </summary>
+    public static class FilesRename
+    {
+        /// <summary>
+        /// The new names for the files of the session folder whose name starts with p_root.
+        /// </summary>
+        public static List<KeyValuePair<FileInfo, string>> Plan(DirectoryInfo p_folder, string p_root, int p_digits)
+        {
+            List<KeyValuePair<FileInfo, string>> plan = new List<KeyValuePair<FileInfo, string>>();
+            if (string.IsNullOrWhiteSpace(p_root) || p_folder == null || !p_folder.Exists)
+                return plan;
+
+            foreach (var group in p_folder.EnumerateFiles(p_root + "*.fit*", SearchOption.AllDirectories)
+                                           .OrderBy(f => f.FullName, StringComparer.OrdinalIgnoreCase)
+                                           .GroupBy(f => f.DirectoryName))
+            {
+                HashSet<string> taken = new HashSet<string>(group.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
+                int number = 1;
+                foreach (FileInfo file in group)
+                {
+                    // a file already named root_NNN (with the rule's digits) keeps its name
+                    if (Regex.IsMatch(Path.GetFileNameWithoutExtension(file.Name), "^" + Regex.Escape(p_root) + "_[0-9]{" + p_digits + "}$", RegexOptions.IgnoreCase))
+                    {
+                        plan.Add(new KeyValuePair<FileInfo, string>(file, file.Name));
+                        continue;
+                    }
+                    string name;
+                    do
+                    {
+                        name = p_root + "_" + number.ToString(new string('0', p_digits)) + file.Extension;
+                        number++;
+                    }
+                    while (taken.Contains(name) && !string.Equals(name, file.Name, StringComparison.OrdinalIgnoreCase));
+                    taken.Add(name);
+                    plan.Add(new KeyValuePair<FileInfo, string>(file, name));
+                }
+            }
+            return plan;
         }
     }
 }

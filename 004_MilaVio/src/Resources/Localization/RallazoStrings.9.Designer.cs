@@ -145,39 +145,5 @@ namespace MilaVio.Resources.Localization {
                 return ResourceManager.GetString("XmlWrite_Error", resourceCulture);
             }
         }
-        
-        internal static string AutomaticCalibrationParameters => ResourceManager.GetString("AutomaticCalibrationParameters", resourceCulture);
-        
-        internal static string LinesEditor_Load => ResourceManager.GetString("LinesEditor_Load", resourceCulture);
-        
-        internal static string LinesEditor_Reload => ResourceManager.GetString("LinesEditor_Reload", resourceCulture);
-        
-        internal static string RallazoProcessStep_extracted => ResourceManager.GetString("RallazoProcessStep_extracted", resourceCulture);
-        
-        internal static string RallazoProcessStep_stacked => ResourceManager.GetString("RallazoProcessStep_stacked", resourceCulture);
-        
-        internal static string UCWT_SPECTRO_ToolName => ResourceManager.GetString("UCWT_SPECTRO_ToolName", resourceCulture);
-        
-        internal static string UC_DispersionParamsHeader => ResourceManager.GetString("UC_DispersionParamsHeader", resourceCulture);
-        
-        internal static string UC_DispersionParamsHeaderRefLines => ResourceManager.GetString("UC_DispersionParamsHeaderRefLines", resourceCulture);
-        
-        internal static string UC_DispersionRefPoint_buttonAbsorption => ResourceManager.GetString("UC_DispersionRefPoint_buttonAbsorption", resourceCulture);
-        
-        internal static string UC_DispersionRefPoint_buttonEditArea => ResourceManager.GetString("UC_DispersionRefPoint_buttonEditArea", resourceCulture);
-        
-        internal static string UC_DispersionRefPoint_buttonEmission => ResourceManager.GetString("UC_DispersionRefPoint_buttonEmission", resourceCulture);
-        
-        internal static string UC_DispersionRefPoint_labelLine => ResourceManager.GetString("UC_DispersionRefPoint_labelLine", resourceCulture);
-        
-        internal static string UC_ProcessCalibRI_label_noRI => ResourceManager.GetString("UC_ProcessCalibRI_label_noRI", resourceCulture);
-        
-        internal static string UC_ProcessGeometry_ComputeFailed => ResourceManager.GetString("UC_ProcessGeometry_ComputeFailed", resourceCulture);
-        
-        internal static string UC_eShelCalib_Title => ResourceManager.GetString("UC_eShelCalib_Title", resourceCulture);
-        
-        internal static string WinCamConf_labelWidth => ResourceManager.GetString("WinCamConf_labelWidth", resourceCulture);
-        
-        internal static string WndRIB_AtmosphericLines => ResourceManager.GetString("WndRIB_AtmosphericLines", resourceCulture);
     }
 }

@@ -221,7 +221,7 @@ namespace MilaVio.Spectrum.Calibration
 
             // The result goes into a copy named after the original plus a month-day_time stamp, so
             // the source observation is never changed.
-            RallazoObservation new_obs = Observation.Duplicate(Observation.Name + DateTime.Now.ToString("MMdd_HHmmss"), true, duplicateProcessParams: false);
+            RallazoObservation new_obs = Observation.Duplicate(Observation.Name + DateTime.Now.ToString("MMdd_HHmmss"), true, duplicateProcessParams: true);
 
             // Only Alpy600/Lisa and Uvex processes accept manual coefficients; every other type
             // returns without saving.
