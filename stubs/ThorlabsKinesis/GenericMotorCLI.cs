@@ -1,7 +1,7 @@
 // Stand-in for Thorlabs.MotionControl.GenericMotorCLI, its AdvancedMotor part and the T-Cube and
-// K-Cube DC servo classes (Thorlabs Kinesis, not served here). A cube connects only when the
-// device manager lists its serial number; once connected it keeps its settings and moves to the
-// positions it is given (homing goes to 0). Members are those MilaVio's rotator calls.
+// K-Cube DC servo classes (Thorlabs Kinesis, not served here): the simulated cubes the device
+// manager lists. A cube connects only when listed; once connected it keeps its settings and moves
+// to the positions it is given (homing goes to 0). Members are those MilaVio's rotator calls.
 using System;
 using System.Threading;
 using Thorlabs.MotionControl.DeviceManagerCLI;

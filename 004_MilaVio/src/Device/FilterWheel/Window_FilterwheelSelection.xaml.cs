@@ -62,7 +62,7 @@ namespace MilaVio.Device.FilterWheel
 
         private void LoadStrings()
         {
-            this.Title = RallazoStrings.WinDevSel_RotatorTitle;
+            this.Title = RallazoStrings.WinDevSel_FilterWheelTitle;
             label_detectedDevice.Content = RallazoStrings.WinCamSel_DetectedDevice;
             button_cancel.Content = RallazoStrings.WinCamSel_buttonCancel;
             button_SelectDevice.Content = RallazoStrings.WinCamSel_buttonConnect;

@@ -559,7 +559,7 @@ namespace MilaVio.Device.Camera.INDI
 						//////// Exposure ////////
 
 						// transform
-						double l_exposureTime = p_inExposure_ms / 1000d;
+						double l_exposureTime = Math.Min(Math.Max(p_inExposure_ms / 1000d, m_exposureMin), m_exposureMax);
 
 						// Start exposure
 						m_image_received = false;

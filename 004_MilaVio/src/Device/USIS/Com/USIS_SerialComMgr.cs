@@ -71,9 +71,7 @@ namespace MilaVio.Device.USIS.Com
             {
                 while (_serialPort != null && _serialPort.IsOpen)
                 {
-                    // Reads only when more than one byte is waiting, so a lone byte stays queued
-                    // until another arrives.
-                    if (_serialPort.BytesToRead > 1)
+                    if (_serialPort.BytesToRead > 0)
                     {
                         this.OnDataReceived(null, null);
                     }

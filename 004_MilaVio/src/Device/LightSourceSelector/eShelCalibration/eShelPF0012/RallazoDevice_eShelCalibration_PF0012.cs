@@ -302,13 +302,6 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
       };
     }
 
-    public override bool Connected
-    {
-      get {
-        return this._eShelSerialPort.IsInitialized;
-      }
-    }
-
     private MilaVio.Common.Com.ConnexionParameters_SerialPort ConnexionParameters
     {
       get {
@@ -319,6 +312,7 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
     public override bool Connect(DetectedDeviceItem p_inDeviceId, bool show_connexion_dialog = false)
     {
       base.Connect(p_inDeviceId, show_connexion_dialog);
+      Connected = false;
 
       try
       {
@@ -338,6 +332,7 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
             this.DeviceImageSourceName = p_inDeviceId.ImageName;
 
             RallazoLogger.LogInfo(string.Format(RallazoStrings.eShelCalibration_ConnexionSuccess, this.Model, this.SerialNumber));
+            Connected = true;
             return true;
           }
         }
@@ -354,6 +349,7 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
     public override void Disconnect()
     {
       this._eShelSerialPort.Close();
+      Connected = false;
     }
 
     private void ClearChannelsState(bool[] channels_state)

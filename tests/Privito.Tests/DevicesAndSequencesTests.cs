@@ -1,0 +1,89 @@
+using System.Runtime.CompilerServices;
+using MilaVio.Common.Com;
+using MilaVio.Common.Context;
+using MilaVio.Device;
+using MilaVio.Device.Camera;
+using MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012;
+using MilaVio.Device.LightSourceSelector.NullLightSourceSelector;
+using MilaVio.Device.Rotator;
+using MilaVio.Device.Rotator.R_Thorlabs;
+using MilaVio.Observation;
+using MilaVio.Observation.Definition;
+using MilaVio.Observation.Process;
+using MilaVio.Sequence.Observation;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>Devices and sequences (issue 22): a calibration sequence on the INDI simulator, the Thorlabs rotator on the Kinesis stand-in, the eShel calibration unit.</summary>
+[Collection("session file")]
+public class DevicesAndSequencesTests
+{
+    /// <summary>
+    /// The process's default sequence, run as the acquisition window runs it, with the INDI camera and the light-source
+    /// simulator as the context's devices (RallazoDeviceContext's constructor makes WPF timers: given without it).
+    /// The Offset item asks 0 ms, below the simulator's minimum exposure.
+    /// </summary>
+    [Fact]
+    public void CalibrationSequenceFillsEachBasketWithTheIndiCamera()
+    {
+        DirectoryInfo folder = Directory.CreateTempSubdirectory("privito-seq-");
+        RallazoRunningContext context = RunningContextSetup.Install(RallazoProcessId.Alpy600, folder);
+        using var server = new DradaBex.Tests.IndiServer();
+        RallazoDevice_Camera camera = IndiCameraSetup.Connect(server);
+        var lamps = new RallazoDevice_LightSourceSelector_Simulator();
+        Assert.True(lamps.Connect(RallazoDevice_LightSourceSelector_Simulator.GetDetectedItem()));
+        var devices = (RallazoDeviceContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoDeviceContext));
+        typeof(RallazoDeviceContext).GetProperty("DEVICES").SetValue(devices, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera }, { DeviceIdentifier.LightSource1, lamps } });
+        typeof(RallazoRunningContext).GetProperty("CONTEXT_DEVICES").SetValue(context, devices);
+        context.PARAMS_CAMERA = new CameraParams();
+        try
+        {
+            var sequence = (RallazoSequence_Observation)RallazoSequence_Observation.CreateSequence("calib", context.ProcessInventory.DicProcess[RallazoProcessId.Alpy600].Definition);
+            foreach (var item in sequence.dicSequence.Values)
+            {
+                var cam = (CameraParams)item.DicDeviceParams[DeviceIdentifier.Camera1];
+                (cam.Count, cam.Exposure_ms) = (1, Math.Min(cam.Exposure_ms, 100));
+            }
+            RallazoObservation obs = RallazoObservation.CreateObservation("Star", new RallazoObservationObject() { Name = "Star" }, context.Session.Context.Duplicate(), RallazoProcessId.Alpy600);
+            new AcqSource_SequenceObs(sequence, obs).GetRunner().Run();
+
+            foreach (EnumRallazoImageClass type in new[] { EnumRallazoImageClass.Offset, EnumRallazoImageClass.Calibration, EnumRallazoImageClass.Flat })
+                Assert.Single(obs.Baskets.Values.First(b => b.Header.Id.RallazoType.Value == type));
+        }
+        finally
+        {
+            camera.Disconnect();
+            RunningContextSetup.Remove();
+            foreach (string file in Directory.GetFiles(folder.Parent.FullName, folder.Name + "\\*"))
+                File.Delete(file);
+            folder.Delete(true);
+        }
+    }
+
+    /// <summary>Each cube the Kinesis stand-in lists is found, connected, homed and turned to the angle given.</summary>
+    [Fact]
+    public void ThorlabsRotatorReachesTheAngleOnEachListedCube()
+    {
+        List<DetectedDeviceItem> cubes = Rotator_Thorlabs.GetDetectedItem();
+        Assert.Equal(2, cubes.Count);
+        foreach (DetectedDeviceItem cube in cubes)
+        {
+            var rotator = new Rotator_Thorlabs();
+            Assert.True(rotator.Connect(cube));
+            Assert.True(rotator.Run(new RotatorParams() { Angle_deg = 5 }).Succeeded);
+            Assert.Equal(5m, rotator.POSITION);
+            rotator.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void EshelCalibrationUnitIsNotConnectedWhenItsPortFailsToOpen()
+    {
+        var unit = new RallazoDevice_eShelCalibration_PF0012();
+        DetectedDeviceItem item = RallazoDevice_eShelCalibration_PF0012.GetDetectedItem();
+        ((ConnexionParameters_SerialPort)item.ConnexionParameters).Port = "/dev/privito-no-such-port";
+        Assert.False(unit.Connect(item));
+        Assert.False(unit.Connected);
+    }
+}
