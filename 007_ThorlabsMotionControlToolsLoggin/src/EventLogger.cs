@@ -33,9 +33,6 @@ namespace Thorlabs.MotionControl.Tools.Logging
         private IEventLoggerDisplay _eventLoggerDisplay;
         readonly string _mainThreadName;
         private FileLogger _fileLogger;
-        /// <summary>
-        /// Only reset, never incremented, so TotalErrorCount stays zero.
-        /// </summary>
         private int _totalErrorCount;
         private int _currentErrorCount;
         private int _currentWarningCount;
@@ -345,6 +342,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 if (eventEntry.Type == EventCatagory.Error)
                 {
                     _currentErrorCount++;
+                    _totalErrorCount++;
                     StripExcessEntries();
                 }
 

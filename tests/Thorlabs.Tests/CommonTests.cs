@@ -79,6 +79,8 @@ public class CommonTests
         var logSettings = CommonUserSettings.ReadUserSetting(CommonSettingsNames.EventLogSettings, new EventLogSettings());
         Assert.True(logSettings.LogDiagnostics && logSettings.LogInfo);
         Assert.Equal(50, logSettings.LogBufferLimit);
+        CommonUserSettings.ResetConfig();
+        Assert.Equal(0, CommonUserSettings.ReadUserSetting("Speed", 0));
 
         EventLogManager.InitializeDefaultLogger(Path.Combine(TempDir(), "default.log"), 2, 100, 100);
         try
@@ -94,6 +96,20 @@ public class CommonTests
 
     [Fact]
     public void ConfigDocumentSettings_WritesReadsAndRemovesAppSettings()
+    {
+        // Mono loads the config file once per domain (its RefreshSection does nothing): a fresh domain
+        var domain = AppDomain.CreateDomain("config", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(ConfigDocumentSettingsJob);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void ConfigDocumentSettingsJob()
     {
         var path = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
         File.WriteAllText(path, "<configuration><appSettings><add key=\"Bad\" value=\"abc\" /></appSettings></configuration>");
@@ -111,6 +127,10 @@ public class CommonTests
             ConfigDocumentSettings.RemoveSetting("Speed");
             Assert.DoesNotContain("Speed", File.ReadAllText(path));
             Assert.Throws<Exception>(() => ConfigDocumentSettings.RemoveSetting("Speed"));
+        }
+        catch (Exception e)
+        {
+            throw new Exception(e.Message);  // xunit's own exceptions do not cross domains
         }
         finally
         {

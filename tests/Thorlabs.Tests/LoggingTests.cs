@@ -27,6 +27,7 @@ public class LoggingTests
 
         Assert.Equal(new[] { "Move - axis 2: timeout", "Home: slow", "shown" }, logger.EventList.Select(e => e.Description));
         Assert.Equal("$1", logger.ErrorList.Single().EventID);
+        Assert.Equal(1, logger.TotalErrorCount);
         Assert.Equal(1, logger.CurrentWarningCount);
         Assert.Equal(new[] { "Move - axis 2: timeout", "Home: slow", "shown" }, changes.SelectMany(c => c.EventList).Select(e => e.Description));
 
@@ -64,7 +65,7 @@ public class LoggingTests
         logger = EventLogManager.CreateLogger("t2", file, false);  // overwrite: the file starts again
         logger.RecordWarning(4, "fourth", "x");
         EventLogManager.StopLogger("t2", true);
-        Assert.Equal(new[] { "fourth: x" }, File.ReadAllLines(file).Select(l => l.Split(" \t").Last()));
+        Assert.Equal(new[] { "fourth: x" }, File.ReadAllLines(file).Select(l => l.Split('\t').Last()));
     }
 
     [Fact]

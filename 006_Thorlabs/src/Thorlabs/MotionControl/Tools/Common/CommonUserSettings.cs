@@ -546,6 +546,12 @@ namespace Thorlabs.MotionControl.Tools.Common
 
 		public static void ResetConfig()
 		{
+			lock (_XmlLock)
+			{
+				_XmlSettings.LoadXml("<UserSettings></UserSettings>");
+				if (_isInitialised)
+					_XmlSettings.Save(_settingsPath);
+			}
 		}
 		#endregion
 	}

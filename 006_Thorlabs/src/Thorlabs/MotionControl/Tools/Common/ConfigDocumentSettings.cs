@@ -93,13 +93,11 @@ namespace Thorlabs.MotionControl.Tools.Common
         }
         
         /// <summary>
-        /// Updates the in-memory AppSettings first and then rewrites the config file on disk. This
+        /// Rewrites the config file on disk and then reloads the in-memory AppSettings from it. This
         /// way the current process sees the value immediately and it also persists across restarts.
         /// </summary>
         public static void WriteSetting(string key, string value)
         {
-            ConfigurationManager.AppSettings[key] = value;
-
             XmlDocument doc = LoadConfigDocument();
 
             XmlNode node = doc.SelectSingleNode("//appSettings");
@@ -127,6 +125,7 @@ namespace Thorlabs.MotionControl.Tools.Common
                 node.AppendChild(element);
             }
             doc.Save(GetConfigFilePath());
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         /// <summary>
@@ -150,6 +149,7 @@ namespace Thorlabs.MotionControl.Tools.Common
                 node.RemoveChild(node.SelectSingleNode("//add[@key='" + key + "']"));
 
                 doc.Save(GetConfigFilePath());
+                ConfigurationManager.RefreshSection("appSettings");
             }
             catch (NullReferenceException e)
             {
