@@ -299,11 +299,8 @@ namespace MilaVio.Img.Crop
                                             {
                                                 FileInfo fi = item.DataContext as FileInfo ;
                                                 string target = item.Content as string ;
-                                                // Availability is checked next to each source file,
-                                                // while CropFiles writes into the session folder.
-                                                // The two folders differ unless the sources come
-                                                // from the session folder.
-                                                string filename = fi.Directory.FullName + "\\" + target + fi.Extension ;
+                                                // Availability is checked in the session folder, where CropFiles writes.
+                                                string filename = RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + target + fi.Extension ;
                                                 item.IsEnabled = File.Exists(filename) ;
                                             }
                                         }
@@ -374,8 +371,8 @@ namespace MilaVio.Img.Crop
             return new RallazoAreaInt()
             {
                 Top = (crop.VerticalCropEnabled) ? Crop.StartY + Crop.Height - 1 : -1,
-                Bottom = (crop.VerticalCropEnabled) ? Crop.StartY - 1 : -1,
-                Left = (crop.HorizontalCropEnabled) ? Crop.StartX - 1 : -1,
+                Bottom = (crop.VerticalCropEnabled) ? Crop.StartY : -1,
+                Left = (crop.HorizontalCropEnabled) ? Crop.StartX : -1,
                 Right = (crop.HorizontalCropEnabled) ? Crop.StartX + Crop.Width - 1 : -1,
             };
         }
@@ -502,7 +499,7 @@ namespace MilaVio.Img.Crop
                             Content = target_name,
                             DataContext = new_fi
                         };
-                        string full_target_filename = new_fi.Directory.FullName + "\\" + target_name + new_fi.Extension;
+                        string full_target_filename = RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + target_name + new_fi.Extension;
                         newfi_li.ToolTip = full_target_filename;
                         // The target entry is greyed out until its cropped file exists.
                         // button_crop_Click re-evaluates this after each run.
