@@ -149,11 +149,11 @@ public class ObservationPipelineTests : IDisposable
             Assert.True(File.Exists(obs.Process.GetFilename(objectId, ERallazoProcessStep.registration, i)));
         Assert.True(FitsReader.LoadImage_double(obs.Process.GetFilename(objectId, ERallazoProcessStep.stack), 1, out double[] stack, out _));
         Assert.True(File.Exists(obs.Process.GetFinalFilename()));
-        // Cropped to what all frames share (5 columns and 3 rows off each side of the moves); the brightest star,
-        // 5000 on each frame, sums to three times that at its place on the first frame.
-        Assert.Equal((W - 10) * (H - 6), stack.Length);
+        // Cropped to what all frames share (5 columns off the left and 4 off the right, 3 rows off the bottom and 2
+        // off the top); the brightest star, 5000 on each frame, sums to three times that at its place on the first frame.
+        Assert.Equal((W - 9) * (H - 5), stack.Length);
         Assert.InRange(stack.Max(), 14850, 15150);
-        Assert.Equal((20 - 3) * (W - 10) + 50 - 5, Array.IndexOf(stack, stack.Max()));
+        Assert.Equal((20 - 3) * (W - 9) + 50 - 5, Array.IndexOf(stack, stack.Max()));
     }
 
     /// <summary>What the basket and process panels set is in the observation file and comes back when it is opened.</summary>

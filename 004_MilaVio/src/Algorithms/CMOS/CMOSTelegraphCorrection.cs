@@ -74,7 +74,7 @@ namespace MilaVio.Algorithms.CMOS
                             // index 4, leaving 8 deviations.
                             if (k != (pixels_values.Length / 2))
                             {
-                                pixels_values_D[pixels_index] = Math.Abs(pixels_values[pixels_index] - median);
+                                pixels_values_D[pixels_index] = Math.Abs(pixels_values[k] - median);
                                 pixels_index++;
                             }
                         }
@@ -159,7 +159,7 @@ namespace MilaVio.Algorithms.CMOS
                         {
                             if (k != (pixels_values.Length / 2))
                             {
-                                pixels_values_D[pixels_index] = Math.Abs(pixels_values[pixels_index] - median);
+                                pixels_values_D[pixels_index] = Math.Abs(pixels_values[k] - median);
                                 pixels_index++;
                             }
                         }

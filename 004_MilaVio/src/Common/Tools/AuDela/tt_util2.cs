@@ -307,8 +307,8 @@ namespace MilaVio.Common.Tools.AuDela
             {
                 lock (p_crop)
                 {
-                    if (a[2] > 0) p_crop.Right -= (int)Math.Ceiling(a[2]); else p_crop.Left += (int)Math.Ceiling(-a[2]);
-                    if (a[5] > 0) p_crop.Top -= (int)Math.Ceiling(a[5]); else p_crop.Bottom += (int)Math.Ceiling(-a[5]);
+                    if (a[2] > 0) p_crop.Right = Math.Min(p_crop.Right, p_src.Width - 1 - (int)Math.Ceiling(a[2])); else p_crop.Left = Math.Max(p_crop.Left, (int)Math.Ceiling(-a[2]));
+                    if (a[5] > 0) p_crop.Top = Math.Min(p_crop.Top, p_src.Height - 1 - (int)Math.Ceiling(a[5])); else p_crop.Bottom = Math.Max(p_crop.Bottom, (int)Math.Ceiling(-a[5]));
                 }
             }
         }

@@ -1,0 +1,59 @@
+using MilaVio.Algorithms.CMOS;
+using MilaVio.Common.Tools.AuDela;
+using MilaVio.Common.Units;
+using MilaVio.Img;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>
+/// Image tools of issue 21: the CMOS telegraph-noise correction and the registration crop that the imaging stack
+/// rests on (the cropping tool's area is computed in its window, which does not load here).
+/// </summary>
+public class ProcessingToolsTests
+{
+    /// <summary>
+    /// CMED on a 3x3 window of 1 to 9 (median 5): the centre is replaced when it lies further from the median than
+    /// the median deviation of the other slots (1, 1, 2, 2, 3, 3, 4, 4: 3), kept at 3 from it, replaced at 25.
+    /// </summary>
+    [Fact]
+    public void Cmos_CMED_replaces_a_pixel_only_beyond_the_median_deviation_of_its_window()
+    {
+        foreach (var (centre, expected) in new[] { (8, 8), (30, 5) })
+        {
+            int[] window = { 1, 2, 3, 4, centre, 6, 7, 9, 5 };
+            var acq = new RallazoImageAcq();
+            acq.Init(3, 3);
+            acq.DATA = window;
+            var process = new RallazoImageProcess();
+            process.Init(3, 3);
+            process.DATA = window.Select(v => (double)v).ToArray();
+
+            Assert.True(CMOSTelegraphCorrection.CMED(acq, 3, out RallazoImageAcq correctedAcq));
+            Assert.True(CMOSTelegraphCorrection.CMED(process, 3, out RallazoImageProcess corrected));
+            Assert.Equal(expected, correctedAcq.DATA[4]);
+            Assert.Equal(expected, corrected.DATA[4]);
+        }
+    }
+
+    /// <summary>
+    /// Registration resamples each frame onto the first and narrows the shared crop: three frames moved by (3, 2),
+    /// (5, -1) and (-4, -3) share what the largest move each way leaves.
+    /// </summary>
+    [Fact]
+    public void Registration_crop_keeps_what_the_largest_move_each_way_leaves()
+    {
+        var frame = new RallazoImageAcq();
+        frame.Init(40, 30);
+        var crop = new RallazoAreaInt();
+        crop.Init(40, 30);
+        foreach (var (dx, dy) in new[] { (3.0, 2.0), (5.0, -1.0), (-4.0, -3.0) })
+        {
+            var moved = new RallazoImageAcq();
+            moved.Init(40, 30);
+            var coefa = new tt.TT_COEFA { a = new[] { 1, 0, dx, 0, 1, dy } };
+            tt_util2.tt_util_regima1(frame, moved, coefa, 0, 1, crop);
+        }
+        Assert.Equal((4, 34, 3, 27), (crop.Left, crop.Right, crop.Bottom, crop.Top));
+    }
+}
