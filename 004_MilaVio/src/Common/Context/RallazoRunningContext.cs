@@ -352,9 +352,6 @@ namespace MilaVio.Common.Context
         {
             get
             {
-                // This shares the RallazoProcessId.Lisa entry with PARAMS_POLARIMETRY. Only the getter
-                // matching the stored type returns non-null, and setting either one replaces the
-                // other.
                 return GetProcessParameters(RallazoProcessId.Lisa) as ProcessParams_Lisa;
             }
             set
@@ -364,17 +361,17 @@ namespace MilaVio.Common.Context
         }
 
         /// <summary>
-        /// Paramètre de la polarimétrie affectés au process id Lisa
+        /// Paramètre de la polarimétrie affectés au process id Polarimetry
         /// </summary>
         public ProcessParams_Polarimetry PARAMS_POLARIMETRY
         {
             get
             {
-                return GetProcessParameters(RallazoProcessId.Lisa) as ProcessParams_Polarimetry;
+                return GetProcessParameters(RallazoProcessId.Polarimetry) as ProcessParams_Polarimetry;
             }
             set
             {
-                SetProcessParameters(RallazoProcessId.Lisa, value);
+                SetProcessParameters(RallazoProcessId.Polarimetry, value);
             }
         }
 

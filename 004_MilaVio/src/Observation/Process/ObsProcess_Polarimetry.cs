@@ -34,9 +34,9 @@ namespace MilaVio.Observation.Process
             get { return this.Params as ProcessParams_Polarimetry; }
         }
 
-        public ObsProcess_Polarimetry(RallazoObservation p_observation)
+        public ObsProcess_Polarimetry(RallazoObservation p_observation, RallazoProcessId process_id = null)
             : base(p_observation,
-                    RallazoProcessId.Polarimetry)
+                    process_id ?? RallazoProcessId.Polarimetry)
         {
             // Use MEDIAN algorithm for FLAT (to avoid "ghost").
             this.m_bFlat_UseMedian = true;
@@ -47,7 +47,7 @@ namespace MilaVio.Observation.Process
             // Parameters are duplicated from the shared running context, so edits made through
             // this process stay with this process.
             this.Params = RallazoRunningContext.Instance.PARAMS_POLARIMETRY.Duplicate();
-            this.Results = new ProcessResults_Polarimetry(p_observation.Process.ProcessIdentifier);
+            this.Results = new ProcessResults_Polarimetry(this.ProcessIdentifier);
         }
 
         /// <summary>

@@ -52,13 +52,12 @@ namespace MilaVio.Observation.Process
                     break;
 
                 case ERallazoProcessType.Polarimetry:
-                    process_inst = new ObsProcess_Polarimetry(observation);
+                    process_inst = new ObsProcess_Polarimetry(observation, process_identifier);
                     break;
 
                 case ERallazoProcessType.Uvex:
-                    process_inst = new ObsProcess_Uvex(observation);
-                    // Only Uvex copies the inventory identifier, so the subtype travels with the
-                    // job.
+                    // The subtype's own parameters; the inventory identifier travels with the job.
+                    process_inst = new ObsProcess_Uvex(observation, process_identifier);
                     process_inst.ProcessIdentifier = process.Definition.ID.Duplicate();
 
                     //initialize the default density

@@ -41,6 +41,11 @@ namespace MilaVio.Observation.Process.Params
                 case ERallazoProcessType.ImageColor:
                     pp = new ProcessParams_Color();
                     break;
+                // The Uvex subtypes 1 to 5 are the gratings whose density is their resolving power
+                // (150 to 1800 lines/mm), as the inventory names them.
+                case ERallazoProcessType.Uvex:
+                    pp = new ProcessParams_Uvex(process_id.GetInstrumentTypicalResolvingPower());
+                    break;
                 // Any process type not listed, including a value that is newly added to the enum,
                 // throws instead of returning null, so callers never have to handle a missing
                 // parameter object.

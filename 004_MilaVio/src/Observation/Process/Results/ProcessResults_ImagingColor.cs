@@ -71,9 +71,8 @@ namespace MilaVio.Observation.Process.Results
                 STATUS_MGR.Get(ERallazoProcessStep.stack).AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
 
                 var id = BasketId.GetId(EnumRallazoImageClass.Object, i);
-                // Stack.Add throws if the id is already present, so this runs safely only on a
-                // Stack that does not yet hold ids 2 to 4.
-                Stack.Add(id, new ProcessResults_Stack());
+                // An id already present (a second call) keeps its stack.
+                Stack.TryAdd(id, new ProcessResults_Stack());
 
             }
         }

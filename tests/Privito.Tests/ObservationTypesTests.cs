@@ -1,0 +1,66 @@
+using MilaVio.Common.Context;
+using MilaVio.Observation;
+using MilaVio.Observation.Definition;
+using MilaVio.Observation.Process;
+using MilaVio.Observation.Process.Common;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>
+/// Every observation type the process inventory offers (issue 21), made as the session window makes it, on small
+/// synthetic frames in a session folder; the running context without its WPF constructor (RunningContextSetup).
+/// </summary>
+[Collection("session file")]
+public class ObservationTypesTests : IDisposable
+{
+    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-types-");
+    readonly DirectoryInfo m_folder;
+    readonly RallazoRunningContext m_context;
+
+    public ObservationTypesTests()
+    {
+        m_folder = m_root.CreateSubdirectory("session");
+        m_context = RunningContextSetup.Install(RallazoProcessId.Image, m_folder);
+        SyntheticFrames.SetCoreCount();
+    }
+
+    public void Dispose()
+    {
+        RunningContextSetup.Remove();
+        m_root.Delete(true);
+    }
+
+    [Fact]
+    public void Every_offered_type_is_created_saved_opened_and_runs_its_first_step()
+    {
+        var files = new Dictionary<EnumRallazoImageClass, string>
+        {
+            [EnumRallazoImageClass.Offset] = "offset.fit", [EnumRallazoImageClass.Dark] = "dark.fit",
+            [EnumRallazoImageClass.Flat] = "flat.fit", [EnumRallazoImageClass.Object] = "object.fit",
+            [EnumRallazoImageClass.Calibration] = "lamp.fit",
+        };
+        foreach (var (type, file) in files)
+            // Tall enough for the UVEX spectrum area (rows 400 to 500 by default).
+            SyntheticFrames.Write(m_folder, file, 48, 560, type == EnumRallazoImageClass.Offset ? 0 : 10,
+                (x, y) => type == EnumRallazoImageClass.Offset || type == EnumRallazoImageClass.Dark ? 0 : 1000 + 3 * x);
+
+        var ids = m_context.ProcessInventory.DicProcess.Keys.ToArray();
+        Assert.Equal(13, ids.Length);
+        foreach (RallazoProcessId id in ids)
+        {
+            m_context.Session.ProcessId = id;
+            string name = "Star " + id.Type + " " + id.Subtype;
+            var obs = RallazoObservation.CreateObservation(name, new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
+            foreach (var basket in obs.Baskets.Values)
+                basket.Add(files[basket.Header.Id.RallazoType.Value]);
+            Assert.True(obs.Save(), name);
+
+            var opened = new RallazoObservation();
+            Assert.True(opened.Load(obs.GetFilename().FullName), name);
+            Assert.Equal(id, opened.Process.ProcessIdentifier);
+            Assert.IsType(obs.Process.Params.GetType(), opened.Process.Params);
+            Assert.True(opened.Process.ProcessStep(new ProcessExecContext() { Step = opened.Process.PROCESS_STEP[0] }), name);
+        }
+    }
+}
