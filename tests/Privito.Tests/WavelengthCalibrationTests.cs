@@ -1,0 +1,121 @@
+using MilaVio.Common.Context;
+using MilaVio.Img;
+using MilaVio.Observation;
+using MilaVio.Observation.Definition;
+using MilaVio.Observation.Process;
+using MilaVio.Observation.Process.Common;
+using MilaVio.Observation.Process.Params;
+using MilaVio.Observation.Process.Step.CalibX;
+using Xunit;
+
+namespace Privito.Tests;
+
+/// <summary>
+/// Automatic wavelength calibration with the shipped lamp line lists (issue 21): synthetic lamp spectra built from
+/// the lines of the list each observation uses, through the instrument's dispersion, each line as wide as the
+/// instrument's resolving power makes it.
+/// </summary>
+[Collection("session file")]
+public class WavelengthCalibrationTests : IDisposable
+{
+    const int H = 60, Row = 30;
+
+    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-calib-");
+    readonly DirectoryInfo m_folder;
+    readonly RallazoRunningContext m_context;
+
+    public WavelengthCalibrationTests()
+    {
+        m_folder = m_root.CreateSubdirectory("session");
+        m_context = RunningContextSetup.Install(RallazoProcessId.Alpy600, m_folder);
+        SyntheticFrames.SetCoreCount();
+    }
+
+    public void Dispose()
+    {
+        RunningContextSetup.Remove();
+        m_root.Delete(true);
+    }
+
+    /// <summary>Lamp lines of equal height over a continuum, at the given wavelength.</summary>
+    static double Lamp(double[] lines, int resolvingPower, double lambda) =>
+        100 + lines.Sum(l => 3000 * SyntheticFrames.Gauss(lambda, l, l / resolvingPower / 2.355));
+
+    RallazoObservation Create(RallazoProcessId id, string name)
+    {
+        m_context.Session.ProcessId = id;
+        return RallazoObservation.CreateObservation(name, new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
+    }
+
+    /// <summary>"Process all" of an Alpy600 and of a LISA observation whose lamp is an argon-neon one.</summary>
+    [Fact]
+    public void Alpy600_and_LISA_lamps_calibrate_with_the_shipped_lists()
+    {
+        foreach (var (id, dispersion, width) in new[] { (RallazoProcessId.Alpy600, 4.33, 1200), (RallazoProcessId.Lisa, 2.9, 1500) })
+        {
+            string name = id.Type.ToString();
+            RallazoObservation obs = Create(id, name);
+            var p = (ProcessParams_Alpy)obs.Process.Params;
+            double[] lines = ((ProcessStepParams_CalibrationX_SingleOrder_Auto)p.CalibrationX.MethodParams).ReferenceLines.GetWavelengths();
+            Func<double, double> lambda = x => 3800 + dispersion * x;
+            var light = new Dictionary<EnumRallazoImageClass, Func<int, double>>
+            {
+                [EnumRallazoImageClass.Offset] = x => 0, [EnumRallazoImageClass.Dark] = x => 0, [EnumRallazoImageClass.Flat] = x => 2000,
+                [EnumRallazoImageClass.Object] = x => 500,
+                [EnumRallazoImageClass.Calibration] = x => Lamp(lines, id.GetInstrumentTypicalResolvingPower(), lambda(x)),
+            };
+            foreach (var basket in obs.Baskets.Values)
+            {
+                EnumRallazoImageClass type = basket.Header.Id.RallazoType.Value;
+                SyntheticFrames.Write(m_folder, name + type + ".fit", width, H, type == EnumRallazoImageClass.Offset ? 0 : 10,
+                    (x, y) => SyntheticFrames.Gauss(y, Row, 2) * light[type](x));
+                basket.Add(name + type + ".fit");
+            }
+            p.Extraction.SpectrumArea.Bottom = Row - 8;
+            p.Extraction.SpectrumArea.Top = Row + 8;
+
+            Assert.True(obs.Process.ComputeProcess(), name);
+
+            // Within a tenth of a pixel; the fit maps pixel 1 (the first) to the wavelength built at index 0.
+            double[] fit = ((ObsProcess_Alpy600)obs.Process).ResultsAlpy.CalibrationX.Calibration.Coefficients;
+            foreach (int x in new[] { 100, width / 2, width - 200 })
+                Assert.Equal(lambda(x), CalibX_auto.polynome(x + 1, fit), dispersion / 10);
+        }
+    }
+
+    /// <summary>
+    /// The echelle calibration detection on the lamp's two reference orders, of an eShel and of a Whoppshel: each
+    /// order (one and a half free spectral ranges over 2000 pixels) found from the lines of its own range.
+    /// </summary>
+    [Fact]
+    public void Echelle_reference_orders_calibrate_with_the_shipped_lists()
+    {
+        const int W = 2000;
+        foreach (RallazoProcessId id in new[] { RallazoProcessId.eShel, RallazoProcessId.Whoppshel })
+        {
+            RallazoObservation obs = Create(id, id.Type.ToString());
+            var echelle = (ObsProcess_eShel)obs.Process;
+            var detection = echelle.ParamsEshel.CalibrationDetection;
+            double[] lines = detection.ReferencesLines.GetWavelengths();
+            var lamp = new Dictionary<int, RallazoImageProcess>();
+            echelle.ResultsEshel.DicBasketOrderSpectrum[obs.Baskets.GetBasket_CalibObject().Header.Id] = lamp;
+            var lambda = new Dictionary<int, Func<double, double>>();
+            foreach (ReferenceOrderDefinition reference in new[] { detection.Primary, detection.Secondary })
+            {
+                double centre = reference.CentralLambda_ang, dispersion = 1.5 * centre / reference.Order / W;
+                lambda[reference.Order] = x => centre + dispersion * (x - W / 2);
+                lamp[reference.Order] = new RallazoImageProcess();
+                lamp[reference.Order].Init(W, 1);
+                for (int x = 0; x < W; x++)
+                    lamp[reference.Order].DATA[x] = Lamp(lines, id.GetInstrumentTypicalResolvingPower(), lambda[reference.Order](x));
+            }
+
+            Assert.True(echelle.ProcessCalibrationDetection(new ProcessExecContext() { Step = ERallazoProcessStep.echelleCalibDetection }), id.ToString());
+
+            // Over the lines of each order, within half a pixel.
+            foreach (var (order, pass) in new[] { (detection.Primary.Order, echelle.ResultsEshel.CalibrationDetection.Primary), (detection.Secondary.Order, echelle.ResultsEshel.CalibrationDetection.Secondary) })
+                foreach (int x in new[] { 600, W / 2, 1400 })
+                    Assert.Equal(lambda[order](x), CalibX_auto.polynome(x + 1, pass.FullRange.Calibration.Coefficients), (lambda[order](1) - lambda[order](0)) / 2);
+        }
+    }
+}
