@@ -19,6 +19,8 @@ public sealed class IndiServer : IDisposable
         m_process = Process.Start(new ProcessStartInfo("indiserver", $"-p {Port} -u /tmp/dradabex_tests_{Port} indi_simulator_ccd")
         {
             UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+            // Drivers save some settings (the transfer format) in $HOME/.indi and load them on connect.
+            Environment = { ["HOME"] = $"/tmp/dradabex_tests_{Port}_home" },
         });
         m_process.OutputDataReceived += (s, e) => { };
         m_process.ErrorDataReceived += (s, e) => { };

@@ -38,7 +38,7 @@ public class SimulatorTests : IClassFixture<IndiServer>
             Assert.Equal(Ccd, added.Name);
             Assert.Same(added, manager.Devices[Ccd]);
             Assert.True(added.Texts["DRIVER_INFO"].Get("DRIVER_EXEC", out var exec));
-            Assert.Contains("indi_simulator_ccd", exec.text);
+            Assert.Equal("indi_simulator_ccd", exec.text);
         }
         finally { manager.Stop(); }
     }
@@ -106,9 +106,44 @@ public class SimulatorTests : IClassFixture<IndiServer>
             Assert.True(image.DecompressBLOB(out var fits));
             Assert.True(FitsReader.LoadImage_int(fits, 1, "CCD1", out var pixels, out var header));
             Assert.Equal(320 * 240, pixels.Length);
+
+            // Compressed, native data comes as zlib (.bin.z): the simulator's whole 16-bit sensor buffer
+            // (FITS it packs as .fits.fz instead).
+            image = null;
+            camera.DeviceBase.SetSwitch("CCD_TRANSFER_FORMAT", "FORMAT_NATIVE", true);
+            camera.DeviceBase.SetSwitch("CCD_COMPRESSION", "INDI_ENABLED", true);
+            camera.StartExposure(0.1);
+            Assert.True(Wait.Until(() => image != null, 20000));
+            Assert.Equal(".bin.z", image.Format);
+            Assert.True(image.DecompressBLOB(out var raw));
+            Assert.Equal(1280 * 1024 * 2, raw.Length);
         }
         finally { manager.Stop(); }
     }
+
+    [Fact]
+    public void DisconnectRemovesTheVectorsTheServerDeletes()
+    {
+        // Its own server: the shared simulator stays as the other tests find it, never connected.
+        using var server = new IndiServer();
+        var manager = Start(server);
+        var late = new IndiManager();
+        try
+        {
+            Assert.True(manager.WaitForCamera(Ccd, 10000, out var camera));
+            camera.Connected = true;
+            Assert.True(Wait.Until(() => camera.DeviceBase.Numbers.ContainsKey("CCD_EXPOSURE")));
+            camera.Connected = false;
+            Assert.True(Wait.Until(() => !camera.DeviceBase.Numbers.ContainsKey("CCD_EXPOSURE")));
+            // A client that comes after the disconnect is given the vectors the device keeps.
+            Assert.True(late.Start("127.0.0.1", server.Port, 5, out _));
+            Assert.True(Wait.Until(() => VectorNames(camera.DeviceBase).SequenceEqual(VectorNames(late.Devices[Ccd]))));
+        }
+        finally { manager.Stop(); late.Stop(); }
+    }
+
+    static IEnumerable<string> VectorNames(IndiDeviceBase d) =>
+        d.BLOBs.Keys.Concat(d.Lights.Keys).Concat(d.Texts.Keys).Concat(d.Numbers.Keys).Concat(d.Switches.Keys).Order();
 
     [Fact]
     public void StopsAndReportsALostServer()

@@ -22,6 +22,10 @@ namespace DradaBex.Device
         public Dictionary<string, ITextVectorProperty> Texts = new Dictionary<string, ITextVectorProperty>();
         public Dictionary<string, INumberVectorProperty> Numbers = new Dictionary<string, INumberVectorProperty>();
         public Dictionary<string, ISwitchVectorProperty> Switches = new Dictionary<string, ISwitchVectorProperty>();
+        /// <summary>
+        /// Taken while the vectors are filled or set: the manager gives each device its parser's lock.
+        /// </summary>
+        public object Lock = new object();
 
         public event EventHandler<IBLOBVectorProperty> BLOBVectorReceived;
         public event EventHandler<ILightsVectorProperty> LightsVectorReceived;
@@ -225,27 +229,30 @@ namespace DradaBex.Device
         /// </summary>
         public void SetNumber(string vector_name, string property_name, double value, bool send = true) 
         {
-            if (!Numbers.ContainsKey(vector_name)) Numbers.Add(vector_name, new INumberVectorProperty() { Name = vector_name });
-            var v = Numbers[vector_name];
-            INumber prop;
-            if (!v.Get(property_name, out prop)) prop = new INumber() { Name = property_name };
-            prop.value = value;
-            v.AddProperty(prop, true);             
-
-            // The message carries every member of the vector, not just the changed one, in the
-            // dictionary's key order.
-            var nnvs = new XElement[v.Properties.Count];
-            var i = 0;
-            foreach(var propname in v.Properties.Keys)
+            lock (Lock)
             {
-                var nprop = (INumber)v.Properties[propname];
-                // The invariant culture keeps the decimal separator a dot whatever the locale, so
-                // 1.5 is written as "1.5", not "1,5".
-                nnvs[i++] = new XElement("oneNumber", new XAttribute("name", nprop.Name), nprop.value.ToString(CultureInfo.InvariantCulture));
+                if (!Numbers.ContainsKey(vector_name)) Numbers.Add(vector_name, new INumberVectorProperty() { Name = vector_name });
+                var v = Numbers[vector_name];
+                INumber prop;
+                if (!v.Get(property_name, out prop)) prop = new INumber() { Name = property_name };
+                prop.value = value;
+                v.AddProperty(prop, true);             
+
+                // The message carries every member of the vector, not just the changed one, in the
+                // dictionary's key order.
+                var nnvs = new XElement[v.Properties.Count];
+                var i = 0;
+                foreach(var propname in v.Properties.Keys)
+                {
+                    var nprop = (INumber)v.Properties[propname];
+                    // The invariant culture keeps the decimal separator a dot whatever the locale, so
+                    // 1.5 is written as "1.5", not "1,5".
+                    nnvs[i++] = new XElement("oneNumber", new XAttribute("name", nprop.Name), nprop.value.ToString(CultureInfo.InvariantCulture));
+                }
+                var val = new XElement("newNumberVector", new XAttribute("device", this.Name), new XAttribute("name", v.Name), nnvs).ToString();
+                var e = MessageToSend;
+                if (e != null) e(this, val);
             }
-            var val = new XElement("newNumberVector", new XAttribute("device", this.Name), new XAttribute("name", v.Name), nnvs).ToString();
-            var e = MessageToSend;
-            if (e != null) e(this, val);
         }
         public bool GetNumberVector(string vector_name, out INumberVectorProperty vector)
         {
@@ -284,25 +291,28 @@ namespace DradaBex.Device
         /// </summary>
         public void SetSwitch(string vector_name, string property_name, bool value) 
         {
-            if (!this.Switches.ContainsKey(vector_name)) this.Switches.Add(vector_name, new ISwitchVectorProperty() { Name = vector_name });
-            var vector = this.Switches[vector_name];
-            ISwitch sw;
-            if (!vector.Get(property_name, out sw)) sw = new ISwitch() { Name = property_name };
-            sw.State = value;
-            vector.AddProperty(sw, true);
-            var onSwitches = new XElement[vector.Properties.Count];
-            var i = 0;
-            foreach(var propname in vector.Properties.Keys)
+            lock (Lock)
             {
-                var prop = (ISwitch)vector.Properties[propname];
-                // The comparison is between the dictionary key and property_name, so the keys must
-                // equal the member names.
-                if (propname != property_name) prop.State = (!value);  //the property has to be exclusive in on/off
-                onSwitches[i++] = new XElement("oneSwitch", new XAttribute("name", prop.Name), prop.State ? "On" : "Off");
+                if (!this.Switches.ContainsKey(vector_name)) this.Switches.Add(vector_name, new ISwitchVectorProperty() { Name = vector_name });
+                var vector = this.Switches[vector_name];
+                ISwitch sw;
+                if (!vector.Get(property_name, out sw)) sw = new ISwitch() { Name = property_name };
+                sw.State = value;
+                vector.AddProperty(sw, true);
+                var onSwitches = new XElement[vector.Properties.Count];
+                var i = 0;
+                foreach(var propname in vector.Properties.Keys)
+                {
+                    var prop = (ISwitch)vector.Properties[propname];
+                    // The comparison is between the dictionary key and property_name, so the keys must
+                    // equal the member names.
+                    if (propname != property_name) prop.State = (!value);  //the property has to be exclusive in on/off
+                    onSwitches[i++] = new XElement("oneSwitch", new XAttribute("name", prop.Name), prop.State ? "On" : "Off");
+                }
+                var val = new XElement("newSwitchVector", new XAttribute("device", this.Name), new XAttribute("name", vector_name), onSwitches).ToString();
+                var e = MessageToSend;
+                if (e != null) e(this, val);
             }
-            var val = new XElement("newSwitchVector", new XAttribute("device", this.Name), new XAttribute("name", vector_name), onSwitches).ToString();
-            var e = MessageToSend;
-            if (e != null) e(this, val);
         }           
         public bool GetSwitchVector(string vector_name, out ISwitchVectorProperty vector)
         {
@@ -326,33 +336,12 @@ namespace DradaBex.Device
         }
 
         /// <summary>
-        /// Removes only the first member found with this name, searching numbers, switches, lights,
-        /// texts and then BLOBs. Members with the same name in later vectors are kept, and a vector
-        /// left empty stays in its dictionary.
+        /// Removes the vector with this name, whatever its kind.
         /// </summary>
         public bool DeleteProperty(string property_name)
         {
-            foreach (var v in this.Numbers.Values)
-            {
-                if (v.Properties.ContainsKey(property_name)) return (v.Properties.Remove(property_name));
-            }
-            foreach (var v in this.Switches.Values)
-            {
-                if (v.Properties.ContainsKey(property_name)) return (v.Properties.Remove(property_name));
-            }
-            foreach (var v in this.Lights.Values)
-            {
-                if (v.Properties.ContainsKey(property_name)) return (v.Properties.Remove(property_name));
-            }
-            foreach (var v in this.Texts.Values)
-            {
-                if (v.Properties.ContainsKey(property_name)) return (v.Properties.Remove(property_name));
-            }
-            foreach (var v in this.BLOBs.Values)
-            {
-                if (v.Properties.ContainsKey(property_name)) return (v.Properties.Remove(property_name));
-            }
-            return (false);
+            return (this.Numbers.Remove(property_name) | this.Switches.Remove(property_name) | this.Lights.Remove(property_name)
+                | this.Texts.Remove(property_name) | this.BLOBs.Remove(property_name));
         }
     }
 }

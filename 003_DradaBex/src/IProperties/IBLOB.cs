@@ -48,7 +48,7 @@ namespace DradaBex.IProperties
         }
 
         /// <summary>
-        /// Only formats containing ".z" are gunzipped, and output is capped at Size bytes. The
+        /// Only formats containing ".z" are inflated as zlib, and output is capped at Size bytes. The
         /// result is true when it is empty or exactly Size bytes: Size 1000 with 1000 bytes read
         /// gives true, 800 gives false. Other formats return BLOB unchanged.
         /// </summary>
@@ -63,7 +63,7 @@ namespace DradaBex.IProperties
                 }
 
                 using (MemoryStream decompressedFileStream = new MemoryStream(BLOB))
-                using (GZipStream decompressionStream = new GZipStream(decompressedFileStream, CompressionMode.Decompress))
+                using (ZLibStream decompressionStream = new ZLibStream(decompressedFileStream, CompressionMode.Decompress))
                 using (MemoryStream output = new MemoryStream())
                 {
                     byte[] chunk = new byte[81920];

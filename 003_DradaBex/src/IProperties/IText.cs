@@ -48,14 +48,14 @@ namespace DradaBex.IProperties
         }
 
         /// <summary>
-        /// Only newlines are removed, so indentation and surrounding spaces stay in the text. Here
-        /// the reader is left on the text node.
+        /// The whitespace the XML layout puts around the text is removed. Here the reader is left
+        /// on the text node.
         /// </summary>
         public override bool Parse(XmlReader reader)
         {
             bool ret = base.Parse(reader);
             reader.Read(); // Read normally set with value
-            text = reader.Value.Replace("\n", "");
+            text = reader.Value.Trim();
 
             return ret;
         }

@@ -475,7 +475,7 @@ namespace DradaBex.IndiCom
             if (Devices.ContainsKey(device_name))
                 return Devices[device_name];
 
-            Devices.Add(device_name, new IndiDeviceBase { Name = device_name });
+            Devices.Add(device_name, new IndiDeviceBase { Name = device_name, Lock = s_lock });
             var device = Devices[device_name];
             // Wires the device's outgoing requests to TextToSend before NewDevice, so handlers can
             // send at once.
