@@ -30,9 +30,7 @@ public class ObservationPipelineTests : IDisposable
     {
         m_folder = m_root.CreateSubdirectory("session");
         m_context = RunningContextSetup.Install(RallazoProcessId.Alpy600, m_folder);
-        // The processes size their worker pool from the core count, which RallazoConfig asks WMI for: none here.
-        Type config = typeof(RallazoRunningContext).Assembly.GetType("MilaVio.Config.RallazoConfig");
-        config.GetField("ProcessorCoreCount").SetValue(config.GetProperty("INSTANCE").GetValue(null), Environment.ProcessorCount);
+        SyntheticFrames.SetCoreCount();
     }
 
     public void Dispose()
@@ -41,26 +39,11 @@ public class ObservationPipelineTests : IDisposable
         m_root.Delete(true);
     }
 
-    /// <summary>The program joins the session folder and a file name with a backslash, a plain character here.</summary>
-    string InSession(string name) => m_folder.FullName + "\\" + name;
+    string InSession(string name) => SyntheticFrames.InSession(m_folder, name);
 
-    static double Gauss(double x, double c, double sigma) => Math.Exp(-(x - c) * (x - c) / (2 * sigma * sigma));
+    static double Gauss(double x, double c, double sigma) => SyntheticFrames.Gauss(x, c, sigma);
 
-    /// <summary>A raw camera frame written with 001_FITS: offset 100, dark current 10 per second, plus the light.</summary>
-    void WriteFrame(string name, double exptime, Func<int, int, double> light)
-    {
-        var data = new int[W * H];
-        for (int y = 0; y < H; y++)
-            for (int x = 0; x < W; x++)
-                data[y * W + x] = (int)Math.Round(100 + 10 * exptime + light(x, y));
-        var header = new FitsHeader();
-        header.SetKey("NAXIS", 2);
-        header.SetKey("NAXIS1", W);
-        header.SetKey("NAXIS2", H);
-        header.SetKey("EXPTIME", exptime);
-        header.SetKey("DATE-OBS", "2026-01-02T03:04:05");
-        Assert.True(FitsWriter.Write(InSession(name), header, data));
-    }
+    void WriteFrame(string name, double exptime, Func<int, int, double> light) => SyntheticFrames.Write(m_folder, name, W, H, exptime, light);
 
     /// <summary>A slit spectrum along the rows around Row: a continuum and emission lines at the given columns.</summary>
     static Func<int, int, double> Spectrum(double continuum, params double[] lines) =>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Privito.Tests;
 
-/// <summary>Raw camera frames written with 001_FITS into a session folder, as in ObservationPipelineTests.</summary>
+/// <summary>Raw camera frames written with 001_FITS into a session folder, for the observation tests.</summary>
 static class SyntheticFrames
 {
     public static double Gauss(double x, double c, double sigma) => Math.Exp(-(x - c) * (x - c) / (2 * sigma * sigma));
