@@ -18,26 +18,11 @@ namespace Privito.Tests;
 /// RallazoRunningContext's constructor builds WPF windows, so the context is given without them (RunningContextSetup).
 /// </summary>
 [Collection("session file")]
-public class ObservationPipelineTests : IDisposable
+public class ObservationPipelineTests : SessionFolderTests
 {
     const int W = 200, H = 60, Row = 30;
 
-    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-obs-");
-    readonly DirectoryInfo m_folder;
-    readonly RallazoRunningContext m_context;
-
-    public ObservationPipelineTests()
-    {
-        m_folder = m_root.CreateSubdirectory("session");
-        m_context = RunningContextSetup.Install(RallazoProcessId.Alpy600, m_folder);
-        SyntheticFrames.SetCoreCount();
-    }
-
-    public void Dispose()
-    {
-        RunningContextSetup.Remove();
-        m_root.Delete(true);
-    }
+    public ObservationPipelineTests() : base("privito-obs-", RallazoProcessId.Alpy600) { }
 
     string InSession(string name) => SyntheticFrames.InSession(m_folder, name);
 
@@ -51,8 +36,7 @@ public class ObservationPipelineTests : IDisposable
 
     RallazoObservation CreateObservation(RallazoProcessId id, params (EnumRallazoImageClass type, string file)[] images)
     {
-        m_context.Session.ProcessId = id;
-        RallazoObservation obs = RallazoObservation.CreateObservation("Star", new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
+        RallazoObservation obs = CreateObservation(id, "Star");
         foreach (var (type, file) in images)
             obs.Baskets.Values.First(b => b.Header.Id.RallazoType.Value == type).Add(file);
         return obs;

@@ -12,24 +12,9 @@ namespace Privito.Tests;
 /// synthetic frames in a session folder; the running context without its WPF constructor (RunningContextSetup).
 /// </summary>
 [Collection("session file")]
-public class ObservationTypesTests : IDisposable
+public class ObservationTypesTests : SessionFolderTests
 {
-    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-types-");
-    readonly DirectoryInfo m_folder;
-    readonly RallazoRunningContext m_context;
-
-    public ObservationTypesTests()
-    {
-        m_folder = m_root.CreateSubdirectory("session");
-        m_context = RunningContextSetup.Install(RallazoProcessId.Image, m_folder);
-        SyntheticFrames.SetCoreCount();
-    }
-
-    public void Dispose()
-    {
-        RunningContextSetup.Remove();
-        m_root.Delete(true);
-    }
+    public ObservationTypesTests() : base("privito-types-", RallazoProcessId.Image) { }
 
     [Fact]
     public void Every_offered_type_is_created_saved_opened_and_runs_its_first_step()
@@ -49,9 +34,8 @@ public class ObservationTypesTests : IDisposable
         Assert.Equal(13, ids.Length);
         foreach (RallazoProcessId id in ids)
         {
-            m_context.Session.ProcessId = id;
             string name = "Star " + id.Type + " " + id.Subtype;
-            var obs = RallazoObservation.CreateObservation(name, new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
+            var obs = CreateObservation(id, name);
             foreach (var basket in obs.Baskets.Values)
                 basket.Add(files[basket.Header.Id.RallazoType.Value]);
             Assert.True(obs.Save(), name);

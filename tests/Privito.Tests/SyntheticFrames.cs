@@ -1,5 +1,8 @@
 using FITS;
 using MilaVio.Common.Context;
+using MilaVio.Observation;
+using MilaVio.Observation.Definition;
+using MilaVio.Observation.Process;
 using Xunit;
 
 namespace Privito.Tests;
@@ -33,5 +36,37 @@ static class SyntheticFrames
     {
         Type config = typeof(RallazoRunningContext).Assembly.GetType("MilaVio.Config.RallazoConfig");
         config.GetField("ProcessorCoreCount").SetValue(config.GetProperty("INSTANCE").GetValue(null), Environment.ProcessorCount);
+    }
+}
+
+/// <summary>
+/// A test class whose running context (RunningContextSetup) has its session in the "session" folder of a temporary
+/// folder, and whose processes size their worker pool from this machine's cores.
+/// </summary>
+public abstract class SessionFolderTests : IDisposable
+{
+    protected readonly DirectoryInfo m_root;
+    protected readonly DirectoryInfo m_folder;
+    protected readonly RallazoRunningContext m_context;
+
+    protected SessionFolderTests(string prefix, RallazoProcessId processId)
+    {
+        m_root = Directory.CreateTempSubdirectory(prefix);
+        m_folder = m_root.CreateSubdirectory("session");
+        m_context = RunningContextSetup.Install(processId, m_folder);
+        SyntheticFrames.SetCoreCount();
+    }
+
+    public void Dispose()
+    {
+        RunningContextSetup.Remove();
+        m_root.Delete(true);
+    }
+
+    /// <summary>An observation made as the session window makes it.</summary>
+    protected RallazoObservation CreateObservation(RallazoProcessId id, string name)
+    {
+        m_context.Session.ProcessId = id;
+        return RallazoObservation.CreateObservation(name, new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
     }
 }

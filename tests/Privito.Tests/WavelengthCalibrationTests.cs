@@ -16,36 +16,15 @@ namespace Privito.Tests;
 /// instrument's resolving power makes it.
 /// </summary>
 [Collection("session file")]
-public class WavelengthCalibrationTests : IDisposable
+public class WavelengthCalibrationTests : SessionFolderTests
 {
     const int H = 60, Row = 30;
 
-    readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("privito-calib-");
-    readonly DirectoryInfo m_folder;
-    readonly RallazoRunningContext m_context;
-
-    public WavelengthCalibrationTests()
-    {
-        m_folder = m_root.CreateSubdirectory("session");
-        m_context = RunningContextSetup.Install(RallazoProcessId.Alpy600, m_folder);
-        SyntheticFrames.SetCoreCount();
-    }
-
-    public void Dispose()
-    {
-        RunningContextSetup.Remove();
-        m_root.Delete(true);
-    }
+    public WavelengthCalibrationTests() : base("privito-calib-", RallazoProcessId.Alpy600) { }
 
     /// <summary>Lamp lines of equal height over a continuum, at the given wavelength.</summary>
     static double Lamp(double[] lines, int resolvingPower, double lambda) =>
         100 + lines.Sum(l => 3000 * SyntheticFrames.Gauss(lambda, l, l / resolvingPower / 2.355));
-
-    RallazoObservation Create(RallazoProcessId id, string name)
-    {
-        m_context.Session.ProcessId = id;
-        return RallazoObservation.CreateObservation(name, new RallazoObservationObject() { Name = "Star" }, m_context.Session.Context.Duplicate(), id);
-    }
 
     /// <summary>"Process all" of an Alpy600 and of a LISA observation whose lamp is an argon-neon one.</summary>
     [Fact]
@@ -54,7 +33,7 @@ public class WavelengthCalibrationTests : IDisposable
         foreach (var (id, dispersion, width) in new[] { (RallazoProcessId.Alpy600, 4.33, 1200), (RallazoProcessId.Lisa, 2.9, 1500) })
         {
             string name = id.Type.ToString();
-            RallazoObservation obs = Create(id, name);
+            RallazoObservation obs = CreateObservation(id, name);
             var p = (ProcessParams_Alpy)obs.Process.Params;
             double[] lines = ((ProcessStepParams_CalibrationX_SingleOrder_Auto)p.CalibrationX.MethodParams).ReferenceLines.GetWavelengths();
             Func<double, double> lambda = x => 3800 + dispersion * x;
@@ -93,7 +72,7 @@ public class WavelengthCalibrationTests : IDisposable
         const int W = 2000;
         foreach (RallazoProcessId id in new[] { RallazoProcessId.eShel, RallazoProcessId.Whoppshel })
         {
-            RallazoObservation obs = Create(id, id.Type.ToString());
+            RallazoObservation obs = CreateObservation(id, id.Type.ToString());
             var echelle = (ObsProcess_eShel)obs.Process;
             var detection = echelle.ParamsEshel.CalibrationDetection;
             double[] lines = detection.ReferencesLines.GetWavelengths();
