@@ -1,6 +1,7 @@
 using MilaVio.Common.Context;
 using MilaVio.Img;
 using MilaVio.Observation;
+using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
@@ -95,6 +96,56 @@ public class WavelengthCalibrationTests : SessionFolderTests
             foreach (var (order, pass) in new[] { (detection.Primary.Order, echelle.ResultsEshel.CalibrationDetection.Primary), (detection.Secondary.Order, echelle.ResultsEshel.CalibrationDetection.Secondary) })
                 foreach (int x in new[] { 600, W / 2, 1400 })
                     Assert.Equal(lambda[order](x), CalibX_auto.polynome(x + 1, pass.FullRange.Calibration.Coefficients), (lambda[order](1) - lambda[order](0)) / 2);
+        }
+    }
+
+    /// <summary>
+    /// The steps of an eShel and of a Whoppshel observation (issue 25) on the default order range, the orders 24 rows
+    /// apart over 2000 columns; the wavelength at a column falls as 1/order, the primary reference order covering 1.3 free
+    /// spectral ranges; the lamp shows the shipped list's lines. Every order is calibrated, within half a pixel, and the
+    /// intensity, scale and crop steps follow.
+    /// </summary>
+    [Fact]
+    public void Echelle_steps_calibrate_every_order_of_the_default_range_up_to_the_crop()
+    {
+        const int W = 2000, Gap = 24;
+        foreach (RallazoProcessId id in new[] { RallazoProcessId.eShel, RallazoProcessId.Whoppshel })
+        {
+            string name = id.Type.ToString();
+            RallazoObservation obs = CreateObservation(id, name);
+            var echelle = (ObsProcess_eShel)obs.Process;
+            ProcessStepParams_Orders orders = echelle.ParamsEshel.Orders;
+            ReferenceOrderDefinition primary = echelle.ParamsEshel.CalibrationDetection.Primary;
+            double[] lines = echelle.ParamsEshel.CalibrationDetection.ReferencesLines.GetWavelengths();
+            double c = primary.CentralLambda_ang * primary.Order, d = 1.3 * c / primary.Order / W;
+            double Lambda(int order, double x) => (c + d * (x - W / 2)) / order;
+            int Row(int order) => Gap * (orders.Max - order + 1);
+            var lamp = Enumerable.Range(orders.Min, orders.Max - orders.Min + 1).ToDictionary(o => o,
+                o => Enumerable.Range(0, W).Select(x => Lamp(lines, id.GetInstrumentTypicalResolvingPower(), Lambda(o, x))).ToArray());
+            var light = new Dictionary<EnumRallazoImageClass, Func<int, int, double>>
+            {
+                [EnumRallazoImageClass.Offset] = (o, x) => 0, [EnumRallazoImageClass.Dark] = (o, x) => 0,
+                [EnumRallazoImageClass.Flat] = (o, x) => 2000, [EnumRallazoImageClass.Object] = (o, x) => 500,
+                [EnumRallazoImageClass.Calibration] = (o, x) => lamp[o][x],
+            };
+            foreach (var basket in obs.Baskets.Values)
+            {
+                EnumRallazoImageClass type = basket.Header.Id.RallazoType.Value;
+                SyntheticFrames.Write(m_folder, name + type + ".fit", W, Row(orders.Min) + Gap, type == EnumRallazoImageClass.Offset ? 0 : 10,
+                    (x, y) => lamp.Keys.Where(o => Math.Abs(y - Row(o)) < Gap / 2).Sum(o => SyntheticFrames.Gauss(y, Row(o), 1.5) * light[type](o, x)));
+                basket.Add(name + type + ".fit");
+            }
+            var reference = orders.Detection.OrderReference;
+            (reference.Order, reference.PositionX, reference.PositionY) = (primary.Order, W / 2, Row(primary.Order));
+
+            // Each step of "Process all" before the final one, whose archive goes through a window.
+            foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP.TakeWhile(s => s != ERallazoProcessStep.echelleFinal))
+                Assert.True(obs.Process.ProcessStep(new ProcessExecContext() { Step = step }), name + " " + step);
+
+            foreach (var (order, calibration) in echelle.ResultsEshel.CalibrationX)
+                foreach (int x in new[] { 300, W / 2, 1700 })
+                    Assert.Equal(Lambda(order, x), CalibX_auto.polynome(x - echelle.ResultsEshel.Orders[order].MinX + 1, calibration.PixelToLambdaCoefficients), d / order / 2);
+            Assert.Equal(lamp.Keys, echelle.ResultsEshel.CalibrationX.Keys.Order());
         }
     }
 }

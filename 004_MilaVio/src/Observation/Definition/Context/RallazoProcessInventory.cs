@@ -724,7 +724,7 @@ namespace MilaVio.Observation.Definition.Context
     /// Current format version of the process file. Raising it makes every existing file be backed
     /// up and replaced by the defaults built in CreateNewProcess.
     /// </summary>
-    private static readonly float s_processDefinitionVersion = 12;
+    private static readonly float s_processDefinitionVersion = 13;
 
     private bool ReadProcessFile()
     {

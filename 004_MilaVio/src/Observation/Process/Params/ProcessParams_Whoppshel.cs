@@ -58,6 +58,9 @@ namespace MilaVio.Observation.Process.Params
       // Calib detection
       dic1.Add(ERallazoProcessStep.echelleCalibDetection, ProcessStepParams_CalibrationDetection_Whoppshel.Default());
 
+      // PhysCalibIR, read from the global set as eShel's
+      dic1.Add(ERallazoProcessStep.echelleCalibIR, new ProcessStepParams_Intensity_Echelle());
+
       // Bounds are inclusive. With Min 48 and Max 84 this creates 37 per-order entries, giving 38
       // keys including -1.
       for (int order = orderDetect.Min; order <= orderDetect.Max; order++)
@@ -74,8 +77,6 @@ namespace MilaVio.Observation.Process.Params
         // PhysCalibX
         ordreList.Set(ERallazoProcessStep.echelleCalibX, new ProcessStepParams_CalibX_Echelle());
 
-        // PhysCalibIR
-        ordreList.Set(ERallazoProcessStep.echelleCalibIR, new ProcessStepParams_Intensity_Echelle());
         ordreList.Set(ERallazoProcessStep.Crop, new ProcessStepParams_Crop());
       }
       return dic;
