@@ -1,7 +1,9 @@
 using FITS;
+using MilaVio.Common.Log;
 using MilaVio.Common.Context;
 using MilaVio.Observation;
 using MilaVio.Observation.Basket;
+using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Definition.Context;
 using MilaVio.Observation.Process;
@@ -108,8 +110,14 @@ public class ObservationPipelineTests : SessionFolderTests
             (EnumRallazoImageClass.Offset, "offset.fit"), (EnumRallazoImageClass.Dark, "dark.fit"), (EnumRallazoImageClass.Flat, "flat.fit"),
             (EnumRallazoImageClass.Object, "m1.fit"), (EnumRallazoImageClass.Object, "m2.fit"), (EnumRallazoImageClass.Object, "m3.fit"));
 
-        foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP)
-            Assert.True(Step(obs, step), step.ToString());
+        // "Process all" of the process panel, with the errors it logs (registration logs its processor time as one).
+        var errors = new List<string>();
+        LogEventHandler onLog = (s, e) => { if (e.Item.TYPE == ELogType.Error && !e.Item.LOG.StartsWith(";PROCESS ;;")) errors.Add(e.Item.LOG); };
+        RallazoLogger.INSTANCE.Log += onLog;
+        try { Assert.True(obs.Process.ComputeProcess()); }
+        finally { RallazoLogger.INSTANCE.Log -= onLog; }
+        Assert.Empty(errors);
+        Assert.Equal(obs.Process.Params.GetStatus(ERallazoProcessStep.Final), (ERallazoStatus)obs.Process.Results.STATUS_MGR.Get(ERallazoProcessStep.Final).GetStatus());
 
         BasketId objectId = obs.Baskets.GetBasket_MainObject().Header.Id;
         for (int i = 0; i < 3; i++)

@@ -63,12 +63,17 @@ namespace MilaVio.Observation.Process.Results
 			{
 				STATUS_MGR.Set( ERallazoProcessStep.CMOS, stepMasterFull.Clone( ERallazoProcessStep.CMOS ) );
 			}
-			// Imaging has a registration step in place of geometry and extraction. Every step here
-			// tracks both the object and calibration baskets.
+			// Imaging has a registration step in place of geometry and extraction. These steps
+			// track both the object and calibration baskets.
 			STATUS_MGR.Set( ERallazoProcessStep.registration, stepMasterFull.Clone( ERallazoProcessStep.registration ) );
 
-			STATUS_MGR.Set( ERallazoProcessStep.stack, stepMasterFull.Clone( ERallazoProcessStep.stack ) );
-			STATUS_MGR.Set( ERallazoProcessStep.Final, stepMasterFull.Clone( ERallazoProcessStep.Final ) );
+			// Stack and Final track whole baskets with leaves, not per-image nodes; Final tracks
+			// only Object1.
+			var stepLeaves = new ProcessStatusNode( EProcessStatusType.Step, ERallazoProcessStep.master, BasketId.Object1, new ProcessStatusLeaf( EProcessStatusType.Basket, BasketId.Object1 ) );
+			var stepLeavesFull = stepLeaves.Clone();
+			stepLeavesFull.AddChild( BasketId.Calibration1, new ProcessStatusLeaf( EProcessStatusType.Basket, BasketId.Calibration1 ) );
+			STATUS_MGR.Set( ERallazoProcessStep.stack, stepLeavesFull.Clone( ERallazoProcessStep.stack ) );
+			STATUS_MGR.Set( ERallazoProcessStep.Final, stepLeaves.Clone( ERallazoProcessStep.Final ) );
 		}
 
 		public override ProcessResults CreateInstance()
