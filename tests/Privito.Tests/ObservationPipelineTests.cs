@@ -10,6 +10,7 @@ using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Results;
+using MilaVio.Observation.Process.Step.Color;
 using Xunit;
 
 namespace Privito.Tests;
@@ -129,6 +130,53 @@ public class ObservationPipelineTests : SessionFolderTests
         Assert.Equal((W - 9) * (H - 5), stack.Length);
         Assert.InRange(stack.Max(), 14850, 15150);
         Assert.Equal((20 - 3) * (W - 9) + 50 - 5, Array.IndexOf(stack, stack.Max()));
+    }
+
+    /// <summary>
+    /// Colour imaging (issue 28): two moved frames in each of the luminance, red, green and blue baskets, the stars'
+    /// light x1.0, x0.5, x0.8 and x0.3; run step by step as the process panel runs it (each step reloads its input
+    /// from the previous step's files), then "Process all".
+    /// </summary>
+    [Fact]
+    public void ImageColor_colorizes_each_basket_s_own_stack_step_by_step_and_in_process_all()
+    {
+        WriteFrame("offset.fit", 0, (x, y) => 0);
+        WriteFrame("dark.fit", 10, (x, y) => 0);
+        WriteFrame("flat.fit", 10, (x, y) => 2000);
+        double[] light = { 1.0, 0.5, 0.8, 0.3 };
+        RallazoObservation obs = CreateObservation(RallazoProcessId.ImageColor,
+            (EnumRallazoImageClass.Offset, "offset.fit"), (EnumRallazoImageClass.Dark, "dark.fit"), (EnumRallazoImageClass.Flat, "flat.fit"));
+        BasketId[] ids = Enumerable.Range(1, 4).Select(n => BasketId.GetId(EnumRallazoImageClass.Object, n)).ToArray();
+        for (int n = 0; n < 4; n++)
+        {
+            WriteFrame($"c{n}a.fit", 10, (x, y) => light[n] * Stars(0, 0)(x, y));
+            WriteFrame($"c{n}b.fit", 10, (x, y) => light[n] * Stars(4, -3)(x, y));
+            obs.Baskets[ids[n]].Add($"c{n}a.fit");
+            obs.Baskets[ids[n]].Add($"c{n}b.fit");
+        }
+        var color = (ObsProcess_ImagingColor)obs.Process;
+        ProcessStepParams_Colorization mix = color.PARAM_COLOR;
+        mix.GREEN.Set(0.2, 2.4, 0.1);
+
+        foreach (ERallazoProcessStep step in obs.Process.PROCESS_STEP)
+            Assert.True(Step(obs, step), step.ToString());
+        Assert.True(File.Exists(obs.Process.GetFinalFilename()));
+
+        // Each basket's stack file holds its own light: the brightest star, 5000 on each frame, twice.
+        double[][] stacks = ids.Select(id =>
+            FitsReader.LoadImage_double(obs.Process.GetFilename(id, ERallazoProcessStep.stack), 1, out double[] data, out _) ? data : null).ToArray();
+        int star = Array.IndexOf(stacks[0], stacks[0].Max());
+        for (int n = 0; n < 4; n++)
+            Assert.InRange(stacks[n][star], light[n] * 9900, light[n] * 10100);
+        double Mix(Func<BasketColorParams, double> coef) =>
+            stacks[1][star] * coef(mix.RED) + stacks[2][star] * coef(mix.GREEN) + stacks[3][star] * coef(mix.BLUE);
+        double[] expected = { Mix(c => c.RED_coef), Mix(c => c.GREEN_coef), Mix(c => c.BLUE_coef) };
+        double[] Layers() => new[] { color.DATA_IMGCOL.imgColorized.COLOR_LAYER.LAYER_RED[star],
+            color.DATA_IMGCOL.imgColorized.COLOR_LAYER.LAYER_GREEN[star], color.DATA_IMGCOL.imgColorized.COLOR_LAYER.LAYER_BLUE[star] };
+        Assert.Equal(expected, Layers(), (a, b) => Math.Abs(a - b) < 1e-3 * a);
+
+        Assert.True(obs.Process.ComputeProcess());
+        Assert.Equal(expected, Layers(), (a, b) => Math.Abs(a - b) < 1e-3 * a);
     }
 
     /// <summary>What the basket and process panels set is in the observation file and comes back when it is opened.</summary>

@@ -27,6 +27,7 @@ namespace MilaVio.Observation.Process
             m_lstProcessStep.Add(ERallazoProcessStep.colorization);
             m_lstProcessStep.Add(ERallazoProcessStep.Final);
 
+            Params = new ProcessParams_Color();
             Results = new ProcessResults_ImagingColor();
         }
         public override bool IsSubStep(ERallazoProcessStep step)

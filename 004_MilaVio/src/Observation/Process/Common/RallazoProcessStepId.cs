@@ -95,9 +95,9 @@ namespace MilaVio.Observation.Process.Common
         /// <summary>
         /// Builds "&lt;session
         /// folder&gt;\[&lt;observation&gt;\]&lt;observation&gt;_[&lt;order&gt;_]&lt;basket&gt;[_&lt;n&gt;]&lt;suffix&gt;.fit"
-        /// with Windows "\" separators. For example, with observation "M42", basket text "B1",
+        /// with Windows "\" separators. For example, with observation "M42", basket Object_2,
         /// index 0, order 3, is_step_file true and the preprocess step, it gives
-        /// "&lt;folder&gt;\M42\M42_3_B1_1_P.fit".
+        /// "&lt;folder&gt;\M42\M42_3_Object_2_1_P.fit".
         /// </summary>
         public static FileInfo GetFileInfo( ERallazoProcessStep step, string observation_name, BasketId basket_id, int index = -1, bool is_step_file = false, int order = -1 )
         {
@@ -121,7 +121,7 @@ namespace MilaVio.Observation.Process.Common
             , is_step_file ? observation_name + "\\" : ""
             , observation_name
             , order_str.Length > 0 ? String.Format( "{0}_", order_str ) : ""
-            , basket_id.ToString(), idx
+            , basket_id.ToIdString(), idx
             , RallazoProcessStepId.FileExtension( step )
             )
             ) );
