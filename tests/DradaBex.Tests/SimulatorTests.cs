@@ -84,7 +84,10 @@ public class SimulatorTests : IClassFixture<IndiServer>
             camera.DeviceBase.BLOBVectorReceived += (s, v) => { if (v.Get("CCD1", out var blob) && blob.BLOB.Length > 0) image = blob; };
             camera.DeviceBase.NumberVectorReceived += (s, v) => { if (v.Name == "CCD_TEMPERATURE") temperature_reply = v; };
             camera.Connected = true;
-            Assert.True(Wait.Until(() => camera.Connected && camera.FullWidth == 1280 && camera.MaxBinX == 4));
+            // The simulator defines CCD_COOLER after CCD_INFO, CCD_BINNING and CCD_TEMPERATURE: a set sent before
+            // the definition arrives is overwritten by it.
+            Assert.True(Wait.Until(() => camera.Connected && camera.FullWidth == 1280 && camera.MaxBinX == 4
+                && camera.DeviceBase.Switches.ContainsKey("CCD_COOLER")));
 
             camera.BinX = 2;
             camera.BinY = 2;
