@@ -355,8 +355,7 @@ namespace FITS
         
 
         /// <summary>
-        /// Product of the NAXISn lengths only. A zero length after the first nonzero one is
-        /// ignored, and a leading zero is replaced by the next length (NAXIS1=0, NAXIS2=5 gives 5).
+        /// Product of the NAXISn lengths only. Every length, zero included, enters the product.
         /// </summary>
         public bool GetExtensionDataArrayLength(out int byteCount)
         {
@@ -409,12 +408,12 @@ namespace FITS
                     return false;
                 }
 
-                if (byteCount == 0)
+                if (i == 1)
                 {
                     if (!ToDataSize(key.KEYVAL_INT, out byteCount))
                         return false;
                 }
-                else if (key.KEYVAL_INT != 0)
+                else
                 {
                     if (!ToDataSize((long)byteCount * key.KEYVAL_INT, out byteCount))
                         return false;
@@ -465,14 +464,15 @@ namespace FITS
                     return false;
                 }
 
-                // The same zero-axis rule as in GetExtensionDataArrayLength applies to the
-                // product.
-                if (byteCount == 0)
+                // A leading zero is replaced by the next length, so that with PCOUNT and GCOUNT
+                // below a random-groups header (NAXIS1=0) gets its size; a later zero length
+                // enters the product.
+                if (i == 1 || (i == 2 && byteCount == 0))
                 {
                     if (!ToDataSize(key.KEYVAL_INT, out byteCount))
                         return false;
                 }
-                else if (key.KEYVAL_INT != 0)
+                else
                 {
                     if (!ToDataSize((long)byteCount * key.KEYVAL_INT, out byteCount))
                         return false;
@@ -554,12 +554,12 @@ namespace FITS
                     return false;
                 }
 
-                if (bufferLen == 0)
+                if (i == 1)
                 {
                     if (!ToDataSize(key.KEYVAL_INT, out bufferLen))
                         return false;
                 }
-                else if (key.KEYVAL_INT != 0)
+                else
                 {
                     if (!ToDataSize((long)bufferLen * key.KEYVAL_INT, out bufferLen))
                         return false;
