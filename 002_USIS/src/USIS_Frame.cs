@@ -23,13 +23,16 @@ namespace USIS
         {
             is_frame_valid = false;
             frame = new USIS_Frame();
+            int _frame_start = index;
             while (index < buffer_end_index)
             {
                 if (buffer[index++] == FRAME_END_CHAR)
                 {
-                    // Parsing starts at buffer offset 0, so the frame is expected to begin at the
-                    // start of the buffer.
-                    is_frame_valid = frame.Read(buffer, index);
+                    // The frame bytes are copied out so that parsing starts at the frame's first
+                    // byte.
+                    byte[] _frame_bytes = new byte[index - _frame_start];
+                    Buffer.BlockCopy(buffer, _frame_start, _frame_bytes, 0, _frame_bytes.Length);
+                    is_frame_valid = frame.Read(_frame_bytes, _frame_bytes.Length);
                     return true;
                 }
             }
@@ -79,7 +82,6 @@ namespace USIS
                     if (!valid)
                     {
                         Console.WriteLine("Invalid checksum");
-                        valid = true;
                     }
                     return valid;
                 }
