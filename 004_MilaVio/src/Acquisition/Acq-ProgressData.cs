@@ -118,13 +118,13 @@ namespace MilaVio.Acquisition
         /// <returns></returns>
         public AcqProgressStatus Duplicate()
         {
-            // IsPreview is duplicated, while IMAGE, SERIE and TOTAL are assigned by reference. The
-            // copy and the source therefore share those three objects.
+            // IsPreview, IMAGE, SERIE and TOTAL are duplicated, so the copy and the source do not
+            // share those objects.
             return new AcqProgressStatus()
             {
-                IMAGE = IMAGE,
-                SERIE = SERIE,
-                TOTAL = TOTAL,
+                IMAGE = new AcqProgressData(IMAGE),
+                SERIE = new AcqProgressData(SERIE),
+                TOTAL = new AcqProgressData(TOTAL),
                 IsPreview = IsPreview.Duplicate(),
                 IsDownloadingImage = IsDownloadingImage,
                 IsWorking = IsWorking,
