@@ -429,9 +429,9 @@ namespace MilaVio.Acquisition
             //Démarrer la caméra avec suivi itétractif visuel
             if (isRunSucceeded && cameraId.DeviceType != ERallazoDeviceType.Null && STOP_Requested == false)
             {
-                // Camera parameters are read from Camera1 even though the camera actually run is
-                // cameraId, the first camera key found; both must exist in DicDeviceParams.
-                CameraParams cameraParams = p_seqElem.DicDeviceParams[DeviceIdentifier.Camera1] as CameraParams;
+                // Camera parameters are read from cameraId, the camera actually run, found among
+                // the keys of DicDeviceParams.
+                CameraParams cameraParams = p_seqElem.DicDeviceParams[cameraId] as CameraParams;
                 do
                 {
                     // In preview only one image is taken per pass whatever Count says; the outer
