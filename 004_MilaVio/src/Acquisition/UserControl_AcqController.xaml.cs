@@ -211,8 +211,8 @@ namespace MilaVio.Acquisition
                 return;
             }
 
-            // p_seqLink is read before the null check below, so a null source throws here.
-            button_selectDevice.Visibility = p_seqLink.CanSelectDevice ? Visibility.Visible : Visibility.Collapsed;
+            // A null source hides the device selection button.
+            button_selectDevice.Visibility = p_seqLink != null && p_seqLink.CanSelectDevice ? Visibility.Visible : Visibility.Collapsed;
 
             CURRENT_ACQSOURCE = p_seqLink;
 
