@@ -466,7 +466,7 @@ namespace MilaVio.Acquisition
                     if(Camera.FlipX)
                         Camera.Crop.StartX =(ushort)( Camera.CCDSizeX - img_area.Left - img_area.Width + acc_cropx);
                     else
-                        Camera.Crop.StartX = (ushort)img_area.Left + acc_cropx;
+                        Camera.Crop.StartX = (ushort)(img_area.Left + acc_cropx);
 
                     if(Camera.FlipY)
                         Camera.Crop.StartY = (ushort)(Camera.CCDSizeY - img_area.Top + acc_cropy);
