@@ -48,6 +48,8 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Parameters
                 m_nbSigma != p.m_nbSigma ||
                 m_minPixelInLine != p.m_minPixelInLine ||
                 m_smooth_width_pix != p.m_smooth_width_pix ||
+                m_nbCombinationChecked != p.m_nbCombinationChecked ||
+                m_nbLinesKept != p.m_nbLinesKept ||
                 Method != p.Method) 
                 return false;
             return true;
