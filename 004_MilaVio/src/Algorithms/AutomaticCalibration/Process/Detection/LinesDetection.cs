@@ -147,7 +147,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Detection
 
         /// <summary>
         /// Same as FindLinesCenter, but each pixel is weighted by vmax minus its value, with vmax
-        /// read from MaxPixel.
+        /// the highest value over StartPixel..EndPixel.
         /// </summary>
         private static void FindLinesCenter_Absorption(double[] spectrum, List<DetectedLine> lst_lines)
         {
@@ -157,7 +157,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Detection
                 double centre = 0;
                 lst_lines[i].Intensity = 0;
 
-                double vmax = lst_lines[i].MaxPixel;
+                double vmax = spectrum.Skip(lst_lines[i].StartPixel).Take(lst_lines[i].EndPixel - lst_lines[i].StartPixel + 1).Max();
 
                 for (int j = lst_lines[i].StartPixel; j <= lst_lines[i].EndPixel; j++)
                 {
@@ -232,9 +232,9 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Detection
                 }
             }
 
-            // When the spectrum ends inside a rise, the segment is closed at the last pixel. Only
+            // When the spectrum ends after a peak, the segment is closed at the last pixel. Only
             // its width is checked here.
-            if (find_a_rising)
+            if (find_a_rising && find_a_falling)
             {
                 if (spectrum.Length - 1 - current_line.StartPixel >= min_line_size_pix)
                 {
@@ -360,7 +360,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Detection
                 }
             }
 
-            if (find_a_rising)
+            if (find_a_rising && find_a_falling)
             {
                 if (spectrum.Length - 1 - current_line.StartPixel >= min_line_size_pix)
                 {
