@@ -245,11 +245,13 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Identification
 
         public double Distance = Double.MaxValue;
 
+        private double deviation = Double.MaxValue;
+
         /// <summary>
-        /// BestOf stores Distance as an absolute value, so this is never below
+        /// BestOf keeps the signed deviation of the match, so this lies on the matched side of
         /// TheoreticalWavelength. It is huge while the line is still unmatched.
         /// </summary>
-        public double DetectedWavelength { get => TheoreticalWavelength + Distance; }
+        public double DetectedWavelength { get => TheoreticalWavelength + deviation; }
         #endregion
 
         #region Methods
@@ -261,7 +263,8 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Identification
                 TheoreticalWavelength = this.TheoreticalWavelength,
                 DetectedPixel = this.DetectedPixel,
                 IndexInDetectedLines = this.IndexInDetectedLines,
-                Distance = this.Distance
+                Distance = this.Distance,
+                deviation = this.deviation
             };
 
 
@@ -286,6 +289,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process.Identification
                 return false;       // nothing to do
 
             Distance = distance_tmp;
+            deviation = raie_associee_lambda - TheoreticalWavelength;
             IndexInDetectedLines = raie_associee_index;
             DetectedPixel = raie_associee_pix;
 
