@@ -162,7 +162,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                 }
 
 
-                // A single holder is reused: each Coeff_Polynome call overwrites all of its
+                // A fresh holder is created for each combination so that every fit keeps its own
                 // outputs.
                 AutoCalibrationResults result2 = new AutoCalibrationResults();
 
@@ -176,11 +176,12 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                     if (calibration_results.Combinations[c] == null)
                         break;
 
+                    result2 = new AutoCalibrationResults();
                     AutomaticCalibrationProcess.Coeff_Polynome(out result2.Coefficients, out result2.RaiesDetExploiteesPix, out result2.RaiesDetExploiteesLam,
                                                                out result2.Deltas, out result2.RMS, out result2.NbRaiesExploitees, calibration_results.Combinations[c].Lines,
                                                                condition_num_calibX_poly_degree, calibration_parameters.LinesCorrelationParameters.FilterPoorLines);
 
-                    calibration_results.AllCombinationResult.Add(calibration_results.Combinations[c], calibration_results);
+                    calibration_results.AllCombinationResult.Add(calibration_results.Combinations[c], result2);
 
                     // Keeps the fit with the lowest RMS. When two fits tie, the earlier one stays.
                     if (double.IsNaN(calibration_results.RMS) || result2.RMS < calibration_results.RMS)
