@@ -56,6 +56,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Results
             this.Continuum = (double[])results.Continuum.Clone();
 
             this.DetectedLines_pixel = (double[])results.DetectedLines_pixel.Clone();
+            this.DetectedLines_Details = new List<DetectedLine>(results.DetectedLines_Details);
             this.LinesDetectionThreshold = results.LinesDetectionThreshold;
 
             this.Combination = results.Combination.DeepClone();
@@ -113,6 +114,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Results
                 RallazoXmlTools.SetAttribute(prNode, "Version", "1.0", true);
 
                 XmlNode coeffsNode = RallazoXmlTools.FindNode(node, "Coefficients", true);
+                coeffsNode.Attributes.RemoveAll();
                 // Attribute names are 1-based: Coefficients[0] is written as C1, Coefficients[1]
                 // as C2, and so on.
                 for (int i = 0; i < this.Coefficients.Length; i++)
