@@ -404,13 +404,15 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                         var filename = observation.Process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.stack, -1);
                         // If either image cannot be loaded, the method returns before SetContext,
                         // and the panel keeps showing its previous context.
-                        if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum))
+                        if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageProcess loaded_spectrum))
                             return;
 
                         filename = observation.Process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.geometry, 0);
-                        if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum_2D))
+                        if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageAcq loaded_spectrum_2D))
                             return;
 
+                        Spectrum    = loaded_spectrum;
+                        Spectrum_2D = loaded_spectrum_2D;
                         ReferenceLines = calibrationX.ReferenceLines;
                         // First-pass settings are not stored for single-pass processes. The range
                         // is fixed at 1000 Å, and the center is derived from the reference lines.
@@ -447,13 +449,15 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                         TwoPassParameters = calibrationX.AutoDetection;
 
                         var filename = uvex.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.stack, -1);
-                        if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum))
+                        if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageProcess loaded_spectrum))
                             return;
 
                         filename = uvex.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.geometry, 0);
-                        if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum_2D))
+                        if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageAcq loaded_spectrum_2D))
                             return;
 
+                        Spectrum    = loaded_spectrum;
+                        Spectrum_2D = loaded_spectrum_2D;
                         ReferenceLines = calibrationX.ReferenceLines;
                         // Subtypes up to and including Uvex_600 use the 600 atlas, and every later
                         // subtype uses the 1200 atlas. This depends on the numeric order of the
@@ -510,7 +514,15 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
             // The completion handler does no UI work itself. It queues the real handler on this
             // control's dispatcher, where SetContext and the plot are touched.
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
-                () => { ProcessFinished((AutomaticCalibrationProcess_TwoPass)e.Result); }));
+                () =>
+                {
+                    if (e.Error != null)
+                    {
+                        RunFinished?.Invoke(this, false);
+                        return;
+                    }
+                    ProcessFinished((AutomaticCalibrationProcess_TwoPass)e.Result);
+                }));
         }
         private void ProcessFinished(AutomaticCalibrationProcess_TwoPass process)
         {
