@@ -129,6 +129,11 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
         {
             if (!uc_reference_line.LINE_IDENTIFIER.IsValid())
                 return;
+            if (this.SourceCoefficients.Length == 0)
+            {
+                this.RunFinished?.Invoke(this, false);
+                return;
+            }
 
             // Despite its name, this holds the reference line's known wavelength.
             var dbRadialVelocity = uc_reference_line.LINE_IDENTIFIER.WaveLength; // in a
