@@ -67,11 +67,12 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                 double theo = 0;
                 foreach (LineAssociationData association in combination.Lines)
                 {
-                    // The match uses exact double equality. With no match, theo stays 0. With
-                    // several matches, the last one wins.
-                    if(association.DetectedPixel == combination_result.RaiesDetExploiteesPix[i])
+                    // The fit pixels are one-based, hence DetectedPixel + 1. The match uses exact
+                    // double equality. With no match, theo stays 0. With several matches, the last
+                    // one wins.
+                    if(association.DetectedPixel + 1 == combination_result.RaiesDetExploiteesPix[i])
                     {
-                        theo = association.DetectedWavelength;
+                        theo = association.TheoreticalWavelength;
                     }
                 }
 
