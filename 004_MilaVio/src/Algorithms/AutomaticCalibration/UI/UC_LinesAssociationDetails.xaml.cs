@@ -150,9 +150,11 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
 
             if (overview == null) return;
 
+            // SetSource_Fine needs the selected combination's entry in AllCombinationResult;
+            // without one, nothing opens.
+            if (!m_calibration_results.AllCombinationResult.ContainsKey(overview.SourceCombination)) return;
+
             UC_LinesAssociationCombination control = new UC_LinesAssociationCombination(m_calibration_results);
-            // SetSource_Fine throws if the selected combination has no entry in
-            // AllCombinationResult.
             control.SetSource_Fine(overview.SourceCombination);
             Window w = new Window() { Content = control, SizeToContent = SizeToContent.WidthAndHeight };
             w.Show();
