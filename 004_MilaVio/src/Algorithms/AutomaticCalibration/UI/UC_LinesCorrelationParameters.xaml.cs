@@ -57,8 +57,9 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI {
             // whose text fails to parse keeps its previous value.
             this.Parameters.FilterPoorLines = checkbox_filterBadLines.IsChecked.Value;
             int value;
-            if(int.TryParse(this.textbox_residualTolerance.Text, out value)) {
-                this.Parameters.ResidualTolerance_nm = value;
+            double tolerance;
+            if(RallazoConvert.TryParse(this.textbox_residualTolerance.Text, out tolerance)) {
+                this.Parameters.ResidualTolerance_nm = (int)Math.Round(tolerance);
             }
             if(int.TryParse(this.textbox_minIdLines.Text, out value)) {
                 this.Parameters.MinimalIdendifiedLineCount = value;
