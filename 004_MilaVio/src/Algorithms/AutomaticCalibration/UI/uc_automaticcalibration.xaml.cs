@@ -376,6 +376,11 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                     new Action(
                     delegate ()
                     {
+                        if (e.Error != null)
+                        {
+                            RunFinished?.Invoke(this, false);
+                            return;
+                        }
                         ProcessFinished((AutomaticCalibrationProcess)e.Result);
                     }
                     )
