@@ -355,7 +355,8 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
 
                         // If either image cannot be loaded the method returns early, and
                         // SetContext is not called, so the panel keeps its previous display.
-                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out this.Spectrum))
+                        RallazoImageProcess spectrum;
+                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out spectrum))
                         {
                             return;
                         }
@@ -365,10 +366,13 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                         observation.Baskets.GetBasket_CalibObject().Header.Id,
                         ERallazoProcessStep.geometry, 0, -1);
 
-                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out this.Spectrum_2D))
+                        RallazoImageAcq spectrum_2D;
+                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out spectrum_2D))
                         {
                             return;
                         }
+                        this.Spectrum = spectrum;
+                        this.Spectrum_2D = spectrum_2D;
 
                         // Lines (test 'lampes') :
                         this.ReferenceLines = auto_cal.ReferenceLines;
@@ -402,7 +406,8 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                            ERallazoProcessStep.stack,
                            -1, -1);
 
-                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out this.Spectrum))
+                        RallazoImageProcess spectrum;
+                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out spectrum))
                         {
                             return;
                         }
@@ -412,10 +417,13 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                         observation.Baskets.GetBasket_CalibObject().Header.Id,
                         ERallazoProcessStep.geometry, 0, -1);
 
-                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out this.Spectrum_2D))
+                        RallazoImageAcq spectrum_2D;
+                        if (!RallazoImageLibrary.Instance.GetImage(filename_spectrum, out spectrum_2D))
                         {
                             return;
                         }
+                        this.Spectrum = spectrum;
+                        this.Spectrum_2D = spectrum_2D;
 
                         // Lines (test 'lampes') :
                         this.ReferenceLines = auto_cal.ReferenceLines;
@@ -480,8 +488,16 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
             // The UI is updated with a codes that is properly affected to the thread of the main display
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(()=>
             {
-                // If Compute threw, e.Result would throw when read here, so an exception in the
-                // worker surfaces at this point.
+                // If Compute threw, e.Result would throw when read here, so the run is reported
+                // as failed instead.
+                if (e.Error != null)
+                {
+                    if (this.RunFinished != null)
+                    {
+                        this.RunFinished(this, false);
+                    }
+                    return;
+                }
                 ProcessFinished((ReversedAutomaticCalibrationProcess)e.Result);
             }));
         }
