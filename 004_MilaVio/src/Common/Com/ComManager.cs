@@ -69,6 +69,9 @@ namespace MilaVio.Common.Com
                         try
                         {
                             int readen_len = stream.Read(buffer, 0, buffer.Length);
+                            if (readen_len == 0)
+                                throw new EndOfStreamException("Stream closed by remote end");
+                            IsAlive = true;
 
                             if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
                             {
@@ -103,6 +106,7 @@ namespace MilaVio.Common.Com
                                 RallazoLogger.LogError("Generic communication read thread error: " + ex.Message);
                                 IsAlive = false;
                                 CommunicationFailure?.Invoke(this, new EventArgs());
+                                break;
                             }
                         }
 
