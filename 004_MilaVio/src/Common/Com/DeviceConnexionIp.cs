@@ -27,7 +27,10 @@ namespace MilaVio.Common.Com
 
                 if (_tcpClient != null)
                     if (_tcpClient.Connected)
+                    {
                         _tcpClient.Close();
+                        _tcpClient = null;
+                    }
 
                 Parameters.IpAddress = value;
             }
@@ -42,7 +45,10 @@ namespace MilaVio.Common.Com
 
                 if (_tcpClient != null)
                     if (_tcpClient.Connected)
+                    {
                         _tcpClient.Close();
+                        _tcpClient = null;
+                    }
 
                 Parameters.Port = value;
             }
