@@ -232,6 +232,10 @@ namespace MilaVio.Common.Log
                         Rotate();
                     }
                 }
+                if (m_streamWriter == null)
+                {
+                    return;
+                }
                 m_streamWriter.WriteLine(line);
                 m_streamWriter.Flush();
             }
