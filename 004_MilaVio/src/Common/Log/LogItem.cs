@@ -12,7 +12,7 @@ namespace MilaVio.Common.Log
     public class LogItem
     {
         /// <summary>
-        /// Field separator for the CSV form. The log text is not escaped, so a ';' inside LOG adds
+        /// Field separator for the CSV form. A ';' inside LOG is written as ',' so it adds no
         /// extra fields when the line is split.
         /// </summary>
         protected static char s_separator = ';';
@@ -124,14 +124,13 @@ namespace MilaVio.Common.Log
                                 s_separator,
                                 TIMESTAMP.ToString(CultureInfo.InvariantCulture),
                                 Common.Tools.RallazoEnum<ELogType>.GetEnumName(TYPE),
-                                LOG);
+                                LOG == null ? null : LOG.Replace(s_separator, ','));
         }
 
         /// <summary>
         /// A split of 4 or 6 fields is read as a LogItemProcess, and any other count as a plain
-        /// LogItem. A plain line whose text holds one ';' also splits into 4 fields. An empty line
-        /// gives one field, fails to parse and returns false. p_outItem is always non-null, even
-        /// when the result is false.
+        /// LogItem. An empty line gives one field, fails to parse and returns false. p_outItem is
+        /// always non-null, even when the result is false.
         /// </summary>
         public static bool FromCsvString(string p_line, out LogItem p_outItem)
         {
