@@ -291,7 +291,7 @@ namespace MilaVio.Common.Log
             if (e.ShowDialog == false)
             {
                 // Without dialog, only a process log that reveals the process step menu needs handling
-                if ((menuitem_showPlvl.Visibility == Visibility.Visible) || !(e.Item is LogItemProcess))
+                if (!(e.Item is LogItemProcess) || (Dispatcher.CheckAccess() && (menuitem_showPlvl.Visibility == Visibility.Visible)))
                     return;
             }
 
