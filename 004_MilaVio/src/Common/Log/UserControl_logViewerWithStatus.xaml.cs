@@ -119,8 +119,7 @@ namespace MilaVio.Common.Log
         #region Event interface
 
         /// <summary>
-        /// Count of items at the moment the lock button was checked; added to the scroll index
-        /// while locked.
+        /// Offset added to the scroll index while locked.
         /// </summary>
         private int m_lockIndex = 0;
         #endregion
@@ -444,9 +443,8 @@ namespace MilaVio.Common.Log
 
         private void togglebutton_lock_Checked(object sender, RoutedEventArgs e)
         {
-            // Offsets the view by the item count at lock time while the scroll value keeps
-            // changing.
-            m_lockIndex = m_lstLog.Count;
+            // The scroll value is not advanced while locked, so the view needs no extra offset.
+            m_lockIndex = 0;
         }
 
         private void listview_log_MouseWheel(object sender, MouseWheelEventArgs e)
