@@ -26,6 +26,7 @@ namespace MilaVio.Common.Tools.AODL
             Header h = new Header(Doc, Headings.Heading);
             h.TextContent = text_coll;
             Doc.Content.Add(h);
+            _paragraph = null;
         }
 
         public void AddText(string text)
