@@ -593,12 +593,12 @@ namespace MilaVio.Common.Tools.LambdaToRGB
                 blackbodyTemp = k;
                 Spectrum_to_xyz((x1) => blackbody_spectrum(x1), out x, out y, out z);
                 xyz_to_rgb(cs, x, y, z, out red, out green, out blue);
-                Console.WriteLine("  %5.0f K      %.4f %.4f %.4f   ", new object[] { k, x, y, z });
+                Console.WriteLine("  {0,5:F0} K      {1:F4} {2:F4} {3:F4}   ", new object[] { k, x, y, z });
                 constrained = constrain_rgb(ref red, ref green, ref blue);
                 norm_rgb(ref red, ref green, ref blue);
                 if (constrained)
-                    Console.WriteLine("%.3f %.3f %.3f (Approximation)\n", red, green, blue);
-                else Console.WriteLine("%.3f %.3f %.3f\n", red, green, blue);
+                    Console.WriteLine("{0:F3} {1:F3} {2:F3} (Approximation)\n", red, green, blue);
+                else Console.WriteLine("{0:F3} {1:F3} {2:F3}\n", red, green, blue);
             }
             return 0;
         }
