@@ -101,9 +101,9 @@ namespace MilaVio.Common.Tools.AuDela
                     return false;
                 }
             }
-            // AFTER mode passes the object lists to the translation match in the reverse order
-            // from the call above.
-            if ((p_mode == ERegiTrans.TT_REGITRANS_AFTER) && (tt_util2.tt_util_match_translate(p_tmp1, p_in, p_objREF, p_objIN, out p_a, out num2) != true))
+            // AFTER mode passes the object lists to the translation match in the same order
+            // as the call above.
+            if ((p_mode == ERegiTrans.TT_REGITRANS_AFTER) && (tt_util2.tt_util_match_translate(p_tmp1, p_in, p_objIN, p_objREF, out p_a, out num2) != true))
             {
                 return false;
             }
