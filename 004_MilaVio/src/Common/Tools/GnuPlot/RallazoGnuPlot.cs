@@ -8,6 +8,7 @@ using MilaVio.Observation.Process.Results;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 
 namespace MilaVio.Common.Tools.GnuPlot
@@ -22,7 +23,7 @@ namespace MilaVio.Common.Tools.GnuPlot
 
         public void SetOutputFile(string filename)
         {
-            this.Script.Add("set output '" + filename + "'");
+            this.Script.Add("set output '" + Path.GetFullPath(filename) + "'");
         }
 
         public void SetTitle(string title)
@@ -49,12 +50,12 @@ namespace MilaVio.Common.Tools.GnuPlot
 
         public void SetRange_X(double min, double max)
         {
-            Script.Add(string.Format("set xrange [{0}:{1}]", min, max));
+            Script.Add(string.Format(CultureInfo.InvariantCulture, "set xrange [{0}:{1}]", min, max));
         }
 
         public void SetRange_Y(double min, double max)
         {
-            Script.Add(string.Format("set yrange [{0}:{1}]", min, max));
+            Script.Add(string.Format(CultureInfo.InvariantCulture, "set yrange [{0}:{1}]", min, max));
         }
 
         public void AddVerticalAnnotationArrow(double x, double height, string label)
@@ -62,8 +63,8 @@ namespace MilaVio.Common.Tools.GnuPlot
             // The label sits at 95% of the height and the arrow stops at 83%, which leaves a gap
             // under the rotated text. For example, height 1000 puts the label at 950 and draws the
             // arrow from 0 to 830.
-            Script.Add(string.Format("set label '{0}' at {1}, {2} rotate by 90 right", label, x, height*0.95));
-            Script.Add(string.Format("set arrow from {0}, {1} to {2}, {3} linestyle 0", x, 0, x, height * 0.83));
+            Script.Add(string.Format(CultureInfo.InvariantCulture, "set label '{0}' at {1}, {2} rotate by 90 right", label, x, height*0.95));
+            Script.Add(string.Format(CultureInfo.InvariantCulture, "set arrow from {0}, {1} to {2}, {3} linestyle 0", x, 0, x, height * 0.83));
         }
 
         public void PlotDatFile(string filename)
@@ -71,7 +72,7 @@ namespace MilaVio.Common.Tools.GnuPlot
             // Backslashes are doubled because this name sits inside a double-quoted gnuplot
             // string, where backslash escapes. The single-quoted output and label strings need no
             // doubling.
-            Script.Add("plot \"" + filename.Replace("\\", "\\\\") + "\" with line");
+            Script.Add("plot \"" + Path.GetFullPath(filename).Replace("\\", "\\\\") + "\" with line");
         }
 
         /// <summary>
@@ -96,7 +97,7 @@ namespace MilaVio.Common.Tools.GnuPlot
                 return false;
             }
 
-            ProcessStartInfo psi = new ProcessStartInfo("C:\\Program Files\\gnuplot\\bin\\gnuplot.exe", "-c \"" + filename + "\"");
+            ProcessStartInfo psi = new ProcessStartInfo("C:\\Program Files\\gnuplot\\bin\\gnuplot.exe", "-c \"" + info.FullName + "\"");
             // The script's folder is the working directory, so relative names inside the script
             // resolve there.
             psi.WorkingDirectory = info.DirectoryName;
