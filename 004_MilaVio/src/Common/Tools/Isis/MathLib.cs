@@ -217,8 +217,7 @@ namespace MilaVio.Common.Tools.Isis
         /// In-place Cholesky solve of the symmetric system a*x=b, using only the upper triangle of
         /// a, so the caller need not fill the lower one. On return b holds x and the upper triangle
         /// of a holds the factor R, with a = R'R. Returns 0 on success, 1 if order &gt; dim, or the
-        /// 1-based row at which the matrix stopped being positive definite. Callers that only test
-        /// for 1 treat a failure at row 1 as failure and a later failing row as success.
+        /// 1-based row at which the matrix stopped being positive definite.
         /// </summary>
         public int linCholeskyDecomp(int dim, int order, double[,] a, double[] b)
         {
@@ -336,7 +335,7 @@ namespace MilaVio.Common.Tools.Isis
             // redundant so now it just calls linCholeskyDecomp - The coefficient matrix, XtX, is positive definite and symmetric
             // and Cholesky decomposition is appropriate to solve the system.
 
-            if (linCholeskyDecomp(m, m, XtX, coeffs) == 1)
+            if (linCholeskyDecomp(m, m, XtX, coeffs) != 0)
                 return false;
             else
             {
@@ -410,7 +409,7 @@ namespace MilaVio.Common.Tools.Isis
             // redundant so now it just calls linCholeskyDecomp - The coefficient matrix, XtX, is positive definite and symmetric
             // and Cholesky decomposition is appropriate to solve the system.
 
-            if (linCholeskyDecomp(m, m, XtX, coeffs) == 1)
+            if (linCholeskyDecomp(m, m, XtX, coeffs) != 0)
                 return false;
             return true;  // solution is in "coeffs"
         }
@@ -728,7 +727,7 @@ namespace MilaVio.Common.Tools.Isis
         /// Evaluates the spline (flag true) or straight-line interpolation between neighbours (flag
         /// false) at u. Points must be sorted ascending and n must match them. The binary search
         /// clamps to the first or last interval, so values outside the range are extrapolated when
-        /// flag is true. In linear mode the last interval and the interval beyond it return false
+        /// flag is true. In linear mode a query at or beyond the last point returns false
         /// with s = 0.
         /// </summary>
         public bool seval(int n, double u, double[] x, double[] y, double[] b,
@@ -778,7 +777,7 @@ namespace MilaVio.Common.Tools.Isis
             }
             else
             {
-                if (indice >= 0 && indice + 1 < (size - 1))
+                if (indice >= 0 && indice + 1 < size)
                 {
                     double x2, x1;
                     double y1, y2;
@@ -813,9 +812,9 @@ namespace MilaVio.Common.Tools.Isis
             int i, ip, i1, i2, j1, j2;
             double di = 0, ei, gi, hi, ai;
             double r0 = 0;
-            // The work arrays are addressed from n1-1 to n2+1, and i-2 is read for i=n1+1. This
-            // sizing only holds when n1 is small enough for n2+3-n1 to cover those indices.
-            int tamp = n2 + 1 - (n1 - 1);
+            // The work arrays are addressed from n1-1 to n2+1, and i-2 is read for i=n1+1. They
+            // are sized by absolute index to n2+3, so n1 must be at least 1.
+            int tamp = n2 + 1;
 
             tamp = tamp + 2;
             double[] a1 = new double[tamp];
@@ -1014,9 +1013,9 @@ namespace MilaVio.Common.Tools.Isis
         }
 
         /// <summary>
-        /// Parabola through three points, with the expansion centred on x2. c1 and c2 are left
-        /// unscaled by the denominator (x2-x1)(x2-x3)(x1-x3). The y value therefore matches the
-        /// true parabola only if that product happens to be 1.
+        /// Parabola through three points, with the expansion centred on x2. c1 and c2 are divided
+        /// by the denominator (x2-x1)(x2-x3)(x3-x1), so the y value lies on the parabola through
+        /// the three points.
         /// </summary>
         public void interpol_parabolique(double x1, double y1,
                 double x2, double y2,
@@ -1032,8 +1031,8 @@ namespace MilaVio.Common.Tools.Isis
             double v = dy * (y2 - y1);
 
             c0 = y2;
-            c1 = xx * u - dy * v;
-            c2 = u - v;
+            c1 = (xx * u - dy * v) / (xx * dy * (x3 - x1));
+            c2 = (u - v) / (xx * dy * (x3 - x1));
 
 
             y = (c0) + (c1) * (x - x2) + (c2) * (x - x2) * (x - x2);
