@@ -60,9 +60,10 @@ namespace MilaVio.Common.Tools
                     Console.WriteLine("[SERVER] Error: {0}", e.Message);
                 }
 
-                // Also runs when the client failed to start; Process then throws because there is
+                // Only waits when the client started; otherwise there is
                 // no process to wait for.
-                pipeClient.WaitForExit();
+                if (res)
+                    pipeClient.WaitForExit();
                 pipeClient.Close();
                 Console.WriteLine("[SERVER] Client quit. Server terminating.");
             }
