@@ -226,7 +226,7 @@ namespace MilaVio.Common.Tools
             dlg.Multiselect = false;
             dlg.CheckFileExists = true;
             dlg.Title = p_strTitle;
-            if (p_defaultFileName.EndsWith("\\\\"))
+            if (p_defaultFileName != null && p_defaultFileName.EndsWith("\\\\"))
                 p_defaultFileName = p_defaultFileName.Substring(0, p_defaultFileName.Length - 1);
 
             if (p_defaultFileName != null && p_defaultFileName.Length > 0)
