@@ -27,7 +27,8 @@ namespace MilaVio.Common.Tools
 
             if (m_processClient != null)
             {
-                m_processClient.Kill();
+                if (!m_processClient.HasExited)
+                    m_processClient.Kill();
                 m_processClient = null;
             }
         }
