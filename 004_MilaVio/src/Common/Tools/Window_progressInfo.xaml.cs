@@ -268,6 +268,7 @@ namespace MilaVio.Common.Tools
                                     }
                                     catch (Exception ex)
                                     {
+                                        source_path = fiAdd.FullName;
                                         RallazoLogger.LogError("Archiving error: " + ex.Message);
                                     }
                                 }
@@ -365,6 +366,7 @@ namespace MilaVio.Common.Tools
                                 }
                                 catch (Exception ex)
                                 {
+                                    source_path = fiAdd.FullName;
                                     RallazoLogger.LogError("Archiving error: " + ex.Message);
                                 }
                             }
@@ -443,6 +445,10 @@ namespace MilaVio.Common.Tools
                         {
                             s_winProgress.FINISHED = true;
                             s_winProgressCancel = false;
+                            if (eventOnFinished != null)
+                            {
+                                eventOnFinished(null, null);
+                            }
                             return;
                         }
                     }
@@ -450,8 +456,10 @@ namespace MilaVio.Common.Tools
                     RallazoLogger.LogInfo(string.Format(RallazoStrings.FileDeleted, watch.Elapsed.Seconds));
                     s_winProgress.FINISHED = true;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    RallazoLogger.LogError(ex.Message);
+                    s_winProgress.FINISHED = true;
                 }
                 
                 if (eventOnFinished!=null)
