@@ -149,9 +149,7 @@ namespace MilaVio.Common.Tools
 			Int32 ret;
 			if (Int32.TryParse(textbox_index.Text, out ret))	//Test if the content can be parsed into Int32
 			{
-				// The text is read as a 1-based frame number, while RefreshUI shows the 0-based
-				// index, so the displayed text and the parsed value differ by one.
-				ret--;			// Switch from frame number to frame Index
+				// The text is read as the index that RefreshUI shows.
 				if (ret < this.MINIMUM)
 					ret = MINIMUM;
 				else if (ret > this.MAXIMUM)
