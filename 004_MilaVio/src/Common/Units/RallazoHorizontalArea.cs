@@ -146,9 +146,9 @@ namespace MilaVio.Common.Units
 		}
 		public override int GetHashCode()
 		{
-			// The hash ORs Top and Bottom, so equal areas always get equal hashes. Different areas
+			// The hash XORs the hashes of Top and Bottom, so equal areas always get equal hashes. Different areas
 			// may collide, for example Top 1, Bottom 2 and Top 3, Bottom 0 both give 3.
-			return Operator.Convert<T, int>(Operator<T>.Or(this.Top, this.Bottom));
+			return this.Top.GetHashCode() ^ this.Bottom.GetHashCode();
 		}
 		public static bool operator ==(RallazoHorizontalArea<T> area1, RallazoHorizontalArea<T> area2)
 		{
