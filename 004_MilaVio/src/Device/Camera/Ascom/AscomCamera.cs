@@ -79,8 +79,9 @@ namespace MilaVio.Device.Camera.Ascom
         {
             if (!m_thread.IsAlive)
             {
-                // A System.Threading.Thread cannot be restarted once it has run, so Start on a
-                // thread that has finished throws ThreadStateException.
+                // A System.Threading.Thread cannot be restarted once it has run, so a new thread
+                // is created before Start.
+                m_thread = new System.Threading.Thread((object o) => { Thread_CreateAscomObject(o); }) { Name = "RallazoAscomCamera" };
                 m_thread.Start(this);
             }
             //ask the thread to create the camera
