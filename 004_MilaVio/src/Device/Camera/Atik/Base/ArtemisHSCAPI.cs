@@ -15,7 +15,7 @@ namespace MilaVio.Device.Camera.Atik.Base
 		/// SetLastError lets callers read the native error with Marshal.GetLastWin32Error right
 		/// after each call.
 		/// </summary>
-		[DllImport("ArtemisHSC.dll", CharSet = CharSet.Ansi, SetLastError = true)]
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisAPIVersion", CharSet = CharSet.Ansi, SetLastError = true)]
 		private static extern int _ArtemisAPIVersion();
 		/// <summary>
 		/// This import has no CharSet or SetLastError, because it takes raw bytes and the public
@@ -25,13 +25,13 @@ namespace MilaVio.Device.Camera.Atik.Base
 		private static extern bool ArtemisDeviceName(int inDeviceIndex, [In][Out] byte[] outByteDeviceName);
 		[DllImport("ArtemisHSC.dll", CharSet = CharSet.Ansi, SetLastError = true)]
 		private static extern bool ArtemisDeviceSerial(int inDeviceIndex, [In][Out] StringBuilder outDeviceSerialNumber);
-		[DllImport("ArtemisHSC.dll", SetLastError = true)]
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisDeviceIsCamera", SetLastError = true)]
 		private static extern bool _ArtemisDeviceIsCamera(int inDeviceIndex);
-		[DllImport("ArtemisHSC.dll", SetLastError = true)]
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisCameraSerial", SetLastError = true)]
 		public static extern ARTEMISERROR _ArtemisCameraSerial(IntPtr hCam, ref int outFlags, ref int outSerial);
-		[DllImport("ArtemisHSC.dll", SetLastError = true)]
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisDisconnect", SetLastError = true)]
 		private static extern bool _ArtemisDisconnect(IntPtr hCam);
-		[DllImport("ArtemisHSC.dll", SetLastError = true)]
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisConnect", SetLastError = true)]
 		private static extern IntPtr _ArtemisConnect(int Device);
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern bool ArtemisDisconnectAll();
