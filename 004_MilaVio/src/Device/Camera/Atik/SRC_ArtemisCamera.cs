@@ -278,7 +278,7 @@ namespace MilaVio.Device.Camera.Atik
 			}
 			if (Crop.VerticalCropEnabled)
 			{
-				limitY = Crop.StartY - Crop.Height;
+				limitY = Crop.StartY;
 				sizeY = Crop.Height;
 			}
 
