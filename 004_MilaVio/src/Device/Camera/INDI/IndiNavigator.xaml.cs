@@ -198,8 +198,14 @@ namespace MilaVio.Device.Camera.INDI
 
             this.DeviceName = selectedDevice.Name;
             this.IP_ADDRESS = this.textbox_server_ip.Text;
-            // The port text must be an integer; int.Parse throws otherwise.
-            this.Port = int.Parse(this.textbox_server_port.Text);
+            // Port text that is not an integer ends the dialog without a selection.
+            int port;
+            if (!int.TryParse(this.textbox_server_port.Text, out port))
+            {
+                this.DialogResult = false;
+                return;
+            }
+            this.Port = port;
 
             this.DialogResult = true;
         }
