@@ -156,7 +156,7 @@ namespace MilaVio.Device.Camera.Qhy.Base
         [DllImport("WinQHYCAM.dll", SetLastError = true)]
         public static extern void HistInfo(int x, int y, byte[] InBuf, byte[] outBuf, bool enDebug);
         [DllImport("WinQHYCAM.dll", SetLastError = true)]
-        public static extern void Smooth(int x, int y, int bpp, byte[] InBuf, byte outBuf, bool enDebug);
+        public static extern void Smooth(int x, int y, int bpp, byte[] InBuf, byte[] outBuf, bool enDebug);
 
         [DllImport("WinQHYCAM.dll", SetLastError = true)]
         public static extern bool IsControlAvailable(CONTROL_ID id);
