@@ -26,6 +26,8 @@ namespace MilaVio.Device.Common
 
         public USIS_Value Data { get; set; }
 
+        private bool _loading;
+
         public UC_DeviceParamDouble()
         {
             InitializeComponent();
@@ -57,9 +59,11 @@ namespace MilaVio.Device.Common
         {
             USIS_Value val = data as USIS_Value;
             Data = val;
-            // Three decimals at most, so 1.23456 shows as "1.235". Re-parsing that text can then
-            // overwrite the stored value with the rounded one.
+            // Three decimals at most, so 1.23456 shows as "1.235". The stored value is kept
+            // while the text is loaded.
+            _loading = true;
             textbox_value.Text = val.Value.ToString("0.###");
+            _loading = false;
             checkbox_defined.IsChecked = data.IsDefinedInAcqusitionSequence;
         }
 
@@ -88,7 +92,7 @@ namespace MilaVio.Device.Common
                 return;
             }
 
-            if (Data.Value != n)
+            if (!_loading && Data.Value != n)
             {
                 Data.Value = n;
                 ParamChanged?.Invoke(sender, Data);
