@@ -28,7 +28,7 @@ namespace MilaVio.Device
 
         public DeviceParams()
         {
-            DEVICE_ID = DeviceIdentifier.Unknown;
+            DEVICE_ID = DeviceIdentifier.Unknown.Duplicate();
         }
 
         public virtual IDeviceParams CreateInstance()
