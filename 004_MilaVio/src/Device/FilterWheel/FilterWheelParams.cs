@@ -143,11 +143,12 @@ namespace MilaVio.Device.FilterWheel
 
             var typedDpSrc = dpSrc as FilterWheelParams;
 
-            // Only the defined flag is merged, and only when the source has it set; the slot
-            // number itself is not taken from the source.
+            // The defined flag and the slot number are merged, and only when the source has the
+            // flag set.
             if (typedDpSrc.IsDefined_Filter == true)
             {
                 IsDefined_Filter = typedDpSrc.IsDefined_Filter;
+                FILTER = typedDpSrc.FILTER;
             }
         }
 
