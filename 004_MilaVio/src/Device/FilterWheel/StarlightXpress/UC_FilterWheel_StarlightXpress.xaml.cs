@@ -91,7 +91,7 @@ namespace MilaVio.Device.FilterWheel.StarlightXpress
         {
             // Blocks the UI thread until the wheel stops or 10 s pass. The result is not shown,
             // and the labels refresh only on a device-updated event.
-            m_device.Rotate(new FilterWheelParams() { FILTER = this.m_slotToGo });
+            m_device?.Rotate(new FilterWheelParams() { FILTER = this.m_slotToGo });
         }
     }
 }
