@@ -135,6 +135,7 @@ namespace MilaVio.Device.FilterWheel
             if (PARAMS.IsDefined_Filter == checkbox_isDefinedFilter.IsChecked.Value) return;
 
             PARAMS.IsDefined_Filter = checkbox_isDefinedFilter.IsChecked.Value;
+            textbox_filter.IsEnabled = PARAMS.IsDefined_Filter;
             // This change is notified with null as the argument, unlike the slot edit, which
             // passes PARAMS.
             NotifyParamChanged(this, null);
