@@ -31,7 +31,7 @@ namespace MilaVio.Device.FilterWheel
             LoadStrings();
 
             // Reattaches whatever wheel the shared context already holds, so the window opens
-            // showing it. The argument must be non-null because Connected is read without a check.
+            // showing it. A null argument is accepted and leaves the window showing no device.
             ConnectDevice(this.Device.Filterwheel);
 
             AcquisitionEvent.Instance.StatusChanged += OnAcquisitionStatusChanged;
@@ -70,7 +70,7 @@ namespace MilaVio.Device.FilterWheel
         private void ConnectDevice(RallazoDevice_FilterWheel filterwheel)
         {
             this.Device.Filterwheel = filterwheel;
-            if (filterwheel.Connected)
+            if (filterwheel != null && filterwheel.Connected)
             {
                 this.button_chooseAcqDev.Content = MilaVio.Resources.Localization.RallazoStrings.WinCamConf_buttonChooseDevice_disconnect;
                 this.uc_details.Content = filterwheel.GetUserControl();
