@@ -166,7 +166,7 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
                 // valid only if LF is found there.
                 if (buffer[frame_end_index] != ASCII.LF)
                     frame_end_index += 1;
-                return buffer[frame_end_index] == ASCII.LF;
+                return frame_end_index < buffer_len && buffer[frame_end_index] == ASCII.LF;
             }
             catch (Exception)
             {
