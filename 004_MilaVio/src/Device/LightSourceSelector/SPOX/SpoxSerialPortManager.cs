@@ -19,6 +19,7 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
         /// receive handler.
         /// </summary>
         private int m_NbFrameToReceive;
+        private readonly object m_lock = new object();
         
 
         /// <summary>
@@ -78,9 +79,9 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
             // Only complete frames are handled; a partial line stays in the buffer until its '\n'
             // arrives.
             int indexEnd = m_buffer.IndexOf('\n');
-            // The test is "> 0", so a '\n' at index 0 stops the loop and that line is left unread
-            // in the buffer.
-            while (indexEnd > 0)
+            // The test is ">= 0", so a '\n' at index 0 is handled as an empty line and removed
+            // from the buffer.
+            while (indexEnd >= 0)
             {
                 String frame = m_buffer.Substring(0, indexEnd + 1);
 
@@ -93,12 +94,15 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
 
                     // Frames that fail to parse are still dropped from the buffer but do not count
                     // toward the expected replies.
-                    if (m_NbFrameToReceive > 0)
-                        m_NbFrameToReceive--;
-                    // Closing the port inside the handler ends the exchange. A command sent after
-                    // this reopens the port through SendCommand.
-                    if (m_NbFrameToReceive <= 0)
-                        m_serialPort.Close();
+                    lock (m_lock)
+                    {
+                        if (m_NbFrameToReceive > 0)
+                            m_NbFrameToReceive--;
+                        // Closing the port inside the handler ends the exchange. A command sent after
+                        // this reopens the port through SendCommand.
+                        if (m_NbFrameToReceive <= 0)
+                            m_serialPort.Close();
+                    }
 
                     OnFrameReceived?.Invoke(this, comframe);
                 }
@@ -140,23 +144,26 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
         /// </summary>
         public bool SendCommand(String text)
         {
-            if (!m_serialPort.IsOpen)
+            lock (m_lock)
             {
-                if (!OpenPort())
+                if (!m_serialPort.IsOpen)
                 {
-                    return false;
+                    if (!OpenPort())
+                    {
+                        return false;
+                    }
+
                 }
 
-            }
-
-            // Expected replies add up across commands. For example, "11\r\n" then "00\r\n" leaves
-            // the count at 3.
-            m_NbFrameToReceive++;
-            // An empty text throws here, before anything is written.
-            if (text[0] == '0')
+                // Expected replies add up across commands. For example, "11\r\n" then "00\r\n" leaves
+                // the count at 3.
                 m_NbFrameToReceive++;
+                // An empty text throws here, before anything is written.
+                if (text[0] == '0')
+                    m_NbFrameToReceive++;
 
-            m_serialPort.Write(text);
+                m_serialPort.Write(text);
+            }
 
             if (RallazoLogger.INSTANCE.Level > LogLevel.Basic)
                 RallazoLogger.LogInfo("SPOX command: " + text.Replace("\r", @"\r").Replace("\n", @"\n"), LogLevel.Expert, false);
