@@ -69,7 +69,7 @@ namespace MilaVio.Device.LightSourceSelector
         private void ConnectDevice(RallazoDevice_LightSourceSelector light_source_device)
         {
             DeviceContext.LightSourceSelector = light_source_device;
-            if (light_source_device.Connected)
+            if (light_source_device != null && light_source_device.Connected)
             {
                 button_connexion.Content = RallazoStrings.WinCamConf_buttonChooseDevice_disconnect;
                 uc_details.Content = light_source_device.GetUserControl();
