@@ -146,6 +146,7 @@ namespace MilaVio.Device.Rotator
             if (PARAMS.IsDefined_Angle != checkbox_isDefinedAngle.IsChecked.Value) 
             {
                 PARAMS.IsDefined_Angle = checkbox_isDefinedAngle.IsChecked.Value;
+                this.textbox_angle.IsEnabled = PARAMS.IsDefined_Angle;
                 // Passes null, unlike the angle edit, so listeners cannot depend on receiving the
                 // parameters here.
                 NotifyParamChanged(this, null);
