@@ -305,6 +305,7 @@ namespace MilaVio.Device.Software
             Window_NewDevice newDeviceWindow = new Window_NewDevice(userControl, RallazoStrings.WinNewDevice_NewCamera);
             if (newDeviceWindow.ShowDialog().Value)
             {
+                newCamera = userControl.Camera;
                 newCamera.Name = newDeviceWindow.Text;
                 RallazoRunningContext.Instance.DeviceInventory.SetCamera(newCamera);
                 combo_camera.SelectedIndex = combo_camera.Items.Add(newCamera);
