@@ -83,8 +83,13 @@ namespace MilaVio.Device.USIS.Com
                 NetworkStream nwStream = us_mgr._tcpClient.GetStream();
                 int numberOfBytesRead = nwStream.EndRead(result);
 
-                // A zero-byte read is not treated as end of stream here; the loop still re-arms
-                // the read below.
+                // A zero-byte read means the peer closed the stream, so the loop ends here
+                // until Connect is called again.
+                if (numberOfBytesRead == 0)
+                {
+                    return;
+                }
+
                 if (numberOfBytesRead > 0)
                 {
                     string str = BitConverter.ToString(us_mgr.m_buffer, 0, numberOfBytesRead);
