@@ -169,6 +169,8 @@ namespace MilaVio.Device.USIS.Simulator
                 }
                 catch (Exception ex)
                 {
+                    if (!client.Connected)
+                        break;
                 }
             }
 
