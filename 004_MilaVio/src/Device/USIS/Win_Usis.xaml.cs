@@ -64,9 +64,9 @@ namespace MilaVio.Device.USIS
             }
             else
             {
-                // Disconnect is called on Device with no null check, so the device must still be
-                // registered when the window really closes.
-                Device.Disconnect();
+                // Disconnect is called on Device only if the device is still registered when the
+                // window really closes.
+                Device?.Disconnect();
             }
         }
 
