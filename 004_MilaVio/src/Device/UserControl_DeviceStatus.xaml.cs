@@ -38,8 +38,9 @@ namespace MilaVio.Device
         /// </summary>
         public void UpdateUI()
         {
+            List<DeviceIdentifier> services = DEVICE_SERVICES ?? new List<DeviceIdentifier>();
             // Ajoute les devices qui ne sont pas encore affichés
-            foreach (DeviceIdentifier id in DEVICE_SERVICES)
+            foreach (DeviceIdentifier id in services)
             {
                 if (!m_dicCtrl.ContainsKey(id))
                 {
@@ -56,7 +57,7 @@ namespace MilaVio.Device
             // Ids to delete are collected first because m_dicCtrl cannot be modified while
             // enumerated.
             foreach (DeviceIdentifier id in m_dicCtrl.Keys)
-                if (!DEVICE_SERVICES.Contains(id))
+                if (!services.Contains(id))
                     delete_id_list.Add(id);
 
             foreach (DeviceIdentifier id in delete_id_list)
