@@ -56,6 +56,11 @@ namespace MilaVio.Device.eShelCalibration
 
         private void OnDeviceUpdated(object sender, DeviceEventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => OnDeviceUpdated(sender, e)));
+                return;
+            }
             if (e == null || e.DEVICE_TYPE != ERallazoDeviceType.eShelCalibration || Device == null)
                 return;
             // Only a real change moves the highlight and resends the selection, which keeps
