@@ -90,7 +90,7 @@ namespace MilaVio.Device.eShelCalibration
             DeviceContext.eShelCalibration = eShelCalibration;
 
             // Update button
-            if (eShelCalibration.Connected)
+            if (eShelCalibration != null && eShelCalibration.Connected)
             {
                 button_connexion.Content = RallazoStrings.WinCamConf_buttonChooseDevice_disconnect;
 
