@@ -122,7 +122,7 @@ namespace MilaVio.Device.eShelCalibration
 
                 // Stored by invariant name, not localized text, so the file reads the same under
                 // any UI language.
-                node_header.SetAttribute("LightSource", new RallazoEshelCalibration_LightSource(LightSource).InvariantName());
+                ((XmlElement)node_header).SetAttribute("LightSource", new RallazoEshelCalibration_LightSource(LightSource).InvariantName());
 
                 return true;
             }
