@@ -508,11 +508,13 @@ namespace MilaVio.Device.eShelCalibration.eShelPF0012
                 // TextId of the detected item holds the COM port name.
                 if (!_eShelSerialPort.Init(p_inDeviceId.TextId))
                 {
+                    _eShelSerialPort.PortName = "";
                     RallazoLogger.LogError(RallazoStrings.eShelCalibration_ConnexionFailure);
                     return false;
                 }
                 if (!_eShelSerialPort.Open())
                 {
+                    _eShelSerialPort.PortName = "";
                     RallazoLogger.LogError(RallazoStrings.eShelCalibration_ConnexionFailure);
                     return false;
                 }
@@ -547,6 +549,7 @@ namespace MilaVio.Device.eShelCalibration.eShelPF0012
         public override void Disconnect()
         {
             _eShelSerialPort.Close();
+            _eShelSerialPort.PortName = "";
         }
         #endregion
 
