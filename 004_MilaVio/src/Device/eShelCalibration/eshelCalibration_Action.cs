@@ -22,7 +22,7 @@ namespace MilaVio.Device.eShelCalibration
 
         /// <summary>
         /// Each action maps to an image class label: Led shows Object, Mirror shows Dark, Thorium
-        /// shows Flat and Tungsten shows Calibration.
+        /// shows Calibration and Tungsten shows Flat.
         /// </summary>
         public override string Name()
         {
@@ -33,9 +33,9 @@ namespace MilaVio.Device.eShelCalibration
                     break;
                 case EnumEshelCalibration_Action.Mirror: name = RallazoStrings.ERallazoImageClass_Dark;
                     break;
-                case EnumEshelCalibration_Action.Thorium: name = RallazoStrings.ERallazoImageClass_Flat;
+                case EnumEshelCalibration_Action.Thorium: name = RallazoStrings.ERallazoImageClass_Calibration;
                     break;
-                case EnumEshelCalibration_Action.Tungsten: name = RallazoStrings.ERallazoImageClass_Calibration;
+                case EnumEshelCalibration_Action.Tungsten: name = RallazoStrings.ERallazoImageClass_Flat;
                     break;
             }
             // A value outside the four cases gives an empty name.
