@@ -135,6 +135,9 @@ namespace MilaVio.Img.Crop
         /// </summary>
         private void WarnSetButton()
         {
+            if (Crop == null)
+                return;
+
             Boolean changed = false;
 
             if (Int32.TryParse(textbox_crop_start_x.Text, out int start_x) && start_x - 1 != Crop.StartX)
