@@ -125,7 +125,7 @@ namespace MilaVio.Img.Crop
         }
 
         /// <summary>
-        /// The entry is replaced by Crop itself, not a copy. The dialog returns false when the name
+        /// The entry is replaced by a copy of Crop. The dialog returns false when the name
         /// is no longer in the library or saving fails.
         /// </summary>
         private void button_update_Click(object sender, RoutedEventArgs e)
@@ -136,7 +136,7 @@ namespace MilaVio.Img.Crop
                 return;
             }
 
-            RallazoRunningContext.Instance.CroppingInventory.CroppingLibrary[CropName] = Crop;
+            RallazoRunningContext.Instance.CroppingInventory.CroppingLibrary[CropName] = Crop.Duplicate();
 
             if (!RallazoRunningContext.Instance.CroppingInventory.Save())
             {
