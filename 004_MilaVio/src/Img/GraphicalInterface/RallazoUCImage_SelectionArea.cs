@@ -282,12 +282,12 @@ namespace MilaVio.Img.GraphicalInterface
         {
             RallazoHorizontalArea<double> temp = new RallazoHorizontalArea<double>();
 
-            // With no selection the full height is returned, with bounds in work-axis order (Top
-            // above Bottom).
+            // With no selection the full height is returned, with bounds in screen order (Top at 0,
+            // Bottom at the height).
             if (!m_bIsAreaSelected)     // si la selection est invalide
             {
-                temp.Bottom = 0;
-                temp.Top = m_maxToolSize.Height;
+                temp.Bottom = m_maxToolSize.Height;
+                temp.Top = 0;
             }
             else
             {
