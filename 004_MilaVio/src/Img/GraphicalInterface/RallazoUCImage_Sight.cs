@@ -81,6 +81,7 @@ namespace MilaVio.Img.GraphicalInterface
         public override bool OnMouseLeftButtonDown(object sender, Point pos)
         {
             m_startPoint = KeepInArea(pos);
+            SIGHT_POINT = new PointD { X = m_startPoint.X, Y = m_startPoint.Y };
             UpdateUI();
             return true;
         }
@@ -89,6 +90,7 @@ namespace MilaVio.Img.GraphicalInterface
         {
             pos = KeepInArea(pos);
             PointD p = new PointD { X = pos.X, Y = pos.Y };
+            SIGHT_POINT = p;
 
             // Follows the mouse on every move without notifying; listeners are told only on button
             // release.
@@ -110,7 +112,7 @@ namespace MilaVio.Img.GraphicalInterface
 
         private void SetSightPos_Screen(PointD point, bool p_Notify = false)
         {
-	        bool notify = false;
+	        bool notify = true;
 
             Canvas.SetLeft(m_canvas, 0);
             // The canvas is anchored at the bottom edge, so line Y values are negative offsets
@@ -146,7 +148,7 @@ namespace MilaVio.Img.GraphicalInterface
 	
 
 
-            // The local flag is false here, so this path never notifies, whatever p_Notify says.
+            // Notifies only when the caller asks for it through p_Notify.
             if ( notify && p_Notify)
                 NotifyValuesCHanged();
         }
