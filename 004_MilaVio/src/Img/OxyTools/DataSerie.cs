@@ -247,9 +247,9 @@ namespace MilaVio.Img.OxyTools
         /// <param name="p_area"></param>
         public void SetArea(RallazoAreaInt p_area)
         {
-            // Left and Right are stored as the middle and end points, so the displayed left edge
-            // becomes 2·Left − Right rather than Left.
-            m_middle_point = new DataPoint(p_area.Left, p_area.Top);
+            // Left and Right are converted to the middle and end points, so the displayed left
+            // edge is Left.
+            m_middle_point = new DataPoint((p_area.Left + p_area.Right) / 2.0, p_area.Top);
             m_end_point = new DataPoint(p_area.Right, p_area.Bottom);
             NotifyValuesChanged();
         }
