@@ -689,23 +689,29 @@ namespace MilaVio.Img
 
                     if (decoder != null)
                     {
-                        BitmapSource bmp = decoder.Frames[0];
+                        BitmapSource bmp = new FormatConvertedBitmap(decoder.Frames[0], PixelFormats.Gray16, null, 0);
                         RallazoImage_Characteristics properties = new RallazoImage_Characteristics();
-                        properties.Width = (int)bmp.Width;
-                        properties.Height = (int)bmp.Height;
-                        // The ADU capacity is 2 raised to the bits per pixel; for example, 24 bpp
-                        // gives 16777216.
+                        properties.Width = bmp.PixelWidth;
+                        properties.Height = bmp.PixelHeight;
+                        // The ADU capacity is 2 raised to the bits per pixel; the Gray16 conversion
+                        // gives 65536.
                         properties.MaxPixelAduCapacity = Math.Pow(2, bmp.Format.BitsPerPixel);
 
                         Init(properties);
 
-                        // The row stride is in bytes of the decoded format, rounded up; for
-                        // example, 3 pixels at 24 bpp gives 9.
-                        int sourceBufferStride = (int)Math.Ceiling((float)bmp.Width * bmp.Format.BitsPerPixel / 8);
-                        bmp.CopyPixels(DATA, sourceBufferStride, 0);
+                        // The row stride is in bytes of the converted format, rounded up; for
+                        // example, 3 pixels at 16 bpp gives 6.
+                        int sourceBufferStride = (int)Math.Ceiling((float)bmp.PixelWidth * bmp.Format.BitsPerPixel / 8);
+                        ushort[] pixels = new ushort[bmp.PixelWidth * bmp.PixelHeight];
+                        bmp.CopyPixels(pixels, sourceBufferStride, 0);
+                        for (int i = 0; i < pixels.Length; i++)
+                            DATA[i] = pixels[i];
                     }
                     else
+                    {
                         RallazoLogger.LogWarning(String.Format(RallazoStrings.RallazoImage_LoadFromFile_badFormat, strFileName), LogLevel.Basic, true);
+                        return false;
+                    }
 
                 }
             }
@@ -730,15 +736,16 @@ namespace MilaVio.Img
                     max = p_src.DATA[i];
             }
 
-            // Only rescales when the source maximum exceeds the int range, and the rescale is
-            // applied to this image's own DATA; no values are copied from the source.
+            // Only rescales when the source maximum exceeds the int range; the source values are
+            // then copied into this image's own DATA.
+            double coef = 1;
             if (max > int.MaxValue)
             {
-                double coef = 0xffff / max;
-                for (int i = 0; i < p_src.DATA.Length; i++)
-                {
-                    DATA[i] = (int)(DATA[i] * coef);
-                }
+                coef = 0xffff / max;
+            }
+            for (int i = 0; i < p_src.DATA.Length; i++)
+            {
+                DATA[i] = (int)(p_src.DATA[i] * coef);
             }
         }
         public override int Max()
@@ -816,9 +823,9 @@ namespace MilaVio.Img
 
             int[] data2 = binImg.DATA;
 
-            for (int x = 0; x < binImg.Width - 1; x++)
+            for (int x = 0; x < binImg.Width; x++)
             {
-                for (int y = 0; y < binImg.Height - 1; y++)
+                for (int y = 0; y < binImg.Height; y++)
                 {
                     int idx2 = y * binImg.Width + x;
 
