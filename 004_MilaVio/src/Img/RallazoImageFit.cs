@@ -344,10 +344,10 @@ namespace MilaVio.Img {
 			if(area.Left > 0) {
 				FitsKey key;
 				if(m_header.GetKey("CROP_X", out key)) {
-					// An existing CROP_X is incremented by this crop's Left + 1 and stored back,
+					// An existing CROP_X is incremented by this crop's Left and stored back,
 					// so successive crops accumulate; e.g. a stored 11 followed by a crop at Left
-					// = 4 stores 16.
-					m_header.SetKey("CROP_X", key.KEYVAL_INT += area.Left + 1);
+					// = 4 stores 15.
+					m_header.SetKey("CROP_X", key.KEYVAL_INT += area.Left);
 				}
 				else {
 					m_header.SetKey("CROP_X", area.Left + 1);
@@ -356,7 +356,7 @@ namespace MilaVio.Img {
 			if(area.Top > 0) {
 				FitsKey key;
 				if(m_header.GetKey("CROP_Y", out key)) {
-					m_header.SetKey("CROP_Y", key.KEYVAL_INT += area.Top + 1);
+					m_header.SetKey("CROP_Y", key.KEYVAL_INT += area.Top);
 				}
 				else {
 					m_header.SetKey("CROP_Y", area.Top + 1);
