@@ -292,7 +292,7 @@ namespace MilaVio.Img
 			// The result covers only the overlapping wavelength range of the two spectra.
 			double b = Math.Max(this.PixelLambdaStart_Angstrom, p_imgRI.PixelLambdaStart_Angstrom);
 			double e = Math.Min(this.PixelLambdaEnd_Angstrom, p_imgRI.PixelLambdaEnd_Angstrom);
-			p_outImgRes.Init((int)(e - b), 1);
+			p_outImgRes.Init(Math.Max((int)((e - b) / this.PixelLambdaStep_Angstrom), 0), 1);
 			p_outImgRes.PixelLambdaStart_Angstrom = b;
 			p_outImgRes.PixelLambdaStep_Angstrom = this.PixelLambdaStep_Angstrom;
 
@@ -310,7 +310,7 @@ namespace MilaVio.Img
 			int indexSpect = (int)((b - this.PixelLambdaStart_Angstrom) / this.PixelLambdaStep_Angstrom);
 
 			for (int i = 0; i < ret.Length; i++)
-				ret[i] = spect[i] * mRI / RI[indexRI];
+				ret[i] = spect[i + indexSpect] * mRI / RI[i + indexRI];
 
 			return true;
 		}
@@ -371,7 +371,7 @@ namespace MilaVio.Img
 		public RallazoImageProcess Filter_Median(double width)
 		{
 			// A zero width becomes 0.1; cast to pixels without calibration this gives 0, so the
-			// window is empty.
+			// window is raised to one pixel below.
 			if (width == 0)
 				width = 0.1;
 
@@ -380,6 +380,8 @@ namespace MilaVio.Img
 			// 10-pixel window.
 			if (HasCalibration)
 				w_pix = (int)Math.Floor(width / PixelLambdaStep_Angstrom);
+			if (w_pix < 1)
+				w_pix = 1;
 
 
 			RallazoImageProcess ret = new RallazoImageProcess(this);
@@ -434,6 +436,8 @@ namespace MilaVio.Img
 		public void CutFrom(double wavelength)
 		{
 			int pix = GetPixelIndexForLambda(wavelength);
+			if (pix < 0)
+				pix = 0;
 
 			if (pix >= DATA.Length)
 				return;
@@ -457,9 +461,8 @@ namespace MilaVio.Img
 			if (pix >= Width)
 				pix = Width - 1;
 
-			// The new width is one more than the number of pixels copied, so the last slot stays
-			// zero.
-			int newWidth = Width - pix + 1;
+			// The new width is the number of pixels copied.
+			int newWidth = Width - pix;
 			double[] vals = new double[newWidth];
 
 			for (int i = pix; i < Width; i++)
@@ -581,8 +584,8 @@ namespace MilaVio.Img
 			double max = 0;
 			int width = DATA.Length - 1;
 			if (width > 0)
-				max = DATA[width--];
-			while (width-- != 0)
+				max = DATA[width];
+			while (width-- > 0)
 			{
 				if (max < DATA[width])
 					max = DATA[width];
@@ -717,8 +720,8 @@ namespace MilaVio.Img
 			int bufferHeight = this.Height / binning;
 			double[] buffer = new double[bufferWidth * bufferHeight];
 
-			for (int x = 0; x < bufferWidth - 1; x++)
-				for (int y = 0; y < bufferHeight - 1; y++)
+			for (int x = 0; x < bufferWidth; x++)
+				for (int y = 0; y < bufferHeight; y++)
 				{
 					int indexPixSrc = y * bufferWidth + x;
 					buffer[indexPixSrc] = 0;
