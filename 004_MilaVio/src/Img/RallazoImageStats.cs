@@ -329,7 +329,7 @@ namespace MilaVio.Img
                 maxPixelAduCapacityInt = (int)Image.MaxPixelAduCapacity;
             // Scales the mean gradient by area * capacity / total brightness, so a brighter image
             // does not score higher just for being brighter.
-            double factor = Area.Width * Area.Height * maxPixelAduCapacityInt / sumAdu;
+            double factor = (double)Area.Width * Area.Height * maxPixelAduCapacityInt / sumAdu;
             return ((stepAdu / stepCount) * factor);
         }
     }
