@@ -160,7 +160,7 @@ namespace MilaVio.Img
                 return true;
             }
 
-            if (startX < 0 || endX >= width || startY < 0 || endY >= height)
+            if (startX < 0 || endX > width || startY < 0 || endY > height)
             {
                 return false;
             }
