@@ -408,9 +408,10 @@ namespace MilaVio.Img
                 byte[] b = (byte[])it.Current;
                 for (int i = 0; i < b.Length; i++)
                 {
-                    // 8-bit data is shifted by +128 and 16-bit data by +32768, which maps signed
-                    // storage onto an unsigned range. For example, -32768 becomes 0.
-                    p_data[index++] = Operator.Convert<int, T>(b[i] + 128);
+                    // 8-bit data is already unsigned and copied as is. 16-bit data is shifted by
+                    // +32768, which maps signed storage onto an unsigned range. For example,
+                    // -32768 becomes 0.
+                    p_data[index++] = Operator.Convert<int, T>(b[i]);
                 }
             }
         }
