@@ -138,7 +138,7 @@ namespace MilaVio.Img
                 }
                 for (int y = areaSrc.Bottom; y < areaSrc.Top; y++)
                 {
-                    indexPoint = (areaSrc.Width * y) + areaSrc.Left;
+                    indexPoint = ((arraySrc == image.DATA ? image.Width : areaSrc.Width) * y) + areaSrc.Left;
                     int lineSize = areaSrc.Width;
                     while (lineSize-- > 0)
                     {
