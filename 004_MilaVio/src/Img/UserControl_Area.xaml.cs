@@ -77,6 +77,7 @@ namespace MilaVio.Img
                 textbox_workingAreaStartX.Visibility = value ? Visibility.Visible : Visibility.Hidden;
                 textbox_workingAreaHeight.Visibility = value ? Visibility.Visible : Visibility.Hidden;
                 textbox_workingAreaWidth.Visibility = value ? Visibility.Visible : Visibility.Hidden;
+                UpdateHID();
                 
             }
         }
