@@ -26,6 +26,8 @@ namespace MilaVio.Img
 
         private RallazoThreshold m_threshold = new RallazoThreshold();
 
+        private bool m_thresholdAssigned;
+
         private double m_maxADU;
 
         /// <summary>
@@ -105,6 +107,7 @@ namespace MilaVio.Img
             set 
             {
                 m_threshold = value;
+                m_thresholdAssigned = true;
                 // Before InitializeComponent the named controls may not exist yet, so the display
                 // is only refreshed once the control is initialized.
                 if (IsInitialized)
@@ -134,7 +137,14 @@ namespace MilaVio.Img
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            Threshold = new RallazoThreshold(0, MaxADUPerPixel);
+            if (!m_thresholdAssigned)
+            {
+                Threshold = new RallazoThreshold(0, MaxADUPerPixel);
+            }
+            else
+            {
+                UpdateIHM();
+            }
             LoadStrings();
         }
 
@@ -148,7 +158,7 @@ namespace MilaVio.Img
 
         private void UpdateIHM()
         {
-            // Slider values are only pushed once loaded. The Loaded handler assigns Threshold,
+            // Slider values are only pushed once loaded. The Loaded handler refreshes the display,
             // which brings the sliders in line.
             if (this.IsLoaded)
             {
