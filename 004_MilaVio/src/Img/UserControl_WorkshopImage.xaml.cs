@@ -415,8 +415,9 @@ namespace MilaVio.Img
             if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Alpy600, this.ObservationContext) || RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Lisa, this.ObservationContext))
             {
                 UserControlWT_ExtractionAreas wt = AddExtractionTools(p_hDataUpdated);
-                // This subscription is added again on every call, including when the tool is
-                // reused, so the selection handler can end up attached several times.
+                // The subscription is removed before it is added, so a reused tool keeps the
+                // selection handler only once.
+                wt.DataUpdated -= this.uc_image_OnSelectionAreaChanged;
                 wt.DataUpdated += this.uc_image_OnSelectionAreaChanged;
 
                 ProcessParams_Alpy params_alpy = GetAlpyParams();
@@ -427,6 +428,7 @@ namespace MilaVio.Img
             else if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Uvex, this.ObservationContext))
             {
                 UserControlWT_ExtractionAreas wt = AddExtractionTools(p_hDataUpdated);
+                wt.DataUpdated -= this.uc_image_OnSelectionAreaChanged;
                 wt.DataUpdated += this.uc_image_OnSelectionAreaChanged;
 
                 ProcessParams_Uvex params_uvex = GetUvexParameters();
@@ -639,7 +641,7 @@ namespace MilaVio.Img
         {
             // Threshold changes can fire during XAML loading, before the image and its controls
             // are ready.
-            if (!this.IsInitialized)
+            if (!this.IsInitialized || this.CurrentImage == null)
                 return;
 
             RallazoThreshold t = this.uc_threshold.Threshold;
@@ -731,7 +733,7 @@ namespace MilaVio.Img
 
         private ProcessParams_Alpy GetAlpyParams()
         {
-            if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Alpy600, this.ObservationContext) || RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Lisa, this.ObservationContext))
+            if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Alpy600, this.ObservationContext))
             {
                 if (this.ObservationContext is not null)
                     return this.ObservationContext.Process.Params as ProcessParams_Alpy;
@@ -798,6 +800,9 @@ namespace MilaVio.Img
         /// </summary>
         private void uc_threshold_OnThresholdAuto(object sender, EventArgs e)
         {
+            if (this.CurrentImage == null)
+                return;
+
             //1) Compute min_max
             RallazoThreshold newThreshold = new RallazoThreshold();
             if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Polarimetry, this.ObservationContext))
