@@ -104,10 +104,11 @@ namespace MilaVio.Img
             double clm = 0;
 
             //Verify that data is valid
-            PolyBezierSegment seg = (PolyBezierSegment)((PathGeometry)path_pofil.Data).Figures[0].Segments[0];
-            // A cast fails if no profile has been drawn yet. Each plotted column covers one unit
+            PathGeometry pgeo = path_pofil.Data as PathGeometry;
+            PolyBezierSegment seg = (pgeo != null && pgeo.Figures.Count > 0 && pgeo.Figures[0].Segments.Count > 0) ? pgeo.Figures[0].Segments[0] as PolyBezierSegment : null;
+            // seg is null if no profile has been drawn yet. Each plotted column covers one unit
             // of x, so the truncated X serves as the point index.
-            if (p_inPosition.X >= 0 && p_inPosition.X < seg.Points.Count)
+            if (seg != null && p_inPosition.X >= 0 && p_inPosition.X < seg.Points.Count)
             {
                 // The 2-unit margin must match the one in UpdateProfilDisplay, or the inverse is
                 // off.
@@ -198,9 +199,9 @@ namespace MilaVio.Img
                 
                 //Create profile display
                 PolyBezierSegment seg = new PolyBezierSegment();
-                // If every column has the same sum the range is zero, and the scale becomes
-                // infinite or NaN.
-                double valueScaleFactor = imgHeight / m_maxColPixelSum;
+                // If every column has the same sum the range is zero, and every point is placed
+                // on the baseline.
+                double valueScaleFactor = m_maxColPixelSum > 0 ? imgHeight / m_maxColPixelSum : 0;
 
                 for (int col = 0; col < workingArea.Width; col++)
                 {
