@@ -111,8 +111,8 @@ namespace MilaVio.Img
                 FileInfo l_file;
                 bool     l_isFullFile = false;
 
-                // A backslash marks a full path; a bare name is resolved against the session
-                // folder instead.
+                // A backslash marks a full path; a bare name is resolved against the current
+                // file's folder instead.
                 if(this.textbox_filename.Text.Contains("\\"))
                 {
                     l_isFullFile = true;
@@ -121,7 +121,7 @@ namespace MilaVio.Img
                 else
                 {
                     l_isFullFile = false;
-                    l_file = new FileInfo(RallazoRunningContext.Instance.Session.Folder?.ToString() +"\\"+ this.textbox_filename.Text);
+                    l_file = new FileInfo(File.Directory.FullName +"\\"+ this.textbox_filename.Text);
                 }
 
                 File = new FileInfo( l_file.FullName.Substring(0, l_file.FullName.Length - l_file.Extension.Length) + "." + EncodingFormat.ToString() );
