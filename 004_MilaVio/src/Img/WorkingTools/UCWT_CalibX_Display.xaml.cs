@@ -296,9 +296,16 @@ namespace MilaVio.Img.WorkingTools
             m_toolsLineLambda.Clear();
             m_toolsLineRing.Clear();
 
-            // Order crosses and numbers are cleared here without being unregistered from the
-            // display, unlike the line tools above. Redrawing then registers the same order keys
-            // again.
+            // Order crosses and numbers are unregistered and cleared in the same way as the line
+            // tools above.
+            foreach (string key in m_toolsOrderNum.Keys)
+            {
+                Display.UnregisterTool(key + "txt");
+            }
+            foreach (string key in m_toolsOrderSight.Keys)
+            {
+                Display.UnregisterTool(key);
+            }
             m_toolsOrderNum.Clear();
             m_toolsOrderSight.Clear();
         }
