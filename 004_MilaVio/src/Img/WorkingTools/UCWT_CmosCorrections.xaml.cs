@@ -138,9 +138,10 @@ namespace MilaVio.Img.WorkingTools
 			if (!this.IsInitialized || Display.CurrentImage?.Width == 0)
 				return;
 
-			//convert to sci
-			int di_x = (int)Math.Round(pt.X);
-			int di_y = (int)Math.Round(pt.Y);
+			//convert to sci: pt is already row-flipped by the caller, so only Draw's shift by one
+			//is undone on both axes.
+			int di_x = (int)Math.Floor(pt.X) + 1;
+			int di_y = (int)Math.Floor(pt.Y) + 1;
 			foreach (int key in m_level_map.Keys)
 			{
 				ImageSigmaResults info = m_level_map[key];
@@ -179,6 +180,9 @@ namespace MilaVio.Img.WorkingTools
 				display_size = 3;
 
 			bool display_exact_sigma = this.checkbox_level_only.IsChecked.Value;
+
+			if (Display.CurrentImage == null)
+				return;
 
 			Size img_size = new Size(Display.CurrentImage.Width, Display.CurrentImage.Height);
 
