@@ -280,7 +280,7 @@ namespace MilaVio.Img.WorkingTools
             double maxScopeValue = 0;
 
             this.path_curve.Data = CreatePathGeometry(this.m_histogram, m_total_pixel_count, this.grid_curves.ActualHeight, this.grid_curves.ActualWidth, out maxScopeValue);
-            label_legendTop.Content = maxScopeValue.ToString("00") + "%";
+            label_legendTop.Content = (m_total_pixel_count > 0 ? maxScopeValue * 100.0 / m_total_pixel_count : 0.0).ToString("00") + "%";
             label_legendBot.Content = (0).ToString("00") + "%";
         }
 
@@ -498,7 +498,7 @@ namespace MilaVio.Img.WorkingTools
                             int value = data[idx++];
                             // For example, with start 0 and a StepX of 1638.375, a value of 5000
                             // goes into column 3.
-                            int colIndex = (int)((value - start_adu) / StepX);
+                            int colIndex = (int)Math.Floor((value - start_adu) / StepX);
 
                             if (colIndex >= 0 && colIndex < this.ColumnsData.Count)
                             {
