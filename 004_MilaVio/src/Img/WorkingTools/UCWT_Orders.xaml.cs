@@ -273,8 +273,9 @@ namespace MilaVio.Img.WorkingTools
 
 		public void OnActivated(object sender, RoutedEventArgs args)
 		{
-			// Link already subscribes this handler. Each extra activation adds another
-			// subscription, and removing it removes only one.
+			// Link already subscribes this handler. It is removed first so that only one
+			// subscription exists.
+			Display.ImageChanged -= m_eventHandlerImage;
 			Display.ImageChanged += m_eventHandlerImage;
 			Visibility = Visibility.Visible;
 			m_menuButton.IsChecked = m_menuItem.IsChecked = Visibility == Visibility.Visible;
