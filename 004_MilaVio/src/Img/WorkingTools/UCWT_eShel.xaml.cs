@@ -178,7 +178,8 @@ namespace MilaVio.Img.WorkingTools
             m_text_reference_order.Init(size);
             m_text_first_order.Init(size);
             m_text_last_order.Init(size);
-            Draw();
+            if (ParamsEshel != null)
+                Draw();
         }
 
         private void RefreshLambda()
