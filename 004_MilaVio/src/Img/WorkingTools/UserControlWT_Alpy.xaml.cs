@@ -209,11 +209,13 @@ namespace MilaVio.Img.WorkingTools
                 {
                     rowBkgrdBot.Height = rowBkgrdTop.Height = new GridLength(0);
                 }
-                // Replaying the three Set handlers pushes the text values into the overlays and
-                // clears the red marks on the row buttons.
-                button_setTop_Click(null, null);
+                // Replaying the Set handlers pushes the text values into the overlays and
+                // clears the red marks on the row buttons; top and bottom only with a background.
+                if (alpy.Extraction.HasBackground)
+                    button_setTop_Click(null, null);
                 button_setSpectrum_Click(null, null);
-                button_setBottom_Click(null, null);
+                if (alpy.Extraction.HasBackground)
+                    button_setBottom_Click(null, null);
             }
             m_bIsInitializing = false;
         }
@@ -390,7 +392,7 @@ namespace MilaVio.Img.WorkingTools
                 m_params.Extraction.SpectrumArea = area;
                 uc_spectrum.Area = area;
                 button_editSpectrum.IsChecked = false;
-                button_validate.Background = Brushes.LightCoral;
+                WarnValidateButton();
             }
             // Runs even when nothing changed, so any finished mouse edit releases the display's
             // active tool.
@@ -405,7 +407,7 @@ namespace MilaVio.Img.WorkingTools
                 m_params.Extraction.BackgndTop = area;
                 uc_skyAreaTop.Area = area;
                 button_editTop.IsChecked = false;
-                button_validate.Background = Brushes.LightCoral;
+                WarnValidateButton();
             }
             Display.DeSelectTool();
         }
@@ -418,7 +420,7 @@ namespace MilaVio.Img.WorkingTools
                 m_params.Extraction.BackgndBottom = area;
                 uc_skyAreaBottom.Area = area;
                 button_editBottom.IsChecked = false;
-                button_validate.Background = Brushes.LightCoral;
+                WarnValidateButton();
             }
             Display.DeSelectTool();
         }
