@@ -95,7 +95,8 @@ namespace MilaVio.Img.WorkingTools
         public void OnDesactivated(object sender, RoutedEventArgs args)
         {
             Visibility = System.Windows.Visibility.Hidden;
-            m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
+            if (m_toolArea != null)
+                m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
 
             m_menuButton.IsChecked = m_menuItem.IsChecked = (Visibility == System.Windows.Visibility.Visible);
         }
