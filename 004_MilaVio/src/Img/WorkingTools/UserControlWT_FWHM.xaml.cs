@@ -113,7 +113,8 @@ namespace MilaVio.Img.WorkingTools
             Visibility = Visibility.Collapsed;
 
             Display.ImageChanged -= m_eventHandlerImage;
-            m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
+            if (m_toolArea != null)
+                m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
             m_menuItem.IsChecked = (bool)(m_menuButton.IsChecked = (Visibility == Visibility.Visible));
         }
         public void OnImageChanged(object sender, RallazoImageEventArgs args)
