@@ -99,10 +99,10 @@ namespace MilaVio.Img.WorkingTools {
 
         public void DataContextUpdated(object sender, EventArgs e) {
             ObservationAreas.Clear();
-            if (Display == null) {
+            if (Display == null || Display.CurrentImage == null) {
                 grid_histo.Visibility = Visibility.Hidden;
-                // Display is always null inside this branch, so the no-image text is the one
-                // shown.
+                // Display or its image is always null inside this branch, so the no-image text is
+                // the one shown.
                 if (Display == null || Display.CurrentImage == null || Display.CurrentImage.DATA.Length == 0) {
                     label_invalidADU.Content = RallazoStrings.UCWTHistogram_noImage;
                 }
@@ -294,9 +294,8 @@ namespace MilaVio.Img.WorkingTools {
             outMaxVal = maxVal;
 
             PathSegmentCollection segments = new PathSegmentCollection();
-            // Maps bar Start values in ADU to pixels. In linear mode Start begins at 0, so bar i
-            // lands at i times the column width; in around-max mode Start is offset by the mean,
-            // so the same formula shifts bars horizontally.
+            // Maps bar Start values in ADU, taken relative to the first bar's Start, to pixels, so
+            // bar i lands at i times the column width in both linear and around-max modes.
             double scaleX = displayWidth / (histogram.ColumnsCount * histogram.StepX);
             double scaleY = displayHeight / maxVal;
             double columnWidth = displayWidth / histogram.ColumnsCount;
@@ -304,7 +303,7 @@ namespace MilaVio.Img.WorkingTools {
             for (int index = 0; index < histogram.ColumnsCount; index++) {
                 if (columnSelected.Contains(index)) {
                     HistogramColumn column = histogram.ColumnsData[index];
-                    point.X = column.Start * scaleX;
+                    point.X = (column.Start - histogram.ColumnsData[0].Start) * scaleX;
                     point.Y = displayHeight;
                     // Clamped at the top edge because bars left of the scaling start may exceed
                     // the scale maximum.
