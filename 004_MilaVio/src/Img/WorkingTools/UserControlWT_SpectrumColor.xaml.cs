@@ -164,7 +164,8 @@ namespace MilaVio.Img.WorkingTools
 		{
 			this.Visibility = Visibility.Collapsed;
 			Display.ImageChanged -= m_eventHandlerImage;
-			m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
+			if (m_toolArea != null)
+				m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
 			m_menuButton.IsChecked = m_menuItem.IsChecked = (this.Visibility == Visibility.Visible);
 		}
 
