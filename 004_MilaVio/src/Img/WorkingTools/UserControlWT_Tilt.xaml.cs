@@ -154,7 +154,10 @@ namespace MilaVio.Img.WorkingTools
         {
             this.Visibility = System.Windows.Visibility.Hidden;
             this.Display.ImageChanged -= m_eventHandlerImage;
-            m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
+            if (m_toolArea != null)
+            {
+                m_toolArea.OnValuesChanged -= m_eventHandlerSelectedAreaChanged;
+            }
             m_menuButton.IsChecked = m_menuItem.IsChecked = (this.Visibility == System.Windows.Visibility.Visible);
         }
 
