@@ -280,7 +280,7 @@ namespace MilaVio.Observation.Basket
                 else
                     Header = header;
                 // looking for list of images
-                XmlNode node_imageList = RallazoXmlTools.FindNode(p_xmlNodeRoot, "ImageList", false);
+                XmlNode node_imageList = RallazoXmlTools.FindNode(node_basket, "ImageList", false);
                 if (node_imageList == null)
                     return false;
                 // read image list
@@ -565,9 +565,9 @@ namespace MilaVio.Observation.Basket
         #region Duplicate
         public virtual BasketHeader Duplicate()
         {
-            // ClassType is not copied; the clone keeps the type set by CreateInstance, Generic for
-            // the base class.
+            // ClassType is copied, so the clone keeps the type of this header.
             BasketHeader clone = CreateInstance();
+            clone.ClassType = new EBasketType(this.ClassType.Value);
             clone.Name = this.Name;
             clone.Id = Id.Duplicate();
             clone.Duplicated = this.Duplicated;
