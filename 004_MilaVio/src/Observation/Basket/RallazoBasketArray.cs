@@ -132,8 +132,7 @@ namespace MilaVio.Observation.Basket
         }
 
         /// <summary>
-        /// Returns true once a Flat basket is found, even when GetImage fails, so the flat image is
-        /// not checked here.
+        /// Returns true once a Flat basket is found and its master image is loaded by GetImage.
         /// </summary>
         public bool GetFlatMaster(RallazoObservation p_obs, out RallazoImageAcq p_outFlat)
         {
@@ -144,8 +143,7 @@ namespace MilaVio.Observation.Basket
             {
                 if (basket.Header.Id.RallazoType.Value == EnumRallazoImageClass.Flat)
                 {
-                    RallazoImageLibrary.Instance.GetImage(p_obs.Process.GetFilename(basket.Header.Id, ERallazoProcessStep.master), out p_outFlat);
-                    bFlatComputed = true;
+                    bFlatComputed = RallazoImageLibrary.Instance.GetImage(p_obs.Process.GetFilename(basket.Header.Id, ERallazoProcessStep.master), out p_outFlat);
                     break;
                 }
             }
