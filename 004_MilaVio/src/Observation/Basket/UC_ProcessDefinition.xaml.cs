@@ -104,6 +104,16 @@ namespace MilaVio.Observation.Basket
         {
             this.ProcessDefinition = process_definition;
             this.Refresh();
+            if (this.ProcessDefinition != null)
+            {
+                // Show the current order's parameters from the new definition.
+                ProcessStepParamsDictionary def = null;
+                if (this.ProcessDefinition.ProcessStepDefaultParams.ContainsKey(this.OrderId))
+                {
+                    def = this.ProcessDefinition.ProcessStepDefaultParams[this.OrderId];
+                }
+                this.ucParams_order.SetContext(def, this.ProcessDefinition.ID);
+            }
         }
 
         private void Refresh()
