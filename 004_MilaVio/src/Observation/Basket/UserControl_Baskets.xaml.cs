@@ -115,6 +115,7 @@ namespace MilaVio.Observation.Basket
 
         public void SetPreviewMode()
         {
+            uc_basket.IsEnabled = false;
             for (int i = 0; i < listbox_baskets.Items.Count; i++)
             {
                 if (listbox_baskets.Items[i] is RallazoTabItem)
@@ -279,7 +280,7 @@ namespace MilaVio.Observation.Basket
             {
                 // This removes the entry only when the key is absent, so an entry is never
                 // actually removed here.
-                if (!m_dicSelectedIndex.ContainsKey(Observation))
+                if (Observation != null && !m_dicSelectedIndex.ContainsKey(Observation))
                     m_dicSelectedIndex.Remove(Observation);
                 uc_basket.SetSource(Commons.UiContext, null);
             }
