@@ -334,7 +334,7 @@ namespace MilaVio.Observation.Definition.Context
 
 		private void button_siteDel_Click(object sender, RoutedEventArgs e)
 		{
-			if (combobox_site.Items.Count > 1 && MessageBox.Show(RallazoStrings.UCSessionContext_confirmation, RallazoStrings.UCSessionContext_confirmationQuestion, MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+			if (combobox_site.Items.Count > 1 && combobox_site.SelectedItem != null && MessageBox.Show(RallazoStrings.UCSessionContext_confirmation, RallazoStrings.UCSessionContext_confirmationQuestion, MessageBoxButton.OKCancel) == MessageBoxResult.OK)
 			{
 				int index_selection = combobox_site.SelectedIndex;
 
@@ -434,11 +434,11 @@ namespace MilaVio.Observation.Definition.Context
 
 		private void combobox_instrument_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (combobox_instrument.SelectedItem != null && !SessionContext.Instrument.Equals((RallazoInstrument)combobox_instrument.SelectedItem))
+			if (combobox_instrument.SelectedItem != null && (SessionContext.Instrument == null || !SessionContext.Instrument.Equals((RallazoInstrument)combobox_instrument.SelectedItem)))
 			{
 				// The inventory is keyed by instrument name, so an instrument whose name is not in
 				// it would be lost when replaced.
-				if (!RallazoRunningContext.Instance.DeviceInventory.DicInstrument.ContainsKey(SessionContext.Instrument.Name))
+				if (SessionContext.Instrument != null && !RallazoRunningContext.Instance.DeviceInventory.DicInstrument.ContainsKey(SessionContext.Instrument.Name))
 				{
 					Window_KeepContextItem _keepInstrument = new Window_KeepContextItem() ;
 					_keepInstrument.Init(SessionContext.Instrument.Name, RallazoStrings.Win_KeepInstrument_WarningMessage, RallazoStrings.Win_KeepInstrument_SaveOld);
@@ -484,7 +484,8 @@ namespace MilaVio.Observation.Definition.Context
 			if ((bool)win_newInstrument.ShowDialog())
 			{
 				RallazoInstrument newinstrument = win_newInstrument.GetInstrument() ;
-				RallazoRunningContext.Instance.DeviceInventory.SetInstrument(newinstrument);
+				if (RallazoRunningContext.Instance.DeviceInventory != null)
+					RallazoRunningContext.Instance.DeviceInventory.SetInstrument(newinstrument);
 				combobox_instrument.SelectedIndex = combobox_instrument.Items.Add(newinstrument);
 			}
 		}
@@ -502,7 +503,7 @@ namespace MilaVio.Observation.Definition.Context
 				combobox_instrument.Items.RemoveAt(index_selection);
 
 				// set index
-				if (index_selection < combobox_instrument.Items.Count)
+				if (index_selection <= combobox_instrument.Items.Count)
                 {
 					combobox_instrument.SelectedIndex = Math.Max(index_selection - 1, 0);
 				}
