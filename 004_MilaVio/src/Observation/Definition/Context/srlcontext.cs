@@ -242,13 +242,13 @@ namespace MilaVio.Observation.Definition.Context
         }
 
         /// <summary>
-        /// Expects a direction letter, then hours, 'd', minutes, 'm', seconds, 's', millis. For
+        /// Expects a direction letter, then hours, 'd' or 'h', minutes, 'm', seconds, 's', millis. For
         /// example, "E2d30m0s0" gives Est and 2·15 + 30·0.25 = 37.5°. Fields after the fourth are
         /// ignored.
         /// </summary>
         public bool FromString(string p_inCoordinates)
         {
-            char[] separators = new char[] {'d', 'm', 's'};
+            char[] separators = new char[] {'d', 'h', 'm', 's'};
             string [] coordinates = p_inCoordinates.Split(separators);
             if (coordinates.Length < 4)
                 return false;
