@@ -63,9 +63,11 @@ namespace MilaVio.Observation.Definition.Context
         {
             if (e.Key == Key.Return)
             {
-                // This handler calls Create without the duplicate check, so a clashing name would
-                // overwrite the stored site.
-                button_CREATE_Click(this, null);
+                // This handler calls Create only when the site name is not already registered.
+                if (!RallazoRunningContext.Instance.ObservationSites.Exists(Site.Name))
+                {
+                    button_CREATE_Click(this, null);
+                }
             }
         }
 
