@@ -359,10 +359,8 @@ namespace MilaVio.Observation.Definition
             label_process_value.Content = processName;
 
             ucObject.SetSource(OBSERVATION.ObsObject);
-            // The type row is only ever hidden here. A later non-Echelle source does not show it
-            // again.
-            if (OBSERVATION.Process.ProcessIdentifier.IsEchelle())
-                ucObject.ShowType = false;
+            // The type row is hidden for Echelle processes and shown for all others.
+            ucObject.ShowType = !OBSERVATION.Process.ProcessIdentifier.IsEchelle();
 
             ucContext.SetSessionContext(OBSERVATION.Context);
             UpdateIhmColor();
@@ -384,10 +382,13 @@ namespace MilaVio.Observation.Definition
 
         private void uc_session_OnDataChanged(object sender, EventArgs e)
         {
-            // The snapshot is not refreshed after a reset. Once the context differs from it, every
-            // later data change resets the results again. The observation is saved every time.
+            // The snapshot is refreshed after a reset, so only a further context change resets the
+            // results again. The observation is saved every time.
             if (!m_oldContext.IsEqual(OBSERVATION.Context))
+            {
                 OBSERVATION.Process.Results.STATUS_MGR.Reset();
+                m_oldContext = OBSERVATION.Context.Duplicate();
+            }
 
             UpdateIhmColor();
             OBSERVATION.Save();
