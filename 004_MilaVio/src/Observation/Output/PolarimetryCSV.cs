@@ -189,8 +189,12 @@ namespace MilaVio.Observation.Output
                         result = result + res.SpotB_ADU.ToString(m_culture) + ";";
                         result = result + (res.SpotA_ADU + res.SpotB_ADU).ToString(m_culture) + ";";
                         // A row is written only if at least one basket had an image at this index.
-                        // A basket with fewer images adds no cells to the later rows.
+                        // A basket with fewer images adds empty cells to the later rows.
                         exitLoop = true;
+                    }
+                    else
+                    {
+                        result = result + ";;;";
                     }
                 }
 
