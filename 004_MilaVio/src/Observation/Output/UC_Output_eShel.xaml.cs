@@ -445,9 +445,9 @@ namespace MilaVio.Observation.Output
                     // name.
                     FileInfo tmp = new FileInfo(filename.Substring(0, filename.LastIndexOf('.')) + ".dat");
 
-                    // Only files that exist before writing are recorded for deletion, so a DAT
-                    // file created by this export for the first time stays on disk afterwards.
-                    if(tmp.Exists )
+                    // Only files that did not exist before writing are recorded for deletion, so a
+                    // DAT file already on disk stays there afterwards.
+                    if(!tmp.Exists )
                     {
                         filesTmp.Add(tmp);
                     }
