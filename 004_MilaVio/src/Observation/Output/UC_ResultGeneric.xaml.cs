@@ -191,8 +191,9 @@ namespace MilaVio.Observation.Output
             FileInfo fileIn = GetResultFilename();
             // When no final file exists, the first main-object basket entry is exported instead of
             // the result file.
-            if (fileIn == null || m_basketObject.Count == 0)
+            if (fileIn == null)
             {
+                if (m_basketObject.Count == 0) return;
                 filename = m_basketObject[0];
             }
             else
@@ -215,8 +216,9 @@ namespace MilaVio.Observation.Output
             Img.RallazoImageProcess image;
             string filename = "";
             FileInfo fileIn = GetResultFilename();    
-            if (fileIn == null || m_basketObject.Count == 0)
+            if (fileIn == null)
             {
+                if (m_basketObject.Count == 0) return;
                 filename = m_basketObject[0];
             }
             else
@@ -232,7 +234,7 @@ namespace MilaVio.Observation.Output
             // The default name swaps the extension for .dat, for example result.fit becomes
             // result.dat.
             if (!RallazoFileDlg.ShowDialog(false, RallazoFileDlg.Filter_DAT, true,
-                RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + fileIn.Name.Replace(fileIn.Extension, ".dat"), out saveFileInfo)) return;
+                RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + Path.ChangeExtension(filename, ".dat"), out saveFileInfo)) return;
             
             image.WriteDatFile(saveFileInfo);          
         }
