@@ -374,6 +374,7 @@ namespace MilaVio.Observation.Process.Calibration
             if (m_ehRiBuilderCreateRi == null)
                 m_ehRiBuilderCreateRi = new EventHandler(OnRiBuilderCreateRi);
 
+            MilaVio.Common.Context.RallazoRunningContext.Instance.WinRiBuilder.FinalImageSaved -= m_ehRiBuilderCreateRi;
             MilaVio.Common.Context.RallazoRunningContext.Instance.WinRiBuilder.FinalImageSaved += m_ehRiBuilderCreateRi;
             MilaVio.Common.Context.RallazoRunningContext.Instance.WinRiBuilder.Show();
 
