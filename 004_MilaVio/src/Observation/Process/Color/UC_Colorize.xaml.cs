@@ -234,9 +234,9 @@ namespace MilaVio.Observation.Process.Color {
 			RallazoImageAcq img = new RallazoImageAcq();
 			if (img.Load(info.FullName, true)) {
 				// The coefficients are truncated to int, so 0.8 gives 0 and 1.9 gives 1. The
-				// colour layer is filled only when all three are zero or below; the result file
+				// colour layer is filled only when at least one is above zero; the result file
 				// always passes 0, 0, 0.
-				if (red <= 0 && green <= 0 && blue <= 0) {
+				if (red > 0 || green > 0 || blue > 0) {
 					img.COLOR_LAYER.Alloc(img.DATA.Length);
 					for (int i = 0; i < img.DATA.Length; i++) {
 						img.COLOR_LAYER.LAYER_BLUE[i] = blue;
