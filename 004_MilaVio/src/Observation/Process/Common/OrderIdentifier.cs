@@ -105,12 +105,12 @@ namespace MilaVio.Observation.Process.Common {
         /// <param name="pos_x"></param>
         /// <param name="pos_y"></param>
         public OrderIdentifier(bool is_set, int order, int pos_x, int pos_y) {
-            // The position setters that run next set IsSet to true, so the is_set argument is
-            // always overridden.
+            // The fields are set directly so that the position setters do not override the
+            // is_set argument.
             IsSet = is_set;
             Order = order;
-            PositionX = pos_x;
-            PositionY = pos_y;
+            m_posX = pos_x;
+            m_posY = pos_y;
         }
 
 
