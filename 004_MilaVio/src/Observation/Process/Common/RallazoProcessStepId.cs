@@ -81,6 +81,7 @@ namespace MilaVio.Observation.Process.Common
                 // separator stay before "X_".
                 if ( tokens.Length > 3 )
                 {
+                    filename += "_";
                     for ( int i = 2; i < length - 1; i++ ) filename += tokens[i] + "_";
                 }
                 else
@@ -298,6 +299,7 @@ namespace MilaVio.Observation.Process.Common
                 case "eShelCalibDetection":
                 case "EchelleCalibrationDetection": return ( ERallazoProcessStep.echelleCalibDetection );
                 case "eShelCalibX":
+                case "CalibrationX_Echelle":
                 case "EchelleCalibration": return ( ERallazoProcessStep.echelleCalibX );
                 // These two names load as the plain intensity correction step, not the echelle
                 // one.
@@ -328,7 +330,7 @@ namespace MilaVio.Observation.Process.Common
                 case ERallazoProcessStep.Scale: return ( "_N" );
                 case ERallazoProcessStep.calibIR: return ( "_R" );
                 case ERallazoProcessStep.echelleCalibIR: return ( "_R" );
-                case ERallazoProcessStep.echelleCalibDetection: return ( "CD" );
+                case ERallazoProcessStep.echelleCalibDetection: return ( "_CD" );
                 case ERallazoProcessStep.calibX: return ( "_C" );
                 case ERallazoProcessStep.echelleCalibX: return ( "_C" );
                 case ERallazoProcessStep.extraction: return ( "_E" );
