@@ -72,7 +72,7 @@ namespace MilaVio.Observation.Process.Dispersion {
         //compute the whole process with the "Automatic Dispersion Computation" method
         public static int EntireProcess(RallazoImageProcess SpArNe, ProcessStepParams_DispersionAuto p_params, out DispersionAutoResults p_results) {
             // Returns -1 when no line is identified, otherwise the result of Coeff_Polynome, which
-            // is always 0. Each stage's arrays are stored in p_results as it runs.
+            // is 0, or -1 when the final fit fails. Each stage's arrays are stored in p_results as it runs.
             p_results = new DispersionAutoResults();
 
             double[] ArNeRef = p_params.ReferencesLines.LINES;
@@ -596,6 +596,9 @@ namespace MilaVio.Observation.Process.Dispersion {
             // RaiesDetExploiteesPix are index-aligned with one another, not with the inputs, and
             // the pixels stay 1-based.
             TCoeff = polyfit(pDetecteesPix, VecLambdaRef, DegPol);                          //on refait le calcul avec les valeurs exploitées seulement
+            if (TCoeff.Length == 0) {
+                erreur = -1;
+            }
             RaiesDetExploiteesLam = polynome(RaiesDetExploiteesPix, TCoeff);
 
             Deltas = new double[pLambdaRaiesExploitees.Length];
