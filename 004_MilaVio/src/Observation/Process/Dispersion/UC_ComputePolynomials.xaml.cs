@@ -231,9 +231,9 @@ namespace MilaVio.Observation.Process.Dispersion
                 return;
             }
 
-            // The array starts empty and gets five slots on the first compute, enough for order 4.
+            // The array gets five slots whenever it holds fewer, enough for order 4.
             // It is zeroed so that higher terms from an earlier, higher-order fit do not linger.
-            if (CalibCoefs.Length < 1)
+            if (CalibCoefs.Length < 5)
                 CalibCoefs = new double[5];
             for (int i = 0; i < CalibCoefs.Length; ++i)
                 CalibCoefs[i] = 0;
