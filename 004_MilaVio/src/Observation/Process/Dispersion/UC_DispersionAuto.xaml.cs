@@ -154,6 +154,9 @@ namespace MilaVio.Observation.Process.Dispersion {
         private void button_Run_Click_1(object sender, RoutedEventArgs e) {
             listview_linesResults.Items.Clear();
 
+            if (m_img == null) {
+                return;
+            }
 
             UpdateDisplay();
 
