@@ -75,7 +75,7 @@ namespace MilaVio.Observation.Process.Dispersion
         {
             // Work on a copy so edits never touch the caller's object. This must come before the
             // text assignments below: each one fires its TextChanged handler, which compares
-            // against these values, so the loaded values match and the OK button stays disabled.
+            // against these values, so the loaded values match and leave the OK button as it is.
             PARAMS_DISPERSION_AUTO = (paramDispAuto.Duplicate() as ProcessStepParams_DispersionAuto);
             // The "0.###" format shows at most three decimals. For example, 0.12345 is displayed
             // as "0.123", and re-parsing that text gives a value different from the stored one.
@@ -232,8 +232,8 @@ namespace MilaVio.Observation.Process.Dispersion
 
         private void textbox_minIdLines_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Each handler sets the OK button from its own box alone, so the box edited last
-            // decides the button state.
+            // Each handler checks its own box alone. An invalid entry disables the OK button and a
+            // new value enables it.
             bool paramsChanged = true;
             int newValue;
             if (!int.TryParse(textbox_minIdLines.Text, out newValue))
@@ -245,9 +245,9 @@ namespace MilaVio.Observation.Process.Dispersion
             {
                 textbox_minIdLines.Background = m_default_background;
             }
-            // A value equal to the stored one is not a change, so OK stays disabled.
+            // A value equal to the stored one is not a change, so it leaves the OK button as it is.
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.MinimalIdendifiedLine)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_polyDegree_TextChanged(object sender, TextChangedEventArgs e)
@@ -264,7 +264,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 textbox_polyDegree.Background = m_default_background;
             }
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.DispersionPolynomialDegree)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_MinNbPixelInLine_TextChanged(object sender, TextChangedEventArgs e)
@@ -281,7 +281,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 textbox_MinNbPixelInLine.Background = m_default_background;
             }
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.MinPixelInLine)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_section_TextChanged(object sender, TextChangedEventArgs e)
@@ -298,7 +298,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 textbox_section.Background = m_default_background;
             }
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.TailleTroncon)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_backRate_TextChanged(object sender, TextChangedEventArgs e)
@@ -316,7 +316,7 @@ namespace MilaVio.Observation.Process.Dispersion
             }
             // Doubles are compared exactly against the stored value.
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.BackgndRate)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_thresholdSigmaCoref_TextChanged(object sender, TextChangedEventArgs e)
@@ -333,7 +333,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 textbox_thresholdSigmaCoref.Background = m_default_background;
             }
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.ThresholdSigmaCoef)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         private void textbox_residualTolerance_TextChanged(object sender, TextChangedEventArgs e)
@@ -350,7 +350,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 textbox_residualTolerance.Background = m_default_background;
             }
             if (paramsChanged && newValue == PARAMS_DISPERSION_AUTO.ResidualTolerance_nm)
-                paramsChanged = false;
+                paramsChanged = button_set.IsEnabled;
             button_set.IsEnabled = paramsChanged;
         }
         #endregion
