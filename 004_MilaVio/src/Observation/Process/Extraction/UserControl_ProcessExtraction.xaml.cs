@@ -121,8 +121,8 @@ namespace MilaVio.Observation.Process.Extraction
 		private void UserControl_Loaded(object sender, RoutedEventArgs e)
 		{
 			// Needs OBSERVATION to be set by SetSource before the control is loaded.
-			uc_basketMain.SetSource(OBSERVATION, OBSERVATION.Baskets.GetBasket_MainObject(), ERallazoProcessStep.preprocess, ERallazoProcessStep.extraction);
-			uc_basketCali.SetSource(OBSERVATION, OBSERVATION.Baskets.GetBasket_CalibObject(), ERallazoProcessStep.preprocess, ERallazoProcessStep.extraction);
+			uc_basketMain.SetSource(OBSERVATION, OBSERVATION.Baskets.GetBasket_MainObject(), ERallazoProcessStep.geometry, ERallazoProcessStep.extraction);
+			uc_basketCali.SetSource(OBSERVATION, OBSERVATION.Baskets.GetBasket_CalibObject(), ERallazoProcessStep.geometry, ERallazoProcessStep.extraction);
 		}
 
 		UserControl_NavigateBasketProcess m_lastBasketUC = null;
