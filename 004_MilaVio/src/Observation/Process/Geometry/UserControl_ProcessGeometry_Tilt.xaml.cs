@@ -271,7 +271,10 @@ namespace MilaVio.Observation.Process.Geometry
                         m_ucWsTiltTool.SetContext(this.OBSERVATION, null);
                         // The file name is added as the second format argument, after the
                         // observation name.
-                        ClientFrame.SetContent(m_ucWsTiltTool, string.Format(RallazoStrings.FreeDesk_TiltCompute + ": {1}", this.OBSERVATION.Name, fiPreprocess.Name));
+                        if (this.ClientFrame != null)
+                        {
+                            ClientFrame.SetContent(m_ucWsTiltTool, string.Format(RallazoStrings.FreeDesk_TiltCompute + ": {1}", this.OBSERVATION.Name, fiPreprocess.Name));
+                        }
                     }
                 }
             }
@@ -295,7 +298,10 @@ namespace MilaVio.Observation.Process.Geometry
                 if (textANGLE != this.ProcessParam.Geometry.Tilt_dg)
                 {
                     TiltValueChangedEventArgs arg = new TiltValueChangedEventArgs(textANGLE);
-                    SelectedValueChanged(this, arg);
+                    if (SelectedValueChanged != null)
+                    {
+                        SelectedValueChanged(this, arg);
+                    }
                 }
             }
         }
