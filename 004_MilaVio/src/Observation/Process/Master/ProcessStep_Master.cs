@@ -149,9 +149,9 @@ namespace MilaVio.Observation.Process.Master
       if (difX >= difY)
       {
         points = new double[(int)difX]; 
-        double m = (int)((p_pt2.Y - p_pt1.Y) / difX);
-        int ir = (m < 0 ? -1 : 1);
-        for (int i = (int)p_pt1.X; i < p_pt2.X; i+=ir )
+        double m = (p_pt2.Y - p_pt1.Y) / difX;
+        int ir = (p_pt2.X < p_pt1.X ? -1 : 1);
+        for (int i = (int)p_pt1.X; p < points.Length; i+=ir )
         {
           int ii = (int)(p_pt1.Y + m * p);
           points[p++] = p_flat.GetAt(i, ii);
@@ -160,9 +160,9 @@ namespace MilaVio.Observation.Process.Master
       else
       {
         points = new double[(int)difY]; 
-        double m = (int)((p_pt2.X - p_pt1.X) / difY);
-        int ir = (m < 0 ? -1 : 1);
-        for (int i = (int)p_pt1.Y; i < p_pt2.Y; i+=ir )
+        double m = (p_pt2.X - p_pt1.X) / difY;
+        int ir = (p_pt2.Y < p_pt1.Y ? -1 : 1);
+        for (int i = (int)p_pt1.Y; p < points.Length; i+=ir )
         {
           int ii = (int)(p_pt1.X + m * p);
           points[p++] = p_flat.GetAt(ii, i);
