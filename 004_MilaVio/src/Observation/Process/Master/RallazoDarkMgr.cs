@@ -65,6 +65,10 @@ namespace MilaVio.Observation.Process.Master
             // Check validity
             if (!IsValid(p_thermalExposure_ms, p_tracer))
                 return false;
+            if (OFFSET.DATA.Length != DARK.DATA.Length)
+            {
+                p_tracer.LogText(ERallazoProcessStep.master, string.Format(RallazoStrings.RallazoDarkMgr_CannotCompute, OFFSET.DATA.Length == 0 ? RallazoStrings.RallazoDarkMgr_MissingSourceOffset : RallazoStrings.RallazoDarkMgr_SourceLengthDiffers), true); return false;
+            }
 
             p_outThermal.Init(DARK);
             int[] lInThermal = p_outThermal.DATA;
