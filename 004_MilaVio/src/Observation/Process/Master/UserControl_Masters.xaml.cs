@@ -73,9 +73,24 @@ namespace MilaVio.Observation.Process.Master
                 // For the same observation the existing controls are reused. Basket i goes to list
                 // item i.
                 System.Collections.Generic.List<RallazoBasket> baskets = p_inObs.Baskets.GetBaskets_Master();
+                while (this.listbox_DarkSource.Items.Count > baskets.Count)
+                {
+                    this.listbox_DarkSource.Items.RemoveAt(this.listbox_DarkSource.Items.Count - 1);
+                }
                 for (int i = 0; i < baskets.Count; i++)
                 {
-                    (this.listbox_DarkSource.Items[i] as UserControl_Master).SetSource(p_inObs, baskets[i]);
+                    if (i < this.listbox_DarkSource.Items.Count)
+                    {
+                        (this.listbox_DarkSource.Items[i] as UserControl_Master).SetSource(p_inObs, baskets[i]);
+                    }
+                    else
+                    {
+                        UserControl_Master uc_darks = new UserControl_Master();
+                        uc_darks.SetSource(p_inObs, baskets[i]);
+                        uc_darks.ClientFrame = this.ClientFrame;
+
+                        this.listbox_DarkSource.Items.Add(uc_darks);
+                    }
                 }
             }
         }
