@@ -218,8 +218,8 @@ namespace MilaVio.Observation.Process
                 return ret;
             }
 
-            // When the version is 1.0 or below, nothing adds the -1 entry, so the indexing of -1
-            // further down would fail.
+            // When the version is 1.0 or below, the -1 entry is added empty before the defaults
+            // are filled in further down.
             if (version > 1.0)
             {
                 XmlNode rootParams = root.FindNode("ProcessStepParams", false);
@@ -280,6 +280,11 @@ namespace MilaVio.Observation.Process
                 }
             }
 
+            if (!ProcessStepDefaultParams.ContainsKey(-1))
+            {
+                ProcessStepDefaultParams.Add(-1, new ProcessStepParamsDictionary());
+            }
+
             // Missing steps are filled with defaults, so older files gain the hot-pixel step and,
             // for Alpy600, the crop, X-calibration and scaling steps.
             if (!ProcessStepDefaultParams[-1].ContainsKey(MilaVio.Observation.Process.Common.ERallazoProcessStep.hotPixel))
@@ -302,9 +307,9 @@ namespace MilaVio.Observation.Process
                 }
             }
 
-            // The node is looked up with the same create flag that WriteXml uses, so the legacy
-            // "Sockets" fallback may never be reached.
-            var imageBaskets = root.FindNode("Baskets", true);
+            // The node is looked up without creating it, so the legacy "Sockets" fallback is
+            // reached when it is missing.
+            var imageBaskets = root.FindNode("Baskets", false);
 			if(imageBaskets == null)
 			{
 				imageBaskets = root.FindNode("Sockets", true);
