@@ -482,10 +482,11 @@ namespace MilaVio.Observation.Process
             {
                 // One registration object per basket is shared by all of that basket's workers.
                 var preg = new ProcessStep_Registration();       // instanciated here to avoid reinitialization
-                var imgs = DATA_IMAGING.Images[b.Header.Id];
 
                 if (!Params.BASKET_IMAGE_ID.Basket_All && Params.BASKET_IMAGE_ID.Basket_Id != b.Header.Id)
                     continue;
+
+                var imgs = DATA_IMAGING.Images[b.Header.Id];
 
                 for (var i = 0; i < imgs.Length; i++)
                 {
