@@ -98,7 +98,7 @@ namespace MilaVio.Observation.Process
             }
             else
             {
-                bOk = base.LoadProcessedImage(context);
+                bOk = base.LoadProcessedImage(context, final_step);
             }
 
             return bOk;
