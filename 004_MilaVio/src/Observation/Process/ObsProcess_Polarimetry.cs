@@ -134,7 +134,8 @@ namespace MilaVio.Observation.Process
                     }
                     // Chargement des images de POLAR (si elles ne contiennent rien)
                     if ((!this.Results.Images.ContainsKey(basket.Header.Id)) ||
-                       (this.Results.Images[basket.Header.Id].Length != basket.Count))
+                       (this.Results.Images[basket.Header.Id].Length != basket.Count) ||
+                       Array.Exists(this.Results.Images[basket.Header.Id], img => (img == null) || (img.DATA.Length == 0)))
                     {
                         RallazoImageProcess[] R = new RallazoImageProcess[basket.Count];
                         for (int i = 0; i < basket.Count; i++)
@@ -508,11 +509,11 @@ namespace MilaVio.Observation.Process
                 {
                     ResultsPolarimetry.POLARIMETRY_RESULTS.Rate = System.Math.Sqrt(sparams.Q * sparams.Q + sparams.U * sparams.U) / sparams.I * 100;
                 }
-                // When Q is 0, Theta keeps its previous value. Atan(U/Q)/2 lies between −45° and
-                // 45° and does not depend on the signs of U and Q separately.
+                // When Q is 0, Theta keeps its previous value. Atan2(U, Q)/2 lies between −90° and
+                // 90° and takes the signs of U and Q into account.
                 if (sparams.Q != 0)
                 {
-                    ResultsPolarimetry.POLARIMETRY_RESULTS.Theta = System.Math.Atan(sparams.U / sparams.Q) / 2;
+                    ResultsPolarimetry.POLARIMETRY_RESULTS.Theta = System.Math.Atan2(sparams.U, sparams.Q) / 2;
                     ResultsPolarimetry.POLARIMETRY_RESULTS.Theta = 180.0 / System.Math.PI * ResultsPolarimetry.POLARIMETRY_RESULTS.Theta;
                 }
             }
