@@ -234,7 +234,7 @@ namespace MilaVio.Observation.Process
                         switch (basket.Header.Id.RallazoType.Value)
                         {
                             case EnumRallazoImageClass.Object:
-                                if (!ResultsUVEX.SpectrumObject.Load(OBSERVATION.Process.GetFilename(basket.Header.Id, toLastLoaded, contextLast.BasketImgId.Image), allLoaded))
+                                if (!ResultsUVEX.SpectrumObject.Load(OBSERVATION.Process.GetFilename(basket.Header.Id, toLastLoaded), allLoaded))
                                 {
                                     // Once one file is missing, allLoaded stays false and is
                                     // passed to the later Load calls.
@@ -1031,6 +1031,8 @@ namespace MilaVio.Observation.Process
                 // The set-line method reports no fit residual, and -1 marks the RMS as
                 // unavailable.
                 ResultsUVEX.CalibrationX.RMS = -1;
+                calibParams.CalibCoef = coeffs;
+                calibParams.RMS = -1;
             }
             else
             {
