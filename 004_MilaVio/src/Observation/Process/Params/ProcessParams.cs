@@ -390,9 +390,9 @@ namespace MilaVio.Observation.Process.Params
                 double versionProcessData;
                 RallazoXmlTools.ReadAttribute(p_xmlNodeRoot, "Version", out versionProcessData);
 
-                // Version 2 kept only the hot-pixel sigma as an attribute. The cast fails unless
-                // the master entry is a ProcessStepParams_Master; the base constructor puts a
-                // hot-pixel object there.
+                // Version 2 kept only the hot-pixel sigma as an attribute. The master entry is
+                // replaced with a ProcessStepParams_Master when it holds another type, since the
+                // base constructor puts a hot-pixel object there.
                 if (versionProcessData == 2)
                 {
                     int nbSigmaThreshold;
@@ -402,6 +402,10 @@ namespace MilaVio.Observation.Process.Params
                     }
                     else
                     {
+                        if (!StepParamsMgr.ContainsKey(ERallazoProcessStep.master) || !(StepParamsMgr[ERallazoProcessStep.master] is ProcessStepParams_Master))
+                        {
+                            StepParamsMgr.Set(ERallazoProcessStep.master, new ProcessStepParams_Master());
+                        }
                         ((ProcessStepParams_Master)StepParamsMgr[ERallazoProcessStep.master]).HotPixelNbSigmaThreshold = nbSigmaThreshold;
                     }
                 }
