@@ -105,7 +105,7 @@ namespace MilaVio.Observation.Process.Params
           foreach (ERallazoProcessStep step in dic[order].Keys)
             StepParamsMgr.Set(step, dic[order][step], order);
       }
-      return false;
+      return true;
     }
   }
 }
