@@ -195,7 +195,7 @@ namespace MilaVio.Observation.Process.Params
 
                 // Only the version attribute is set here. XmlRead uses it to decide which step
                 // nodes to read.
-                RallazoXmlTools.SetAttribute(xmlNode, "Version", "1.0");
+                RallazoXmlTools.SetAttribute(xmlNode, "Version", "4.0");
             }
             catch (Exception e)
             {
