@@ -132,7 +132,7 @@ namespace MilaVio.Observation.Process.Params
             {
                 foreach (ERallazoProcessStep step in OrdersStepParams[key].Keys)
                 {
-                    ERallazoStatus res = this.GetStatus(step);
+                    ERallazoStatus res = this.GetStatus(step, key);
                     if (res > status)
                         status = res;
                 }
