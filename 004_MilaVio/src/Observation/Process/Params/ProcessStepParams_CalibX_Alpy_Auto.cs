@@ -167,7 +167,7 @@ namespace MilaVio.Observation.Process.Params
 					{
 						return false;
 					}
-					if (!this.AutoDetection.XmlRead(node_detect))
+					if (!this.AutoDetection.XmlRead(p_node))
 					{
 						return false;
 					}
@@ -199,9 +199,13 @@ namespace MilaVio.Observation.Process.Params
 									if (alpy_params != null)
 									{
 										ProcessStepParams_CalibX_Alpy_Auto alpy_auto = (alpy_params.MethodParams as ProcessStepParams_CalibX_Alpy_Auto);
+										if (alpy_auto == null)
+										{
+											this.ReferencesLines = ProcessStepParams_CalibX_Alpy_Auto.Default().ReferencesLines.Duplicate();
+										}
 										// The registered set with the same name is preferred over
 										// the copy stored in the process definition.
-										if (AutoCalibrationParams.INSTANCE.ContainsKey(alpy_auto.ReferencesLines.Name))
+										else if (AutoCalibrationParams.INSTANCE.ContainsKey(alpy_auto.ReferencesLines.Name))
 										{
 											 this.ReferencesLines = AutoCalibrationParams.INSTANCE[alpy_auto.ReferencesLines.Name].Duplicate();
 										}
