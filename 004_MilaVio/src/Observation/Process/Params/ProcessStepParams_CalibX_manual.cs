@@ -54,8 +54,8 @@ namespace MilaVio.Observation.Process.Params
                 return false;
             }
 
-            // Two NaN RMS values compare unequal, so objects with no RMS never pass this test.
-            if (this.RMS != other.RMS)
+            // Two NaN RMS values count as equal, so objects with no RMS can still match.
+            if (this.RMS.Equals(other.RMS) == false)
             {
                 return false;
             }
