@@ -187,7 +187,8 @@ namespace MilaVio.Observation.Process.Params
             var result = true;
             try
             {
-                var parameterNode = RallazoXmlTools.FindNode(p_node, ArchiveNodeName_CalibX_SetLine, false);
+                var parameterNode = RallazoXmlTools.FindNode(p_node, ArchiveNodeName_CalibX_SetLine, false)
+                                    ?? RallazoXmlTools.FindNode(p_node, "CalibX_Offset", false);
                 // Without the node nothing is read and the current values stay unchanged.
                 if (parameterNode == null) return false;
 
