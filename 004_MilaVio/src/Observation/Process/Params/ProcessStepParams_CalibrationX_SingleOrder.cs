@@ -212,9 +212,10 @@ namespace MilaVio.Observation.Process.Params
                     return false;
                 }
                 // Version 4 is written, so the reader takes the branch for version 2 and above.
-                // UseSpline is not written here.
+                // UseSpline is written as an attribute of this node.
                 RallazoXmlTools.SetAttribute(node_params, "Version", "4");
                 RallazoXmlTools.SetAttribute(node_params, "Method", (int)Method);
+                RallazoXmlTools.SetAttribute(node_params, "UseSpline", UseSpline.ToString());
 
                 if (!MethodParams.XmlWrite(node_params))
                 {
@@ -347,6 +348,13 @@ namespace MilaVio.Observation.Process.Params
                 else
                 {   // version 2.0 01/02/2011: calib_x = cste + k*x ...
                     // version 3.0 17/03/2011: marqueurs de coefs, type modulation, methode basee sur une comparison entre cast de pos neg...
+
+                    XmlAttribute att_spline = node_params.Attributes["UseSpline"];
+                    bool bSpline;
+                    if (att_spline != null && bool.TryParse(att_spline.Value, out bSpline))
+                    {
+                        UseSpline = bSpline;
+                    }
 
                     // wavelength calibration method
                     int method;
