@@ -63,9 +63,9 @@ namespace MilaVio.Observation.Process.Params
             // lines stay empty.
             if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.UVEX))
             {
-                // The catalogue entry is assigned without duplicating it, so this default shares
-                // that set with the catalogue.
-                aui.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.UVEX];
+                // The catalogue entry is duplicated, so this default does not share that set with
+                // the catalogue.
+                aui.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.UVEX].Duplicate();
             }
             // First-pass central wavelength in angstroms.
             aui.AutoDetection.FirstPassCentralWavelenght_ang = 5500;
