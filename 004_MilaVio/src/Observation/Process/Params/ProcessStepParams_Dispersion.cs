@@ -160,6 +160,12 @@ namespace MilaVio.Observation.Process.Params
                 //method
                 RallazoXmlTools.SetAttribute(xmlCalibLeftNode, "Method", ((int)Method).ToString(), true);
 
+                //spline
+                XmlNode xmlSpline = RallazoXmlTools.FindNode(xmlCalibLeftNode, "Spline", true);
+                if (xmlSpline == null)
+                    return false;
+                RallazoXmlTools.SetAttribute(xmlSpline, "Use", UseSpline.ToString(), true);
+
                 //data
                 if (!MethodParams.XmlWrite(xmlCalibLeftNode))
                     return false;
@@ -263,7 +269,7 @@ namespace MilaVio.Observation.Process.Params
 						foreach (XmlAttribute attr in xmlSpline.Attributes)
 						{
 							bool attrValBool;
-							// Spline use is read from the file only in this version 1 branch.
+							// Spline use is read from the Use attribute of the Spline node.
 							if ((attr.Name == "Use") && bool.TryParse(attr.Value, out attrValBool))
 								this.UseSpline = attrValBool;
 						}
@@ -283,6 +289,16 @@ namespace MilaVio.Observation.Process.Params
 					}
 					else
 						this.Method = (EMethod_CalibCoef)iMethod;
+
+					//spline
+					XmlNode xmlSpline = RallazoXmlTools.FindNode(xmlCalibLeftNode, "Spline", false);
+					if (xmlSpline != null)
+						foreach (XmlAttribute attr in xmlSpline.Attributes)
+						{
+							bool attrValBool;
+							if ((attr.Name == "Use") && bool.TryParse(attr.Value, out attrValBool))
+								this.UseSpline = attrValBool;
+						}
 
 					// The integer is cast without a range check. Values other than 1 or 2 reach
 					// the default case and make the result false.
