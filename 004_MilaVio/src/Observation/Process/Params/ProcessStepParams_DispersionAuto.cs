@@ -49,8 +49,7 @@ namespace MilaVio.Observation.Process.Params
                 this.m_residualTolerance_nm != param.m_residualTolerance_nm ||
                 this.m_minNbOfIdentifiedLine != param.m_minNbOfIdentifiedLine ||
                 this.m_dispPolyomialDegree != param.m_dispPolyomialDegree ||
-                this.m_minPixelInLine != param.m_minPixelInLine ||
-                this.m_referenceLines != param.m_referenceLines
+                this.m_minPixelInLine != param.m_minPixelInLine
                 )
                 return false;
             if (!this.m_referenceLines.Equals(param.m_referenceLines))
