@@ -34,8 +34,8 @@ namespace MilaVio.Observation.Process.Params
             // this type; otherwise ret would be null and the next lines would throw.
             ProcessStepParams_Registration ret = base.Duplicate() as ProcessStepParams_Registration;
 
-            // UseLesserSquare is not copied, so a duplicate starts with the field default of false
-            // even when the source has it set, although Equals does compare it.
+            // UseLesserSquare is copied along with the other fields, as Equals compares it.
+            ret.UseLesserSquare = this.UseLesserSquare;
             ret.LesserSquare_DELTA = this.LesserSquare_DELTA;
             ret.LesserSquare_OVERSAMPLING = this.LesserSquare_OVERSAMPLING;
             ret.Mode = this.Mode;
