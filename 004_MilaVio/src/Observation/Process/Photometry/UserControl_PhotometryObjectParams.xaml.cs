@@ -14,8 +14,8 @@ namespace MilaVio.Observation.Process.Photometry
     public partial class UserControl_PhotometryObjectParams : System.Windows.Controls.UserControl
     {
         /// <summary>
-        /// Null whenever the DataContext is not a PointD; the TextChanged handlers read it without
-        /// a check.
+        /// Null whenever the DataContext is not a PointD; the TextChanged handlers check it before
+        /// reading.
         /// </summary>
         private PointD OBJECT_POSITION
         {
@@ -101,7 +101,7 @@ namespace MilaVio.Observation.Process.Photometry
             {
                 // 1 char at least, but not valid : restore value
                 if (textbox.Text.Length > 0)
-                    textbox.Text = value.ToString(CultureInfo.InvariantCulture);
+                    textbox.Text = value.ToString();
                 return false;
             }
 
@@ -115,6 +115,8 @@ namespace MilaVio.Observation.Process.Photometry
 
         private void textbox_posX_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
+            if (OBJECT_POSITION == null)
+                return;
             double val = OBJECT_POSITION.X; 
             if (TextboxTextChanged(textbox_posX, ref val))
             {
@@ -125,6 +127,8 @@ namespace MilaVio.Observation.Process.Photometry
 
         private void textbox_posY_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
+            if (OBJECT_POSITION == null)
+                return;
             double val = OBJECT_POSITION.Y;
             if (TextboxTextChanged(textbox_posY, ref val))
             {
