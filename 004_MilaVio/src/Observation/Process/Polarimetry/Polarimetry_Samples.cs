@@ -107,7 +107,7 @@ namespace MilaVio.Observation.Process.Polarimetry
                 // attribute: version
                 RallazoXmlTools.SetAttribute(xmlnodePhotometry, "Version", "1.0");
                 // basket
-                if (BASKET_RESULTS.XmlWrite(xmlnodePhotometry))
+                if (!BASKET_RESULTS.XmlWrite(xmlnodePhotometry))
                 {
                     boolInterset = false;
                 }
