@@ -169,6 +169,11 @@ namespace MilaVio.Observation.Process.Polarimetry
 
 			if (!process.StartProcess())
 			{
+				foreach (object o in listbox_main.Items)
+				{
+					UC_PolPhotometryBasket item = o as UC_PolPhotometryBasket;
+					item.SetButtonEnabledState(true);
+				}
 				return;
 			}
 
