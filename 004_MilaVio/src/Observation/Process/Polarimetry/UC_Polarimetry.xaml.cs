@@ -171,7 +171,7 @@ namespace MilaVio.Observation.Process.Polarimetry
 		{
 			// Saved even when computation failed or was skipped. The results view is refreshed
 			// after the save.
-			OBSERVATION.Save();
+			m_process.OBSERVATION.Save();
 
 			uc_results.UpdateUI();
 		}
