@@ -19,8 +19,7 @@ namespace MilaVio.Observation.Process
         /// <param name="process_identifier">the process identifier</param>
         public static ObsProcess Create(RallazoObservation observation, RallazoProcessId process_identifier)
         {
-            // The inventory lookup may give null; Uvex dereferences it without a check, while the
-            // step defaults below are guarded.
+            // The inventory lookup may give null; Uvex and the step defaults below are guarded.
             ProcessReference process = RallazoRunningContext.Instance.ProcessInventory[process_identifier];
 
             ObsProcess process_inst;
@@ -58,7 +57,8 @@ namespace MilaVio.Observation.Process
                 case ERallazoProcessType.Uvex:
                     // The subtype's own parameters; the inventory identifier travels with the job.
                     process_inst = new ObsProcess_Uvex(observation, process_identifier);
-                    process_inst.ProcessIdentifier = process.Definition.ID.Duplicate();
+                    if (process != null)
+                        process_inst.ProcessIdentifier = process.Definition.ID.Duplicate();
 
                     //initialize the default density
                     ObsProcess_Uvex process_uvex = (ObsProcess_Uvex)process_inst;
