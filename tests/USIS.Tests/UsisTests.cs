@@ -155,8 +155,8 @@ public class UsisTests
     [Fact]
     public void ErrorPaths()
     {
-        // Bad frame: no checksum separator, or a checksum that is not hex.
-        foreach (string bad in new[] { "SET;EXPTIME;VALUE;2.5\n", "SET;EXPTIME;VALUE;2.5*ZZ\n" })
+        // Bad frame: no checksum separator, a checksum that is not hex, or one that does not match.
+        foreach (string bad in new[] { "SET;EXPTIME;VALUE;2.5\n", "SET;EXPTIME;VALUE;2.5*ZZ\n", "SET;EXPTIME;VALUE;2.5*44\n" })
         {
             byte[] buffer = Ascii(bad);
             int index = 0;
