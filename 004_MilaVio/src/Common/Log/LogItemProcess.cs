@@ -69,7 +69,7 @@ namespace MilaVio.Common.Log
                 TIMESTAMP.ToString(CultureInfo.InvariantCulture),
                 RallazoEnum<ELogType>.GetEnumName(TYPE),
                 RallazoEnum<ERallazoProcessStep>.GetEnumName(PROCESS_STEP),
-                LOG);
+                LOG == null ? null : LOG.Replace(s_separator, ','));
         }
 
         /// <summary>
