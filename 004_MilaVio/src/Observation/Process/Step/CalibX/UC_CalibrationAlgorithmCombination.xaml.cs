@@ -63,13 +63,13 @@ namespace MilaVio.Observation.Process.Step.CalibX
             {
                 // Retrieve theoretical value
                 double theoretical = 0;
-                // Exact double comparison on the pixel; on several matches the last one wins, and
-                // with none the value stays 0.
+                // Exact double comparison on the one-based fit pixel; on several matches the last
+                // one wins, and with none the value stays 0.
                 foreach (var line in combination.Lines)
                 {
-                    if (line.DetectedPixel == results.RaiesDetExploiteesPix[i])
+                    if (line.DetectedPixel + 1 == results.RaiesDetExploiteesPix[i])
                     {
-                        theoretical = line.DetectedWavelength;
+                        theoretical = line.TheoreticalWavelength;
                     }
                 }
 
