@@ -55,11 +55,12 @@ namespace MilaVio.Observation.Process.Step.CalibX
         public LinesCorrelationParameters GetParameters()
         {
             int value_int;
+            double value_dbl;
 
-            // Each field is parsed as an integer. Text that does not parse leaves the previous
-            // parameter value in place.
-            if (Int32.TryParse(textbox_residualTolerance.Text, out value_int))
-                Parameters.ResidualTolerance_nm = value_int;
+            // The tolerance is parsed as a number and rounded, the other fields as integers. Text
+            // that does not parse leaves the previous parameter value in place.
+            if (RallazoConvert.TryParse(textbox_residualTolerance.Text, out value_dbl))
+                Parameters.ResidualTolerance_nm = (int)Math.Round(value_dbl);
 
             if (Int32.TryParse(textbox_minIdLines.Text, out value_int))
                 Parameters.MinimalIdendifiedLineCount = value_int;
