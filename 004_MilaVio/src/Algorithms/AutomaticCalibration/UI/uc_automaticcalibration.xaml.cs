@@ -292,11 +292,13 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                     string filename = observation.Process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.stack, -1,-1);
                     // If either the stacked or the geometry image is not found, the method returns
                     // before SetContext, leaving the display unchanged.
-                    if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum))
+                    if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageProcess loaded_spectrum))
                         return;
                     filename = observation.Process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.geometry, 0, -1);
-                    if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum_2D))
+                    if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageAcq loaded_spectrum_2D))
                         return;
+                    Spectrum = loaded_spectrum;
+                    Spectrum_2D = loaded_spectrum_2D;
 
                     ReferenceLines = calibX_process.ReferenceLines;
                     m_calibration_reference_filename = RallazoConfig.INSTANCE.CalibrationReferenceFile_ArNe;
@@ -319,11 +321,13 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
                     Parameters.Range_pct = calibX_process.AutoDetection.Range_pct;
 
                     string filename = process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.stack, -1,-1);
-                    if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum))
+                    if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageProcess loaded_spectrum))
                         return;
                     filename = process.GetFilename(observation.Baskets.GetBasket_CalibObject().Header.Id, ERallazoProcessStep.geometry, 0, -1);
-                    if (!RallazoImageLibrary.Instance.GetImage(filename, out Spectrum_2D))
+                    if (!RallazoImageLibrary.Instance.GetImage(filename, out RallazoImageAcq loaded_spectrum_2D))
                         return;
+                    Spectrum = loaded_spectrum;
+                    Spectrum_2D = loaded_spectrum_2D;
 
                     ReferenceLines = calibX_process.ReferenceLines;
                     m_calibration_reference_filename = RallazoConfig.INSTANCE.CalibrationReferenceFile_ArNe;
