@@ -36,8 +36,8 @@ namespace MilaVio.Observation.Process.Params
 
         #region Equality
         /// <summary>
-        /// Only section, background rate, sigma count and min pixels are compared; NbLinesKept and
-        /// NbCombinationChecked are not, so two instances differing only there count as equal.
+        /// Section, background rate, sigma count, min pixels, NbLinesKept and NbCombinationChecked
+        /// are compared.
         /// </summary>
         public bool IsEqual(object obj)
         {
@@ -48,7 +48,9 @@ namespace MilaVio.Observation.Process.Params
             if (this.m_section != other_params.m_section ||
                 this.m_backRate != other_params.m_backRate ||
                 this.m_nbSigma != other_params.m_nbSigma ||
-                this.m_minPixelInLine != other_params.m_minPixelInLine)
+                this.m_minPixelInLine != other_params.m_minPixelInLine ||
+                this.m_nbCombinationChecked != other_params.m_nbCombinationChecked ||
+                this.m_nbLinesKept != other_params.m_nbLinesKept)
                 return false;
 
             return true;
