@@ -33,17 +33,18 @@ namespace MilaVio.Observation.Process.Step.CalibX
             public double DetectedPixel;
             public int IndexInDetectedLines;
             public double Distance = double.MaxValue;
+            private double deviation = double.MaxValue;
             /// <summary>
-            /// Distance is stored as an absolute value, so this is only the theoretical wavelength
-            /// plus the gap, not the signed measured wavelength.
+            /// BestOf keeps the signed deviation of the match, so this is the measured wavelength.
             /// </summary>
-            public double DetectedWavelength => TheoreticalWavelength + Distance;
+            public double DetectedWavelength => TheoreticalWavelength + deviation;
             public AssociatedLine DeepClone() => new AssociatedLine()
             {
                 TheoreticalWavelength = TheoreticalWavelength,
                 DetectedPixel = DetectedPixel,
                 IndexInDetectedLines = IndexInDetectedLines,
                 Distance = this.Distance,
+                deviation = this.deviation,
             };
             public override string ToString() => TheoreticalWavelength.ToString("0.##") + " " + DetectedPixel.ToString("0.##");
             public bool BestOf(
@@ -58,6 +59,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
                     return false; // l'existant est meilleur
                 }
                 this.Distance = dist;
+                this.deviation = raie_associee_lambda - TheoreticalWavelength;
                 this.IndexInDetectedLines = raie_associee_index;
                 this.DetectedPixel = raie_associee_pix;
                 return true;
