@@ -468,13 +468,12 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 double barycentreNum = 0.0f;
                 lst_lines[i].Intensity = 0.0f;
 
-                int max = lst_lines[i].MaxPixel;
+                double max = spectrum.Skip(lst_lines[i].StartPixel).Take(lst_lines[i].EndPixel - lst_lines[i].StartPixel + 1).Max();
 
                 for (int j = lst_lines[i].StartPixel; j <= lst_lines[i].EndPixel; j++)
                 {
-                    // In absorption, each sample is weighted by its depth below
-                    // spectrum[MaxPixel]. The integer MaxPixel index itself is used as the
-                    // reference level.
+                    // In absorption, each sample is weighted by its depth below the highest
+                    // value over StartPixel..EndPixel.
                     barycentreNum += j * (max - spectrum[j]);
                     lst_lines[i].Intensity += (max - spectrum[j]);
                 }
@@ -618,9 +617,9 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 }
             }
 
-            // A rise still open at the array end is kept as a line ending at the last sample,
-            // provided it is wide enough.
-            if (isUp)
+            // A segment past its peak at the array end is kept as a line ending at the last
+            // sample, provided it is wide enough.
+            if (isUp && lookingForEnd)
             {
                 if ((spectrum.Length - 1 - buffer.StartPixel) >= min_line_size_pix)
                 {
@@ -746,7 +745,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 }
             }
 
-            if (isUp)
+            if (isUp && lookingForEnd)
             {
                 if ((spectrum.Length - 1 - buffer.StartPixel) >= min_line_size_pix)
                 {
