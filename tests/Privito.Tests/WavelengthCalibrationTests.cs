@@ -1,3 +1,4 @@
+using MilaVio.Algorithms.AutomaticCalibration.Process.Detection;
 using MilaVio.Common.Context;
 using MilaVio.Img;
 using MilaVio.Observation;
@@ -61,6 +62,16 @@ public class WavelengthCalibrationTests : SessionFolderTests
             foreach (int x in new[] { 100, width / 2, width - 200 })
                 Assert.Equal(lambda(x), CalibX_auto.polynome(x + 1, fit), dispersion / 10);
         }
+    }
+
+    /// <summary>The line detection of the automatic calibration on an absorption spectrum keeps the deepest line.</summary>
+    [Fact]
+    public void Absorption_line_detection_keeps_the_deepest_line()
+    {
+        double[] spectrum = Enumerable.Range(0, 200).Select(x => 100 - 80 * SyntheticFrames.Gauss(x, 40.3, 3) - 20 * SyntheticFrames.Gauss(x, 160, 3)).ToArray();
+
+        Assert.True(LinesDetection.DetectLines_RelativeThreshold(spectrum, false, 3, 5, 1, out double[] lines, out _, out _));
+        Assert.Equal(40.3, Assert.Single(lines), 0.5);
     }
 
     /// <summary>
