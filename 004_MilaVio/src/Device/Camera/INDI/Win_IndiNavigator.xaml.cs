@@ -266,8 +266,13 @@ namespace MilaVio.Device.Camera.INDI
             // The address and port returned are the ones in the text boxes now, not necessarily
             // the ones used to connect.
             IP_ADDRESS = textbox_server_ip.Text;
-            // int.Parse throws on a port that is not a whole number; nothing catches it here.
-            Port = int.Parse(textbox_server_port.Text);
+            // Port text that is not a whole number ends the dialog without a selection.
+            if (!int.TryParse(textbox_server_port.Text, out int port))
+            {
+                DialogResult = false;
+                return;
+            }
+            Port = port;
             DialogResult = true;
         }
 
