@@ -44,7 +44,7 @@ namespace MilaVio.Device.Camera
 
         public CameraParams()
         {
-            this.DEVICE_ID = DeviceIdentifier.Camera1;
+            this.DEVICE_ID = DeviceIdentifier.Camera1.Duplicate();
             this.Exposure_ms = 3;
             this.Binning_Col = 1;
             this.Binning_Row = 1;

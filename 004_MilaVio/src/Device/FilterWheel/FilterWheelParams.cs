@@ -34,7 +34,7 @@ namespace MilaVio.Device.FilterWheel
         public FilterWheelParams()
         {
             // Defaults to the first filter wheel, slot 0, marked as defined.
-            DEVICE_ID = DeviceIdentifier.FilterWheel1;
+            DEVICE_ID = DeviceIdentifier.FilterWheel1.Duplicate();
             FILTER = 0;
             IsDefined_Filter = true;
         }

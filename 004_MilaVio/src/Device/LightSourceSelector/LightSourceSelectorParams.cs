@@ -28,7 +28,7 @@ namespace MilaVio.Device.LightSourceSelector
 
         public LightSourceSelectorParams(ELightSource light_source)
         {
-            DEVICE_ID = DeviceIdentifier.LightSource1;
+            DEVICE_ID = DeviceIdentifier.LightSource1.Duplicate();
             LightSource = light_source;
             IsDefined_LightSource = true;
         }

@@ -26,7 +26,7 @@ namespace MilaVio.Device.Rotator
         
         public RotatorParams() : base()
         {
-            DEVICE_ID = DeviceIdentifier.Rotator1;
+            DEVICE_ID = DeviceIdentifier.Rotator1.Duplicate();
             Angle_deg = 0;
             // A new parameter set counts as defined at 0°, so it turns the rotator to zero unless
             // changed.

@@ -24,7 +24,7 @@ namespace MilaVio.Device.USIS
 
         public UsisParams()
         {
-            DEVICE_ID = DeviceIdentifier.Usis1;
+            DEVICE_ID = DeviceIdentifier.Usis1.Duplicate();
         }
 
         public UsisParams(DeviceIdentifier device_id)
