@@ -37,11 +37,11 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration
                     break;
 
                 case EnumEshelCalibration_Action.Thorium:
-                    name = RallazoStrings.ERallazoImageClass_Flat;
+                    name = RallazoStrings.ERallazoImageClass_Calibration;
                     break;
 
                 case EnumEshelCalibration_Action.Tungsten:
-                    name = RallazoStrings.ERallazoImageClass_Calibration;
+                    name = RallazoStrings.ERallazoImageClass_Flat;
                     break;
             }
             return name;
