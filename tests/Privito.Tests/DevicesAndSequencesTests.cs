@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Xml;
 using MilaVio.Common.Com;
 using MilaVio.Common.Context;
 using MilaVio.Device;
@@ -10,6 +11,7 @@ using MilaVio.Device.Rotator.R_Thorlabs;
 using MilaVio.Observation;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Process;
+using MilaVio.Sequence;
 using MilaVio.Sequence.Observation;
 using Xunit;
 
@@ -85,5 +87,17 @@ public class DevicesAndSequencesTests
         ((ConnexionParameters_SerialPort)item.ConnexionParameters).Port = "/dev/privito-no-such-port";
         Assert.False(unit.Connect(item));
         Assert.False(unit.Connected);
+    }
+
+    /// <summary>A sequence item saved with a second camera reads into that camera's own identifier; new camera params stay on camera 1.</summary>
+    [Fact]
+    public void ItemOfASecondCameraLeavesNewCameraParamsOnTheFirst()
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml("<SequenceItem Version='1'><Devices><DeviceParam Version='2' Exposure_ms='5' Binning_Col='1' Binning_Row='1' Count='1'><DeviceId Version='1' DeviceType='Camera' DeviceNum='2' /></DeviceParam></Devices></SequenceItem>");
+        var item = new SequenceItem();
+        Assert.True(item.ReadXml(doc));
+        Assert.True(item.DicDeviceParams.ContainsKey(new DeviceIdentifier(ERallazoDeviceType.Camera, 2)));
+        Assert.Equal(1, new CameraParams().DEVICE_ID.DeviceNumber);
     }
 }
