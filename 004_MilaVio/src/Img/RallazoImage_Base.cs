@@ -265,10 +265,12 @@ namespace MilaVio.Img
                 }
             }
 
+            // The colour planes still have the old size, and their crop takes exclusive ends.
+            bool layersCropped = this.COLOR_LAYER.Crop(this.Width, this.Height, area.Left, area.Right + 1, area.Bottom, area.Top + 1);
             this.DATA = arTemp;
             this.Width = nWidth;
             this.Height = nHeight;
-            return this.COLOR_LAYER.Crop(this.Width, this.Height, area.Left, area.Right, area.Bottom, area.Top);
+            return layersCropped;
         }
         public double[] SumColumns(RallazoAreaInt p_inSubArea, out double p_outMinValue, out double p_outMaxValue)
         {
