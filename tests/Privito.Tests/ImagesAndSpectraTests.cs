@@ -102,6 +102,28 @@ namespace Privito.Tests
         }
 
         [Fact]
+        public void Crop_AgainAddsItsOffsetToTheRecordedOne()
+        {
+            RallazoImageAcq image = Ramp(6, 4);
+            Assert.True(image.Crop(new RallazoAreaInt() { Left = 2, Right = 5, Bottom = 0, Top = 3 }));
+            Assert.True(image.Crop(new RallazoAreaInt() { Left = 1, Right = 3, Bottom = 0, Top = 3 }));
+            Assert.Equal(103, image.DATA[0]);
+            Assert.True(image.m_header.GetKey("CROP_X", out int crop_x));
+            Assert.Equal(4, crop_x);
+        }
+
+        [Fact]
+        public void Crop_OfAColourImageCropsItsColourPlanesUpToTheLastColumnAndRow()
+        {
+            RallazoImageAcq image = Ramp(6, 4);
+            image.COLOR_LAYER.Alloc(24);
+            for (int i = 0; i < 24; i++)
+                image.COLOR_LAYER.LAYER_RED[i] = 100 + i;
+            Assert.True(image.Crop(new RallazoAreaInt() { Left = 2, Right = 5, Bottom = 1, Top = 3 }));
+            Assert.Equal(image.DATA, image.COLOR_LAYER.LAYER_RED);
+        }
+
+        [Fact]
         public void CmosCorrection_ReplacesATelegraphPixelByTheMedianOfItsNeighbours()
         {
             RallazoImageAcq image = new RallazoImageAcq();

@@ -36,6 +36,21 @@ public class ProcessingToolsTests
         }
     }
 
+    /// <summary>CMOS binning of a 4x4 frame of ones by 2: every bin, the last column and row too, sums four pixels.</summary>
+    [Fact]
+    public void Cmos_binning_sums_every_bin_up_to_the_last_column_and_row()
+    {
+        var process = new RallazoImageProcess();
+        process.Init(4, 4);
+        Array.Fill(process.DATA, 1.0);
+        process.Bin(2);
+        Assert.Equal(new double[] { 4, 4, 4, 4 }, process.DATA);
+        var acq = new RallazoImageAcq();
+        acq.Init(4, 4);
+        Array.Fill(acq.DATA, 1);
+        Assert.Equal(new[] { 4, 4, 4, 4 }, acq.Bin(2, 2).DATA);
+    }
+
     /// <summary>
     /// Registration resamples each frame onto the first and narrows the shared crop: three frames moved by (3, 2),
     /// (5, -1) and (-4, -3) share what the largest move each way leaves.
