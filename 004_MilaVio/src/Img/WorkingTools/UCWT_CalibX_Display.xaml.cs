@@ -184,6 +184,7 @@ namespace MilaVio.Img.WorkingTools
         public void OnActivated(object sender, RoutedEventArgs args)
         {
             // register tools
+            Display.ImageChanged -= m_eventHandlerImage;
             Display.ImageChanged += m_eventHandlerImage;
 
             // Show user control
