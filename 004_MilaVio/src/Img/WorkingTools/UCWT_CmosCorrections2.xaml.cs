@@ -112,6 +112,7 @@ namespace MilaVio.Img.WorkingTools
 
 		public void OnActivated(object sender, RoutedEventArgs args)
 		{
+			Display.ImageChanged -= m_eh_image;
 			Display.ImageChanged += m_eh_image;
 
 			Visibility = Visibility.Visible;
