@@ -175,6 +175,7 @@ namespace MilaVio.Img.WorkingTools
         }
         public void OnActivated(object sender, RoutedEventArgs args)
         {
+            Display.ImageChanged -= m_eventHandlerImage;
             Display.ImageChanged += m_eventHandlerImage;
 
             // Overlay change handlers are attached only while the tool is active. OnDesactivated
