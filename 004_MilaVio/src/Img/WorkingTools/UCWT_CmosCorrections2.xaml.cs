@@ -184,6 +184,9 @@ namespace MilaVio.Img.WorkingTools
 
 			bool display_exact_sigma = this.checkbox_level_only.IsChecked.Value;
 
+			if (Display.CurrentImage == null)
+				return;
+
 			Size img_size = new Size(Display.CurrentImage.Width, Display.CurrentImage.Height);
 
 
