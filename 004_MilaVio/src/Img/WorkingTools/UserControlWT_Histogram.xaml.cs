@@ -439,12 +439,12 @@ namespace MilaVio.Img.WorkingTools {
                         // here.
                         int width = Math.Min(area.Width, image.Width - area.Left);
                         for (int x = 0; x < width; x++) {
-                            // Integer division of the raw pixel value by the bar width picks the
+                            // The raw pixel value divided by the bar width, rounded down, picks the
                             // bar; e.g. 65535 ADU over 40 bars gives StepX 1638.375, so 3277 lands
                             // in bar 2. Values below zero or at or above maxAdu fall through to
                             // the last bar, which is why the last bar doubles as the saturation
                             // count.
-                            int columnIndex = (int)(data[pixelIndex++] / StepX);
+                            int columnIndex = (int)Math.Floor(data[pixelIndex++] / StepX);
                             if (columnIndex < ColumnsData.Count && columnIndex >= 0) {
                                 ColumnsData[columnIndex].PixelCount++;
                             }
@@ -527,7 +527,7 @@ namespace MilaVio.Img.WorkingTools {
                             // deviations); pixels outside mean ± 3 sigma are dropped, not piled
                             // into the last bar. The last bar therefore only marks the top of that
                             // range, not saturation.
-                            int columnIndex = (int)((data[pixelIndex++] - start) / StepX);
+                            int columnIndex = (int)Math.Floor((data[pixelIndex++] - start) / StepX);
                             if (columnIndex >= 0 && columnIndex < nbColumn) {
                                 ColumnsData[columnIndex].PixelCount++;
                             }
