@@ -2,7 +2,10 @@ using MilaVio.Common.Context;
 using MilaVio.Observation;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Process;
+using MilaVio.Observation.Output;
 using MilaVio.Observation.Process.Common;
+using MilaVio.Observation.Process.Results;
+using MilaVio.Observation.Process.Step.Polarimetry;
 using Xunit;
 
 namespace Privito.Tests;
@@ -46,5 +49,22 @@ public class ObservationTypesTests : SessionFolderTests
             Assert.IsType(obs.Process.Params.GetType(), opened.Process.Params);
             Assert.True(opened.Process.ProcessStep(new ProcessExecContext() { Step = opened.Process.PROCESS_STEP[0] }), name);
         }
+    }
+
+    [Fact]
+    public void Polarimetry_report_keeps_a_basket_with_fewer_images_in_its_own_columns()
+    {
+        var obs = CreateObservation(RallazoProcessId.Polarimetry, "Pol");
+        var res = (ProcessResults_Polarimetry)obs.Process.Results;
+        var ids = obs.Baskets.GetBaskets_PreProcess().Select(b => b.Header.Id).ToArray();
+        res.DIC_PHOTOMETRY_RESULTS[ids[0]] = new PolarimetryBasketResults();
+        res.DIC_PHOTOMETRY_RESULTS[ids[0]].IMAGES_SPOTS_RESULTS.Add(new SpotsIntensity { SpotA_ADU = 1, SpotB_ADU = 2 });
+        res.DIC_PHOTOMETRY_RESULTS[ids[1]] = new PolarimetryBasketResults();
+        res.DIC_PHOTOMETRY_RESULTS[ids[1]].IMAGES_SPOTS_RESULTS.Add(new SpotsIntensity { SpotA_ADU = 3, SpotB_ADU = 4 });
+        res.DIC_PHOTOMETRY_RESULTS[ids[1]].IMAGES_SPOTS_RESULTS.Add(new SpotsIntensity { SpotA_ADU = 5, SpotB_ADU = 6 });
+
+        var csv = new PolarimetryCSV();
+        Assert.True(csv.Init(obs));
+        Assert.Contains("2;;;;5;6;11;" + Environment.NewLine, csv.GetReport());
     }
 }
