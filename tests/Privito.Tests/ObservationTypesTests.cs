@@ -5,6 +5,7 @@ using MilaVio.Observation.Process;
 using MilaVio.Observation.Output;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Results;
+using MilaVio.Observation.Process.Status;
 using MilaVio.Observation.Process.Step.Polarimetry;
 using Xunit;
 
@@ -66,5 +67,18 @@ public class ObservationTypesTests : SessionFolderTests
         var csv = new PolarimetryCSV();
         Assert.True(csv.Init(obs));
         Assert.Contains("2;;;;5;6;11;" + Environment.NewLine, csv.GetReport());
+    }
+
+    [Fact]
+    public void Echelle_wavelength_calibration_step_status_is_read_back_as_that_step()
+    {
+        var doc = new System.Xml.XmlDocument();
+        var element = doc.AppendChild(doc.CreateElement("Status"));
+        var type = new ProcessStatusType(EProcessStatusType.Step);
+        Assert.True(ProcessStatusCommon.WriteXml_TypeAndId(element, type, ERallazoProcessStep.echelleCalibX));
+
+        object id = null;
+        Assert.True(ProcessStatusCommon.ReadXml(element, ref type, ref id));
+        Assert.Equal(ERallazoProcessStep.echelleCalibX, id);
     }
 }
