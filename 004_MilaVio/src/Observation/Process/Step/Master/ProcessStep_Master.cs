@@ -173,14 +173,10 @@ namespace MilaVio.Observation.Process.Step.Master
             {
                 lineData = new double[(int)w_diffX];
 
-                // The slope is truncated to an int, so any gradient below 1 becomes 0 and the
-                // sampling runs along a horizontal or vertical line.
-                var a = (int)((p_pt2.Y - p_pt1.Y) / w_diffX); // dy/dx
-                int step = a < 0 ? -1 : 1;
+                var a = (p_pt2.Y - p_pt1.Y) / w_diffX; // dy/dx
+                int step = p_pt2.X < p_pt1.X ? -1 : 1;
 
-                // The loop only runs when pt1 is before pt2 on the major axis; otherwise lineData
-                // stays full of zeros.
-                for (int x = (int)p_pt1.X; x < p_pt2.X; x += step)
+                for (int x = (int)p_pt1.X; index < lineData.Length; x += step)
                 {
                     int y = (int)(p_pt1.Y + a * index);
 
@@ -191,10 +187,10 @@ namespace MilaVio.Observation.Process.Step.Master
             {
                 lineData = new double[(int)w_diffY];
 
-                var a = (int)((p_pt2.X - p_pt1.X) / w_diffY); // dx/dy
-                int step = a < 0 ? -1 : 1;
+                var a = (p_pt2.X - p_pt1.X) / w_diffY; // dx/dy
+                int step = p_pt2.Y < p_pt1.Y ? -1 : 1;
 
-                for (int y = (int)p_pt1.Y; y < p_pt2.Y; y += step)
+                for (int y = (int)p_pt1.Y; index < lineData.Length; y += step)
                 {
                     int x = (int)(p_pt1.X + a * index);
 
