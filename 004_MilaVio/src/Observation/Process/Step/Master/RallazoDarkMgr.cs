@@ -87,6 +87,12 @@ namespace MilaVio.Observation.Process.Step.Master
             p_outThermal = new RallazoImageAcq();
             p_tracer.LogText( ERallazoProcessStep.master, string.Format( RallazoStrings.RallazoDarkMgr_ComputeThermal, ( p_thermalExposure_ms / 1000.0 ).ToString( "0.0" ) ), true );
             if( !IsValid( p_thermalExposure_ms, p_tracer ) ) { return false; }
+            // The thermal frame always subtracts the offset, even at the dark's own exposure.
+            if( OFFSET.DATA.Length != DARK.DATA.Length )
+            {
+                p_tracer.LogText( ERallazoProcessStep.master, string.Format( RallazoStrings.RallazoDarkMgr_CannotCompute, OFFSET.DATA.Length == 0 ? RallazoStrings.RallazoDarkMgr_MissingSourceOffset : RallazoStrings.RallazoDarkMgr_SourceLengthDiffers ), true );
+                return false;
+            }
 
             // Compute Thermal    
             p_outThermal.Init( DARK );
