@@ -43,11 +43,11 @@ namespace MilaVio.Observation.Process.Params
 			ProcessStepParams_CalibX_Alpy_Auto p = new ProcessStepParams_CalibX_Alpy_Auto();
 			if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD))
             {
-				p.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD];
+				p.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD].Duplicate();
 			}
 			else if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.ALPY))
 			{
-				p.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY];
+				p.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY].Duplicate();
 			}
 			return p;
 		}
