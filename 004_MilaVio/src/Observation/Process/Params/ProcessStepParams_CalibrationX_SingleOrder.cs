@@ -126,7 +126,7 @@ namespace MilaVio.Observation.Process.Params
             // reference lines from Default() stay in place.
             if (Spectrum.Lines.AutoCalibrationParams.INSTANCE.ContainsKey(Spectrum.Lines.AutoCalibrationParams.LISA))
             {
-                methodParams.ReferenceLines = Spectrum.Lines.AutoCalibrationParams.INSTANCE[Spectrum.Lines.AutoCalibrationParams.LISA];
+                methodParams.ReferenceLines = Spectrum.Lines.AutoCalibrationParams.INSTANCE[Spectrum.Lines.AutoCalibrationParams.LISA].Duplicate();
             }
 
             return defaultParams;
