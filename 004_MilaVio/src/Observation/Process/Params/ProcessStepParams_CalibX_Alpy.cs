@@ -107,7 +107,7 @@ namespace MilaVio.Observation.Process.Params
       // Default() remain.
       if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.LISA))
       {
-        auto.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.LISA];
+        auto.ReferencesLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.LISA].Duplicate();
       }
       return calib;
     }
