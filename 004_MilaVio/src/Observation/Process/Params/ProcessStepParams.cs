@@ -597,11 +597,11 @@ namespace MilaVio.Observation.Process.Params
       ProcessStepParams_CalibrationX_SingleOrder_Auto nr = new ProcessStepParams_CalibrationX_SingleOrder_Auto();
       if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD))
       {
-        nr.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD];
+        nr.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY_ABSOLUTE_THRESHOLD].Duplicate();
       }
       else if (AutoCalibrationParams.INSTANCE.ContainsKey(AutoCalibrationParams.ALPY))
       {
-        nr.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY];
+        nr.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.ALPY].Duplicate();
       }
       return nr;
     }
