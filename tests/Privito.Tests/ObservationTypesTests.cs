@@ -81,4 +81,25 @@ public class ObservationTypesTests : SessionFolderTests
         Assert.True(ProcessStatusCommon.ReadXml(element, ref type, ref id));
         Assert.Equal(ERallazoProcessStep.echelleCalibX, id);
     }
+
+    /// <summary>A process definition stored as version 1.0, its baskets under the older "Sockets" name, reads back with its baskets.</summary>
+    [Fact]
+    public void Old_process_definition_reads_with_its_baskets()
+    {
+        ObsProcessDefinition definition = m_context.ProcessInventory[RallazoProcessId.Image].Definition;
+        var doc = new System.Xml.XmlDocument();
+        System.Xml.XmlElement root = doc.CreateElement(ObsProcessDefinition.XmlNodeName);
+        doc.AppendChild(root);
+        Assert.True(definition.WriteXml(root, true));
+        root.SetAttribute("Version", "1.0");
+        System.Xml.XmlNode baskets = root.SelectSingleNode("Baskets")!, sockets = doc.CreateElement("Sockets");
+        while (baskets.HasChildNodes)
+            sockets.AppendChild(baskets.FirstChild!);
+        root.ReplaceChild(sockets, baskets);
+
+        var read = new ObsProcessDefinition();
+        Assert.True(read.ReadXml(root, true));
+        Assert.Equal(definition.BasketHeader_LIST.Count, read.BasketHeader_LIST.Count);
+        Assert.NotEmpty(read.BasketHeader_LIST);
+    }
 }
