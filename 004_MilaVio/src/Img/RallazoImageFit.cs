@@ -94,7 +94,7 @@ namespace MilaVio.Img {
 							// 6500 and step 0.2 gives 6500.4 at idx 2.
 							double lambda = this.PixelLambdaStart_Angstrom + this.PixelLambdaStep_Angstrom * idx;
 							double data = Operator.Convert<T, double>(DATA[idx]);
-							sw.WriteLine(string.Format("{0} {1}", lambda, data));
+							sw.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}", lambda, data));
 						}
 					}
 				}
