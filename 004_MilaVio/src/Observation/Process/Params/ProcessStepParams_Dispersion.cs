@@ -198,6 +198,17 @@ namespace MilaVio.Observation.Process.Params
                 double version = 0;
                 RallazoXmlTools.ReadAttribute(xmlCalibLeftNode, "Version", out version);
 
+				//spline
+				XmlNode xmlSpline = RallazoXmlTools.FindNode(xmlCalibLeftNode, "Spline", false);
+				if (xmlSpline != null)
+					foreach (XmlAttribute attr in xmlSpline.Attributes)
+					{
+						bool attrValBool;
+						// Spline use is read from the Use attribute of the Spline node, in every version.
+						if ((attr.Name == "Use") && bool.TryParse(attr.Value, out attrValBool))
+							this.UseSpline = attrValBool;
+					}
+
 				if (version == 1) //svn 261
 				{
 					// Version 1 nodes always load as the manual method, with coefficients stored
@@ -263,17 +274,6 @@ namespace MilaVio.Observation.Process.Params
 						}
 					}
 
-					//spline
-					XmlNode xmlSpline = RallazoXmlTools.FindNode(xmlCalibLeftNode, "Spline", false);
-					if (xmlSpline != null)
-						foreach (XmlAttribute attr in xmlSpline.Attributes)
-						{
-							bool attrValBool;
-							// Spline use is read from the Use attribute of the Spline node.
-							if ((attr.Name == "Use") && bool.TryParse(attr.Value, out attrValBool))
-								this.UseSpline = attrValBool;
-						}
-
 					// Invalid coefficients are replaced by 0, 1, 0, 0, 0.
 					if (!manualMethod.AreCoefsValid())
 						manualMethod.CalibCoef = new double[] { 0, 1, 0, 0, 0 };
@@ -289,16 +289,6 @@ namespace MilaVio.Observation.Process.Params
 					}
 					else
 						this.Method = (EMethod_CalibCoef)iMethod;
-
-					//spline
-					XmlNode xmlSpline = RallazoXmlTools.FindNode(xmlCalibLeftNode, "Spline", false);
-					if (xmlSpline != null)
-						foreach (XmlAttribute attr in xmlSpline.Attributes)
-						{
-							bool attrValBool;
-							if ((attr.Name == "Use") && bool.TryParse(attr.Value, out attrValBool))
-								this.UseSpline = attrValBool;
-						}
 
 					// The integer is cast without a range check. Values other than 1 or 2 reach
 					// the default case and make the result false.
