@@ -82,7 +82,12 @@ public class SimulatorTests : IClassFixture<IndiServer>
             IBLOB image = null;
             INumberVectorProperty temperature_reply = null;
             camera.DeviceBase.BLOBVectorReceived += (s, v) => { if (v.Get("CCD1", out var blob) && blob.BLOB.Length > 0) image = blob; };
-            camera.DeviceBase.NumberVectorReceived += (s, v) => { if (v.Name == "CCD_TEMPERATURE") temperature_reply = v; };
+            double width_reply = 0;
+            camera.DeviceBase.NumberVectorReceived += (s, v) =>
+            {
+                if (v.Name == "CCD_TEMPERATURE") temperature_reply = v;
+                if (v.Name == "CCD_FRAME" && v.Get("WIDTH", out var width)) width_reply = width.value;
+            };
             camera.Connected = true;
             // The simulator defines CCD_COOLER after CCD_INFO, CCD_BINNING and CCD_TEMPERATURE: a set sent before
             // the definition arrives is overwritten by it.
@@ -93,7 +98,10 @@ public class SimulatorTests : IClassFixture<IndiServer>
             camera.BinY = 2;
             camera.StartX = 0;
             camera.StartY = 0;
+            // A frame set sends the whole CCD_FRAME vector from the values held here, and each reply overwrites
+            // them: the height is set once the width's reply has come, after the replies to the sets above.
             camera.Width = 640;
+            Assert.True(Wait.Until(() => width_reply == 640));
             camera.Height = 480;
             camera.CoolerStarted = true;
             camera.CCDTemperature = -10;
