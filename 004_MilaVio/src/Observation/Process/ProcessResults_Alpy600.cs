@@ -99,9 +99,13 @@ namespace MilaVio.Observation.Process
         {
             var newObj = (ProcessResults_Alpy600)base.Duplicate();
 
-            // The array reference is shared, so the copy and the original point at the same
-            // CalibrationX values.
-            newObj.CalibrationX = CalibrationX;
+            // The arrays and spectra are copied, so the copy and the original hold separate
+            // CalibrationX values, master calibration lists and spectra.
+            newObj.MasterCalibration = (RallazoImageProcess[])MasterCalibration.Clone();
+            newObj.CalibrationX = (double[])CalibrationX.Clone();
+            newObj.CalibrationIR = CalibrationIR;
+            newObj.SpectrumObject = new RallazoImageProcess(SpectrumObject);
+            newObj.SpectrumCalibration = new RallazoImageProcess(SpectrumCalibration);
 
             return newObj;
         }
