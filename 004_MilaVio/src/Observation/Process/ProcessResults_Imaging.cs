@@ -102,6 +102,10 @@ namespace MilaVio.Observation.Process
             var newObj = (ProcessResults_Imaging)base.Duplicate();
 
             newObj.RegistrationOffset = RegistrationOffset.Duplicate();
+            foreach (var kv in Stack)
+            {
+                newObj.Stack[kv.Key] = kv.Value.Duplicate();
+            }
 
             return newObj;
         }
