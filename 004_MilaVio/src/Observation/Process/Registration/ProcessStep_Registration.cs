@@ -77,7 +77,7 @@ namespace MilaVio.Observation.Process.Registration
                         if (!tt_seri4.tt_ima_series_register_1(imgAcqRef, m_objListRef, imgAcqSrc, objListSrc, ERegiTrans.TT_REGITRANS_BEFORE, 0, out imgAcq, p_outCrop)) { return false; }
                     }
                     break;
-                default: p_outImg = new RallazoImageProcess(p_img); break;
+                default: p_outImg = new RallazoImageProcess(p_img); imgAcq = p_outImg.GetImageAcq(); break;
             }
 
             // Fine registration starts from the image produced by the chosen mode.
