@@ -116,6 +116,7 @@ namespace MilaVio.Observation.Process.Registration
                 listbox_main.Items.Add(l_control);
             }
 
+            checkbox_interco.IsChecked = false;
             if (ProcessParam.Registration.Activated)
             {
                 ERegistrationType l_registrationType = ProcessParam.Registration.Mode;
