@@ -311,10 +311,10 @@ namespace MilaVio.Observation.Process.Results
       res.Orders = Orders.Duplicate();
       res.Scale_Coefficient = Scale_Coefficient;
 
-      InstrumentalResponse = new Dictionary<int, RallazoImageProcess>();
+      res.InstrumentalResponse = new Dictionary<int, RallazoImageProcess>();
 
-      DicBasketOrderImage=new Dictionary<BasketId, Dictionary<int, RallazoImageProcess[]>>();
-      DicBasketOrderSpectrum = new Dictionary<BasketId, Dictionary<int, RallazoImageProcess>>();
+      res.DicBasketOrderImage=new Dictionary<BasketId, Dictionary<int, RallazoImageProcess[]>>();
+      res.DicBasketOrderSpectrum = new Dictionary<BasketId, Dictionary<int, RallazoImageProcess>>();
 
       return res;
     }
@@ -422,6 +422,7 @@ namespace MilaVio.Observation.Process.Results
         XmlNode calibX = RallazoXmlTools.FindNode(specEl, "CalibX_Orders", false);
         if (calibX != null)
         {
+          CalibrationX.Clear();
           foreach (XmlNode calibXO in calibX.ChildNodes)
           {
             int key = OrderIdentifier.GetIndex(calibXO.Name);
