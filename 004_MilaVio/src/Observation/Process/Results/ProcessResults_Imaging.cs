@@ -96,6 +96,11 @@ namespace MilaVio.Observation.Process.Results
 			base.Reset();
 
 			RegistrationOffset = new RallazoAreaInt();
+			// Each basket keeps its entry, with an empty stack, so no count outlives the reset.
+			foreach ( BasketId bid in Stack.Keys.ToList() )
+			{
+				Stack[bid] = new ProcessResults_Stack();
+			}
 		}
 
 		#region XML R/W
