@@ -47,9 +47,8 @@ namespace MilaVio.Observation.Process.Results
 
         public override void InitStatusManager(bool add_cmos)
         {
-            // Passes the current HasCmos instead of add_cmos, so the argument is ignored and the
-            // CMOS flag keeps whatever value it already had.
-            base.InitStatusManager(HasCmos);
+            // Passes add_cmos to the base so the CMOS step follows the requested flag.
+            base.InitStatusManager(add_cmos);
 
             var img_lum = ProcessStatusNode.CreateImageNode(1);
             var bsk_lum = new ProcessStatusNode(EProcessStatusType.Basket, BasketId.Object1, EProcessStatusType.Image, img_lum);
