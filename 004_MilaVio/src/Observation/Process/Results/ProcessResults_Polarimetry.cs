@@ -84,6 +84,7 @@ namespace MilaVio.Observation.Process.Results
 		{
 
             m_processId = pid;
+            InitStatusManager(HasCmos);
 
 
 		}
@@ -189,13 +190,11 @@ namespace MilaVio.Observation.Process.Results
 			bool b = base.XmlWrite(p_xmlRootNode);
 
 			try {
-				// Adds a second ProcessResults node beside the one the base class found or
-				// created; reading finds the first with that name.
-				XmlNode processResultsNode = RallazoXmlTools.AddNode(p_xmlRootNode, ProcessResults.ProcessResultsHeader);
+				// Uses the ProcessResults node the base class found or created, and keeps its
+				// Version; reading finds the first with that name.
+				XmlNode processResultsNode = RallazoXmlTools.FindNode(p_xmlRootNode, ProcessResults.ProcessResultsHeader, false) ?? RallazoXmlTools.AddNode(p_xmlRootNode, ProcessResults.ProcessResultsHeader);
 				if (processResultsNode == null)
 					return false;
-
-				RallazoXmlTools.SetAttribute(processResultsNode, "Version", "1.0", true);
 
 				XmlNode photometryResults = RallazoXmlTools.AddNode(processResultsNode, "PhotometryResults");
 
