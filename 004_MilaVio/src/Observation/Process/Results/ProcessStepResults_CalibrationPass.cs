@@ -112,7 +112,7 @@ namespace MilaVio.Observation.Process.Results
                 if (!LimitedRange.XmlRead(limitedRangeNode)) 
                     bRes = false;
 
-                XmlNode fullRangeNode = RallazoXmlTools.FindNode(calibDeterminationNode, "FullRange", true);
+                XmlNode fullRangeNode = RallazoXmlTools.FindNode(calibDeterminationNode, "FullRange");
                 if (fullRangeNode == null)
                 {
                     //Before 5.3.0
