@@ -231,7 +231,7 @@ namespace MilaVio.Observation.Process.Results
                 else
                     RMS = value;
 
-                this.Polynomial = new double[polySolutionNode.Attributes.Count];
+                this.Polynomial = new double[polySolutionNode.Attributes.Count - (polySolutionNode.Attributes["RMS"] != null ? 1 : 0)];
                 int i = 0;
                 // Coefficients are taken in attribute document order, which relies on the writer
                 // emitting A0, A1, ... in sequence.
