@@ -91,10 +91,12 @@ namespace MilaVio.Observation.Process.Status.Old {
             // source, so later updates on either side stay apart.
             var dup = new OldProcessStatusMgr(m_dicOrderStepStatus.Count);
 
-            foreach (var key in m_dicOrderStepStatus.Keys) {
-                // This runs without s_lock, so a Set or RemoveOrderAll made at the same moment can
-                // make the enumeration throw.
-                dup.m_dicOrderStepStatus.Add(key, m_dicOrderStepStatus[key].Duplicate());
+            lock (s_lock) {
+                foreach (var key in m_dicOrderStepStatus.Keys) {
+                    // This runs under s_lock, so a Set or RemoveOrderAll cannot change the
+                    // dictionary during the enumeration.
+                    dup.m_dicOrderStepStatus.Add(key, m_dicOrderStepStatus[key].Duplicate());
+                }
             }
 
             return dup;
@@ -409,8 +411,8 @@ namespace MilaVio.Observation.Process.Status.Old {
                 var result = true;
 
                 double version;
-                // The Version attribute is read from p_node, but XmlWrite sets Version on the
-                // OrderStatus child node.
+                // The Version attribute is read from p_node: ProcessStatusMgr.XmlRead comes here
+                // only with a node whose Version is 1 to 3.
                 RallazoXmlTools.ReadAttribute(p_node, "Version", out version);
                 if (version >= 1.0) {
                     var orderStatusNode = RallazoXmlTools.FindNode(p_node, "OrderStatus", false);
