@@ -119,6 +119,7 @@ namespace MilaVio.Observation.Process.Status.Old {
             // LAST_UPDATE of this fresh item is DateTime.MinValue, so the check further down
             // compares against MinValue.
             var result = new ProcessStatus_Item(ERallazoStatus.Complete);
+            var lastUpdate = result.LAST_UPDATE;
 
             foreach (var key in Keys) {
                 var status = this[key].GetStatus();
@@ -128,18 +129,16 @@ namespace MilaVio.Observation.Process.Status.Old {
                     break;
                 }
 
-                // A batch whose date is earlier than result.LAST_UPDATE would count as out of date
-                // and make the result Missing. result.LAST_UPDATE is never changed, so as written
-                // this never fires.
-                if (result.LAST_UPDATE > this[key].LAST_UPDATE) {
+                // A batch whose date is earlier than the preceding batch's date counts as out of
+                // date and makes the result Missing.
+                if (lastUpdate > this[key].LAST_UPDATE) {
                     result.STATUS.Value = ERallazoStatus.Missing;
                     break;
                 }
+                lastUpdate = this[key].LAST_UPDATE;
 
-                // This is a reference comparison, so a step that is equal in value to a key but is
-                // a different object does not stop the loop early, and all batches are then
-                // combined.
-                if (ReferenceEquals(key, step)) {
+                // The loop stops at the batch equal in value to the requested step.
+                if (key.IsEqual(step)) {
                     break;
                 }
             }
