@@ -206,7 +206,7 @@ namespace MilaVio.Observation.Process.Status
             XmlNode status_node;
             status_node = RallazoXmlTools.FindNode(node, status_node_name);
             if (status_node == null)
-                return false;
+                return true;
 
             process_status_node = new ProcessStatusNode();
 
@@ -336,8 +336,8 @@ namespace MilaVio.Observation.Process.Status
                 {
                     // Read
                     ProcessStatusNode process_status_last_complete;
-                    // A missing marker only marks the result as failed. The others are still read
-                    // and applied, so a partial status is loaded.
+                    // A missing marker is skipped. A marker that fails to read only marks the result
+                    // as failed. The others are still read and applied, so a partial status is loaded.
                     if (!XmlReadStatus(node, "LastComplete", out process_status_last_complete))
                         something_ok = false;
 
