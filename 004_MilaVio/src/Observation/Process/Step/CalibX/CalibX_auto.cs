@@ -175,9 +175,9 @@ namespace MilaVio.Observation.Process.Step.CalibX
                                    Combinations[i].Lines,
                                    polynomial_degree);
 
-                    // This stores a copy of p_results as it stands before the comparison below,
-                    // not a copy of intermediate_result.
-                    AllCombinationResult.Add(Combinations[i], p_results.Duplicate());
+                    // This stores a copy of this combination's own fit, taken from
+                    // intermediate_result.
+                    AllCombinationResult.Add(Combinations[i], intermediate_result.Duplicate());
 
                     // RMS starts as NaN, so the first combination is always taken, and later ones
                     // replace it only with a strictly lower RMS.
@@ -950,7 +950,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
                         m1 = i1;
                         while (RaiesDetecteesPix[m1] < dt) m1++;
-                        m1--;
+                        if (m1 > 0) m1--;
 
                         m2 = m1;
                         while (RaiesDetecteesPix[m2] < it && m2 < i2) m2++;
