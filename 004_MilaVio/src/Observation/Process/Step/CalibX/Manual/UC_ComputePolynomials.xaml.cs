@@ -201,10 +201,10 @@ namespace MilaVio.Observation.Process.Step.CalibX.Manual
                 return;
             }
 
-            // The array is allocated once, with room for order 4, the highest offered by
+            // The array is allocated whenever it lacks room for order 4, the highest offered by
             // combo_order. Every later fit clears it first, so terms above the chosen order stay
             // zero.
-            if (CalibCoefs.Length < 1) CalibCoefs = new double[5];
+            if (CalibCoefs.Length < 5) CalibCoefs = new double[5];
             for (int i = 0; i < CalibCoefs.Length; i++) CalibCoefs[i] = 0;
 
             double rms = 0;
