@@ -281,8 +281,8 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
                 }
                 // The flag is cleared while the text boxes are rewritten, so their TextChanged
                 // handler does not push a rounded area back into the selection. If an exception is
-                // thrown before the end, the flag is never restored, and every later edit is
-                // ignored.
+                // thrown before the end, the flag is restored in the catch block, so later edits
+                // still apply.
                 m_editable = false;
 
                 // The area can be dragged in either direction; the start is always stored as the
@@ -306,6 +306,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.SetLine
             }
             catch (Exception ex)
             {
+                m_editable = true;
                 RallazoLogger.LogError(string.Format(RallazoStrings.UC_DispRefPoint_ProcessingNewCoef_Error, ex.Message));
             }
         }
