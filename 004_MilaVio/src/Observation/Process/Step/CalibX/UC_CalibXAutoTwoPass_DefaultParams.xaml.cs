@@ -118,6 +118,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 combobox_spectrumAutocalibRefLines.ToolTip = ls.ToString();
             }
             else combobox_spectrumAutocalibRefLines.ToolTip = "";
+            if (key != PARAMETERS_CALIBX_AUTO.ReferenceLines.Name)
+                NotifyParamsChanged();
         }
 
         private void textbox_int_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -148,10 +150,12 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 notify = false;
             }
             else this.textbox_first_pass_range.Background = m_default_background;
-            // A value equal to the stored range does not count as a change; the notify flag is
-            // computed but ParamsChanged is not raised here.
+            // A value equal to the stored range does not count as a change; otherwise
+            // ParamsChanged is raised.
             if (notify && angle == PARAMETERS_CALIBX_AUTO.AutoDetection.FirstPassRangeScope_ang)
                 notify = false;
+            if (notify)
+                NotifyParamsChanged();
         }
         #endregion
 
