@@ -219,6 +219,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // ok is false when the text fails to parse or when it equals the value already stored.
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.MinimalIdendifiedLineCount)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
 
         private void textbox_polyDegree_TextChanged(object sender, TextChangedEventArgs e)
@@ -239,6 +241,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.CalibXPolynomialDegree)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
         #endregion
 
@@ -264,6 +268,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.MinPixelInLine)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
 
         private void textbox_section_TextChanged(object sender, TextChangedEventArgs e)
@@ -283,6 +289,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.SectionWidth_pixel)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
         #endregion
 
@@ -310,6 +318,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // Exact double comparison. "0.123" typed over a stored 0.12345 counts as different.
             if (ok && val == this.PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.BackgroundRate)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
 
         private void textbox_thresholdSigmaCoref_TextChanged(object sender, TextChangedEventArgs e)
@@ -328,6 +338,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesDetectionParameters.ThresholdSigmaCoef)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
 
         /// <summary>
@@ -350,6 +362,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             if (ok && val == PARAMETERS_CALIBX_AUTO.AutoDetection.LinesCorrelationParameters.ResidualTolerance_nm)
                 ok = false;
+            if (ok)
+                NotifyParamsChanged();
         }
         #endregion
 
