@@ -87,8 +87,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
         public bool ShowMinimalInterface
         {
             set {                 
-                this.uc_detection.ShowMinimalInterface = false;
-                this.uc_correlation.ShowMinimalInterface = false;
+                this.uc_detection.ShowMinimalInterface = value;
+                this.uc_correlation.ShowMinimalInterface = value;
             }
         }
         private void OnLinesDetectionParametersChanged(object sender, EventArgs e)
