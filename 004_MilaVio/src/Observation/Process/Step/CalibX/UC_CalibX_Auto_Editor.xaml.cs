@@ -354,7 +354,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // is touched.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                ProcessFinished((bool)e.Result); return;
+                ProcessFinished(e.Error == null && (bool)e.Result); return;
             }));
         }
         private void ProcessFinished(bool p_result)
