@@ -121,9 +121,9 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
         private void button_show_lines_coarse_Click(object sender, RoutedEventArgs e)
         {
-            // The Lines button sits inside the row template but reads SelectedItem, so it acts on
-            // the selected row, not on the row that was clicked.
-            var combination_overview = listview_combinaison.SelectedItem as UICombinationTripletOverview;
+            // The Lines button sits inside the row template and reads its DataContext, so it acts on
+            // the row that was clicked.
+            var combination_overview = (sender as FrameworkElement)?.DataContext as UICombinationTripletOverview;
             if (combination_overview == null)
             {
                 return;
@@ -143,7 +143,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
         }
         private void button_show_lines_fine_Click(object sender, RoutedEventArgs e)
         {
-            var combination_overview = listview_combinaison.SelectedItem as UICombinationTripletOverview;
+            var combination_overview = (sender as FrameworkElement)?.DataContext as UICombinationTripletOverview;
             if (combination_overview == null)
             {
                 return;
