@@ -203,7 +203,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
 			}
 
 			// Data Preparation
-			if (CalibCoefs.Length < 1)
+			if (CalibCoefs.Length < 5)
 			{
 				// Coefficients are kept at length 5 for the fitter; the auto path below replaces
 				// the array with whatever polyfit returns.
