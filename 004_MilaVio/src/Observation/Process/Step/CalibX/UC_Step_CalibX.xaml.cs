@@ -359,6 +359,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
 					// Cancel or close: the process captured before the dialog replaces the edited
 					// one.
 					obs.Process = process_saved;
+					Refresh();
 				}
 				
 			}
@@ -413,8 +414,14 @@ namespace MilaVio.Observation.Process.Step.CalibX
                     BasketImageId.GetId(m_process_basket_identifier, -1));
 		    }
 
-            e.Result = process.ProcessStep(context);
-			process.EndProcess();
+			try
+			{
+				e.Result = process.ProcessStep(context);
+			}
+			finally
+			{
+				process.EndProcess();
+			}
 		}
 
 		public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -422,7 +429,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 			// RunWorkerCompleted results are forwarded to the dispatcher so the controls and the
 			// viewer are touched from the UI thread. e.Result carries the bool returned by
 			// ProcessStep.
-			Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ProcessFinished((bool)e.Result)));
+			bool result = e.Error == null && !e.Cancelled && (bool)e.Result;
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ProcessFinished(result)));
 		}
 
 		private void ProcessFinished(bool p_result)
