@@ -441,10 +441,16 @@ namespace MilaVio.Observation.Process.Step.CalibX
             if (Commons.UiContext.Observation.Process.ProcessIdentifier.IsEchelle()) context = ProcessExecContext.GetContext(ERallazoProcessStep.calibX, BasketImageId.GetId(m_process_basket_identifier), Commons.UiContext.Order);
             else context = ProcessExecContext.GetContext(ERallazoProcessStep.calibX, BasketImageId.GetId(m_process_basket_identifier));
 
-            e.Result = process.ProcessStep(context);
-            // EndProcess runs on the worker thread right after the step, closing the StartProcess
-            // made in Process.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                // EndProcess runs on the worker thread right after the step, closing the StartProcess
+                // made in Process.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -453,7 +459,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // e.Result holds the bool returned by ProcessStep.
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
