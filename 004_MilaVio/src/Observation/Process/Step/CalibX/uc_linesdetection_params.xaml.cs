@@ -113,7 +113,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
         /// <summary>
         /// Stores a duplicate, so later edits through GetParameters do not alter the caller's
-        /// object. Passing null blanks every field and leaves Parameters null.
+        /// object. Passing null blanks every field and resets Parameters to defaults.
         /// </summary>
         public void SetSource(LinesDetectionParameters paramDispAuto)
         {
@@ -121,11 +121,11 @@ namespace MilaVio.Observation.Process.Step.CalibX
             // would be reported as a user change.
             m_allow_event = false; // temporary block event notification
 
-            // With null input Parameters stays null, and the handlers below dereference it when
-            // the text parses.
-            Parameters = paramDispAuto?.Duplicate();
+            // With null input Parameters gets defaults, so the handlers below can compare against
+            // it when the text parses.
+            Parameters = paramDispAuto?.Duplicate() ?? new LinesDetectionParameters();
 
-            if (Parameters != null)
+            if (paramDispAuto != null)
             {
                 textbox_nb_combinaison_fine.Text = Parameters.NbCombinationChecked.ToString();
                 // Three decimals at most, so 0.12345 shows as 0.123; the stored value keeps its
