@@ -358,8 +358,8 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 		{
 			if (Commons.UiContext.Observation == null) { return; }
 			ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
-			// If the process cannot start, nothing runs and the panel remains disabled.
-			if (!process.StartProcess()) { return; }
+			// If the process cannot start, nothing runs and the panel is enabled again.
+			if (!process.StartProcess()) { IsEnabled = true; return; }
 
 			BackgroundWorker worker = new BackgroundWorker();
 			worker.DoWork += Compute;
@@ -382,9 +382,15 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 				BasketImageId.GetId(BasketId.Calibration1, -1),
 				order_params
 			);
-			e.Result = process.ProcessStep(context);
-			// EndProcess follows StepProcess only when ProcessStep returns; an exception skips it.
-			process.EndProcess();
+			try
+			{
+				e.Result = process.ProcessStep(context);
+			}
+			finally
+			{
+				// EndProcess follows StepProcess whether ProcessStep returns or throws.
+				process.EndProcess();
+			}
 		}
 
 		public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -393,7 +399,7 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 			// controls from the dispatcher.
 			Dispatcher.BeginInvoke(DispatcherPriority.Normal, (System.Action)delegate ()
 			{
-				ProcessFinished((bool)e.Result);
+				ProcessFinished(e.Error == null && (bool)e.Result);
 			});
 		}
 
