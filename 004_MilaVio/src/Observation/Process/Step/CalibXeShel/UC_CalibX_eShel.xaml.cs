@@ -269,8 +269,14 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
             ObsProcess process = (ObsProcess)e.Argument;
             ProcessExecContext context = ProcessExecContext.GetContext(ERallazoProcessStep.echelleCalibX, BasketImageId.GetId(m_process_basket_identifier, -1), Commons.UiContext.Order);
             // Compute
-            e.Result = process.ProcessStep(context);
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -278,8 +284,9 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
                 // Reading e.Result rethrows any exception Compute raised, so a failed step
-                // surfaces here rather than as a false result.
-                this.ProcessFinished((bool) e.Result);
+                // is logged and handled as a false result.
+                if (e.Error != null) RallazoLogger.LogError(e.Error.Message);
+                this.ProcessFinished(e.Error == null && (bool) e.Result);
             }));            
         }
         private void ProcessFinished(bool p_result)
