@@ -47,6 +47,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 				ScaleCoefficientLambda = 1;
 				return;
 			}
+			Spectrum = ip;
 			ScaleCoefficientLambda = (ip.PixelLambdaStart_Angstrom + ip.PixelLambdaEnd_Angstrom) / 2;
 		}
 
@@ -67,9 +68,9 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
 		public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
 		{
-			// Converting back truncates to an integer logarithm, so a round trip can lose the
-			// fractional part, e.g. 33.1 gives 3 rather than 3.5.
-			return (int)Math.Log((double)value);
+			// Converting back takes the natural logarithm, keeping the fractional part,
+			// e.g. 33.1 gives about 3.5.
+			return Math.Log((double)value);
 		}
 	}
 }
