@@ -241,7 +241,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
         {
             // At least two reference points are required so that a wavelength axis exists to scale
             // and divide against.
-            if (null == m_source_data.Spectrum || null == m_spectrum_reference || m_spectrum_reference.DATA.Length < 2) {
+            if (null == m_source_data || null == m_source_data.Spectrum || null == m_spectrum_reference || m_spectrum_reference.DATA.Length < 2) {
                 return false;
             }
 
@@ -490,7 +490,9 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             ComputeMinMax(m_spectrum_reference_scaled.DATA, ref min, ref max);
             ComputeMinMax(m_spectrum_reference_bounded.DATA, ref min, ref max);
             ComputeMinMax(m_spectrum_source_bounded.DATA, ref min, ref max);
-            ComputeMinMax(m_spectrum_source_corrected.DATA, ref min, ref max);
+            if (null != m_spectrum_source_corrected) {
+                ComputeMinMax(m_spectrum_source_corrected.DATA, ref min, ref max);
+            }
         }
 
         private void ComputeMinMax(double[] spectrum, ref double min, ref double max)
