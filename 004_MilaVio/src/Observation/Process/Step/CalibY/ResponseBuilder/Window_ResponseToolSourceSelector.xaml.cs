@@ -164,6 +164,10 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
         {
             ListBoxItem item = listbox_observation.SelectedItem as ListBoxItem;
             RallazoObservation observation = item?.DataContext as RallazoObservation;
+            if (observation == null)
+            {
+                return;
+            }
             // The echelle check decides whether the source is built per order or as a single
             // spectrum.
             if (observation.Process.ProcessIdentifier.IsEchelle())
