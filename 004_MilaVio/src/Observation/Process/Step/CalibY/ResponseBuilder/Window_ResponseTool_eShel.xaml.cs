@@ -23,8 +23,9 @@ using MilaVio.Spectrum.IntensityReference;
 
 namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 {
-    public partial class Window_ResponseTool_eShel : Window
+    public partial class Window_ResponseTool_eShel : Window, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         private IResponseEditorSourceData m_source_data = null;
 
         private ResponseEditorSource_ObservationEchelle m_source_echelle
@@ -51,7 +52,17 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
         public event EventHandler ResponseCurveCreated;
 
-        public double SmoothCoefficient { get; set; } = 1;
+        private double m_smooth_coefficient = 1;
+
+        public double SmoothCoefficient
+        {
+            get { return m_smooth_coefficient; }
+            set
+            {
+                m_smooth_coefficient = value;
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(SmoothCoefficient)));
+            }
+        }
 
         private int Order { get; set; } = -1;
 
@@ -157,6 +168,10 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
         public void SetSource(IResponseEditorSourceData source_data)
         {
+            if (((source_data as ResponseEditorSource_ObservationEchelle)?.Observation?.Process as ObsProcess_eShel) == null)
+            {
+                return;
+            }
             m_source_data = source_data;
             m_source_data.Updated += SourceDataUpdated;
 
@@ -262,9 +277,13 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             {
                 return;
             }
+            if (Process?.ResultsEshel == null)
+            {
+                return;
+            }
             var dico = Process.ResultsEshel.DicBasketOrderSpectrum;
-            // The conditions dereference Process through dico, which is read first, so Process
-            // being null is reached only after it has already been used.
+            // Process and its results are checked before dico is read, so the conditions below
+            // can dereference them.
             if (Process == null || !dico.ContainsKey(BasketId.Object1) || !dico[BasketId.Object1].ContainsKey(Process.ParamsEshel.Orders.Min) || !dico[BasketId.Object1].ContainsKey(Process.ParamsEshel.Orders.Max))
             {
                 return;
@@ -419,6 +438,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
                 if (globalp.RemoveTelluricBands)
                 {
+                    ResponseCalculatorParameters.TelluricRangesDef.Load(ResponseCalculatorParameters.TelluricRangesFilename);
                     ResponseCalculator.RemoveBandsOnResponse(dico_order, m_result_data, ResponseCalculatorParameters, ResponseCalculatorParameters.TelluricRangesDef);
                 }
 
@@ -697,6 +717,11 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             }
 
             name = fi.Name;
+
+            if (File.Exists(fi.FullName))
+            {
+                File.Delete(fi.FullName);
+            }
 
             // All orders are written to the same file with the append flag set, one FITS unit per
             // order, each carrying its ORDER key. The event receives the file name without its
