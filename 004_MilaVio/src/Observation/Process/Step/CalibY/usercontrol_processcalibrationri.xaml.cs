@@ -221,10 +221,15 @@ namespace MilaVio.Observation.Process.Step.CalibY
         procParams = ProcessExecContext.GetContext(ERallazoProcessStep.calibIR);
       }
 
-      e.Result = obsProcess.ProcessStep(procParams);
-      // EndProcess is reached only if ProcessStep returns normally; an exception leaves it
-      // uncalled and makes e.Result throw in the completion handler.
-      obsProcess.EndProcess();
+      try
+      {
+        e.Result = obsProcess.ProcessStep(procParams);
+      }
+      finally
+      {
+        // EndProcess is always reached; an exception is reported through e.Error instead.
+        obsProcess.EndProcess();
+      }
     }
 
     public void ProcessFinished(Object sender, RunWorkerCompletedEventArgs e)
@@ -232,6 +237,7 @@ namespace MilaVio.Observation.Process.Step.CalibY
       Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
       {
         // e.Result is unboxed as Boolean, so Compute must always store a bool there.
+        if (e.Error != null || e.Cancelled) return;
         ProcessFinished((Boolean)e.Result);
       }));
     }
