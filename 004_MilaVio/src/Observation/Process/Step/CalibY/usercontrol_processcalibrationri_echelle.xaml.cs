@@ -232,10 +232,16 @@ namespace MilaVio.Observation.Process.Step.CalibY
             {
                 process_info = ProcessExecContext.GetContext(ERallazoProcessStep.echelleCalibIR);
             }
-            e.Result = argobs.ProcessStep(process_info);
-            // EndProcess is skipped if ProcessStep throws; the exception then surfaces in e.Error,
-            // and reading e.Result in the completion handler rethrows it.
-            argobs.EndProcess();
+            try
+            {
+                e.Result = argobs.ProcessStep(process_info);
+            }
+            finally
+            {
+                // EndProcess runs even if ProcessStep throws; the exception then surfaces in e.Error,
+                // and the completion handler checks it before reading e.Result.
+                argobs.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -243,7 +249,7 @@ namespace MilaVio.Observation.Process.Step.CalibY
             // Posts the result handling to the UI thread before touching widgets.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
