@@ -351,6 +351,8 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
             // formatting and strings consistent.
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
             ObsProcess process = (ObsProcess)e.Argument;
+            try
+            {
 
             ProcessExecContext ctx = ProcessExecContext.GetContext (ERallazoProcessStep.echelleCalibDetection, BasketImageId.GetId (BasketId.Calibration1, -1), Commons.UiContext.Order);
             // Without order detection results or a spectrum, the run reports failure and the
@@ -395,15 +397,18 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                     e.Result = true;
                 }
 
-                // Results are stored even when detection fails, so the stored pass can become
-                // null. Display and InitUcAdvance read these passes afterwards.
+                // Results are stored even when detection fails; the pass keeps what was computed.
+                // Display and InitUcAdvance read these passes afterwards.
                 if (Commons.UiContext.Order.Order == ParamsCalibDetection.Primary.Order) ProcessEshel.ResultsEshel.CalibrationDetection.Primary = results;
                 else ProcessEshel.ResultsEshel.CalibrationDetection.Secondary = results;
             }
 
-            // EndProcess is reached on every path except an exception, which would leave the
-            // process started.
-            process.EndProcess();
+            }
+            finally
+            {
+                // EndProcess is reached on every path, including an exception.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished (object sender, RunWorkerCompletedEventArgs e)
@@ -413,7 +418,7 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
             // throws.
             Dispatcher.BeginInvoke (System.Windows.Threading.DispatcherPriority.Normal, new Action (delegate ()
             {
-                ProcessFinished ((bool) e.Result);
+                ProcessFinished (e.Error == null && (bool) e.Result);
             }));
         }
 
