@@ -156,8 +156,10 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
         {
             // context exists ?
             if (Commons.UiContext.Observation == null) return;
-            // These headers are read but not used here; each GetBasket call must still return a
-            // basket or this throws.
+            // Without a calibration basket there is no file or result to show.
+            if (Commons.UiContext.Observation.Baskets.GetBasket_CalibObject() == null) return;
+            // These headers are read but not used here; the main basket must still exist or
+            // this throws.
             var mainHeader = Commons.UiContext.Observation.Baskets.GetBasket_MainObject().Header;
             var calibHeader = Commons.UiContext.Observation.Baskets.GetBasket_CalibObject().Header;
 
@@ -346,18 +348,22 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
             ProcessExecContext context = ProcessExecContext.GetContext(ERallazoProcessStep.echelleCalibDetection,
                 BasketImageId.GetId(BasketId.Calibration1), m_process_order_target);
 
-            e.Result = process.ProcessStep(context);
-
-            // Not reached if ProcessStep throws; RunWorkerCompleted then raises on e.Result and
-            // the process stays started.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                // Also runs when ProcessStep throws, so the process is always ended.
+                process.EndProcess();
+            }
         }
 
         //------------------------------------------------------------------------//
         public void ProcessFinished(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // e.Result is unboxed to bool; ProcessStep must return a bool or this throws.
-            this.Dispatcher.BeginInvoke(new Action(() => this.ProcessFinished((bool)e.Result)));
+            this.Dispatcher.BeginInvoke(new Action(() => this.ProcessFinished(e.Error == null && (bool)e.Result)));
         }
 
         //------------------------------------------------------------------------//
