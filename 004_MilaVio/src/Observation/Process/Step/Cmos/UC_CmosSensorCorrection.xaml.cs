@@ -390,9 +390,15 @@ namespace MilaVio.Observation.Process.Step.Cmos
             Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
 
             var context = argument.Context;
-            e.Result = argument.Process.ProcessStep(context);
-            // EndProcess runs only after a normal return from ProcessStep; an exception skips it.
-            argument.Process.EndProcess();
+            try
+            {
+                e.Result = argument.Process.ProcessStep(context);
+            }
+            finally
+            {
+                // EndProcess runs whether ProcessStep returns normally or throws.
+                argument.Process.EndProcess();
+            }
         }
         /// <summary>
         /// Callback updating UI and displaying the corrected image
@@ -403,9 +409,8 @@ namespace MilaVio.Observation.Process.Step.Cmos
         {
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                // Result is the bool from ProcessStep; an exception in the worker makes reading it
-                // throw.
-                if ((bool)e.Result)
+                // Result is the bool from ProcessStep; it is read only when the worker did not fail.
+                if (e.Error == null && (bool)e.Result)
                 {
                     // Extract Target
                     int img_id = (m_context.BasketImgId.Image == -1) ? 1 : m_context.BasketImgId.Image;
@@ -453,10 +458,13 @@ namespace MilaVio.Observation.Process.Step.Cmos
 
         private void button_set_Click(object sender, RoutedEventArgs e)
         {
+            int binning;
+            // The preview handler allows only digits, but empty, pasted or overflowing text does
+            // not parse, so nothing is applied.
+            if (!Int32.TryParse(this.textbox_binning.Text, out binning))
+                return;
             this.Parameters.BinningActive = this.checkbox_binning.IsChecked.Value;
-            // The preview handler allows only digits, but an empty or overflowing text makes this
-            // parse throw.
-            this.Parameters.Binning = Int32.Parse(this.textbox_binning.Text);
+            this.Parameters.Binning = binning;
 
             if (this.radiobutton_CMED.IsChecked.Value)
                 this.Parameters.CorrectionMethod = ProcessStepParams_CMOS.CmosSensorCorrectionMethod.CMED;
