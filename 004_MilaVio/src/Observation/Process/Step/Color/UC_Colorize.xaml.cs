@@ -185,10 +185,16 @@ namespace MilaVio.Observation.Process.Step.Color
             //Get arg
             ObsProcess process = (ObsProcess)e.Argument;
 
-            // On lance le process
-            e.Result = process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.colorization, process.Params.BASKET_IMAGE_ID));
-            // Stop process
-            process.EndProcess();
+            try
+            {
+                // On lance le process
+                e.Result = process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.colorization, process.Params.BASKET_IMAGE_ID));
+            }
+            finally
+            {
+                // Stop process
+                process.EndProcess();
+            }
         }
 
         /// <summary>
@@ -199,7 +205,7 @@ namespace MilaVio.Observation.Process.Step.Color
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
@@ -277,9 +283,9 @@ namespace MilaVio.Observation.Process.Step.Color
             RallazoImageAcq img = new RallazoImageAcq();
             if (img.Load(file.FullName, true))
             {
-                // Colour layers are filled only when all three values are zero or less; each pixel
+                // Colour layers are filled only when at least one value is positive; each pixel
                 // then gets the same given values.
-                if ((red <= 0) && (green <= 0) && (blue <= 0))
+                if ((red > 0) || (green > 0) || (blue > 0))
                 {
                     img.COLOR_LAYER.Alloc(img.DATA.Length);
                     for (int i = 0; i < img.DATA.Length; i++)
