@@ -304,6 +304,10 @@ namespace MilaVio.Observation.Process.Step.Crop
         {
             // Any bound change resets the crop step status and saves the observation at once, so a
             // stored crop result is marked out of date.
+            if (this.ParamsCrop == null)
+            {
+                return;
+            }
             this.ParamsCrop.CopyFrom(uc_paramsCrop.PARAMS_BOUNDARIES);
             UiContext_Observation uiObs = this.Commons.UiContext;
             uiObs.Observation.Process.Results.STATUS_MGR.Reset(ERallazoProcessStep.Crop);
