@@ -217,7 +217,11 @@ namespace MilaVio.Observation.Process.Step.Extraction
             // Valeurs par défaut = extraction optimale
             if (p_extractParams.RejectionCoef > 999)
             {
-                RallazoIsisProcessing.l_opt(spectrum_2d, out res1, iSpectrumAreaY1, iSpectrumAreaY2, out strRResult);
+                if (!RallazoIsisProcessing.l_opt(spectrum_2d, out res1, iSpectrumAreaY1, iSpectrumAreaY2, out strRResult))
+                {
+                    p_tracer.LogText(ERallazoProcessStep.extraction, strRResult, true);
+                    return false;
+                }
             }
             else
             {
