@@ -264,10 +264,16 @@ namespace MilaVio.Observation.Process.Step.Extraction
 			// m_runImgIndex is -1 for "compute all", so the same call covers one image or the
 			// whole basket.
 			BasketImageId imgId = BasketImageId.GetId(m_runBasketClass, 0, m_runImgIndex);
-			e.Result = process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.extraction, imgId));
-			// EndProcess is the counterpart of StartProcess in button_compute_Click; if
-			// ProcessStep throws, this line is skipped.
-			process.EndProcess();
+			try
+			{
+				e.Result = process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.extraction, imgId));
+			}
+			finally
+			{
+				// EndProcess is the counterpart of StartProcess in button_compute_Click; it runs
+				// even when ProcessStep throws.
+				process.EndProcess();
+			}
 		}
 
 		public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -277,9 +283,9 @@ namespace MilaVio.Observation.Process.Step.Extraction
 			this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(
 			delegate
 			{
-				// e.Result is cast to bool without checking e.Error, so this relies on Compute
-				// finishing normally.
-				ProcessFinished((bool)e.Result);
+				// e.Result is only read when Compute finished normally; a failed run counts as
+				// an unsuccessful result.
+				ProcessFinished(e.Error == null && (bool)e.Result);
 			}));
 		}
 
@@ -340,10 +346,9 @@ namespace MilaVio.Observation.Process.Step.Extraction
 
 		private void ucAreaSpectrum_AreaChanged(object sender, HorizontalAreaChangedEventArgs<double> args)
 		{
-			// The editor area is multiplied back by Binning before comparing with the stored
-			// value, so a change only counts when it differs in the stored units. The
-			// multiplication does not check IsBin1Reference.
-			if(!ExtractionParameters.SpectrumArea.Equals(ucAreaSpectrum.Area * Binning))
+			// The editor area is multiplied back by the display scale before comparing with the
+			// stored value, so a change only counts when it differs in the stored units.
+			if(!ExtractionParameters.SpectrumArea.Equals(ucAreaSpectrum.Area * (ExtractionParameters.IsBin1Reference ? Binning : 1)))
 			{
 				Commons.UiContext.Observation.Save();
 				NotifyStatusChanged();
@@ -352,7 +357,7 @@ namespace MilaVio.Observation.Process.Step.Extraction
 
 		private void ucAreaBackground_top_AreaChanged(object sender, HorizontalAreaChangedEventArgs<double> args)
 		{
-			if(!ExtractionParameters.BackgndTop.Equals(ucAreaBackground_top.Area * Binning))
+			if(!ExtractionParameters.BackgndTop.Equals(ucAreaBackground_top.Area * (ExtractionParameters.IsBin1Reference ? Binning : 1)))
 			{
 				Commons.UiContext.Observation.Save();
 				NotifyStatusChanged();
@@ -361,7 +366,7 @@ namespace MilaVio.Observation.Process.Step.Extraction
 
 		private void ucAreaBackground_bottom_AreaChanged(object sender, HorizontalAreaChangedEventArgs<double> args)
 		{
-			if(!ExtractionParameters.BackgndBottom.Equals(ucAreaBackground_bottom.Area * Binning))
+			if(!ExtractionParameters.BackgndBottom.Equals(ucAreaBackground_bottom.Area * (ExtractionParameters.IsBin1Reference ? Binning : 1)))
 			{
 				Commons.UiContext.Observation.Save();
 				NotifyStatusChanged();
