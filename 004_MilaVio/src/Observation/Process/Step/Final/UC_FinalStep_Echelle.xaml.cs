@@ -200,20 +200,31 @@ namespace MilaVio.Observation.Process.Step.Final
 			{
 				context								= ProcessExecContext.GetContext(ERallazoProcessStep.echelleFinal);
 			}
-			// EndProcess runs only when ProcessStep returns; if it throws, the process stays
-			// started and the worker reports the exception instead of a result.
-			e.Result								= process.ProcessStep(context);
-			process.EndProcess();
+			// EndProcess always runs; if ProcessStep throws, the worker reports the exception
+			// instead of a result.
+			try
+			{
+				e.Result							= process.ProcessStep(context);
+			}
+			finally
+			{
+				process.EndProcess();
+			}
 		} // Compute()
 
 		/// <summary>
-		/// Completion is handed back to the dispatcher before touching controls; the cast of
-		/// e.Result to bool assumes Compute ran to the end.
+		/// Completion is handed back to the dispatcher before touching controls; e.Result is
+		/// only read when Compute ran to the end.
 		/// </summary>
 		public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
 		{
 			Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-								   new Action(() => { ProcessFinished((bool)e.Result); })
+								   new Action(() =>
+								   {
+									   if (e.Error != null)
+										   RallazoLogger.LogError($"UC_FinalStep_Echelle::ProcessFinished : {e.Error.Message}", LogLevel.Basic, false);
+									   ProcessFinished(e.Error == null && (bool)e.Result);
+								   })
 			);
 		} // ProcessFinished()
 
