@@ -161,7 +161,7 @@ namespace MilaVio.Observation.Process.Step.Final
         {
             Dispatcher.BeginInvoke( System.Windows.Threading.DispatcherPriority.Normal, new Action( delegate ()
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished( e.Error == null && (bool)e.Result );
             } ) );
         }
 
