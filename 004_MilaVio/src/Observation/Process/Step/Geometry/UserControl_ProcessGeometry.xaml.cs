@@ -192,16 +192,27 @@ namespace MilaVio.Observation.Process.Step.Geometry
         {
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = MilaVio.Config.RallazoConfig.INSTANCE.Language;
             ObsProcess obs = (ObsProcess)e.Argument;
-            e.Result = obs.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.geometry, m_runBasketClass, m_runImgIndex));
-            obs.EndProcess();
+            try
+            {
+                e.Result = obs.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.geometry, m_runBasketClass, m_runImgIndex));
+            }
+            finally
+            {
+                obs.EndProcess();
+            }
         }
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                RallazoLogger.LogError(e.Error.Message, LogLevel.Basic);
+            }
+            bool result = e.Error == null && !e.Cancelled && e.Result is bool && (bool)e.Result;
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
             new Action(
             () =>
             {
-                this.ProcessFinished((bool)e.Result);
+                this.ProcessFinished(result);
             }));
         }
         private void ProcessFinished(bool p_result)
