@@ -79,9 +79,12 @@ namespace MilaVio.Observation.Process.Step.Geometry
         }
         public void Refresh()
         {
-            int index = this.Commons.UiContext.GetBasketImageIndex(this.BASKET.Header.Id);
-            String requiredImage = this.Commons.UiContext.Observation.Process.GetFilename(this.BASKET.Header.Id, ERallazoProcessStep.preprocess, index, -1);
-            button_calculate.IsEnabled = System.IO.File.Exists(requiredImage);
+            if (this.BASKET != null && this.Commons.UiContext.Observation != null)
+            {
+                int index = this.Commons.UiContext.GetBasketImageIndex(this.BASKET.Header.Id);
+                String requiredImage = this.Commons.UiContext.Observation.Process.GetFilename(this.BASKET.Header.Id, ERallazoProcessStep.preprocess, index, -1);
+                button_calculate.IsEnabled = System.IO.File.Exists(requiredImage);
+            }
 
             if (m_toolSmile != null && this.Commons.UiContext.Observation != null && this.ParamsGeometry != null)
             {
