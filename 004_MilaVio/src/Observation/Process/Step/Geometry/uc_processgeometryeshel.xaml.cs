@@ -258,14 +258,14 @@ namespace MilaVio.Observation.Process.Step.Geometry
         private void Compute(EnumRallazoImageClass basket, int index)
         {
             // The target is kept in fields because the worker thread and the completion handler
-            // read it. A second run started before one finishes would overwrite these values.
-            m_processBasketClass = basket;
-            m_processImageIndex = index;
-
+            // read it. They are set only once StartProcess admits this run.
             ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
             // StartProcess gates entry. When it refuses, nothing runs and EndProcess is not owed.
             if (!process.StartProcess())
                 return;
+
+            m_processBasketClass = basket;
+            m_processImageIndex = index;
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += Compute;
@@ -288,10 +288,15 @@ namespace MilaVio.Observation.Process.Step.Geometry
             context.Order.OrderAll = Commons.UiContext.Order.OrderAll;
 
             // Execute
-            e.Result = process.ProcessStep(context);
-
-            // End
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                // End
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -300,7 +305,7 @@ namespace MilaVio.Observation.Process.Step.Geometry
             // back to the dispatcher.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)delegate ()
             {
-                this.ProcessFinished((Boolean)e.Result);
+                this.ProcessFinished(e.Error == null && (Boolean)e.Result);
             });
         }
 
@@ -308,12 +313,15 @@ namespace MilaVio.Observation.Process.Step.Geometry
         {
             if (p_result)
             {
-                // A flat run takes the calibration header here, because only Object selects the
-                // main basket.
-                BasketHeader header = m_processBasketClass == EnumRallazoImageClass.Object ? Commons.UiContext.Observation.Baskets.GetBasket_MainObject().Header : Commons.UiContext.Observation.Baskets.GetBasket_CalibObject().Header;
+                // The header follows the basket class of the run: main, flat or calibration.
+                BasketHeader header = m_processBasketClass == EnumRallazoImageClass.Flat ? Commons.UiContext.Observation.Baskets.GetBaskets_Flat()[0].Header : m_processBasketClass == EnumRallazoImageClass.Object ? Commons.UiContext.Observation.Baskets.GetBasket_MainObject().Header : Commons.UiContext.Observation.Baskets.GetBasket_CalibObject().Header;
                 if (m_processBasketClass == EnumRallazoImageClass.Calibration)
                 {
                     uc_basketCali.Refresh();
+                }
+                else if (m_processBasketClass == EnumRallazoImageClass.Flat)
+                {
+                    Refresh();
                 }
                 else
                 {
