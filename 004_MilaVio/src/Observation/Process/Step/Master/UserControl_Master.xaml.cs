@@ -138,11 +138,11 @@ namespace MilaVio.Observation.Process.Step.Master
 
         public void ProcessFinished( object sender, RunWorkerCompletedEventArgs e )
         {
-            // RunWorkerCompleted's Result is read here; if Compute threw, reading it raises the
-            // exception.
+            // RunWorkerCompleted's Result is read only when Compute did not throw; reading it
+            // after an exception would raise it again.
             Dispatcher.BeginInvoke( System.Windows.Threading.DispatcherPriority.Normal, new Action( delegate ()
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished( e.Error == null && (bool)e.Result );
             } ) );
         }
 
