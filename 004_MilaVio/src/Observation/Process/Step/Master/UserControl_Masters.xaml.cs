@@ -20,7 +20,7 @@ namespace MilaVio.Observation.Process.Step.Master
         #region Data
 
         private UcCommons m_commons;
-        private ProcessParams_Uvex ProcessParameters { get { return Commons.UiContext.Observation.Process.Params as ProcessParams_Uvex; } }
+        private ProcessStepParams_Master MasterParameters { get { return Commons.UiContext.Observation.Process.Params.GetStep( -1, ERallazoProcessStep.master ) as ProcessStepParams_Master; } }
 
         #endregion Data
 
@@ -81,6 +81,7 @@ namespace MilaVio.Observation.Process.Step.Master
             Commons.UiContext = context;
 
             label_hot_pixel.Content = RallazoStrings.Config_labelHotPixelNbSigma;
+            textbox_hot_pixel.Text = MasterParameters?.HotPixelNbSigmaThreshold.ToString();
 
             // Update the UserControl_Master
             listbox_DarkSource.Items.Clear();
@@ -131,7 +132,7 @@ namespace MilaVio.Observation.Process.Step.Master
                 !int.TryParse( textbox_hot_pixel.Text, out l_param ) ) { return; }
 
             bool l_isDifferent =
-                ( ProcessParameters.Master.HotPixelNbSigmaThreshold != l_param );
+                ( MasterParameters.HotPixelNbSigmaThreshold != l_param );
 
             // Highlight shows a pending change; typing back the stored value does not clear it.
             if( l_isDifferent )
@@ -149,7 +150,7 @@ namespace MilaVio.Observation.Process.Step.Master
             {
                 // Invalid text leaves the threshold unchanged but the status reset and save below
                 // still run.
-                ProcessParameters.Master.HotPixelNbSigmaThreshold = l_param;
+                MasterParameters.HotPixelNbSigmaThreshold = l_param;
             }
 
             // save observation status
