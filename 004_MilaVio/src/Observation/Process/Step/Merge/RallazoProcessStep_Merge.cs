@@ -147,6 +147,8 @@ namespace MilaVio.Observation.Process.Step.Merge
                 }
             }
 
+            if (je == 0) { i_start = n1; ie = n1 - 1; js = -1; }
+
             // The total length is all of order 1 plus the part of order 2 that lies past its last
             // matched point.
             nt = (n1 + (n2 - js - 1));
@@ -166,8 +168,8 @@ namespace MilaVio.Observation.Process.Step.Merge
                 // In the overlap the output blends linearly from order 1 to order 2. When the
                 // overlap has a single point, only order 1 is used.
                 double c = (ie == i_start) ? 0.0 : (double)(k - i_start) / (ie - i_start);
-                merge_wave[k] = wave1[k] + (wave2[k - i_start] - wave1[k]) * c;
-                merge_value[k] = value1[k] + (value2[k - i_start] - value1[k]) * c;
+                merge_wave[k] = wave1[k] + (wave2[j + k - i_start] - wave1[k]) * c;
+                merge_value[k] = value1[k] + (value2[j + k - i_start] - value1[k]) * c;
             }
 
             int m = ie + 1;
@@ -199,6 +201,7 @@ namespace MilaVio.Observation.Process.Step.Merge
             catch (Exception e)
             {
                 RallazoLogger.LogError(e.Message);
+                return false;
             }
 
             return true;
