@@ -267,10 +267,16 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 
 			ctx.Order.OrderAll = this.Commons.UiContext.Order.OrderAll; //pour gérer bouton Compute all
             
-            // EndProcess is skipped if ProcessStep throws. The exception then reaches
-            // RunWorkerCompleted, where reading e.Result throws again.
-            e.Result = process.ProcessStep(ctx);
-			process.EndProcess();
+            // EndProcess always runs. An exception from ProcessStep then reaches
+            // RunWorkerCompleted through e.Error.
+            try
+            {
+                e.Result = process.ProcessStep(ctx);
+            }
+            finally
+            {
+                process.EndProcess();
+            }
         }
         /// <summary>
         /// The worker completes on the captured context. Dispatching makes sure the UI work happens
@@ -280,7 +286,7 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && !e.Cancelled && (bool)e.Result);
             }));
         }
 
@@ -289,9 +295,11 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
             if (!p_result)
                 return;
 
-            // Any class other than Object, including Flat, falls back to the calibration basket.
+            // Flat uses the first flat basket; any other class than Object or Flat falls back to the calibration basket.
             RallazoBasket basket = ((m_runBasketClass == EnumRallazoImageClass.Object)
                                     ? this.Commons.UiContext.Observation.Baskets.GetBasket_MainObject()
+                                    : (m_runBasketClass == EnumRallazoImageClass.Flat)
+                                    ? this.Commons.UiContext.Observation.Baskets.GetBaskets_Flat()[0]
                                     : this.Commons.UiContext.Observation.Baskets.GetBasket_CalibObject());
 
             if (m_runBasketClass == EnumRallazoImageClass.Calibration)
