@@ -334,8 +334,8 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
             ObsProcess process = (ObsProcess)e.Argument;
             ProcessExecContext steprun = ProcessExecContext.GetContext(ERallazoProcessStep.ordersDetection);
             e.Result = process.ProcessStep(steprun);
-            // Not reached if ProcessStep throws. In that case e.Result is never set, and reading
-            // it in ProcessFinished throws as well.
+            // Not reached if ProcessStep throws. In that case e.Result is never set, and
+            // ProcessFinished checks e.Error before reading it.
             process.EndProcess();
         }
 
@@ -344,7 +344,7 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
             // RunWorkerCompleted is re-dispatched to the control's dispatcher before the UI is
             // touched.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
-                new System.Action(() => ProcessFinished((bool)e.Result)));
+                new System.Action(() => ProcessFinished(e.Error == null && (bool)e.Result)));
         }
 
         private void ProcessFinished(bool p_result)
