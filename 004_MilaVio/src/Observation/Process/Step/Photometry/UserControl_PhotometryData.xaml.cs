@@ -76,10 +76,9 @@ namespace MilaVio.Observation.Process.Step.Photometry
         void TextboxTextChanged(TextBox textbox, ref double photometryData)
         {
             double s;
-            // Parses with the current culture although the boxes are filled with invariant text,
-            // so under a culture with a comma decimal separator "2.5" can parse differently or be
-            // rejected.
-            if (double.TryParse(textbox.Text, out s))
+            // Parses with the invariant culture, matching the text the boxes are filled with, and
+            // falls back to the current culture for text typed with its decimal separator.
+            if (double.TryParse(textbox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out s) || double.TryParse(textbox.Text, out s))
             {
                 if (photometryData != s)
                 {
