@@ -77,7 +77,7 @@ namespace MilaVio.Observation.Process.Step.Photometry
             if (OBJECT_POSITION == null)
                 return;
 
-            // Written with the current culture, while reverted text uses the invariant culture.
+            // Written with the current culture, as is reverted text.
             textbox_posX.Text = OBJECT_POSITION.X.ToString();
             textbox_posY.Text = OBJECT_POSITION.Y.ToString();
         }
@@ -99,7 +99,7 @@ namespace MilaVio.Observation.Process.Step.Photometry
             }
 
             else if (textbox.Text.Length > 0)
-                textbox.Text = value.ToString(CultureInfo.InvariantCulture);
+                textbox.Text = value.ToString(CultureInfo.CurrentCulture);
 
             return false;
         }
