@@ -157,17 +157,23 @@ namespace MilaVio.Observation.Process.Step.Polarimetry
             // formatting and localized messages produced during the step.
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
             m_process = e.Argument as ObsProcess_Polarimetry;
-            e.Result = m_process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.photometry, m_process.Params.BASKET_IMAGE_ID));
-            // EndProcess runs right after the step returns, pairing with StartProcess on the UI
-            // side; if ProcessStep throws, this line is skipped.
-            m_process.EndProcess();
+            try
+            {
+                e.Result = m_process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.photometry, m_process.Params.BASKET_IMAGE_ID));
+            }
+            finally
+            {
+                // EndProcess runs right after the step returns, pairing with StartProcess on the UI
+                // side; it also runs if ProcessStep throws.
+                m_process.EndProcess();
+            }
         }
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
         {
             // The completed event is marshalled onto the dispatcher before any controls are
             // touched.
             Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                    (Action)(() => { ProcessFinished((bool)e.Result); })
+                    (Action)(() => { ProcessFinished(e.Error == null && (bool)e.Result); })
                 );
         }
         private void ProcessFinished(bool p_result)
