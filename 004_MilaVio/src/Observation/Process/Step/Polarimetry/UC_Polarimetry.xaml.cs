@@ -161,16 +161,22 @@ namespace MilaVio.Observation.Process.Step.Polarimetry
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
             m_process = e.Argument as ObsProcess_Polarimetry;
             // This step runs with no basket image id, unlike the photometry step.
-            e.Result = m_process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.polarimetry));
-            // EndProcess pairs with StartProcess in button_compute_Click and is skipped if
-            // ProcessStep throws.
-            m_process.EndProcess();
+            try
+            {
+                e.Result = m_process.ProcessStep(ProcessExecContext.GetContext(ERallazoProcessStep.polarimetry));
+            }
+            finally
+            {
+                // EndProcess pairs with StartProcess in button_compute_Click and runs even if
+                // ProcessStep throws.
+                m_process.EndProcess();
+            }
         }
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
         {
             // Completion is marshalled onto the dispatcher before the results view is touched.
             Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                    (Action)(() => { ProcessFinished((bool)e.Result);})
+                    (Action)(() => { ProcessFinished(e.Error == null && (bool)e.Result);})
                 );
         }
         private void ProcessFinished(bool p_result)
