@@ -137,13 +137,17 @@ namespace MilaVio.Observation.Process.Step.PreProcess
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
 
             ObsProcess process = (ObsProcess)e.Argument;
-            e.Result = process.ProcessStep(ProcessExecContext.GetContext(
-                ERallazoProcessStep.preprocess,
-                process.Params.BASKET_IMAGE_ID));
-
-            // Not reached if ProcessStep throws; the cast of Result in ProcessFinished then fails
-            // too.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(ProcessExecContext.GetContext(
+                    ERallazoProcessStep.preprocess,
+                    process.Params.BASKET_IMAGE_ID));
+            }
+            finally
+            {
+                // Runs even if ProcessStep throws; ProcessFinished then treats the step as failed.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -152,7 +156,7 @@ namespace MilaVio.Observation.Process.Step.PreProcess
                 new Action(
                 delegate ()
                 {
-                    this.ProcessFinished((bool)e.Result);
+                    this.ProcessFinished(e.Error == null && (bool)e.Result);
                 }));
         }
 
