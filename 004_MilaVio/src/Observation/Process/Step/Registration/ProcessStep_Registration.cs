@@ -100,9 +100,10 @@ namespace MilaVio.Observation.Process.Step.Registration
                     }
                     break;
                 default:
-                    // For other modes this copy is later overwritten at the end by an image built
-                    // from imgacq, which is still the empty acquisition.
+                    // For other modes the target acquisition is carried forward unregistered, so the
+                    // image built at the end from imgacq holds the input data.
                     p_outImg = new RallazoImageProcess(p_img);
+                    imgacq = imgacq_tgt;
                     break;
             }
 
