@@ -262,13 +262,17 @@ namespace MilaVio.Observation.Process.Step.Registration
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
 
             ObsProcess process = (ObsProcess)e.Argument;
-            e.Result = process.ProcessStep(ProcessExecContext.GetContext(
-                ERallazoProcessStep.registration,
-                process.Params.BASKET_IMAGE_ID));
-
-            // Runs only if ProcessStep returns without throwing; an exception here skips
-            // EndProcess, and the completion handler's cast of Result then fails.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(ProcessExecContext.GetContext(
+                    ERallazoProcessStep.registration,
+                    process.Params.BASKET_IMAGE_ID));
+            }
+            finally
+            {
+                // Runs even if ProcessStep throws; the completion handler then sees the error.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -279,7 +283,7 @@ namespace MilaVio.Observation.Process.Step.Registration
                 new Action(
                 delegate ()
                 {
-                    this.ProcessFinished((bool)e.Result);
+                    this.ProcessFinished(e.Error == null && !e.Cancelled && (bool)e.Result);
                 }));
         }
 
