@@ -162,10 +162,15 @@ namespace MilaVio.Observation.Process.Step.Scaling
 			else
 				procContext = ProcessExecContext.GetContext(ERallazoProcessStep.Scale);
 
-			e.Result = process.ProcessStep(procContext);
-			// EndProcess is always reached after ProcessStep returns. If ProcessStep throws,
-			// EndProcess is skipped and e.Result is never set.
-			process.EndProcess();
+			try
+			{
+				e.Result = process.ProcessStep(procContext);
+			}
+			finally
+			{
+				// EndProcess is always reached. If ProcessStep throws, e.Result is never set.
+				process.EndProcess();
+			}
 		}
 
 		public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -174,7 +179,7 @@ namespace MilaVio.Observation.Process.Step.Scaling
 			// the UI thread.
 			this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 			{
-				ProcessFinished((bool)e.Result);
+				ProcessFinished(e.Error == null && (bool)e.Result);
 			}));
 		}
 
