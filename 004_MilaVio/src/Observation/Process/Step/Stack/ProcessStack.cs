@@ -95,10 +95,11 @@ namespace MilaVio.Observation.Process.Step.Stack
                 }
             }
 
-            // If no image had DATE-OBS, dateStart stays MaxValue and dateEnd MinValue, giving a
-            // large negative span.
-            TimeSpan duree = dateEnd - dateStart;
-            duration = duree.TotalSeconds;
+            // If no image had DATE-OBS, dateStart stays MaxValue and dateEnd MinValue; the span is
+            // then unknown, so the summed exposure is used and the JD keys are not written.
+            bool hasDates = dateStart <= dateEnd;
+            TimeSpan duree = hasDates ? dateEnd - dateStart : TimeSpan.Zero;
+            duration = hasDates ? duree.TotalSeconds : expoMean;
             // The count includes null elements, and the per-image time is that of the last key
             // read, for example "3 x 60 s".
             string strExpo = string.Format("{0} x {1} s", p_arImg.Length, key.KEYVAL_DOUBLE);
@@ -108,15 +109,18 @@ namespace MilaVio.Observation.Process.Step.Stack
             p_outImg.m_header.SetKey("EXPOSURE", expoMean);
             p_outImg.m_header.SetKey("EXPTIME2", strExpo);
 
-            /// julian day date of the start of the stack
-            p_outImg.m_header.SetKey("JD-OBS", RallazoConvert.GetJulianDay(dateStart.ToUniversalTime()), "#.####");
+            if (hasDates)
+            {
+                /// julian day date of the start of the stack
+                p_outImg.m_header.SetKey("JD-OBS", RallazoConvert.GetJulianDay(dateStart.ToUniversalTime()), "#.####");
 
-            // The mid point is half the elapsed span after the start; with the 160 s example it
-            // lies 80 s after the first start.
-            TimeSpan end_date_diff = new TimeSpan(duree.Ticks / 2);
-            DateTime end_date = dateStart.Add(end_date_diff);
-            double julian_day_mid = RallazoConvert.GetJulianDay(end_date.ToUniversalTime());
-            p_outImg.m_header.SetKey("JD-MID", julian_day_mid, "#.####");
+                // The mid point is half the elapsed span after the start; with the 160 s example it
+                // lies 80 s after the first start.
+                TimeSpan end_date_diff = new TimeSpan(duree.Ticks / 2);
+                DateTime end_date = dateStart.Add(end_date_diff);
+                double julian_day_mid = RallazoConvert.GetJulianDay(end_date.ToUniversalTime());
+                p_outImg.m_header.SetKey("JD-MID", julian_day_mid, "#.####");
+            }
 
             // DATE-END inherited from the first image would no longer match the stacked span.
             p_outImg.m_header.RemoveKey("DATE-END");
