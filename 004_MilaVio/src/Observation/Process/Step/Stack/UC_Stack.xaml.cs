@@ -208,11 +208,15 @@ namespace MilaVio.Observation.Process.Step.Stack
                 ctxt = ProcessExecContext.GetContext(ERallazoProcessStep.stack, Basket.BasketImageId.GetId((po.Params as ProcessParams).BASKET_IMAGE_ID.Basket_Id, -1));
             }
             
-            e.Result = po.ProcessStep(ctxt);
-            
-            // Called only when ProcessStep returns; if it throws, the worker ends the run and
-            // EndProcess is skipped.
-            po.EndProcess();
+            try
+            {
+                e.Result = po.ProcessStep(ctxt);
+            }
+            finally
+            {
+                // Called whether ProcessStep returns or throws.
+                po.EndProcess();
+            }
         }
 
         /// <summary>
@@ -224,9 +228,8 @@ namespace MilaVio.Observation.Process.Step.Stack
             
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(()=>
                 {
-                    // e.Result is unboxed without checking e.Error, so if Compute threw, the cast
-                    // fails on the UI thread.
-                    ProcessFinished((bool)e.Result);
+                    // e.Result is read only when Compute did not throw; an error reports false.
+                    ProcessFinished(e.Error == null && (bool)e.Result);
                 }));
         }
 
