@@ -148,8 +148,10 @@ namespace MilaVio.Observation.Process.Step
         /// </summary>
         public void Refresh()
         {
-            // Without an observation there are no filenames to build, so nothing is shown.
+            // Without an observation or its three baskets there are no filenames to build, so nothing is shown.
             if (Commons.UiContext.Observation == null)
+                return;
+            if (m_basket_object == null || m_basket_calibration == null || m_basket_flat == null)
                 return;
 
             // Called from a worker thread, the refresh is posted again to the UI thread and this
@@ -247,10 +249,16 @@ namespace MilaVio.Observation.Process.Step
             BasketImageId basketimg = BasketImageId.GetId(m_runBasketClass, 1, imgId);
             // The order is duplicated so the step works on its own copy even if the user changes
             // order while it runs.
-            e.Result = process.ProcessStep(ProcessExecContext.GetContext(m_stepTarget, basketimg, this.Commons.UiContext.Order.Duplicate()));
-            // EndProcess runs only if ProcessStep returns; an exception skips it and leaves
-            // e.Result unset.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(ProcessExecContext.GetContext(m_stepTarget, basketimg, this.Commons.UiContext.Order.Duplicate()));
+            }
+            finally
+            {
+                // EndProcess runs whether ProcessStep returns or throws; an exception leaves
+                // e.Result unset.
+                process.EndProcess();
+            }
         }
 
         /// <summary>
@@ -262,9 +270,9 @@ namespace MilaVio.Observation.Process.Step
             // touched.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
             {
-                // The cast assumes ProcessStep returned a bool; after an exception, reading
-                // e.Result throws.
-                ProcessFinished((bool)e.Result);
+                // The cast assumes ProcessStep returned a bool; after an exception the run is
+                // reported as failed without reading e.Result.
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
