@@ -212,8 +212,14 @@ namespace MilaVio.Observation.Process.Step
             BasketImageId basketimg = BasketImageId.GetId(m_runBasketClass, 1, m_runImgIndex);
             // The order is duplicated so a change made in the UI during the run does not reach the
             // worker.
-            e.Result = process.ProcessStep(ProcessExecContext.GetContext(m_stepTarget, basketimg, this.Commons.UiContext.Order.Duplicate()));
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(ProcessExecContext.GetContext(m_stepTarget, basketimg, this.Commons.UiContext.Order.Duplicate()));
+            }
+            finally
+            {
+                process.EndProcess();
+            }
         }
 
         /// <summary>
