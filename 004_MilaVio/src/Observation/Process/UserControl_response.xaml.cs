@@ -163,8 +163,9 @@ namespace MilaVio.Observation.Process
         private void button_responseFile_Click(object sender, RoutedEventArgs e)
         {
             FileInfo fiRepchoisi;
-            // This reads Session.Folder without checking that a session is loaded.
-            if (RallazoFileDlg.ShowDialog(true, RallazoFileDlg.Filter_All, false, RallazoRunningContext.Instance.Session.Folder.FullName, out fiRepchoisi))
+            // The session folder is the starting folder only when a session is loaded.
+            string strInitialFolder = RallazoRunningContext.Instance.Session != null ? RallazoRunningContext.Instance.Session.Folder.FullName : "";
+            if (RallazoFileDlg.ShowDialog(true, RallazoFileDlg.Filter_All, false, strInitialFolder, out fiRepchoisi))
             {
                 // Choosing the same file again raises no event.
                 if (this.Response.RefFileName != fiRepchoisi.FullName)
