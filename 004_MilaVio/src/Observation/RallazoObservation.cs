@@ -92,8 +92,8 @@ namespace MilaVio.Observation
                 {
                     // Inserting at 1 assumes the observation file is at 0. Without
                     // include_observation, the logs land after the first basket or process file,
-                    // or at 0 if that is the only entry.
-                    list.Insert(1, new Duplicate_FileInfo(item, true));
+                    // or at 0 if the list is still empty.
+                    list.Insert(Math.Min(1, list.Count), new Duplicate_FileInfo(item, true));
                 }
             }
 
