@@ -93,9 +93,9 @@ namespace MilaVio.Observation
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void button_export_Click(object sender, RoutedEventArgs e)
         {
-            // Path is read from DataContext and passed through LabelToTxt before building the
+            // Path is read from DataContext, which already holds the raw path, to build the
             // target file.
-            FileInfo targetFile = new FileInfo(RallazoUiTools.LabelToTxt(this.label_filename.DataContext.ToString()));
+            FileInfo targetFile = new FileInfo(this.label_filename.DataContext.ToString());
             if (targetFile.Exists)
             {
                 if (MessageBox.Show(RallazoStrings.ArchiveOverwriteWarn, // "The target file will be overwritten."
