@@ -37,6 +37,8 @@ namespace MilaVio.Sequence.Disk
             SequenceResult seqResults = new SequenceResult();
             foreach (var item in SOURCE_DISK.SEQUENCE.dicSequence.Values)
             {
+                if (STOP_Requested)
+                    break;
                 if (item.NAME == "Generic")
                     continue;
 
