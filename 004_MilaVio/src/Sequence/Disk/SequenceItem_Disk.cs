@@ -97,7 +97,7 @@ namespace MilaVio.Sequence.Disk
             // below throws.
             CameraParams camParams = this.DicDeviceParams[DeviceIdentifier.Camera1] as CameraParams;
             //Pas de fichier trouvé
-            for (int i = this.StartIndex; i < camParams.Count; i++)
+            for (int i = this.StartIndex; i < this.StartIndex + camParams.Count; i++)
             {
                 FileInfo fitsFi = GenerateFileInfo(i);
                 if( fitsFi.Exists)
