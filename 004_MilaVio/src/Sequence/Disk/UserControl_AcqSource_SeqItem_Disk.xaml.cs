@@ -57,9 +57,9 @@ namespace MilaVio.Sequence.Disk
         #region Interface graphique
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Throws when the new DataContext is not an AcqSource_ItemDisk, for example when it is
+            // Does nothing when the new DataContext is not an AcqSource_ItemDisk, for example when it is
             // cleared to null.
-            InitUI( ACQ_SOURCE_DISK.ITEM_DISK);
+            if (ACQ_SOURCE_DISK != null) InitUI( ACQ_SOURCE_DISK.ITEM_DISK);
         }
         
 
