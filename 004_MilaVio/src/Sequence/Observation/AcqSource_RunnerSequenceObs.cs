@@ -99,11 +99,11 @@ namespace MilaVio.Sequence.Observation
         }
 
         /// <summary>
-        /// Delegates to a new item runner.
+        /// Delegates to the current item runner, or to a new one when none has been built.
         /// </summary>
         public override bool OnImageAcquired(Dictionary<DeviceIdentifier, DeviceRunResult> p_dicDeviceRes, int p_iteration, DateTime p_dtSequenceStart, IAcqSource p_source, bool saveImg)
         {
-            AcqSource_RunnerItemObs runnerItem = new AcqSource_RunnerItemObs();
+            AcqSource_RunnerItemObs runnerItem = this.m_asRunnerItem ?? new AcqSource_RunnerItemObs();
             return runnerItem.OnImageAcquired(p_dicDeviceRes, p_iteration, p_dtSequenceStart, p_source, saveImg);
         }
 
