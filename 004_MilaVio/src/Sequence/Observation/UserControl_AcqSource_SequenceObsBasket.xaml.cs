@@ -61,6 +61,11 @@ namespace MilaVio.Sequence.Observation
         /// </summary>
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (SOURCE == null)
+            {
+                return;
+            }
+
             foreach (BasketId id in SOURCE.OBSERVATION.Baskets.Keys)
             {
                 if (!id.IsEqual(((SequenceItem_Observation)SOURCE.SEQUENCE_ITEM).BASKET_ID))
