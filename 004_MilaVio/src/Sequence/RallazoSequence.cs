@@ -225,15 +225,17 @@ namespace MilaVio.Sequence
             {
 
                 FileInfo f = new FileInfo(RallazoConfig.INSTANCE.UserContextFolder.FullName + "\\" + FILENAME);
-                // The old file is deleted before writing, so a failed write leaves no file.
-                if (f.Exists)
-                    f.Delete();
-
                 var xmlDoc = RallazoXmlTools.CreateXmlDoc();
                 if (!WriteXml(xmlDoc))
                         return false;
-                    
-                xmlDoc .Save(f.FullName);
+
+                string tmpName = f.FullName + ".tmp";
+                xmlDoc .Save(tmpName);
+
+                // The old file is deleted only once the new content has been written.
+                if (f.Exists)
+                    f.Delete();
+                File.Move(tmpName, f.FullName);
                 
                 return true;
             }
