@@ -143,7 +143,7 @@ namespace MilaVio.Sequence
                 selectBasket.SetSource(arrProc);
                 // ShowDialog returns a nullable bool. Reading .Value assumes the basket dialog
                 // always sets DialogResult before it closes.
-                if (selectBasket.ShowDialog().Value == true)
+                if (selectBasket.ShowDialog().Value == true && selectBasket.HEADER != null)
                 {
                     SequenceItem newSeqItem = null;
                     newSeqItem = new SequenceItem_Observation();
