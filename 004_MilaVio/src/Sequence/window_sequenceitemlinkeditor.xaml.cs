@@ -65,10 +65,10 @@ namespace MilaVio.Sequence
                 return;
 
 
-            // Row definitions are cleared first, but column definitions are not. Every item that
-            // uses a device adds a column, so the column count grows with the total number of
-            // matches.
+            // Row and column definitions are cleared first. A column is added only when a row
+            // needs more columns than exist, so the column count follows the widest row.
             this.main_grid.RowDefinitions.Clear();
+            this.main_grid.ColumnDefinitions.Clear();
             this.main_grid.RowDefinitions.Add(new RowDefinition());
             this.main_grid.ColumnDefinitions.Add(new ColumnDefinition());
 
@@ -78,14 +78,16 @@ namespace MilaVio.Sequence
             foreach (var devId in m_sequence.GetDeviceList())
             {
                 this.main_grid.RowDefinitions.Add(new RowDefinition());
-                this.main_grid.ColumnDefinitions.Add(new ColumnDefinition());
+                if (this.main_grid.ColumnDefinitions.Count == 0)
+                    this.main_grid.ColumnDefinitions.Add(new ColumnDefinition());
                 this.AddControl(this.CreateLabel(RallazoEnum<ERallazoDeviceType>.GetEnumName(devId.DeviceType)), main_grid, row, 0);
                 col = 1;
                 foreach (SequenceItem seqItem in m_sequence.dicSequence.Values)
                 {
                     if (seqItem.DicDeviceParams.ContainsKey( devId) == true)
                     {
-                        this.main_grid.ColumnDefinitions.Add(new ColumnDefinition());
+                        if (this.main_grid.ColumnDefinitions.Count <= col)
+                            this.main_grid.ColumnDefinitions.Add(new ColumnDefinition());
                         bool ck = false;
                         // Each box's DataContext records the device and item pair that the box
                         // stands for.
