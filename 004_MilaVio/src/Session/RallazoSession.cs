@@ -312,12 +312,6 @@ namespace MilaVio.Session
 		{
 			try
 			{
-				// delete existing config file
-				if (File.Exists(SessionConfigFilename.FullName))
-				{
-					SessionConfigFilename.Delete();
-				}
-
 				XmlDocument xmlDoc = RallazoXmlTools.CreateXmlDoc();
 				XmlNode node = xmlDoc.CreateElement("Session");
 				xmlDoc.AppendChild(node);
@@ -338,7 +332,16 @@ namespace MilaVio.Session
 				if (!Directory.Exists(SessionConfigFilename.Directory.FullName))
 					SessionConfigFilename.Directory.Create();
 
-				xmlDoc.Save(SessionConfigFilename.FullName);
+				string tmpFilename = SessionConfigFilename.FullName + ".tmp";
+				xmlDoc.Save(tmpFilename);
+
+				// delete existing config file
+				if (File.Exists(SessionConfigFilename.FullName))
+				{
+					SessionConfigFilename.Delete();
+				}
+
+				File.Move(tmpFilename, SessionConfigFilename.FullName);
 
 				RallazoLogger.LogInfo(RallazoStrings.RallazoSession_saveXml_success,LogLevel.Expert, false);
 			}
