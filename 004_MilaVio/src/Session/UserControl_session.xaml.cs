@@ -705,7 +705,16 @@ namespace MilaVio.Session
                         }
 
                         if (isImportant)
-                            file.Delete();
+                        {
+                            try
+                            {
+                                file.Delete();
+                            }
+                            catch (Exception exp)
+                            {
+                                RallazoLogger.LogError(file.FullName + " : " + exp.Message, LogLevel.Basic, false);
+                            }
+                        }
                     }
                 }
             }
@@ -719,7 +728,14 @@ namespace MilaVio.Session
 
                 foreach (Common.Tools.Window_progressInfo.Duplicate_FileInfo file in deletablefiles)
                 {
-                    file.File.Delete();
+                    try
+                    {
+                        file.File.Delete();
+                    }
+                    catch (Exception exp)
+                    {
+                        RallazoLogger.LogError(file.File.FullName + " : " + exp.Message, LogLevel.Basic, false);
+                    }
                 }
             }
         }
