@@ -50,7 +50,7 @@ namespace MilaVio.Session
 		{
 			// nom de l'observation data
 			ucObsName.Text = RallazoObservationObject.NewObservationName;
-			if( m_bCreateFromSession )
+			if( m_bCreateFromSession || RallazoRunningContext.Instance.ActiveObservation == null )
 			{
 				dockpanel_duplicate_parameters.Visibility = Visibility.Hidden;
 			}
