@@ -272,7 +272,7 @@ namespace MilaVio.Spectrum.Calibration
                 {
                     int index = 1;
                     string name2 = name + string.Format("_{0}", index);
-                    while (this.ContainsKey(name2))
+                    while (this.ContainsKey(name2) || polynomials.ContainsKey(name2))
                     {
                         index++;
                         name2 = name + string.Format("_{0}", index);
@@ -295,8 +295,7 @@ namespace MilaVio.Spectrum.Calibration
             foreach (string name in polynomials.Keys)
             {
                 // Add is used rather than Set, so nothing is saved here; the caller must call
-                // Save. An incoming name such as "Ne_1" that already exists here was not renamed
-                // and makes Add throw.
+                // Save. After renaming, no incoming name already exists here.
                 this.Add(name, polynomials[name]);
             }
 
