@@ -47,9 +47,8 @@ namespace MilaVio.Spectrum.Calibration
         
         /// <summary>
         /// Starts as the single-pass tool, matching SelectedIndex 0 in the XAML, because the
-        /// selection handler returns early before initialization. Nothing places this first
-        /// instance in ContentControl_calibration, and its RunFinished is not subscribed here, so
-        /// the Run button stays disabled after a run until another process is selected.
+        /// selection handler returns early before initialization. The constructor places this
+        /// first instance in ContentControl_calibration and subscribes its RunFinished.
         /// </summary>
         public IUI_Calibration m_uc_calibration = new UC_AutomaticCalibration();
 
@@ -89,6 +88,9 @@ namespace MilaVio.Spectrum.Calibration
             // Size and position are applied before InitializeComponent. The XAML Width and Height
             // are set afterwards and override the stored size.
             InitializeComponent();
+
+            m_uc_calibration.RunFinished += OnRunFinished;
+            this.ContentControl_calibration.Content = m_uc_calibration;
 
             // ---
             RallazoRunningContext.Instance.OnSessionFolderChanged += OnSessionFolderChanged;
