@@ -244,6 +244,14 @@ namespace MilaVio.Spectrum.ChartCreation
 			slider_intensity_multiplier.Value = ChartParameters.Spectrum2D_IntensityAccentuation;
 			// The handlers are replayed with null senders so the range boxes show either the
 			// custom value or the spectrum's bounds, according to the current checkbox states.
+			textbox_x_min_range.Text = ChartParameters.HorizontalAxisRange_CustomMin.ToString();
+			textbox_x_max_range.Text = ChartParameters.HorizontalAxisRange_CustomMax.ToString();
+			textbox_y_min_range.Text = ChartParameters.VerticalAxisRange_CustomMin.ToString();
+			textbox_y_max_range.Text = ChartParameters.VerticalAxisRange_CustomMax.ToString();
+			checkbox_x_axis_min_range.IsChecked = ChartParameters.HorizontalAxisRange_IsCustomMin;
+			checkbox_x_axis_max_range.IsChecked = ChartParameters.HorizontalAxisRange_IsCustomMax;
+			checkbox_y_axis_min_range.IsChecked = ChartParameters.VerticalAxisRange_IsCustomMin;
+			checkbox_y_axis_max_range.IsChecked = ChartParameters.VerticalAxisRange_IsCustomMax;
 			checkbox_x_axis_min_range_Click(null, null);
 			checkbox_x_axis_max_range_Click(null, null);
 			checkbox_y_axis_min_range_Click(null, null);
