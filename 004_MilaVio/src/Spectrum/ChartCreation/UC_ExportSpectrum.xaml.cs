@@ -632,7 +632,7 @@ namespace MilaVio.Spectrum.ChartCreation
                 case Key.OemPlus:
                     // Turns these keys into the plus and minus keys of the numeric keypad, which
                     // the plot view reacts to.
-                    System.Windows.Forms.SendKeys.SendWait("{+}");
+                    System.Windows.Forms.SendKeys.SendWait("{ADD}");
                     break;
                 case Key.D6:
                     System.Windows.Forms.SendKeys.SendWait("{SUBTRACT}");
