@@ -32,7 +32,7 @@ namespace MilaVio.Spectrum.Lines
 					file.Delete();
 				}
 
-				using (StreamWriter stream = new StreamWriter(file.OpenWrite()))
+				using (StreamWriter stream = new StreamWriter(file.Open(overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write)))
 				{
 					return WriteTxt(stream);
 				}
@@ -544,7 +544,7 @@ namespace MilaVio.Spectrum.Lines
 					file.Delete();
 				}
 
-				using (StreamWriter stream = new StreamWriter(file.OpenWrite()))
+				using (StreamWriter stream = new StreamWriter(file.Open(overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write)))
 				{
 					return WriteTxt(stream);
 				}
