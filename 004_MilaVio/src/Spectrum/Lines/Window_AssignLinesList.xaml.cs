@@ -85,6 +85,7 @@ namespace MilaVio.Spectrum.Lines
         {
             // Takes the wavelengths from the source and the name from the selected entry.
             // Selecting "Ne" while editing "Ar" stores Ar's lines under "Ne".
+            if (this.listbox_lines_set.SelectedItem == null) return;
             string _list_name = this.UiLinesSet.Name; // fixed list name: cannot be changed here
 
             this.UiLinesSet = SourceLinesSet.Duplicate();
