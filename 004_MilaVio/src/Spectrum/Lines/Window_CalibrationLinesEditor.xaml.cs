@@ -146,6 +146,7 @@ namespace MilaVio.Spectrum.Lines
                     , fileName: out _file))
                 return;
 
+            this.LinesSet = this.LinesSet.Duplicate();
             this.LinesSet.LoadTxt(_file.FullName);
 
             Refresh();
