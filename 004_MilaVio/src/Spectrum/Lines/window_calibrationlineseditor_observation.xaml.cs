@@ -160,6 +160,9 @@ namespace MilaVio.Spectrum.Lines
                 case ERallazoProcessType.Lisa:
                     (((Observation.Process.Params as ProcessParams_Alpy).CalibrationX.MethodParams) as ProcessStepParams_CalibrationX_SingleOrder_Auto).ReferenceLines = LineSetObservation;
                     break;
+                case ERallazoProcessType.Uvex:
+                    (((Observation.Process.Params as ProcessParams_Uvex).CalibrationX.MethodParams) as ProcessStepParams_CalibrationX_SingleOrder_Auto).ReferenceLines = LineSetObservation;
+                    break;
                 case ERallazoProcessType.Whoppshel:
                 case ERallazoProcessType.eShel:
                     (Observation.Process.Params as ProcessParams_Echelle).CalibrationDetection.ReferencesLines = LineSetObservation;
@@ -176,6 +179,7 @@ namespace MilaVio.Spectrum.Lines
         {
             // Reloads a fresh copy from the observation, which discards every unsaved edit.
             SetContext(Observation);
+            Refresh();
         }
 
         private void Button_load_Click(object sender, RoutedEventArgs e)
