@@ -54,7 +54,7 @@ namespace MilaVio.Spectrum.Lines
             switch (e.Key)
             {
                 // Return and Escape close the dialog the same way the buttons do.
-                case Key.Return: button_ok_Click(sender, e); break;
+                case Key.Return: if (button_ok.IsEnabled) button_ok_Click(sender, e); break;
                 case Key.Escape: button_cancel_Click(sender, e); break;
             }
         }
