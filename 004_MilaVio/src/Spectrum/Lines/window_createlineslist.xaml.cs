@@ -60,7 +60,7 @@ namespace MilaVio.Spectrum.Lines
         {
             switch (e.Key)
             {
-                case Key.Return: button_create_Click(sender, e); break;
+                case Key.Return: if (button_create.IsEnabled) button_create_Click(sender, e); break;
                 case Key.Escape: this.DialogResult = false; break;
             }
         }
