@@ -86,6 +86,10 @@ namespace MilaVio.Spectrum
                 {
                     fi.Delete();
                 }
+                else if (fi.Exists)
+                {
+                    return false;
+                }
                 using (StreamWriter writer = new StreamWriter(fi.OpenWrite()))
                 {
                     return WriteTxt(writer);
