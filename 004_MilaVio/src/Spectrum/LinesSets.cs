@@ -15,8 +15,7 @@ namespace MilaVio.Spectrum
     public class LinesSets : Dictionary<string, LinesSet>
     {
         /// <summary>
-        /// When overwrite is false an existing file is opened for writing without truncation, so a
-        /// shorter output leaves the old file's tail after it.
+        /// When overwrite is false an existing file is left as it is and false is returned.
         /// </summary>
         public bool RecordTxt(string filename, bool overwrite)
         {
@@ -27,7 +26,7 @@ namespace MilaVio.Spectrum
                 {
                     fi.Delete();
                 }
-                using (StreamWriter writer = new StreamWriter(fi.OpenWrite()))
+                using (StreamWriter writer = new StreamWriter(fi.Open(overwrite ? FileMode.Create : FileMode.CreateNew, FileAccess.Write)))
                 {
                     return WriteTxt(writer);
                 }
