@@ -65,8 +65,9 @@ namespace MilaVio.Spectrum
             switch (e.Key)
             {
                 case Key.Return:
-                    // Return accepts even while Create is disabled for a duplicate name.
-                    button_create_Click(sender, e);
+                    // Return accepts only while Create is enabled.
+                    if (this.button_create.IsEnabled)
+                        button_create_Click(sender, e);
                     break;
                 case Key.Escape:
                     DialogResult = false;
