@@ -232,20 +232,20 @@ namespace MilaVio.Spectrum
         {
             try
             {
-                m_fiSource = fi;
-                label_source.Content = fi.Name;
+                RallazoImageProcess img = new RallazoImageProcess();
 
-                if (m_imgSource == null)
-                    m_imgSource = new RallazoImageProcess();
-
-                if (m_imgSource.Load(fi.FullName, true))
+                if (img.Load(fi.FullName, true))
                 {
                     // Only one-row images are accepted, since the tool works on 1D spectra.
-                    if (m_imgSource.Height != 1)
+                    if (img.Height != 1)
                     {
                         RallazoLogger.LogError(RallazoStrings.Win_IrToolsError_RequireSpectrum, LogLevel.Basic);
                         return false;
                     }
+
+                    m_fiSource = fi;
+                    label_source.Content = fi.Name;
+                    m_imgSource = img;
 
                     // Dividing by the flux at m_normWavelength makes the spectrum equal 1 there.
                     // The reference gets the same treatment, so their ratio is also 1 at that
@@ -581,6 +581,9 @@ namespace MilaVio.Spectrum
 
         private void DisplayAtmosphericLines(bool show)
         {
+            if (m_imgIR == null)
+                return;
+
             double min;
             double max;
             GetMinMax(out min, out max);
@@ -672,7 +675,7 @@ namespace MilaVio.Spectrum
         private void slider_raywidth_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Markers are redrawn at the new width before the curve is recomputed.
-            DisplayBalmerLines(true);
+            DisplayBalmerLines(m_imgIR != null && checkbox_rayBalmer.IsChecked.Value && checkbox_showRayBalmer.IsChecked.Value);
             Compute();
         }
 
@@ -717,6 +720,7 @@ namespace MilaVio.Spectrum
         {
             slider_coef.Value = 0;
             slider_coefFine.Value = 5;
+            Compute();
         }
 
         private void checkbox_linesAtmo_Click(object sender, RoutedEventArgs e)
