@@ -513,7 +513,7 @@ namespace MilaVio
                 string ret = null;
                 while (ret == null)
                 {
-                    ret = Console.ReadLine();
+                    ret = Console.ReadLine() ?? "";
                     System.Threading.Thread.CurrentThread.Join(100);
                 }
                 if (ret.Length > 0)
@@ -654,9 +654,9 @@ namespace MilaVio
             if (!CMOSTelegraphCorrection.CMED(src, 3, out fin))
                 return;
 
-            // The output name inserts "_cmed" before ".fit"; for example "m42.fit" becomes
+            // The output name inserts "_cmed" before the extension; for example "m42.fit" becomes
             // "m42_cmed.fit" and "m42.fits" becomes "m42_cmed.fits", next to the source file.
-            fin.Save(pfi.FullName.Replace(".fit", "_cmed.fit"), true, false);
+            fin.Save(Path.Combine(pfi.DirectoryName, Path.GetFileNameWithoutExtension(pfi.Name) + "_cmed" + pfi.Extension), true, false);
         }
 
         private void menuitem_console_Clear_Click(object sender, RoutedEventArgs e)
