@@ -227,9 +227,9 @@ namespace UsisControl
         /// </summary>
         private void button_calibrate_Click(object sender, RoutedEventArgs e)
         {
-            // The raw calibration text is sent as typed, without reparsing or invariant
-            // formatting.
-            string val = this.textbox_calibration_value.Text;
+            // The calibration text is reparsed and formatted with the invariant culture, as for
+            // "set".
+            string val = UsisConvert.StringToDouble(this.textbox_calibration_value.Text).ToString(System.Globalization.CultureInfo.InvariantCulture);
             OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib
                                                                 , this.Data.UsisName
                                                                 , EUSIS_Attribute.Value
