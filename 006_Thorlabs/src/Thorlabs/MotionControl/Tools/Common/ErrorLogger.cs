@@ -73,7 +73,7 @@ namespace Thorlabs.MotionControl.Tools.Common
             _mainThreadName = Thread.CurrentThread.Name;
             // The timer fires every second, starting one second after creation, and flushes any
             // queued display updates that the choke held back. It runs on a thread-pool thread and
-            // does not take the lock.
+            // takes the lock while flushing.
             _watchDog = new Timer(o => ProcessEventQueue(DateTime.Now), null, 1000, 1000);
         }
 
@@ -243,13 +243,16 @@ namespace Thorlabs.MotionControl.Tools.Common
         {
             // The queue is handed to handlers as is and then dropped, so handlers own that list. A
             // later event starts a new list.
-            if (EventListChanged != null && _eventUpdateQueue != null)
+            lock (_lockObject)
             {
-                EventListChanged(null, new ErrorListChangeEventArgs(_eventUpdateQueue));
-                _eventUpdateQueue = null;
-                // The value is stored in whole seconds since DateTime's epoch, to match the
-                // comparison in ErrorBuilderAppend.
-                _lastUpdate = t.Ticks / TimeSpan.TicksPerSecond;
+                if (EventListChanged != null && _eventUpdateQueue != null)
+                {
+                    EventListChanged(null, new ErrorListChangeEventArgs(_eventUpdateQueue));
+                    _eventUpdateQueue = null;
+                    // The value is stored in whole seconds since DateTime's epoch, to match the
+                    // comparison in ErrorBuilderAppend.
+                    _lastUpdate = t.Ticks / TimeSpan.TicksPerSecond;
+                }
             }
         }
 
