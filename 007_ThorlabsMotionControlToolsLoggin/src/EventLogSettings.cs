@@ -35,6 +35,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
             LogDiagnosticsExt = false;
 
             ShowOutputWindow = true;
+            KeepErrorsOnTop = true;
             OutputHeight = 150;
 
             // UpdateChoke and LogTiming are XmlIgnore, so they always come back at these
@@ -160,7 +161,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
         /// Gets or sets a value indicating whether [show output window].
         /// </summary>
         /// <value><c>true</c> if [show output window]; otherwise, <c>false</c>.</value>
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [XmlAttribute]
         public bool ShowOutputWindow { get; set; }
 
