@@ -459,8 +459,8 @@ namespace Thorlabs.MotionControl.Tools.Logging
             if (updateList != null)
             {
                 // The handler is read a second time here. If the last subscriber is removed after
-                // the check above, this call throws a NullReferenceException.
-                EventListChanged.Invoke(null, new EventListChangeEventArgs(updateList));
+                // the check above, the batch is dropped.
+                EventListChanged?.Invoke(null, new EventListChangeEventArgs(updateList));
             }
         }
 
