@@ -367,13 +367,13 @@ namespace Thorlabs.MotionControl.Tools.Logging
             else
             {
                 // Built in a fresh dictionary so LogProperties is never written to. If it gets any
-                // entry, it replaces ExtendedProperties outright. Otherwise ExtendedProperties
-                // stays as CreateBaseLogEntry set it.
+                // entry, it is merged with ExtendedProperties into a new dictionary. Otherwise
+                // ExtendedProperties stays as CreateBaseLogEntry set it.
                 var ld = new Dictionary<string, object>();
                 AddInstanceProperties(ld);
                 if(ld.Count > 0)
                 {
-                    logEntry.ExtendedProperties = ld;
+                    logEntry.ExtendedProperties = MergeDictionaries(logEntry.ExtendedProperties, ld);
                 }
             }
 
