@@ -87,6 +87,10 @@ namespace MilaVio.Observation.Process.Results
 			// The offset is copied, so changing it on the duplicate leaves this instance
 			// unchanged.
 			ret.RegistrationOffset = RegistrationOffset.Duplicate();
+			foreach ( var kv in Stack )
+			{
+				ret.Stack[kv.Key] = kv.Value.Duplicate();
+			}
 
 			return ret;
 		}
