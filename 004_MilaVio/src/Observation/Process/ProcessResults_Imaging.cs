@@ -117,8 +117,12 @@ namespace MilaVio.Observation.Process
         {
             base.Reset();
 
-            // Only the offset is reset here; Stack entries and their counts stay.
             RegistrationOffset = new RallazoAreaInt();
+            // Each basket keeps its entry, with an empty stack, so no count outlives the reset.
+            foreach (var bid in new List<BasketId>(Stack.Keys))
+            {
+                Stack[bid] = new ProcessResults_Stack();
+            }
         }
 
         /// <summary>
