@@ -504,16 +504,18 @@ namespace MilaVio.Observation.Process
             // Folds groups in order up to and including step, stopping at the first Missing; if
             // step is absent, all groups are folded.
             ProcessStatus_Item status = new ProcessStatus_Item(ERallazoStatus.Complete);
+            DateTime lastUpdate = status.LAST_UPDATE;
 
             foreach (BasketId basketId in Keys)
             {
                 status.STATUS.Evolve(this[basketId].GetStatus());
                 if (status.STATUS.Value == ERallazoStatus.Missing) break;
-                if (status.LAST_UPDATE > this[basketId].LAST_UPDATE)
+                if (lastUpdate > this[basketId].LAST_UPDATE)
                 { 
                     status.STATUS.Value = ERallazoStatus.Missing; break;
                 }
-                if (basketId == step) break;
+                lastUpdate = this[basketId].LAST_UPDATE;
+                if (basketId.IsEqual(step)) break;
             }
             return (ERallazoStatus)status.STATUS;
         }
