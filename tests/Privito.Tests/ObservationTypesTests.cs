@@ -1,5 +1,8 @@
 using MilaVio.Common.Context;
+using MilaVio.Img;
 using MilaVio.Observation;
+using MilaVio.Observation.Basket;
+using MilaVio.Observation.Common;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Output;
@@ -101,5 +104,17 @@ public class ObservationTypesTests : SessionFolderTests
         Assert.True(read.ReadXml(root, true));
         Assert.Equal(definition.BasketHeader_LIST.Count, read.BasketHeader_LIST.Count);
         Assert.NotEmpty(read.BasketHeader_LIST);
+    }
+
+    [Fact]
+    public void Imaging_stack_counts_go_with_a_copied_observation_and_are_cleared_on_reset()
+    {
+        var obs = CreateObservation(RallazoProcessId.Image, "Img");
+        ((ProcessResults_Imaging)obs.Process.Results).Stack[BasketId.Object1].Count = 5;
+
+        var copy = obs.Duplicate("Img copy", true, true);
+        Assert.Equal(5, ((ProcessResults_Imaging)copy.Process.Results).Stack[BasketId.Object1].Count);
+        obs.ResetProcess();
+        Assert.Equal(0, ((ProcessResults_Imaging)obs.Process.Results).Stack[BasketId.Object1].Count);
     }
 }
