@@ -117,4 +117,15 @@ public class ObservationTypesTests : SessionFolderTests
         obs.ResetProcess();
         Assert.Equal(0, ((ProcessResults_Imaging)obs.Process.Results).Stack[BasketId.Object1].Count);
     }
+
+    [Fact]
+    public void Copying_an_echelle_observation_leaves_its_instrumental_response()
+    {
+        var obs = CreateObservation(RallazoProcessId.eShel, "Ech");
+        var res = (ProcessResults_Echelle)obs.Process.Results;
+        res.InstrumentalResponse[30] = new RallazoImageProcess();
+
+        obs.Duplicate("Ech copy", true, true);
+        Assert.True(res.InstrumentalResponse.ContainsKey(30));
+    }
 }
