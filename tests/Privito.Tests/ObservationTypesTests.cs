@@ -128,4 +128,21 @@ public class ObservationTypesTests : SessionFolderTests
         obs.Duplicate("Ech copy", true, true);
         Assert.True(res.InstrumentalResponse.ContainsKey(30));
     }
+
+    [Fact]
+    public void Polarimetry_results_are_read_back_with_photometry_and_status()
+    {
+        var obs = CreateObservation(RallazoProcessId.Polarimetry, "Pol");
+        var res = (ProcessResults_Polarimetry)obs.Process.Results;
+        res.DIC_PHOTOMETRY_RESULTS[BasketId.Object1] = new PolarimetryBasketResults();
+        res.DIC_PHOTOMETRY_RESULTS[BasketId.Object1].IMAGES_SPOTS_RESULTS.Add(new SpotsIntensity { SpotA_ADU = 1, SpotB_ADU = 2 });
+        res.STATUS_MGR.Update(ERallazoProcessStep.master, BasketId.Offset1, ERallazoStatus.Complete, DateTime.Now, false);
+        Assert.True(obs.Save());
+
+        var opened = new RallazoObservation();
+        Assert.True(opened.Load(obs.GetFilename().FullName));
+        var read = (ProcessResults_Polarimetry)opened.Process.Results;
+        Assert.Equal(2, read.DIC_PHOTOMETRY_RESULTS[BasketId.Object1].IMAGES_SPOTS_RESULTS[0].SpotB_ADU);
+        Assert.Equal(ERallazoStatus.Complete, read.STATUS_MGR.GetStatus(new List<object> { ERallazoProcessStep.master, BasketId.Offset1 }));
+    }
 }
