@@ -145,4 +145,12 @@ public class ObservationTypesTests : SessionFolderTests
         Assert.Equal(2, read.DIC_PHOTOMETRY_RESULTS[BasketId.Object1].IMAGES_SPOTS_RESULTS[0].SpotB_ADU);
         Assert.Equal(ERallazoStatus.Complete, read.STATUS_MGR.GetStatus(new List<object> { ERallazoProcessStep.master, BasketId.Offset1 }));
     }
+
+    [Fact]
+    public void Color_imaging_status_has_a_cmos_step_when_asked()
+    {
+        var res = new ProcessResults_ImagingColor();
+        res.InitStatusManager(true);
+        Assert.NotNull(res.STATUS_MGR.Get(ERallazoProcessStep.CMOS));
+    }
 }
