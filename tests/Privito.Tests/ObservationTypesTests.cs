@@ -153,4 +153,17 @@ public class ObservationTypesTests : SessionFolderTests
         res.InitStatusManager(true);
         Assert.NotNull(res.STATUS_MGR.Get(ERallazoProcessStep.CMOS));
     }
+
+    [Fact]
+    public void Detected_order_polynomial_is_read_back_unchanged()
+    {
+        var order = new ProcessStepResults_OrderDetection { Polynomial = new[] { 12.5, 0.25 }, RMS = 0.1 };
+        var doc = new System.Xml.XmlDocument();
+        var node = doc.AppendChild(doc.CreateElement("Order"));
+        Assert.True(order.XmlWrite(node));
+
+        var read = new ProcessStepResults_OrderDetection();
+        read.XmlRead(node);
+        Assert.Equal(order.Polynomial, read.Polynomial);
+    }
 }
