@@ -180,6 +180,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                     if (calibration_results.Combinations[i] == null)
                         break;
 
+                    result_bis = new AutoCalibrationResults();
                     Coeff_Polynome(
                         out result_bis.Coefficients,
                         out result_bis.RaiesDetExploiteesPix,
@@ -191,9 +192,8 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                         DEGRE_POLYNOME_CHIPS,
                         calibration_parameters.LinesCorrelationParameters.FilterPoorLines);
 
-                    // The value stored for every combination is the overall result object, not
-                    // result_bis.
-                    calibration_results.AllCombinationResult.Add(calibration_results.Combinations[i], calibration_results);
+                    // Each combination is stored with its own fit, held in a fresh result_bis.
+                    calibration_results.AllCombinationResult.Add(calibration_results.Combinations[i], result_bis);
 
                     // The first evaluated combination always seeds RMS, because RMS was reset to
                     // NaN. After that, only a strictly lower RMS replaces the kept one.
