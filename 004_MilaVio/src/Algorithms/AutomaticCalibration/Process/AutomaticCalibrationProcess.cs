@@ -702,7 +702,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                         t2++;
 
                     // Stepping back one line also admits the nearest line just below the window.
-                    t2--;
+                    if (t2 > 0) t2--;
 
                     int t2max = t2;
                     // t2max never passes t3, so a middle candidate can equal t3 only when the
