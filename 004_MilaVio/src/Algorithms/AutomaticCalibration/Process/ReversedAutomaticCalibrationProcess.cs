@@ -304,7 +304,7 @@ namespace MilaVio.Algorithms.AutomaticCalibration.Process
                     while (source_lines[lower_idx] < lower_pix) lower_idx++;
                     // Ends one index below the first line inside the window, so the nearest line
                     // below the window is also a candidate.
-                    lower_idx--;
+                    if (lower_idx > 0) lower_idx--;
 
                     int upper_idx = lower_idx;
                     // Stops on the first line at or above the window's upper edge, and never
