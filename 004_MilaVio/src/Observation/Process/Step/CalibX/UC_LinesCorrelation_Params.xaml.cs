@@ -108,7 +108,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
         public void SetSource(LinesCorrelationParameters paramDispAuto)
         {
             m_allow_event = false;
-            Parameters = paramDispAuto.Duplicate();
+            Parameters = paramDispAuto?.Duplicate() ?? new LinesCorrelationParameters();
 
             textbox_residualTolerance.Text = Parameters.ResidualTolerance_nm.ToString("0.###");
             textbox_minIdLines.Text = Parameters.MinimalIdendifiedLineCount.ToString();
