@@ -314,8 +314,9 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
 
-            // If the process cannot be started, no worker is launched.
-            if (!process.StartProcess()) return;
+            // If the process cannot be started, no worker is launched and the control is enabled
+            // again.
+            if (!process.StartProcess()) { IsEnabled = true; return; }
 
             var bw = new BackgroundWorker();
 
@@ -342,10 +343,15 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 BasketImageId.GetId(BasketId.Calibration1),
                 order);
 
-            e.Result = process.ProcessStep(context);
-
-            // EndProcess runs only after ProcessStep has returned its result.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                // EndProcess runs whether ProcessStep returns or throws.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
