@@ -1,3 +1,4 @@
+using MilaVio.Algorithms.AutomaticCalibration.Process;
 using MilaVio.Algorithms.AutomaticCalibration.Process.Detection;
 using MilaVio.Common.Context;
 using MilaVio.Img;
@@ -158,5 +159,25 @@ public class WavelengthCalibrationTests : SessionFolderTests
                     Assert.Equal(Lambda(order, x), CalibX_auto.polynome(x - echelle.ResultsEshel.Orders[order].MinX + 1, calibration.PixelToLambdaCoefficients), d / order / 2);
             Assert.Equal(lamp.Keys, echelle.ResultsEshel.CalibrationX.Keys.Order());
         }
+    }
+
+    /// <summary>
+    /// The triplet searches with the middle master line near the first (4000, 4100 and 6000 Å, 2 Å a pixel from 3800 Å):
+    /// the window for the middle line starts before the first line, and the lines are identified.
+    /// </summary>
+    [Fact]
+    public void Triplet_search_with_the_middle_master_line_near_the_first_identifies_the_lines()
+    {
+        double[] spectrum = new double[1200], detected = { 100, 150, 1100 }, reference = { 4000, 4100, 6000 };
+
+        Assert.Equal(0, CalibX_auto.LinesIdentification(spectrum, detected, null, reference, 5, 3, 5, null, out var best));
+        Assert.Equal(detected, best.TripletPix);
+        Assert.True(AutomaticCalibrationProcess.LinesIdentification(spectrum, detected, null, reference, 5, 3, 5, null, out var best2, out _));
+        Assert.Equal(detected, best2.TripletPix);
+
+        // The reversed search takes its master lines from the detected pixels (100, 200 and 1100, the middle near the first).
+        double[] reversed_reference = { 4000, 4100, 4200, 6000 };
+        Assert.True(ReversedAutomaticCalibrationProcess.LinesIdentification2(-1, -1, reversed_reference, new double[] { 100, 150, 200, 1100 }, 5, 4, 5, null, out var best3, out _));
+        Assert.Equal(new double[] { 4000, 4200, 6000 }, best3.TripletPix);
     }
 }
