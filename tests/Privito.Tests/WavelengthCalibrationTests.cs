@@ -1,3 +1,4 @@
+using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 using MilaVio.Algorithms.AutomaticCalibration.Process;
 using MilaVio.Algorithms.AutomaticCalibration.Process.Detection;
 using MilaVio.Common.Context;
@@ -179,5 +180,38 @@ public class WavelengthCalibrationTests : SessionFolderTests
         double[] reversed_reference = { 4000, 4100, 4200, 6000 };
         Assert.True(ReversedAutomaticCalibrationProcess.LinesIdentification2(-1, -1, reversed_reference, new double[] { 100, 150, 200, 1100 }, 5, 4, 5, null, out var best3, out _));
         Assert.Equal(new double[] { 4000, 4200, 6000 }, best3.TripletPix);
+    }
+
+    /// <summary>
+    /// The automatic calibrations of a lamp spectrum with an unlisted line 8 Å from the middle master line (so that two
+    /// combinations are kept) store, for each combination, that combination's own fit.
+    /// </summary>
+    [Fact]
+    public void Each_tried_combination_keeps_its_own_fit()
+    {
+        RallazoObservation obs = CreateObservation(RallazoProcessId.Alpy600, "Alpy600");
+        var auto = (ProcessStepParams_CalibrationX_SingleOrder_Auto)((ProcessParams_Alpy)obs.Process.Params).CalibrationX.MethodParams;
+        double[] lines = auto.ReferenceLines.GetWavelengths();
+        double middle = lines.MinBy(l => Math.Abs(l - (lines[0] + lines[^1]) / 2));
+        double[] spectrum = Enumerable.Range(0, 1200).Select(x => Lamp(lines.Append(middle + 8).ToArray(), 1200, 3800 + 4.33 * x)).ToArray();
+        int degree = auto.AutoDetection.LinesCorrelationParameters.CalibXPolynomialDegree;
+
+        Assert.Equal(0, CalibX_auto.ComputeSpectrumCalibrationCoefficients(spectrum, auto.AutoDetection, lines, null, out _));
+        Assert.NotEmpty(CalibX_auto.AllCombinationResult);
+        foreach (var (combination, result) in CalibX_auto.AllCombinationResult)
+        {
+            CalibX_auto.Coeff_Polynome(out _, out _, out _, out _, out double rms, out _, combination.Lines, degree);
+            Assert.Equal(rms, result.RMS);
+        }
+
+        var parameters = new AutoCalibrationParameters();
+        Assert.True(AutomaticCalibrationProcess.ComputeSpectrumCalibrationCoefficients(spectrum, parameters, lines, null, out var results));
+        Assert.NotEmpty(results.AllCombinationResult);
+        foreach (var (combination, result) in results.AllCombinationResult)
+        {
+            AutomaticCalibrationProcess.Coeff_Polynome(out _, out _, out _, out _, out double rms, out _, combination.Lines,
+                parameters.LinesCorrelationParameters.CalibXPolynomialDegree, parameters.LinesCorrelationParameters.FilterPoorLines);
+            Assert.Equal(rms, result.RMS);
+        }
     }
 }
