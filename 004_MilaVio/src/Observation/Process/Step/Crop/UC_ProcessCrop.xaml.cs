@@ -237,9 +237,16 @@ namespace MilaVio.Observation.Process.Step.Crop
             {
                 context = ProcessExecContext.GetContext(ERallazoProcessStep.Crop);
             }
-            e.Result = process.ProcessStep(context);
-            // EndProcess pairs with the StartProcess call made before the worker was launched.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(context);
+            }
+            finally
+            {
+                // EndProcess pairs with the StartProcess call made before the worker was launched,
+                // even when ProcessStep throws.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
@@ -247,7 +254,7 @@ namespace MilaVio.Observation.Process.Step.Crop
             // The completion handler posts to the dispatcher before touching any control.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
