@@ -153,8 +153,14 @@ namespace MilaVio.Observation.Process.Step.Final
 
             ObsProcess l_process = (ObsProcess)e.Argument;
             ProcessExecContext l_context = ProcessExecContext.GetContext( ERallazoProcessStep.Final );          
-            e.Result = l_process.ProcessStep( l_context );
-            l_process.EndProcess();
+            try
+            {
+                e.Result = l_process.ProcessStep( l_context );
+            }
+            finally
+            {
+                l_process.EndProcess();
+            }
         }
 
         public void ProcessFinished( object sender, System.ComponentModel.RunWorkerCompletedEventArgs e )
