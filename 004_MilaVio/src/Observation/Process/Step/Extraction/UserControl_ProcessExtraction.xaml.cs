@@ -238,15 +238,14 @@ namespace MilaVio.Observation.Process.Step.Extraction
 
 		private void button_compute_Click(EnumRallazoImageClass basket, int index)
 		{
-			// The basket class and index are read again by Compute and ProcessFinished, so they
-			// must be set before the worker starts; a second run started before the first ends
-			// overwrites them.
-			m_runBasketClass = basket;
-			m_runImgIndex = index;
 			ObsProcess proc = Commons.UiContext.Observation.GetComputeProcess();
 			// When StartProcess returns false, no worker is started and nothing is computed.
 			if(!proc.StartProcess())
 				return;
+			// The basket class and index are read again by Compute and ProcessFinished, so they
+			// are set only once this run is admitted, before the worker starts.
+			m_runBasketClass = basket;
+			m_runImgIndex = index;
 
 			System.ComponentModel.BackgroundWorker threadWorker = new System.ComponentModel.BackgroundWorker();
 			threadWorker.DoWork += new DoWorkEventHandler(Compute);
