@@ -176,13 +176,13 @@ namespace MilaVio.Observation.Process.Step.Geometry
         }
         private void Compute(EnumRallazoImageClass basket, int index)
         {
-            m_runBasketClass = basket;
-            m_runImgIndex = index;
             ObsProcess obs = this.Commons.UiContext.Observation.GetComputeProcess();
             if (obs.StartProcess() == false)
             {
                 return;
             }
+            m_runBasketClass = basket;
+            m_runImgIndex = index;
             BackgroundWorker w = new BackgroundWorker();
             w.DoWork += new DoWorkEventHandler(Compute);
             w.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ProcessFinished);
