@@ -1,7 +1,9 @@
 using MilaVio.Algorithms.CMOS;
 using MilaVio.Common.Tools.AuDela;
+using MilaVio.Common.Log;
 using MilaVio.Common.Units;
 using MilaVio.Img;
+using MilaVio.Observation.Process.Params;
 using Xunit;
 
 namespace Privito.Tests;
@@ -70,5 +72,28 @@ public class ProcessingToolsTests
             tt_util2.tt_util_regima1(frame, moved, coefa, 0, 1, crop);
         }
         Assert.Equal((4, 34, 3, 27), (crop.Left, crop.Right, crop.Bottom, crop.Top));
+    }
+
+    /// <summary>
+    /// Optimal extraction of a 20x10 frame over rows 400 to 500 (the default area, past its top) fails and builds no
+    /// spectrum, while rows 2 to 8 give one 20 pixels wide (ProcessStep_Extraction is internal).
+    /// </summary>
+    [Fact]
+    public void Extraction_outside_the_frame_fails_without_a_spectrum()
+    {
+        var frame = new RallazoImageProcess();
+        frame.Init(20, 10);
+        Array.Fill(frame.DATA, 100.0);
+        var parameters = new ProcessStepParams_Extraction { RejectionCoef = 1000 };
+        var extract = typeof(RallazoImageProcess).Assembly
+            .GetType("MilaVio.Observation.Process.Step.Extraction.ProcessStep_Extraction").GetMethod("ExtractSpectrum");
+        object[] args = { frame, frame, parameters, new RallazoLogger(), null };
+        Assert.False((bool)extract.Invoke(null, args));
+        Assert.Null(args[4]);
+
+        parameters.SpectrumArea.Bottom = 2;
+        parameters.SpectrumArea.Top = 8;
+        Assert.True((bool)extract.Invoke(null, args));
+        Assert.Equal(20, ((RallazoImageProcess)args[4]).Width);
     }
 }
