@@ -333,10 +333,16 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = RallazoConfig.INSTANCE.Language;
             ObsProcess process = (ObsProcess)e.Argument;
             ProcessExecContext steprun = ProcessExecContext.GetContext(ERallazoProcessStep.ordersDetection);
-            e.Result = process.ProcessStep(steprun);
-            // Not reached if ProcessStep throws. In that case e.Result is never set, and
-            // ProcessFinished checks e.Error before reading it.
-            process.EndProcess();
+            try
+            {
+                e.Result = process.ProcessStep(steprun);
+            }
+            finally
+            {
+                // Runs even if ProcessStep throws. In that case e.Result is never set, and
+                // ProcessFinished checks e.Error before reading it.
+                process.EndProcess();
+            }
         }
 
         public void ProcessFinished(object sender, RunWorkerCompletedEventArgs e)
