@@ -131,9 +131,15 @@ namespace MilaVio.Observation.Process.Step.Master
             ObsProcess l_process = (ObsProcess)e.Argument;
             // A flat basket is processed as the flat step, every other basket as the master step.
             ERallazoProcessStep l_step = ( m_basket.Header.Id.RallazoType.Value == EnumRallazoImageClass.Flat ) ? ERallazoProcessStep.flat : ERallazoProcessStep.master;
-            e.Result = l_process.ProcessStep( ProcessExecContext.GetContext( l_step, l_process.Params.BASKET_IMAGE_ID ) );
-            // Runs after the step so the process is ended on every normal return.
-            l_process.EndProcess();
+            try
+            {
+                e.Result = l_process.ProcessStep( ProcessExecContext.GetContext( l_step, l_process.Params.BASKET_IMAGE_ID ) );
+            }
+            finally
+            {
+                // Runs after the step so the process is ended even if the step throws.
+                l_process.EndProcess();
+            }
         }
 
         public void ProcessFinished( object sender, RunWorkerCompletedEventArgs e )
