@@ -164,8 +164,7 @@ namespace MilaVio.Observation.Process.Step.Registration
             }
 
             // Update significant check boxes
-            if (this.ParamsRegistration.Activated && this.ParamsRegistration.Mode == ERegistrationType.Intercorrelation)
-                this.checkbox_interco.IsChecked = true;
+            this.checkbox_interco.IsChecked = this.ParamsRegistration.Activated && this.ParamsRegistration.Mode == ERegistrationType.Intercorrelation;
             this.checkbox_lesserSquare.IsChecked = this.ParamsRegistration.UseLesserSquare;
         }
 
