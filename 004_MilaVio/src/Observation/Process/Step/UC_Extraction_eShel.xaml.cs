@@ -229,7 +229,7 @@ namespace MilaVio.Observation.Process.Step
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
             {
-                ProcessFinished((bool)e.Result);
+                ProcessFinished(e.Error == null && (bool)e.Result);
             }));
         }
 
