@@ -356,7 +356,8 @@ namespace MilaVio.Observation.Process.Step.Master
         }
 
         /// <summary>
-        /// Reads the newest cosme list in the session folder, converting 1-based x,y back to
+        /// Reads the newest cosme list in the session folder and its observation subfolders, where
+        /// WriteHotPixelFile saves it, converting 1-based x,y back to
         /// row-major 0-based indexes using map_width.
         /// </summary>
         public static bool ReadHotPixelFile(int map_width, out List<int> pixel_list)
@@ -371,15 +372,16 @@ namespace MilaVio.Observation.Process.Step.Master
                 var l_fileToSearch = "*_cosme.lst";
                 FileInfo l_fileFinded = null;
                 double l_dateMaxFinded = 0;
-                foreach (var l_file in l_dirInfo.GetFiles(l_fileToSearch))
+                foreach (var l_file in l_dirInfo.GetFiles(l_fileToSearch, SearchOption.AllDirectories))
                 {
                     var l_finded = true;
                     var l_tab = l_file.Name.Split('_');
                     double l_val = 0;
-                    // The newest file is picked by the numeric second field after splitting on
-                    // '_', so names without a parsable second field are skipped.
+                    // The newest file is picked by the numeric second-to-last field after splitting
+                    // on '_' (the observation name may hold '_'), so names without a parsable date
+                    // field are skipped.
                     if (l_tab.Length < 3
-                        || !double.TryParse(l_tab[1], out l_val))
+                        || !double.TryParse(l_tab[l_tab.Length - 2], out l_val))
                         l_finded = false;
 
                     if (l_finded && l_dateMaxFinded < l_val)
