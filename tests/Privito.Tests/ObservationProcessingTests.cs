@@ -4,6 +4,9 @@ using MilaVio.Common.Log;
 using MilaVio.Observation.Process.Step.Blaze;
 using MilaVio.Observation.Process.Step.Geometry;
 using MilaVio.Observation.Process.Step.Master;
+using MilaVio.Observation.Process.Step.Registration;
+using MilaVio.Observation.Process.Params;
+using MilaVio.Common.Units;
 using Xunit;
 
 namespace Privito.Tests
@@ -240,6 +243,15 @@ namespace Privito.Tests
             for (int i = 1; i < xm.Length; i++) Assert.True(xm[i] > xm[i - 1]);
             for (int i = 0; i < xm.Length; i++) Assert.Equal(xm[i], ym[i], 9);
             Assert.False(IsisEshel.merge_spectre(x1, x1, new[] { 10.0, 20 }, new[] { 1.0, 1 }, true, out _, out _, 34));
+        }
+
+        [Fact]
+        public void Registration_OtherThanIntercorrelation_KeepsTheImage()
+        {
+            RallazoImageProcess img = Spectrum2D(x => 20);
+            var p = new ProcessStepParams_Registration { Mode = ERegistrationType.Box };
+            Assert.True(new ProcessStep_Registration().Apply(img, img, out RallazoImageProcess reg, new RallazoAreaInt(), p, new RallazoLogger()));
+            Assert.Equal(img.DATA.Select(v => (double)(int)v), reg.DATA);
         }
     }
 }
