@@ -253,5 +253,17 @@ namespace Privito.Tests
             Assert.True(new ProcessStep_Registration().Apply(img, img, out RallazoImageProcess reg, new RallazoAreaInt(), p, new RallazoLogger()));
             Assert.Equal(img.DATA.Select(v => (double)(int)v), reg.DATA);
         }
+
+        [Fact]
+        public void Stack_WithoutDates_GivesTheSummedExposure()
+        {
+            var imgs = new[] { Spectrum2D(x => 20), Spectrum2D(x => 20) };
+            foreach (var i in imgs) i.m_header.SetKey("EXPTIME", 60.0);
+            object[] args = { imgs, new RallazoLogger(), null };
+            var stack = typeof(RallazoImageProcess).Assembly.GetType("MilaVio.Observation.Process.Step.Stack.ProcessStack");
+            Assert.True((bool)stack.GetMethod("StackImages").Invoke(null, args));
+            Assert.True(((RallazoImageProcess)args[2]).m_header.GetKey("EXPTIME", out FITS.FitsKey exptime));
+            Assert.Equal(120, exptime.KEYVAL_DOUBLE);
+        }
     }
 }
