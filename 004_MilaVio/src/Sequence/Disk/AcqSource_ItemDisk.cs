@@ -99,21 +99,20 @@ namespace MilaVio.Sequence.Disk
         public static readonly string s_xmlHeader = "AcqSource_Item_Disk";
 
         /// <summary>
-        /// An existing file is deleted before writing, so a failed write leaves no saved settings
-        /// at all.
+        /// An existing file is deleted only once the new document is built, so a failed WriteXml
+        /// keeps the saved settings.
         /// </summary>
         public virtual bool SaveXml()
         {
             try
             {
                 FileInfo fi = new FileInfo(RallazoConfig.INSTANCE.UserContextFolder.FullName + "\\" + FILENAME);
-                if (fi.Exists)
-                    fi.Delete();
-
                 XmlDocument doc = RallazoXmlTools.CreateXmlDoc();
                 if (!WriteXml(doc))
                     return false;
 
+                if (fi.Exists)
+                    fi.Delete();
                 doc.Save(fi.FullName);
 
                 return true;
