@@ -103,16 +103,16 @@ namespace MilaVio.Sequence.Disk
                 // The path is made by concatenation, so the folder name must not end with a
                 // separator.
                 FileInfo fInfo = new FileInfo(RallazoConfig.INSTANCE.UserContextFolder.FullName + @"\" + FILENAME);
-                if (fInfo.Exists)
-                {
-                    // The old file is deleted before the new document is built. If WriteXml or
-                    // Save then fails, no settings file is left.
-                    fInfo.Delete();
-                }
                 XmlDocument xmlDoc = RallazoXmlTools.CreateXmlDoc();
                 if (!this.WriteXml(xmlDoc))
                 {
                     return false;
+                }
+                if (fInfo.Exists)
+                {
+                    // The old file is deleted only once the new document is built, so a failed
+                    // WriteXml keeps it.
+                    fInfo.Delete();
                 }
                 xmlDoc.Save(fInfo.FullName);
                 return true;
