@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Xml;
+using MilaVio.Acquisition;
 using MilaVio.Common.Com;
 using MilaVio.Common.Context;
 using MilaVio.Device;
@@ -12,6 +13,7 @@ using MilaVio.Observation;
 using MilaVio.Observation.Definition;
 using MilaVio.Observation.Process;
 using MilaVio.Sequence;
+using MilaVio.Sequence.Disk;
 using MilaVio.Sequence.Observation;
 using Xunit;
 
@@ -52,6 +54,46 @@ public class DevicesAndSequencesTests
 
             foreach (EnumRallazoImageClass type in new[] { EnumRallazoImageClass.Offset, EnumRallazoImageClass.Calibration, EnumRallazoImageClass.Flat })
                 Assert.Single(obs.Baskets.Values.First(b => b.Header.Id.RallazoType.Value == type));
+        }
+        finally
+        {
+            camera.Disconnect();
+            RunningContextSetup.Remove();
+            foreach (string file in Directory.GetFiles(folder.Parent.FullName, folder.Name + "\\*"))
+                File.Delete(file);
+            folder.Delete(true);
+        }
+    }
+
+    /// <summary>A stop asked while the first item of a disk sequence runs: that item ends, the next one does not start.</summary>
+    [Fact]
+    public void DiskSequenceStoppedDuringItsFirstItemRunsNoOther()
+    {
+        DirectoryInfo folder = Directory.CreateTempSubdirectory("privito-disk-");
+        RallazoRunningContext context = RunningContextSetup.Install(RallazoProcessId.Alpy600, folder);
+        using var server = new DradaBex.Tests.IndiServer();
+        RallazoDevice_Camera camera = IndiCameraSetup.Connect(server);
+        var devices = (RallazoDeviceContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoDeviceContext));
+        typeof(RallazoDeviceContext).GetProperty("DEVICES").SetValue(devices, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera } });
+        typeof(RallazoRunningContext).GetProperty("CONTEXT_DEVICES").SetValue(context, devices);
+        context.PARAMS_CAMERA = new CameraParams();
+        int Files(string root) => Directory.GetFiles(folder.Parent.FullName).Count(f => Path.GetFileName(f).StartsWith(folder.Name + "\\" + root + "_"));
+        try
+        {
+            var source = new AcqSource_SequenceDisk { SEQUENCE = new RallazoSequence_Disk() };
+            foreach (string root in new[] { "A", "B" })
+            {
+                var item = new SequenceItem_Disk { NAME = root, RootName = root, ID = source.SEQUENCE.dicSequence.Count };
+                item.SetDeviceParam(new CameraParams { Exposure_ms = 1000, Count = 2 });
+                source.SEQUENCE.AddSequenceItem(item);
+            }
+            IAcqSource_Runner runner = source.GetRunner();
+            runner.SOURCE = source;
+            Task run = Task.Run(runner.Run);
+            Assert.True(SpinWait.SpinUntil(() => Files("A") > 0, 20000));
+            runner.RequestStop(false);
+            Assert.True(run.Wait(20000));
+            Assert.Equal(0, Files("B"));
         }
         finally
         {
