@@ -227,7 +227,7 @@ namespace MilaVio.Img
             switch (e.Key)
             {
                 case Key.OemPlus:
-                    System.Windows.Forms.SendKeys.SendWait("{+}");
+                    System.Windows.Forms.SendKeys.SendWait("{ADD}");
                     break;
                 case Key.D6:
                     System.Windows.Forms.SendKeys.SendWait("{SUBTRACT}");
