@@ -187,7 +187,8 @@ namespace MilaVio.Spectrum.Lines
             if (RallazoFileDlg.ShowDialog(true, RallazoFileDlg.Filter_TXT, true, RallazoRunningContext.Instance.Session.Folder.FullName, out FileInfo file_name) == false)
                 return;
 
-            // Loads into the working copy, so the observation changes only on OK.
+            // Loads into a copy, so the observation changes only on OK.
+            LineSetObservation = LineSetObservation.Duplicate();
             LineSetObservation.LoadTxt(file_name.FullName);
 
             Refresh();
