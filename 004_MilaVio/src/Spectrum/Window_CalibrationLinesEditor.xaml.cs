@@ -199,6 +199,7 @@ namespace MilaVio.Spectrum
             {
                 return;
             }
+            LineSetObservation = LineSetObservation.Duplicate();
             LineSetObservation.LoadTxt(file.FullName);
             Refresh();
         }
