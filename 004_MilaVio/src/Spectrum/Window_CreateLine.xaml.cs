@@ -59,9 +59,9 @@ namespace MilaVio.Spectrum
             switch (e.Key)
             {
                 case Key.Return:
-                    // Return accepts even while OK is disabled. LINE then holds the last parsed
-                    // value, or 1000.
-                    button_ok_Click(sender, e);
+                    // Return accepts only while OK is enabled.
+                    if (this.button_ok.IsEnabled)
+                        button_ok_Click(sender, e);
                     break;
                 case Key.Escape:
                     button_cancel_Click(sender, e);
