@@ -139,7 +139,7 @@ namespace MilaVio.Session
 
 		private void ucObsName_KeyUp( object sender, KeyEventArgs e )
 		{
-			if( e.Key == Key.Return )
+			if( e.Key == Key.Return && button_create.IsEnabled )
 				button_create_Click( this, null );
 		}
 
