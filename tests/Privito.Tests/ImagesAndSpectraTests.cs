@@ -8,6 +8,7 @@ using MilaVio.Img;
 using MilaVio.Img.OxyTools;
 using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Step.CalibY.ResponseBuilder;
+using MilaVio.Spectrum.Calibration;
 using MilaVio.Spectrum.Lines;
 using OxyPlot;
 using OxyPlot.WindowsForms;
@@ -159,6 +160,20 @@ namespace Privito.Tests
             // the polynomial numbers the pixels from 1
             for (int p = 100; p < spectrum.Length; p += 400)
                 Assert.InRange(AutomaticCalibrationProcess.polynome(p + 1, process.Results.Coefficients) - (4000 + 3 * p), -1, 1);
+        }
+
+        /// <summary>The polynomial library's CSV import: a clashing name is renamed past the names both sides hold.</summary>
+        [Fact]
+        public void PolynomialImport_RenamesAClashPastTheImportedNames()
+        {
+            PolynomialDictionary library = new PolynomialDictionary { { "Ne", new double[] { 1 } } };
+            PolynomialDictionary imported = new PolynomialDictionary { { "Ne", new double[] { 2 } }, { "Ne_1", new double[] { 3 } } };
+
+            library.Merge(imported);
+
+            Assert.Equal(new[] { "Ne", "Ne_1", "Ne_2" }, library.Keys.OrderBy(k => k));
+            Assert.Equal(3, library["Ne_1"][0]);
+            Assert.Equal(2, library["Ne_2"][0]);
         }
 
         static RallazoImageProcess Spectrum(double start, double step, int count, Func<double, double> intensity)
