@@ -161,7 +161,7 @@ namespace Thorlabs.MotionControl.Tools.Common
             {
                 _eventList.Insert(0, errorEvent);
                 if (EventListChanged != null)
-                    EventListChanged(null, new ErrorListChangeEventArgs(errorEvent, true));
+                    EventListChanged?.Invoke(null, new ErrorListChangeEventArgs(errorEvent, true));
                 if (EnableConsole)
                     Console.WriteLine(errorEvent.Description);
             }
@@ -247,7 +247,7 @@ namespace Thorlabs.MotionControl.Tools.Common
             {
                 if (EventListChanged != null && _eventUpdateQueue != null)
                 {
-                    EventListChanged(null, new ErrorListChangeEventArgs(_eventUpdateQueue));
+                    EventListChanged?.Invoke(null, new ErrorListChangeEventArgs(_eventUpdateQueue));
                     _eventUpdateQueue = null;
                     // The value is stored in whole seconds since DateTime's epoch, to match the
                     // comparison in ErrorBuilderAppend.
@@ -454,7 +454,7 @@ namespace Thorlabs.MotionControl.Tools.Common
                 // A null args object signals that the list was cleared. Handlers must check for
                 // null before reading ErrorEventList.
                 if (EventListChanged != null)
-                    EventListChanged(null, null);
+                    EventListChanged?.Invoke(null, null);
             }
         }
 
@@ -471,7 +471,7 @@ namespace Thorlabs.MotionControl.Tools.Common
             // Unlike ClearList, this raises the notification outside the lock, so a handler can
             // call back into the logger without holding it.
             if (EventListChanged != null)
-                EventListChanged(null, null);
+                EventListChanged?.Invoke(null, null);
         }
 
         /// <summary>
