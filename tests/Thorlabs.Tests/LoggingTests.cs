@@ -98,4 +98,23 @@ public class LoggingTests
             Logger.Source.Switch.Level = SourceLevels.All;
         }
     }
+
+    [Fact]
+    public void ThorlabsLogger_SimpleEntryKeepsSharedLogProperties()
+    {
+        var output = new StringWriter();
+        var listener = new TextWriterTraceListener(output);
+        Logger.Source.Listeners.Add(listener);
+        Logger.Formatter = new I2SVerboseTextFormatter();
+        try
+        {
+            var log = new ThorlabsLogger("Motion") { LogProperties = new Dictionary<string, object> { { "stage", "X1" } } };
+            log.WriteError(8, "Home failed");
+            Assert.Contains("stage = X1", output.ToString());
+        }
+        finally
+        {
+            Logger.Source.Listeners.Remove(listener);
+        }
+    }
 }
