@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Xml.Serialization;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Thorlabs.MotionControl.Tools.Logging;
 using Xunit;
@@ -116,5 +117,15 @@ public class LoggingTests
         {
             Logger.Source.Listeners.Remove(listener);
         }
+    }
+
+    [Fact]
+    public void EventLogSettings_SavedChoicesReloadUnchanged()
+    {
+        var serializer = new XmlSerializer(typeof(EventLogSettings));
+        var xml = new StringWriter();
+        serializer.Serialize(xml, new EventLogSettings { ShowOutputWindow = false, KeepErrorsOnTop = true });
+        var loaded = (EventLogSettings)serializer.Deserialize(new StringReader(xml.ToString()));
+        Assert.Equal((false, true), (loaded.ShowOutputWindow, loaded.KeepErrorsOnTop));
     }
 }
