@@ -185,12 +185,12 @@ namespace MilaVio.Observation.Process.Step
         /// </summary>
         private void button_compute_Click(EnumRallazoImageClass basket, int index)
         {
-            m_runBasketClass = basket;
-            m_runImgIndex = index;
             ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
 
             if (!process.StartProcess())
                 return;
+            m_runBasketClass = basket;
+            m_runImgIndex = index;
 
             BackgroundWorker bg = new BackgroundWorker();
 
