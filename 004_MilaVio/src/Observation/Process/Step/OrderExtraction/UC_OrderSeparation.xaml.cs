@@ -235,14 +235,13 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 		/// <param name="index"></param>
 		private void button_compute_Click(EnumRallazoImageClass basket, int index)
 		{
-			m_runBasketClass = basket;
-			m_runImgIndex = index;
-
 			// StartProcess returning false (for example, another process is running) means nothing
-			// is queued; the run fields have already been overwritten by then.
+			// is queued; the run fields are set only once the run is admitted.
 			ObsProcess process = this.Commons.UiContext.Observation.GetComputeProcess();
 			if (!process.StartProcess())
 				return;
+			m_runBasketClass = basket;
+			m_runImgIndex = index;
 			BackgroundWorker genWorker = new BackgroundWorker();
 			genWorker.DoWork += this.Compute;
 			genWorker.RunWorkerCompleted += this.ProcessFinished;
