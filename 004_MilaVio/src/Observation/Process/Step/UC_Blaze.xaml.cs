@@ -215,16 +215,16 @@ namespace MilaVio.Observation.Process.Step
         /// </summary>
         private void button_compute_Click(EnumRallazoImageClass basket, int index)
         {
+            ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
+
+            // If StartProcess refuses, nothing is queued and the run fields keep the running values.
+            if (!process.StartProcess())
+                return;
+
             // The run parameters go into fields because the BackgroundWorker receives only the
             // process as its argument.
             m_runBasketClass = basket;
             m_runImgIndex = index;
-
-            ObsProcess process = Commons.UiContext.Observation.GetComputeProcess();
-
-            // If StartProcess refuses, nothing is queued and the run fields keep their new values.
-            if (!process.StartProcess())
-                return;
 
             BackgroundWorker bg = new BackgroundWorker();
 
