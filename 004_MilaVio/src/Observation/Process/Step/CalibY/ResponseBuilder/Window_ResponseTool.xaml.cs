@@ -632,10 +632,10 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
         private void button_resetContinuum_Click(object sender, RoutedEventArgs e)
         {
-            // Setting the sliders updates the coefficient but does not recompute; the curves
-            // change on the next Compute.
+            // Setting the sliders updates the coefficient; the curves are then recomputed.
             slider_coef.Value = 0;
             slider_coefFine.Value = 5;
+            Compute();
         }
 
         private void checkbox_linesAtmo_Click(object sender, RoutedEventArgs e)
