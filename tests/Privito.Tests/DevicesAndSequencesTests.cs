@@ -25,7 +25,7 @@ public class DevicesAndSequencesTests
 {
     /// <summary>
     /// The process's default sequence, run as the acquisition window runs it, with the INDI camera and the light-source
-    /// simulator as the context's devices (RallazoDeviceContext's constructor makes WPF timers: given without it).
+    /// simulator as the context's devices.
     /// The Offset item asks 0 ms, below the simulator's minimum exposure.
     /// </summary>
     [Fact]
@@ -37,10 +37,7 @@ public class DevicesAndSequencesTests
         RallazoDevice_Camera camera = IndiCameraSetup.Connect(server);
         var lamps = new RallazoDevice_LightSourceSelector_Simulator();
         Assert.True(lamps.Connect(RallazoDevice_LightSourceSelector_Simulator.GetDetectedItem()));
-        var devices = (RallazoDeviceContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoDeviceContext));
-        typeof(RallazoDeviceContext).GetProperty("DEVICES").SetValue(devices, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera }, { DeviceIdentifier.LightSource1, lamps } });
-        typeof(RallazoRunningContext).GetProperty("CONTEXT_DEVICES").SetValue(context, devices);
-        context.PARAMS_CAMERA = new CameraParams();
+        SetDevices(context, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera }, { DeviceIdentifier.LightSource1, lamps } });
         try
         {
             var sequence = (RallazoSequence_Observation)RallazoSequence_Observation.CreateSequence("calib", context.ProcessInventory.DicProcess[RallazoProcessId.Alpy600].Definition);
@@ -57,12 +54,27 @@ public class DevicesAndSequencesTests
         }
         finally
         {
-            camera.Disconnect();
-            RunningContextSetup.Remove();
-            foreach (string file in Directory.GetFiles(folder.Parent.FullName, folder.Name + "\\*"))
-                File.Delete(file);
-            folder.Delete(true);
+            RemoveSequenceRun(camera, folder);
         }
+    }
+
+    /// <summary>Gives the running context these devices and new camera parameters (RallazoDeviceContext's constructor makes WPF timers: given without it).</summary>
+    static void SetDevices(RallazoRunningContext context, Dictionary<DeviceIdentifier, IRallazoDevice> dic)
+    {
+        var devices = (RallazoDeviceContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoDeviceContext));
+        typeof(RallazoDeviceContext).GetProperty("DEVICES").SetValue(devices, dic);
+        typeof(RallazoRunningContext).GetProperty("CONTEXT_DEVICES").SetValue(context, devices);
+        context.PARAMS_CAMERA = new CameraParams();
+    }
+
+    /// <summary>Disconnects the camera, removes the running context and deletes the session folder with the files written beside it.</summary>
+    static void RemoveSequenceRun(RallazoDevice_Camera camera, DirectoryInfo folder)
+    {
+        camera.Disconnect();
+        RunningContextSetup.Remove();
+        foreach (string file in Directory.GetFiles(folder.Parent.FullName, folder.Name + "\\*"))
+            File.Delete(file);
+        folder.Delete(true);
     }
 
     /// <summary>A stop asked while the first item of a disk sequence runs: that item ends, the next one does not start.</summary>
@@ -73,10 +85,7 @@ public class DevicesAndSequencesTests
         RallazoRunningContext context = RunningContextSetup.Install(RallazoProcessId.Alpy600, folder);
         using var server = new DradaBex.Tests.IndiServer();
         RallazoDevice_Camera camera = IndiCameraSetup.Connect(server);
-        var devices = (RallazoDeviceContext)RuntimeHelpers.GetUninitializedObject(typeof(RallazoDeviceContext));
-        typeof(RallazoDeviceContext).GetProperty("DEVICES").SetValue(devices, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera } });
-        typeof(RallazoRunningContext).GetProperty("CONTEXT_DEVICES").SetValue(context, devices);
-        context.PARAMS_CAMERA = new CameraParams();
+        SetDevices(context, new Dictionary<DeviceIdentifier, IRallazoDevice> { { DeviceIdentifier.Camera1, camera } });
         int Files(string root) => Directory.GetFiles(folder.Parent.FullName).Count(f => Path.GetFileName(f).StartsWith(folder.Name + "\\" + root + "_"));
         try
         {
@@ -97,11 +106,7 @@ public class DevicesAndSequencesTests
         }
         finally
         {
-            camera.Disconnect();
-            RunningContextSetup.Remove();
-            foreach (string file in Directory.GetFiles(folder.Parent.FullName, folder.Name + "\\*"))
-                File.Delete(file);
-            folder.Delete(true);
+            RemoveSequenceRun(camera, folder);
         }
     }
 
