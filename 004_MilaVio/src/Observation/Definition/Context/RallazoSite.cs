@@ -1,218 +1,339 @@
+using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
+using System.Text;
 using System.Xml;
+using System.IO;
 
+using MilaVio.Resources.Localization;
+using MilaVio.Common;
+using MilaVio.Common.Log;
 using MilaVio.Common.Tools;
 using MilaVio.Config;
-using MilaVio.Common.Log;
-using MilaVio.Resources.Localization;
-using MilaVio.Observation.Process;
-using MilaVio.Observation.Process.Results;
+
 
 namespace MilaVio.Observation.Definition.Context
 {
-    public class RallazoSites
+    /// <summary>
+    /// A site as saved in one XML file per site in the user context folder, holding name,
+    /// description, coordinates in degrees, altitude and UAI code.
+    /// </summary>
+    public class RallazoSite
     {
-        public static string NoSiteName = "Nowhere";
+
+		public static DirectoryInfo Folder
+		{
+			get
+			{
+				// Read on every access, so the folder follows the current configuration instead of
+				// being captured once.
+				return RallazoConfig.INSTANCE.UserContextFolder;
+			}
+		}
+
+        #region attributes
 
         /// <summary>
-        /// Liste des sites
+        /// Site files are matched by this suffix, so a site named "Home" is stored as
+        /// "Home.site.rallazo".
         /// </summary>
-        private static string SitesFilename => RallazoConfig.UserApplicationDataFolder + "Sites.rallazo";
+        public  static readonly string s_FileExt = ".site.rallazo";
         /// <summary>
-        /// Keyed by site name. The indexer setter inserts or replaces.
+        /// Element name written by WriteXml and searched for by ReadXml; both sides must agree.
         /// </summary>
-        private Dictionary<string, RallazoSite> Sites { get; } = new Dictionary<string, RallazoSite>();
+        public static readonly string s_strNodeName = "Site";
+        
+        public string Name { get; set; }
+		public string Description { get; set; }
+		public RallazoGeoCoordinate Latitude { get; set; }
+		public RallazoGeoCoordinate Longitude { get; set; }
+		public int Altitude { get; set; }
+		public string UAICode { get; set; }
+        #endregion
 
-        public Dictionary<string, RallazoSite>.Enumerator GetEnumerator()
+        #region construction
+
+        /// <summary>
+        /// Every string starts empty and both coordinates start allocated, so FullDescription,
+        /// IsEqual and ReadXml can dereference them without null checks.
+        /// </summary>
+        public RallazoSite()
+		{
+		    Name = "";
+		    Description = "";
+		    Latitude = new RallazoGeoCoordinate();
+		    Longitude = new RallazoGeoCoordinate();
+		    Altitude = 0;
+		    UAICode = "";
+		}
+		#endregion
+
+		#region properties
+
+		public string FullDescription
+		{
+			get
+			{
+
+				// Optional parts are appended only when set: an empty description or UAI code adds
+				// nothing, and a zero latitude, longitude or altitude is left out.
+				StringBuilder stb = new StringBuilder(6);
+				stb.Append(RallazoStrings.Site_Name + " " + Name);
+				if (Description.Length > 0) stb.Append(", " + Description);
+
+				if (Latitude.Degrees != 0)
+				{
+
+					string s_lat = Latitude.Degrees.ToString();
+					stb.Append(", latitude: " + s_lat);
+				}
+				if (Longitude.Degrees != 0)
+				{
+					string s_long = Longitude.Degrees.ToString();
+					stb.Append(", longitude: " + s_long);
+				}
+				if (Altitude != 0)
+				{
+					stb.Append(", Altitude: " + Altitude.ToString());
+				}
+				if (UAICode.Length > 0)
+				{
+					stb.Append(", UAICode: " + UAICode);
+				}
+
+				if (UAICode.Length > 0) stb.Append(", " + string.Format(RallazoStrings.Site_UAICode, UAICode));
+
+				return stb.ToString();
+			}
+		}
+		#endregion
+
+		#region methods
+
+		/// <summary>List all existing sites in user folder </summary>
+		public static RallazoSite[] GetSites()
+		{
+			// A file that fails to load is skipped rather than aborting the listing, so one bad
+			// file only hides that site.
+			FileInfo[] afi = Folder.GetFiles("*" + s_FileExt);
+			List<RallazoSite> asite = new List<RallazoSite>(afi.Length);
+			foreach (FileInfo fi in afi)
+			{
+				RallazoSite control = new RallazoSite();
+				if (control.LoadXml(fi))
+				{
+					asite.Add(control);
+				}
+			}
+			return asite.ToArray();
+		}
+
+		/// <summary>Delete this site from the file system</summary>
+		/// <remarks>The site is supposed to be either the selected site or an instance from the dropdown site list</remarks>
+		public bool Delete()
+		{
+			DirectoryInfo di = new DirectoryInfo(RallazoConfig.CommonApplicationDataFolder);
+			// The file name is the site name plus the extension, so renaming a site in memory
+			// changes which file this looks for.
+			FileInfo[] afi = di.GetFiles(Name + RallazoSite.s_FileExt);
+			try
+			{
+				foreach (FileInfo fi in afi)
+				{
+					fi.Delete();
+				}
+				// Any I/O error is swallowed and reported only through the false return.
+				return true;
+			}
+			catch { }
+			return false;
+		}
+
+		public override string ToString()
+		{
+			return this.Name;
+		}
+
+		/// <summary>
+		/// Coordinates are duplicated, so editing the copy's latitude or longitude leaves this site
+		/// untouched.
+		/// </summary>
+		public RallazoSite Duplicate()
+		{
+			return new RallazoSite()
+			{
+				Name = Name,
+				Description = Description,
+				Latitude = Latitude.Duplicate(),
+				Longitude = Longitude.Duplicate(),
+				Altitude = Altitude,
+				UAICode = UAICode
+			};
+		}
+
+        /// <summary>
+        /// Compares coordinates by their Degrees value only; throws if obj is null.
+        /// </summary>
+        public bool IsEqual(RallazoSite obj)
         {
-            return Sites.GetEnumerator();
-        }
-
-        public void Reset()
-        {
-            Sites.Clear();
-
-            RallazoSite site = new RallazoSite
+            if (Name != obj.Name ||
+                Description != obj.Description ||
+                Latitude.Degrees != obj.Latitude.Degrees ||
+                Longitude.Degrees != obj.Longitude.Degrees ||
+                Altitude != obj.Altitude ||
+                UAICode != obj.UAICode)
             {
-                Name = RallazoSites.NoSiteName,
-                Altitude = 0,
-                Description = "Default site",
-                Latitude = new RallazoGeoCoordinate(),
-                Longitude = new RallazoGeoCoordinate()
-            };
-            Sites.Add(site.Name, site);
-            Save();
-        }
-
-        /// <summary>
-        /// An unknown name throws KeyNotFoundException, so callers should check Exists first.
-        /// </summary>
-        public RallazoSite this[string name]
-        {
-            get
-            {
-                return Sites[name];
+                return false;
             }
-            set
+            else
             {
-                if (Sites.ContainsKey(name))
-                {
-                    Sites[name] = value;
-                }
-                else
-                {
-                    Sites.Add(name, value);
-                }
-            }
-        }
-
-        public bool Exists(string name)
-        {
-            return (Sites.ContainsKey(name));
-        }
-
-        public void Clear()
-        {
-            Sites.Clear();
-        }
-
-        /// <summary>
-        /// Starts empty. A missing or malformed file is replaced by the single default site, and
-        /// per-site files are then merged.
-        /// </summary>
-        public bool Load()
-        {
-            Sites.Clear();
-
-            bool bResult = LoadCurrentSites();
-            if (!bResult)
-            {
-                Reset();
-                bResult = true;
-            }
-
-            // load old sites
-            LoadOldSites();
-
-            return bResult;
-        }
-
-        /// <summary>
-        /// Adds only sites whose names are not present yet. The sites file is rewritten only if the
-        /// count grew. An exception stops the loop, and sites added before it stay in memory
-        /// unsaved.
-        /// </summary>
-        private void LoadOldSites()
-        {
-            // Load old sites
-            int iCount = Sites.Count;
-            try
-            {
-                var dir = new DirectoryInfo(RallazoConfig.CommonApplicationDataFolder);
-                var files = dir.GetFiles("*" + RallazoSite.s_FileExt);
-                foreach (FileInfo f in files)
-                {
-                    RallazoSite site = new RallazoSite();
-                    bool bResult_old = site.LoadXml(f);
-                    if (bResult_old && site.Name.Length > 0 && !Exists(site.Name))
-                        this[site.Name] = site;
-                }
-
-                if (iCount < Sites.Count)
-                    Save();
-            }
-            catch (System.Exception ex)
-            {
-                RallazoLogger.LogError(string.Format("Failure while loading old sites files: \"{0}\"", ex.Message));
-            }
-        }
-
-        /// <summary>
-        /// False only when the file is missing, unreadable or has no "Sites" node. A readable file
-        /// with no valid site returns true and leaves the list empty. For a repeated name, the last
-        /// entry wins.
-        /// </summary>
-        private bool LoadCurrentSites()
-        {
-            try
-            {
-                if (!File.Exists(SitesFilename))
-                    return false;
-
-                XmlDocument doc = new XmlDocument();
-                doc.Load(SitesFilename);
-
-                XmlNode parentNode = RallazoXmlTools.FindNode(doc, "Sites");
-                if (parentNode == null)
-                {
-                    RallazoLogger.LogError(string.Format("Wrong sites file format: {0}", SitesFilename), LogLevel.Basic);
-                    return false;
-                }
-
-                Sites.Clear();
-                foreach (XmlNode node in parentNode.ChildNodes)
-                {
-                    RallazoSite newSite = new RallazoSite();
-                    if (newSite.ReadXml(node))
-                        this[newSite.Name] = newSite;
-                }
-
                 return true;
             }
-            catch (System.Exception ex)
-            {
-                RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_LoadXml_error, ex.Message), LogLevel.Basic);
-                return false;
-            }
         }
 
-        /// <summary>
-        /// The file is written even when a site fails to serialise. Only the return value reports
-        /// it.
-        /// </summary>
-        public bool Save()
-        {
-            try
-            {
-                bool bResult = true;
+		/// <summary>
+		/// Returns false for null or for a non-site object instead of throwing.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			RallazoSite site = obj as RallazoSite;
 
-                XmlDocument _XmlDoc = RallazoXmlTools.CreateXmlDoc();
+			if (site == null)
+				return false;
 
-                XmlNode parentNode = RallazoXmlTools.AddNode(_XmlDoc, "Sites");
+			if (site.Name != Name ||
+				site.Description != Description) return false;
 
-                foreach (var site in Sites.Values)
-                {
-                    if (!site.WriteXml(parentNode))
-                        bResult = false;
-                }
-                _XmlDoc.Save(SitesFilename);
+			if (!site.Latitude.IsEqual(Latitude)) return false;
+			if (!site.Longitude.IsEqual(Longitude)) return false;
 
-                return bResult;
-            }
-            catch (System.Exception ex)
-            {
-                RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_SaveXml_error, ex.Message), LogLevel.Basic);
-                return false;
-            }
-        }
-    }
+			if (site.Altitude != Altitude ||
+				 site.UAICode != UAICode) return false;
+
+			return true;
+		}
+
+		public override int GetHashCode()
+		{
+			return base.GetHashCode();
+		}
+
+		/// <summary>
+		/// node (XML)
+		/// </summary>
+		public bool WriteXml(XmlNode node_root)
+		{
+			try
+			{
+				// All attributes go on one new Site child of node_root, so each call adds another
+				// Site element.
+				XmlNode node_observer = RallazoXmlTools.AddNode(node_root, s_strNodeName);
+				if (node_observer == null)
+				{
+					return false;
+				}
+				RallazoXmlTools.SetAttribute(node_observer, "Name", Name, true);
+				RallazoXmlTools.SetAttribute(node_observer, "Description", Description, true);
+				RallazoXmlTools.SetAttribute(node_observer, "Latitude", Latitude.Degrees.ToString(), true);
+				RallazoXmlTools.SetAttribute(node_observer, "Longitude", Longitude.Degrees.ToString(), true);
+				RallazoXmlTools.SetAttribute(node_observer, "Altitude", Altitude.ToString(), true);
+				RallazoXmlTools.SetAttribute(node_observer, "UAICode", UAICode, true);
+			}
+			catch (Exception ex)
+			{
+				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_WriteXml_error,  ex.Message), LogLevel.Basic, false);
+				return false;
+			}
+			return true;
+		}
 
 
-    public class ProcessReference
-    {
-        /// <summary>
-        /// Additional properties related to the process, kept in separated instances
-        /// </summary>
-        public ObsProcessDefinition Definition { get; set; }
-        public ProcessResults Results { get; set; }
 
-        /// <summary>
-        /// Throws NullReferenceException when Definition is null.
-        /// </summary>
-        public override string ToString()
-        {
-            return Definition.ToString();
-        }
-    }
+		/// <summary>
+		/// load node from disk (XML)
+		/// </summary>
+		public bool LoadXml(FileInfo p_inFileName)
+		{
+			try
+			{
+				bool ret_b = true;
+				XmlDocument doc = new XmlDocument();
+				// No resolver is set, so external references in the file are never fetched while
+				// loading.
+				doc.XmlResolver = null;
+				doc.Load(p_inFileName.FullName);
+				XmlNode node_root = doc;
+				if (!ReadXml(node_root)) ret_b = false;
+				return ret_b;
+			}
+			catch (Exception ex)
+			{
+				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_LoadXml_error,  ex.Message), LogLevel.Basic, false);
+				return false;
+			}
+		}
+
+
+		/// <summary>
+		/// node (XML)
+		/// </summary>
+		public bool ReadXml(XmlNode p_xmlNodeRoot)
+		{
+			try
+			{
+				// Only the first Site node found is read.
+				XmlNode node = RallazoXmlTools.FindNode(p_xmlNodeRoot, s_strNodeName, false);
+
+				if (node == null)
+				{
+					RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_ReadXml_NodeNotFound, s_strNodeName), LogLevel.Basic, false);
+					return false;
+				}
+
+				// Attributes are applied as they are met, so a bad number returns false and leaves
+				// the fields before it already overwritten. Missing attributes keep their current
+				// values, and unknown attributes are ignored.
+				foreach (XmlAttribute att in node.Attributes)
+				{
+					if (att.Name == "Name") this.Name = att.Value;
+					if (att.Name == "Description") this.Description = att.Value;
+					if (att.Name == "Latitude") { double d0;
+						if (!RallazoConvert.TryParse(att.Value, out d0))
+						{
+							RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_ReadXml_InvalidLatitude,  att.Value), LogLevel.Basic, false);
+							return false;
+						}
+						Latitude.Degrees = d0;
+					}
+					if (att.Name == "Longitude")
+					{ double d0;
+						if (!RallazoConvert.TryParse(att.Value, out d0))
+						{
+							RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_ReadXml_InvalidLongitude, att.Value), LogLevel.Basic, false);
+							return false;
+						}
+						Longitude.Degrees = d0;
+					}
+					if (att.Name == "Altitude")
+					{
+						int i;
+						if (!int.TryParse(att.Value, out i))
+						{
+							RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_ReadXml_InvalidAltitude,  att.Value), LogLevel.Basic, false);
+							return false;
+						}
+						Altitude = i;
+					}
+					if (att.Name == "UAICode") this.UAICode = att.Value;
+				}
+			}
+			catch (Exception ex)
+			{
+				RallazoLogger.LogError(string.Format(RallazoStrings.RallazoSite_ReadXml_error,  ex.Message), LogLevel.Basic, false);
+				return false;
+			}
+			return true;
+		}
+		#endregion
+	}
 }
