@@ -15,7 +15,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// Observations of a session and the acquisition to disk (issue 12). Both reach the session through
+/// Observations of a session and the acquisition to disk. Both reach the session through
 /// RallazoRunningContext.Instance, given here without its WPF constructor (RunningContextSetup).
 /// </summary>
 [Collection("session file")]

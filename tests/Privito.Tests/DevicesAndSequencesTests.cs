@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Privito.Tests;
 
-/// <summary>Devices and sequences (issue 22): a calibration sequence on the INDI simulator, the Thorlabs rotator on the Kinesis stand-in, the eShel calibration unit.</summary>
+/// <summary>Devices and sequences: a calibration sequence on the INDI simulator, the Thorlabs rotator on the Kinesis stand-in, the eShel calibration unit.</summary>
 [Collection("session file")]
 public class DevicesAndSequencesTests
 {

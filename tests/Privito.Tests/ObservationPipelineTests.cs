@@ -16,7 +16,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// Observation processing end to end (issue 11), on small FITS images written here into a session folder:
+/// Observation processing end to end, on small FITS images written here into a session folder:
 /// an observation is made as the session window makes it and run step by step as the step panels run it.
 /// RallazoRunningContext's constructor builds WPF windows, so the context is given without them (RunningContextSetup).
 /// </summary>
@@ -133,7 +133,7 @@ public class ObservationPipelineTests : SessionFolderTests
     }
 
     /// <summary>
-    /// Colour imaging (issue 28): two moved frames in each of the luminance, red, green and blue baskets, the stars'
+    /// Colour imaging: two moved frames in each of the luminance, red, green and blue baskets, the stars'
     /// light x1.0, x0.5, x0.8 and x0.3; run step by step as the process panel runs it (each step reloads its input
     /// from the previous step's files), then "Process all".
     /// </summary>

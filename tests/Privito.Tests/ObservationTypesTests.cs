@@ -15,7 +15,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// Every observation type the process inventory offers (issue 21), made as the session window makes it, on small
+/// Every observation type the process inventory offers, made as the session window makes it, on small
 /// synthetic frames in a session folder; the running context without its WPF constructor (RunningContextSetup).
 /// </summary>
 [Collection("session file")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// Image tools of issue 21: the CMOS telegraph-noise correction and the registration crop that the imaging stack
+/// Image tools: the CMOS telegraph-noise correction and the registration crop that the imaging stack
 /// rests on (the cropping tool's area is computed in its window, which does not load here).
 /// </summary>
 public class ProcessingToolsTests

@@ -8,7 +8,7 @@ using MilaVio.Session;
 
 namespace Privito.Tests;
 
-// Sessions and sequences (issue 12), through the built Privito.dll: what the Session and
+// Sessions and sequences, through the built Privito.dll: what the Session and
 // Sequences windows save is read back as it was.
 [Collection("session file")]
 public class SessionSequenceTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Privito.Tests;
 
-// Jobs followed from the main window's own windows (issues 8, 12), through the built Privito.dll.
+// Jobs followed from the main window's own windows, through the built Privito.dll.
 public class StartPathTests
 {
     [Fact]

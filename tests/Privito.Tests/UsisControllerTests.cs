@@ -10,7 +10,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// The USIS controller (008, issue 13): its device list and its Stop all and Update firmware orders, through
+/// The USIS controller (008): its device list and its Stop all and Update firmware orders, through
 /// RallazoDevice_USIS as MainWindow uses it. MainWindow opens a serial port through RallazoDevice_USIS.Connect,
 /// whose ConnectToDevice names the WPF simulator window, so the device's link is given here as an IP link to the
 /// device stand-in.

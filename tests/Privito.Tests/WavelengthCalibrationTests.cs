@@ -15,7 +15,7 @@ using Xunit;
 namespace Privito.Tests;
 
 /// <summary>
-/// Automatic wavelength calibration with the shipped lamp line lists (issue 21): synthetic lamp spectra built from
+/// Automatic wavelength calibration with the shipped lamp line lists: synthetic lamp spectra built from
 /// the lines of the list each observation uses, through the instrument's dispersion, each line as wide as the
 /// instrument's resolving power makes it.
 /// </summary>
@@ -113,7 +113,7 @@ public class WavelengthCalibrationTests : SessionFolderTests
     }
 
     /// <summary>
-    /// The steps of an eShel and of a Whoppshel observation (issue 25) on the default order range, the orders 24 rows
+    /// The steps of an eShel and of a Whoppshel observation on the default order range, the orders 24 rows
     /// apart over 2000 columns; the wavelength at a column falls as 1/order, the primary reference order covering 1.3 free
     /// spectral ranges; the lamp shows the shipped list's lines. Every order is calibrated, within half a pixel, and the
     /// intensity, scale and crop steps follow.

@@ -4,7 +4,7 @@ using Xunit;
 namespace USIS_Controller.Tests;
 
 /// <summary>
-/// The USIS controller's settings (issue 13): language, communication log, device and port, kept in its ini
+/// The USIS controller's settings: language, communication log, device and port, kept in its ini
 /// file for the next start. UsisControllerConfig is internal and its Instance shows a WPF MessageBox when the
 /// constructor fails, so the constructor is called as Instance calls it.
 /// </summary>
