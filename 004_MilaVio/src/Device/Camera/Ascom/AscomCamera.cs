@@ -748,7 +748,7 @@ namespace MilaVio.Device.Camera.Ascom
             {
                 if (m_camera != null && CanGuide)
                 {
-                    m_camera.PulseGuide((GuideDirections)Direction, (int)Duration);
+                    m_camera.PulseGuide((GuideDirections)Direction, Duration);
                 }
             }
             catch (Exception ex)

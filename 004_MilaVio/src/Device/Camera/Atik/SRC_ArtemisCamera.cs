@@ -108,11 +108,11 @@ namespace MilaVio.Device.Camera.Atik
 					// are kept.
 					m_arBinningCapacityX = new short[horzBin];
 					for (short i = 0; i < (short)horzBin; ++i)
-						m_arBinningCapacityX[i] = (short)(i + (short)1);
+						m_arBinningCapacityX[i] = (short)(i + 1);
 
 					m_arBinningCapacityY = new short[vertBin];
 					for (short i = 0; i < (short)vertBin; ++i)
-						m_arBinningCapacityY[i] = (short)(i + (short)1);
+						m_arBinningCapacityY[i] = (short)(i + 1);
 				}
 
 				// fill properties

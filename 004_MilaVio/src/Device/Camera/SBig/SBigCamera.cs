@@ -291,7 +291,7 @@ namespace MilaVio.Device.Camera.SBig
             {
                 // From 10 ms up, the time is sent in hundredths of a second, so 1234 ms becomes
                 // 123 and the recorded duration becomes 1230 ms.
-                seParams.exposureTime = (uint)((double)p_inExposure_ms / 10.0 + 0.5);
+                seParams.exposureTime = (uint)(p_inExposure_ms / 10.0 + 0.5);
 
                 //The seconds value must be at least 1 ( > 0 )
                 if (seParams.exposureTime < 1)
