@@ -718,8 +718,7 @@ namespace MilaVio.Device.Camera.Ascom
                 for (int i = 0; i < acqArrayWidth; i++)
                 {
                     int idx = FlipX ? idxBase + (acqArrayWidth - i - 1) : idxBase + i;
-                    int val1 = arrayImage[i, j];
-                    p_outImage.DATA[idx++] = val1;
+                    p_outImage.DATA[idx++] = arrayImage[i, j];
                 }
             }
 
