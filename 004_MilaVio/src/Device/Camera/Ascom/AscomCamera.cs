@@ -162,7 +162,7 @@ namespace MilaVio.Device.Camera.Ascom
         /// Cooling counts as supported only if reading CoolerOn does not throw. The value that is
         /// read is thrown away.
         /// </summary>
-        private bool CanCool { get { try { bool teee = m_camera.CoolerOn; return true; } catch (Exception ex) { string a = ex.Message; return false; } ; } }
+        private bool CanCool { get { try { bool coolerOn = m_camera.CoolerOn; return true; } catch (Exception ex) { string a = ex.Message; return false; } ; } }
 
 
 
@@ -345,24 +345,24 @@ namespace MilaVio.Device.Camera.Ascom
                 m_camera.Connected = true;
                 base.Connected = true;
 
-                List<short> lstSupportedIso = new List<short>(8);
+                List<short> lstSupportedBinX = new List<short>(8);
 
                 // Only power-of-two binnings are listed. MaxBinX = 6 gives {1, 2, 4}, and 8 is
                 // left out because it exceeds 6.
                 for (short i = 1; i <= m_camera.MaxBinX; i *= 2)
                 {
-                    lstSupportedIso.Add(i);
+                    lstSupportedBinX.Add(i);
                 }
 
-                List<short> lstSupportedIsoY = new List<short>(8);
+                List<short> lstSupportedBinY = new List<short>(8);
 
                 for (short i = 1; i <= m_camera.MaxBinY; i *= 2)
                 {
-                    lstSupportedIsoY.Add(i);
+                    lstSupportedBinY.Add(i);
                 }
 
-                m_arBinningCapacityX = lstSupportedIso.ToArray();
-                m_arBinningCapacityY = lstSupportedIsoY.ToArray();
+                m_arBinningCapacityX = lstSupportedBinX.ToArray();
+                m_arBinningCapacityY = lstSupportedBinY.ToArray();
 
                 m_CanAbortExposure = m_camera.CanAbortExposure;
                 m_CanCameraCrop = true;

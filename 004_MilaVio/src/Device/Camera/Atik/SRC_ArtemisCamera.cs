@@ -149,9 +149,9 @@ namespace MilaVio.Device.Camera.Atik
 					CoolerTemperatureSetPoint_deg = -10;
 				}
 
-				int diskint;
+				int cameraFlags;
 				int serialnum;
-				ArtemisHSCAPI.ArtemisCameraSerial(m_hCam, out diskint, out serialnum);
+				ArtemisHSCAPI.ArtemisCameraSerial(m_hCam, out cameraFlags, out serialnum);
 				// Only a positive serial number replaces the existing SerialNumber.
 				if (serialnum > 0)
 					SerialNumber = serialnum.ToString();
@@ -660,9 +660,9 @@ namespace MilaVio.Device.Camera.Atik
 							IntPtr hCam = ArtemisHSCAPI.ArtemisConnect(item);
 							if (hCam != IntPtr.Zero)
 							{
-								int diskint;
+								int cameraFlags;
 								int serialnum;
-								ArtemisHSCAPI.ArtemisCameraSerial(hCam, out diskint, out serialnum);
+								ArtemisHSCAPI.ArtemisCameraSerial(hCam, out cameraFlags, out serialnum);
 								// A non-zero hardware serial number takes priority over the device
 								// list serial string.
 								if (serialnum != 0)
