@@ -51,9 +51,9 @@ namespace MilaVio.Device.Camera.SBig
                             {
                                 // The high byte of the version word becomes the major number and
                                 // the low byte the minor, so 0x0475 gives 4.117.
-                                byte T = (byte)((res.version & 0xFF00) >> 8);
-                                byte U = (byte)(res.version & 0x00FF);
-                                Version vDriverVersion = new Version(T, U);
+                                byte major = (byte)((res.version & 0xFF00) >> 8);
+                                byte minor = (byte)(res.version & 0x00FF);
+                                Version vDriverVersion = new Version(major, minor);
                                 // System.Version compares major first, then minor, so 4.200 passes
                                 // and 5.0 passes, but 4.116 fails.
                                 Version vMinimalVersion = new Version(4, 117);
