@@ -659,8 +659,8 @@ namespace MilaVio.Device.Camera.INDI
 
 				// Sets the image binning and the BIN1/BIN2 header keys in one expression, from the
 				// binning the device reports, not the requested one.
-				l_image_received.m_header.SetKey("BIN1", (l_image_received.BinningX = (int)m_camera.BinX));
-				l_image_received.m_header.SetKey("BIN2", (l_image_received.BinningY = (int)m_camera.BinY));
+				l_image_received.m_header.SetKey("BIN1", (l_image_received.BinningX = m_camera.BinX));
+				l_image_received.m_header.SetKey("BIN2", (l_image_received.BinningY = m_camera.BinY));
 
 				// Full-scale ADU derived from the bit depth, e.g. 16 bits gives 2^16 - 1 = 65535.
 				l_image_received.MaxPixelAduCapacity = (Math.Pow(2, BitPerPixel) - 1);
