@@ -95,12 +95,12 @@ namespace MilaVio.Device.USIS.Simulator
             {
                 // Port 0 makes the system pick a free port, read back from LocalEndpoint after
                 // Start.
-                var l = new TcpListener(IPAddress.Any, 0);
-                l.Start();
+                var listener = new TcpListener(IPAddress.Any, 0);
+                listener.Start();
                 // Accepts only one client; no new accept is started after this one.
-                l.BeginAcceptTcpClient(DoAcceptTcpClientCallback, l);
-                var listenerEndpointStr = (l.LocalEndpoint as IPEndPoint);
-                port = listenerEndpointStr.Port;
+                listener.BeginAcceptTcpClient(DoAcceptTcpClientCallback, listener);
+                var listenerEndpoint = (listener.LocalEndpoint as IPEndPoint);
+                port = listenerEndpoint.Port;
                 m_listening = true;
             }
             catch (Exception ex)
