@@ -187,8 +187,7 @@ namespace MilaVio.Device.Camera
 			if (combobox_exposure_s.SelectedItem == null)
 				return;
 
-			string s = (combobox_exposure_s.SelectedItem as ComboBoxItem).Content.ToString();
-			SetExposure(s);
+			SetExposure((combobox_exposure_s.SelectedItem as ComboBoxItem).Content.ToString());
 		}
 
 		/// <summary>
