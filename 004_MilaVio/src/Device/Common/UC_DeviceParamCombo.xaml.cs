@@ -117,9 +117,9 @@ namespace MilaVio.Device.Common
         /// </summary>
         private void checkbox_defined_Click(object sender, RoutedEventArgs e)
         {
-            bool constrast_degain_value = checkbox_defined.IsChecked.Value;
+            bool isDefined = checkbox_defined.IsChecked.Value;
 
-            SequenceDefineChanged?.Invoke(Source, constrast_degain_value);
+            SequenceDefineChanged?.Invoke(Source, isDefined);
         }
     }
 }

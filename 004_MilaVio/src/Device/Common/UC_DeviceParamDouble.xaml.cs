@@ -117,9 +117,9 @@ namespace MilaVio.Device.Common
         /// </summary>
         private void checkbox_defined_Click(object sender, RoutedEventArgs e)
         {
-            bool bol = checkbox_defined.IsChecked.Value;
-            if (Data.IsDefinedInAcqusitionSequence != bol)
-                SequenceDefineChanged?.Invoke(Data, bol);
+            bool isDefined = checkbox_defined.IsChecked.Value;
+            if (Data.IsDefinedInAcqusitionSequence != isDefined)
+                SequenceDefineChanged?.Invoke(Data, isDefined);
         }
 
 
