@@ -49,7 +49,7 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
                             // is connected.
                             tCub.Connect(serialNumber);
 
-                            Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorConfiguration m_deviceConfiguration = tCub.GetMotorConfiguration(serialNumber);
+                            Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorConfiguration deviceConfiguration = tCub.GetMotorConfiguration(serialNumber);
 
                             DetectedDeviceItem di = new DetectedDeviceItem()
                             {
@@ -57,7 +57,7 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
                                 DeviceType = ERallazoDeviceType.Rotator,
                                 ImageName = tCub.DeviceTypeNo == 83 ? "Thorlabs_19740-lrg.jpg" : "RotatorNull.png",
                                 ConnexionParameters = new ConnexionParameters_NumericIdentifier(tCub.DeviceTypeNo),
-                                Name = "Thorlabs " + m_deviceConfiguration.DeviceSettingsName,
+                                Name = "Thorlabs " + deviceConfiguration.DeviceSettingsName,
                                 SerialNumber = serialNumber
                             };
 
@@ -80,24 +80,24 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
                 {
                     try
                     {
-                        using (Thorlabs.MotionControl.GenericMotorCLI.AdvancedMotor.GenericAdvancedMotorCLI m_device = Thorlabs.MotionControl.KCube.DCServoCLI.KCubeDCServo.CreateKCubeDCServo(serialNumber))
+                        using (Thorlabs.MotionControl.GenericMotorCLI.AdvancedMotor.GenericAdvancedMotorCLI kCub = Thorlabs.MotionControl.KCube.DCServoCLI.KCubeDCServo.CreateKCubeDCServo(serialNumber))
                         {
-                            m_device.Connect(serialNumber);
-                            Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorConfiguration m_deviceConfiguration = m_device.GetMotorConfiguration(serialNumber);
+                            kCub.Connect(serialNumber);
+                            Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorConfiguration deviceConfiguration = kCub.GetMotorConfiguration(serialNumber);
 
                             DetectedDeviceItem di = new DetectedDeviceItem()
                             {
                                 Class = typeof(Rotator_Thorlabs),
                                 DeviceType = ERallazoDeviceType.Rotator,
-                                ImageName = m_device.DeviceTypeNo == 27 ? "thorlabs_KPRM1E.jpg" : "RotatorNull.png",
-                                ConnexionParameters = new ConnexionParameters_NumericIdentifier(m_device.DeviceTypeNo),
-                                Name = "Thorlabs " + m_deviceConfiguration.DeviceSettingsName,
+                                ImageName = kCub.DeviceTypeNo == 27 ? "thorlabs_KPRM1E.jpg" : "RotatorNull.png",
+                                ConnexionParameters = new ConnexionParameters_NumericIdentifier(kCub.DeviceTypeNo),
+                                Name = "Thorlabs " + deviceConfiguration.DeviceSettingsName,
                                 SerialNumber = serialNumber
                             };
 
                             // Disconnect comes before Add, so a failure while disconnecting drops
                             // the device from the list.
-                            m_device.Disconnect();
+                            kCub.Disconnect();
 
                             deviceInfos.Add(di);
                         }
@@ -165,7 +165,7 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
             {
                 if (Connected)
                 {
-                    Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorDeviceSettings m_deviceSettings = m_device.MotorDeviceSettings;
+                    Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorDeviceSettings deviceSettings = m_device.MotorDeviceSettings;
 
                     // The physical limits are only available once settings are loaded; 0 stands
                     // for "unknown" when disconnected or without settings.
@@ -391,12 +391,12 @@ namespace MilaVio.Device.Rotator.R_Thorlabs
 
             try
             {
-                Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorDeviceSettings m_deviceSettings = m_device.MotorDeviceSettings;
+                Thorlabs.MotionControl.GenericMotorCLI.Settings.MotorDeviceSettings deviceSettings = m_device.MotorDeviceSettings;
                 // The new values go both to the stored defaults and to the live velocity
                 // parameters, so they apply now and after a reconnect.
-                m_deviceSettings.Control.DefAccn = acceleration;
-                m_deviceSettings.Control.DefMaxVel = velocity;
-                m_device.SetSettings(m_deviceSettings, true, true);
+                deviceSettings.Control.DefAccn = acceleration;
+                deviceSettings.Control.DefMaxVel = velocity;
+                m_device.SetSettings(deviceSettings, true, true);
 
                 Thorlabs.MotionControl.GenericMotorCLI.ControlParameters.VelocityParameters vel = m_device.VelocityParams;
                 vel.MaxVelocity = velocity;
