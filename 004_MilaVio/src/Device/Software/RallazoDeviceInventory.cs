@@ -380,10 +380,10 @@ namespace MilaVio.Device.Software
                     RallazoDeviceInventory.SpectroFilename.Delete();
                 XmlDocument l_xmlDoc = Common.Tools.RallazoXmlTools.CreateXmlDoc();
                 XmlNode l_xmlRoot = Common.Tools.RallazoXmlTools.FindNode(l_xmlDoc, "Spectroscopes", true);
-                foreach (RallazoSpectroscope l_inTelescope in this.DicSpectroscope.Values)
+                foreach (RallazoSpectroscope l_inSpectroscope in this.DicSpectroscope.Values)
                 {
                     XmlNode xmlNode = Common.Tools.RallazoXmlTools.AddNode(l_xmlRoot, RallazoSpectroscope.s_xmlspectroKeyName);
-                    l_inTelescope.WriteXml(xmlNode);
+                    l_inSpectroscope.WriteXml(xmlNode);
                 }
                 l_xmlDoc.Save(RallazoDeviceInventory.SpectroFilename.FullName);
             }
