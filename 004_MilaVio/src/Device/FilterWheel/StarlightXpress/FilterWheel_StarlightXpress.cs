@@ -422,8 +422,8 @@ namespace MilaVio.Device.FilterWheel.StarlightXpress
                 if (nodePlugin == null)
                     return false;
 
-                int t = 0;
-                RallazoXmlTools.ReadAttribute(nodePlugin, "Version", out t);
+                int version = 0;
+                RallazoXmlTools.ReadAttribute(nodePlugin, "Version", out version);
 
                 return res;
             }
