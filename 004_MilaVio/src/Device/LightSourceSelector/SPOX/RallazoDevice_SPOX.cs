@@ -329,14 +329,14 @@ namespace MilaVio.Device.LightSourceSelector.SPOX
 
                 XmlNode generic_node = RallazoXmlTools.FindNode(node, "Generic", false);
 
-                XmlNode talon_node = RallazoXmlTools.FindNode(generic_node, "Spox", false);
-                if (talon_node == null)
+                XmlNode device_node = RallazoXmlTools.FindNode(generic_node, "Spox", false);
+                if (device_node == null)
                     return false;
 
                 double version = 0;
-                RallazoXmlTools.ReadAttribute(talon_node, "Version", out version);
+                RallazoXmlTools.ReadAttribute(device_node, "Version", out version);
                 int lightSource;
-                if (!RallazoXmlTools.ReadAttribute(talon_node, "LightSource", out lightSource))
+                if (!RallazoXmlTools.ReadAttribute(device_node, "LightSource", out lightSource))
                     return false;
 
                 switch ((ELightSource)lightSource)
