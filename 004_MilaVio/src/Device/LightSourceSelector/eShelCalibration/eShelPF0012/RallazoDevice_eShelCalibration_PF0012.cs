@@ -447,17 +447,17 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012
     /// </summary>
     private void UpdateLightSourceFromChannels()
     {
-      bool[] ChannelsState = new bool[8];
+      bool[] sourceChannelsState = new bool[8];
 
       foreach (ELightSource ls in this.Configuration.LightSource_Actions.Keys)
       {
-        if (GetLightSourceChannelsState(ls, ref ChannelsState))
+        if (GetLightSourceChannelsState(ls, ref sourceChannelsState))
         {
           bool is_source = true;
 
-          for (int channel = 0; channel < ChannelsState.Length; channel++)
+          for (int channel = 0; channel < sourceChannelsState.Length; channel++)
           {
-            if (ChannelsState[channel] != this.ChannelsState[channel])
+            if (sourceChannelsState[channel] != this.ChannelsState[channel])
             {
               is_source = false;
               break;
