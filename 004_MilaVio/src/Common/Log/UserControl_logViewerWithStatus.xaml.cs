@@ -627,7 +627,7 @@ namespace MilaVio.Common.Log
                 int headerHeight = 1;
 
                 // Example: 230 px high with 20 px rows gives floor(11.5 - 1) = 10 rows.
-                int itemsPerPage = (int)Math.Floor(((double)sw.ActualHeight / itemHeight) - headerHeight);
+                int itemsPerPage = (int)Math.Floor((sw.ActualHeight / itemHeight) - headerHeight);
                 if (itemsPerPage == listView.Items.Count)
                 {
                     return;

@@ -23,7 +23,7 @@ namespace MilaVio.Common.Units
                 return Y;
             for (int i = 0; i < PolynomialCoefficients.Length; i++)
             {
-                p += PolynomialCoefficients[i] * Math.Pow(x, (double)i);
+                p += PolynomialCoefficients[i] * Math.Pow(x, i);
             }
             return p;
         }
