@@ -244,7 +244,7 @@ namespace MilaVio.Acquisition
                 if (togglebutton_acquire.IsChecked == true && progressBar_serie.Visibility == Visibility.Collapsed)
                     progressBar_serie.Visibility = Visibility.Visible;
 
-                if ((double)progressBar_serie.Maximum != m_progress.SERIE.DURATION.TotalMilliseconds)
+                if (progressBar_serie.Maximum != m_progress.SERIE.DURATION.TotalMilliseconds)
                     progressBar_serie.Maximum = m_progress.SERIE.DURATION.TotalMilliseconds;
 
                 // The value is held while downloading, and reset to 0 while IsWorking.

@@ -160,7 +160,7 @@ namespace MilaVio.Sequence.Disk
                 XmlDocument xmlDoc = new XmlDocument();
                 // A missing file throws and lands in the catch, which logs it and returns false.
                 xmlDoc.Load(fInfo.FullName);
-                XmlNode rootNode = (XmlNode)xmlDoc;
+                XmlNode rootNode = xmlDoc;
                 return ReadXml(rootNode);
             }
             catch (Exception ex)

@@ -157,7 +157,7 @@ namespace MilaVio.Algorithms.CMOS.Method1
         {
             int pixel_position_in_line = (kernel_center_pixel_index % image_width);
             int pixel_line = (kernel_center_pixel_index / image_width);
-            int max = ((int)kernel_width - 1) / 2;
+            int max = (kernel_width - 1) / 2;
             int image_height = source_data.Length / image_width;
             // Taille en x du noyau valide
             int half_max_x = max + System.Math.Min(pixel_position_in_line - max, 0);
