@@ -57,8 +57,7 @@ namespace MilaVio.Sequence
         {
             // Builds a temporary wrapper so the static and instance names come from the same
             // switch.
-            EAcqSourceType tmp = new EAcqSourceType(sourceType);
-            return tmp.Name();
+            return new EAcqSourceType(sourceType).Name();
         }
     }
 }

@@ -86,9 +86,7 @@ namespace MilaVio.Sequence.Disk
         /// </summary>
         public override IAcqSource_Runner GetRunner()
         {
-            AcqSource_RunnerItemDisk runner = new AcqSource_RunnerItemDisk();
-
-            return runner;
+            return new AcqSource_RunnerItemDisk();
         }
 
 
