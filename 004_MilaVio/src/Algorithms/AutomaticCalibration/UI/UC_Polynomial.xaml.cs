@@ -90,14 +90,14 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
 				return "-";
 
 			double coef = Coefficients[index];
-			string test = "0";
+			string format = "0";
 			if (coef == 0)
-				test = "0";
+				format = "0";
 			else if (coef >= s_numberDisplayPrecision)
-				test = s_NumberFormatSimple;
+				format = s_NumberFormatSimple;
 			else
-				test = s_NumberFormatScientific;
-			return coef.ToString(test);
+				format = s_NumberFormatScientific;
+			return coef.ToString(format);
 		}
 		private string GetCoefToolTipString(int index)
 		{
