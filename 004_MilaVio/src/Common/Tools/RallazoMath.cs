@@ -34,14 +34,14 @@ namespace MilaVio.Common.Tools
 			// The sum is divided by the degrees of freedom, count - (degree + 1), when there are
 			// enough points, and otherwise by the count. Example: 5 points with degree 1 divide by
 			// 3. A count of 0 gives NaN.
-			double tmps = degree + 1;
-			if (count <= tmps)
+			double coefficient_count = degree + 1;
+			if (count <= coefficient_count)
 			{
 				sum = Math.Sqrt(sum / count);
 			}
 			else
 			{
-				sum = Math.Sqrt(sum / (count - tmps));
+				sum = Math.Sqrt(sum / (count - coefficient_count));
 			}
 
 			return sum;
