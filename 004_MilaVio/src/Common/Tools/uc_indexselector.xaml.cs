@@ -120,11 +120,11 @@ namespace MilaVio.Common.Tools
 		/// </summary>
 		private void button_imgPrev_Click(object sender, RoutedEventArgs e)
 		{
-			Int32 tmp = this.INDEX;
+			Int32 previousIndex = this.INDEX;
 			// Events are raised only when the clamp actually changed the index, so there is no
 			// event at the limits.
 			this.INDEX--;
-			if (tmp != this.INDEX)
+			if (previousIndex != this.INDEX)
 				this.RaiseIndexChangedEvent();
 		}
 
@@ -134,9 +134,9 @@ namespace MilaVio.Common.Tools
 		/// </summary>
 		private void button_imgNext_Click(object sender, RoutedEventArgs e)
 		{
-			Int32 tmp = this.INDEX;
+			Int32 previousIndex = this.INDEX;
 			this.INDEX++;
-			if (tmp != this.INDEX)
+			if (previousIndex != this.INDEX)
 				this.RaiseIndexChangedEvent();
 		}
 
