@@ -284,8 +284,7 @@ namespace MilaVio.Common.Tools
                 if (Exponent)
                     format += "e0";
 
-                string E = string.Format("a{0} = {1}", cpt, double_array[cpt].ToString(format));
-                builder.Append(E);
+                builder.Append(string.Format("a{0} = {1}", cpt, double_array[cpt].ToString(format)));
                 if (cpt < nb_coefficient - 1)
                     builder.Append(", ");
             }

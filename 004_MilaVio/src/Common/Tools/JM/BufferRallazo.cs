@@ -135,8 +135,7 @@ public class BufferRallazo:IBuffer
 
         public Photom(RallazoImageProcess image)
         {
-            BufferRallazo buffer = new BufferRallazo(image);
-            _buffer = buffer;
+            _buffer = new BufferRallazo(image);
         }
 
         private enum mode_lecture_pixel { NORMAL, BILINEAIRE };
