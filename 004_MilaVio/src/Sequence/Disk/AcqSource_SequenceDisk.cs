@@ -160,8 +160,7 @@ namespace MilaVio.Sequence.Disk
                 XmlDocument xmlDoc = new XmlDocument();
                 // A missing file throws and lands in the catch, which logs it and returns false.
                 xmlDoc.Load(fInfo.FullName);
-                XmlNode rootNode = xmlDoc;
-                return ReadXml(rootNode);
+                return ReadXml(xmlDoc);
             }
             catch (Exception ex)
             {
