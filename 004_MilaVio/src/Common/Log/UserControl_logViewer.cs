@@ -553,8 +553,7 @@ namespace MilaVio.Common.Log
             // Returns early when nothing changed. The other toggles have no such check.
             if (SHOW_DATE == menuitem_showDate.IsChecked)
                 return;
-            // The cast throws if IsChecked is null. Checkable menu items here are two-state.
-            SHOW_DATE = (bool)menuitem_showDate.IsChecked;
+            SHOW_DATE = menuitem_showDate.IsChecked;
             scroll_log_ValueChanged(sender, null);
 
             if (ShowDate != null)
@@ -563,7 +562,7 @@ namespace MilaVio.Common.Log
 
         private void menuitem_showTime_Click(object sender, RoutedEventArgs e)
         {
-            SHOW_TIME = (bool)menuitem_showTime.IsChecked;
+            SHOW_TIME = menuitem_showTime.IsChecked;
             scroll_log_ValueChanged(sender, null);
 
             if (ShowTime != null)
@@ -572,7 +571,7 @@ namespace MilaVio.Common.Log
 
         private void menuitem_showType_Click(object sender, RoutedEventArgs e)
         {
-            SHOW_TYPE = (bool)menuitem_showType.IsChecked;
+            SHOW_TYPE = menuitem_showType.IsChecked;
             scroll_log_ValueChanged(sender, null);
 
             if (ShowType != null)
@@ -581,7 +580,7 @@ namespace MilaVio.Common.Log
 
         private void menuitem_showPlvl_Click(object sender, RoutedEventArgs e)
         {
-            SHOW_PLVL = (bool)menuitem_showPlvl.IsChecked;
+            SHOW_PLVL = menuitem_showPlvl.IsChecked;
             scroll_log_ValueChanged(sender, null);
 
             if (ShowPlvl != null)
