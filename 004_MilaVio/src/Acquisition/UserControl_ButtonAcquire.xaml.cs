@@ -79,7 +79,7 @@ namespace MilaVio.Acquisition
             // returns at once, so the reset happens later, not before this call returns.
             if (!this.Dispatcher.CheckAccess())
             {
-                this.Dispatcher.InvokeAsync((Action)(() => { Uncheck(); }));
+                this.Dispatcher.InvokeAsync(() => { Uncheck(); });
                 return;
             }
             progressBar_full.Visibility = Visibility.Collapsed;
