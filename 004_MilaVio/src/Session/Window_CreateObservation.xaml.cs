@@ -32,7 +32,7 @@ namespace MilaVio.Session
 			InitializeComponent();
 			LoadStrings();
 
-			Icon = RallazoRunningContext.IconApp as ImageSource;
+			Icon = RallazoRunningContext.IconApp;
 
 			// focus text field
 			ucObsName.Focus();

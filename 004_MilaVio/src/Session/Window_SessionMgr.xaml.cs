@@ -30,7 +30,7 @@ namespace MilaVio.Session
 			SessionWidth = -1;
 			InitializeComponent();
 
-			Icon = RallazoRunningContext.IconApp as ImageSource;
+			Icon = RallazoRunningContext.IconApp;
 			Left = RallazoConfig.INSTANCE.WindowsSession_Left;
 			Top = RallazoConfig.INSTANCE.WindowsSession_Top;
 
