@@ -91,8 +91,8 @@ namespace MilaVio.Acquisition
             // Histogram
             m_histoTool = new UserControlWT_Histogram();
             uc_image.AddTools(m_histoTool, false, false, false);
-            var m_cmosHistoTool = new UCWT_CmosHistogram();
-            uc_image.AddTools(m_cmosHistoTool, false, false, false);
+            var tool_cmosHisto = new UCWT_CmosHistogram();
+            uc_image.AddTools(tool_cmosHisto, false, false, false);
 
             // Contextual tool menu
             var menuItemSetCrop = new MenuItem() { Header = RallazoStrings.UCWTFCameraTools_SetCropArea };
@@ -214,11 +214,11 @@ namespace MilaVio.Acquisition
         private void ComputeSaturation(RallazoImageAcq p_img)
         {
             // 95 and 90 are the percentages shown in the red and orange banners.
-            double m_whiteFactor = 95, 
-                m_blackFactor = 90;
+            double red_threshold_pct = 95, 
+                orange_threshold_pct = 90;
 
-            double val95 = p_img.MaxPixelAduCapacity * m_whiteFactor / 100.0;
-            double val90 = p_img.MaxPixelAduCapacity * m_blackFactor / 100.0;
+            double val95 = p_img.MaxPixelAduCapacity * red_threshold_pct / 100.0;
+            double val90 = p_img.MaxPixelAduCapacity * orange_threshold_pct / 100.0;
 
             int n = p_img.DATA.Length;
             int lines = p_img.Height;
@@ -269,11 +269,11 @@ namespace MilaVio.Acquisition
                 };
             }
 
-            RallazoImageStats<int> m_stats = new RallazoImageStats<int>(p_img, spectrum_area);
+            RallazoImageStats<int> stats = new RallazoImageStats<int>(p_img, spectrum_area);
 
-            m_stats.ComputeSaturation(out bool flagRed, out bool flagOrange, out double percent_red, out double percent_orange);
+            stats.ComputeSaturation(out bool flagRed, out bool flagOrange, out double percent_red, out double percent_orange);
 
-            ManageNewImage(p_img, flagRed, percent_red, m_whiteFactor, flagOrange, percent_orange, m_blackFactor);
+            ManageNewImage(p_img, flagRed, percent_red, red_threshold_pct, flagOrange, percent_orange, orange_threshold_pct);
         }
 
         private RallazoObservation GetObservation()
