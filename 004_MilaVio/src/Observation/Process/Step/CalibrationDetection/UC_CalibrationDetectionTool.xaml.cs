@@ -273,8 +273,8 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                             // MinLambda and MaxLambda are turned back into pixel positions through
                             // the fitted coefficients, searched over the whole spectrum with a
                             // step of one tenth of its length.
-                            double MinLambda_X = CalibX_auto.find_pixel(single_results.MinLambda, single_results.PixelToLambdaCoefficients, 0, m_data.Spectrum.DATA.Length - 1, (int)m_data.Spectrum.DATA.Length / 10);
-                            double MaxLambda_X = CalibX_auto.find_pixel(single_results.MaxLambda, single_results.PixelToLambdaCoefficients, 0, m_data.Spectrum.DATA.Length - 1, (int)m_data.Spectrum.DATA.Length / 10);
+                            double MinLambda_X = CalibX_auto.find_pixel(single_results.MinLambda, single_results.PixelToLambdaCoefficients, 0, m_data.Spectrum.DATA.Length - 1, m_data.Spectrum.DATA.Length / 10);
+                            double MaxLambda_X = CalibX_auto.find_pixel(single_results.MaxLambda, single_results.PixelToLambdaCoefficients, 0, m_data.Spectrum.DATA.Length - 1, m_data.Spectrum.DATA.Length / 10);
                             ucProfil.SetAnnotationAxialLine(4, possible_ui_buttons_index++,true, MinLambda_X, 2, LineStyle.Solid, true, RallazoStrings.UcCalibXeShelTool_Threshold, RallazoStrings.CalibrationLambdaMin, true, Brushes.BlueViolet);
                             ucProfil.SetAnnotationAxialLine(4, possible_ui_buttons_index++, true, MaxLambda_X, 2, LineStyle.Solid, RallazoStrings.CalibrationLambdaMax, true, Brushes.BlueViolet);
                         }

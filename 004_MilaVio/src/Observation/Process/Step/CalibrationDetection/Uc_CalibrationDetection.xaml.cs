@@ -435,8 +435,8 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
             {
                 // The 1 subtracted moves the stored pixel onto the plot axis; a stored pixel of 1
                 // is drawn at 0.
-                var pix = (double)ResultsCalibDetection.Primary.FullRange.ReferenceLine_Identified_Pixel[k] - 1;
-                var lambda = (double)ResultsCalibDetection.Primary.FullRange.ReferenceLine_lambda_found[k];
+                var pix = ResultsCalibDetection.Primary.FullRange.ReferenceLine_Identified_Pixel[k] - 1;
+                var lambda = ResultsCalibDetection.Primary.FullRange.ReferenceLine_lambda_found[k];
 
                 viewer.SetAnnotationAxialLine(magnitude,
                     line++,
@@ -467,8 +467,8 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
             {
                 // The same 1 is subtracted as in the primary handler, and lambda_found is indexed
                 // with the pixel array's count.
-                var pix = (double)ResultsCalibDetection.Secondary.FullRange.ReferenceLine_Identified_Pixel[k] - 1;
-                var lambda = (double)ResultsCalibDetection.Secondary.FullRange.ReferenceLine_lambda_found[k];
+                var pix = ResultsCalibDetection.Secondary.FullRange.ReferenceLine_Identified_Pixel[k] - 1;
+                var lambda = ResultsCalibDetection.Secondary.FullRange.ReferenceLine_lambda_found[k];
 
                 viewer.SetAnnotationAxialLine(magnitude,
                     line++,

@@ -199,7 +199,7 @@ namespace MilaVio.Observation.Process.Step.Master
             }
 
             l_bgVal = RallazoIsisProcessing.hmedian(lineData);
-            NormalizeFlat(p_flat, (double)l_bgVal, tracer);
+            NormalizeFlat(p_flat, l_bgVal, tracer);
         }
 
 

@@ -65,7 +65,7 @@ namespace MilaVio.Observation.Process.Step.OrderSeparation
                         int index = 0;
                         for (int j = beginModifiedRowIndex; j < endModifiedRowIndex; ++j)
                         {
-                            double pre_y = (double)(j - slitCenteringRemoval);
+                            double pre_y = j - slitCenteringRemoval;
                             int y_int = (int)pre_y;
                             // Rows that fall outside the source image, or too close to its edge to
                             // interpolate, are written as 0.
@@ -100,7 +100,7 @@ namespace MilaVio.Observation.Process.Step.OrderSeparation
                         int index = 0;
                         for (int j = beginModifiedRowIndex; j < endModifiedRowIndex; ++j)
                         {
-                            double pre_y = (double)(j - slitCenteringRemoval);
+                            double pre_y = j - slitCenteringRemoval;
                             int y_int = (int)pre_y;
                             if (y_int >= 1 && y_int + 2 < (initialheight - 1))
                             {
@@ -148,7 +148,7 @@ namespace MilaVio.Observation.Process.Step.OrderSeparation
                         int index = 0;
                         for (int j = beginModifiedRowIndex; j < endModifiedRowIndex; ++j)
                         {
-                            double pre_y = (double)(j - slitCenteringRemoval);
+                            double pre_y = j - slitCenteringRemoval;
                             int y_int = (int)pre_y;
                             if (y_int >= 1 && y_int + 2 < (initialheight - 1))
                             {
@@ -187,7 +187,7 @@ namespace MilaVio.Observation.Process.Step.OrderSeparation
                         int index = 0;
                         for (int j = beginModifiedRowIndex; j < endModifiedRowIndex; ++j)
                         {
-                            double pre_y = (double)(j - slitCenteringRemoval);
+                            double pre_y = j - slitCenteringRemoval;
                             int y_int = (int)pre_y;
                             // The four-point kernel reads rows y_int-1 to y_int+2, so both the top
                             // edge and the last rows need a guard.

@@ -58,11 +58,11 @@ namespace MilaVio.Observation.Process.Step.Scaling
 			if (checkbox_boundsActive.IsChecked.Value != PARAMS_BOUNDARIES.ACTIVE)
 				checkbox_boundsActive.IsChecked = PARAMS_BOUNDARIES.ACTIVE;
 
-			if (text_boundLow.Text != ((double)PARAMS_BOUNDARIES.BOUND_LOW).ToString())
-				text_boundLow.Text = ((double)PARAMS_BOUNDARIES.BOUND_LOW).ToString();
+			if (text_boundLow.Text != PARAMS_BOUNDARIES.BOUND_LOW.ToString())
+				text_boundLow.Text = PARAMS_BOUNDARIES.BOUND_LOW.ToString();
 
-			if (text_boundHigh.Text != ((double)PARAMS_BOUNDARIES.BOUND_HIGH).ToString())
-				text_boundHigh.Text = ((double)PARAMS_BOUNDARIES.BOUND_HIGH).ToString();
+			if (text_boundHigh.Text != PARAMS_BOUNDARIES.BOUND_HIGH.ToString())
+				text_boundHigh.Text = PARAMS_BOUNDARIES.BOUND_HIGH.ToString();
 
 		}
 

@@ -301,7 +301,7 @@ namespace MilaVio.Observation.Process.Step.CalibX.Manual
             }
         }
 
-        bool WizardEnabled => ((bool)(togglebutton_wizard.IsChecked.Value));
+        bool WizardEnabled => togglebutton_wizard.IsChecked.Value;
 
         private void togglebutton_wizard_Checked(object sender, RoutedEventArgs e)
         {
