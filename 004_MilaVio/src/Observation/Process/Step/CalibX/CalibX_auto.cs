@@ -1141,9 +1141,7 @@ namespace MilaVio.Observation.Process.Step.CalibX
                         A.At(i, j, Math.Pow(x[i], j));
                     }
                 }
-                double[] res = A.QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin).Solve(MNy).ToArray();
-
-                return res;
+                return A.QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin).Solve(MNy).ToArray();
             }
             catch (Exception e)
             {

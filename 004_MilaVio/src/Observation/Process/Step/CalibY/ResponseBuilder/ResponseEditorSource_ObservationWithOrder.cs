@@ -139,8 +139,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
 		public UserControl GetUserControl()
 		{
-			UC_Source_eShel uc = new UC_Source_eShel(this, Order);
-			return uc;
+			return new UC_Source_eShel(this, Order);
 		}
 
 		private double m_scale_lambda_start;
