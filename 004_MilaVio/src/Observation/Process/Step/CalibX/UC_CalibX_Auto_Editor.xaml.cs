@@ -150,8 +150,8 @@ namespace MilaVio.Observation.Process.Step.CalibX
 
             RallazoBasket basket_calib_object = Commons.UiContext.Observation.Baskets.GetBasket_CalibObject();
             int body_index = -1;
-            // Steps whose numeric value is below 13 use body index 0; all later steps pass -1.
-            if ((int)step < 13) body_index = 0;
+            // Steps before stack use body index 0; stack and all later steps pass -1.
+            if (step < ERallazoProcessStep.stack) body_index = 0;
 
             if (basket_calib_object != null)
                 image_name = Commons.UiContext.Observation.Process.GetFilename(basket_calib_object.Header.Id, step, body_index, order);

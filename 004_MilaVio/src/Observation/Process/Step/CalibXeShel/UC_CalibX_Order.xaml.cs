@@ -185,9 +185,9 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
 			string filename = "";
 			RallazoBasket basket = Commons.UiContext.Observation.Baskets.GetBasket_CalibObject();
 			int nb_acq = -1;
-			// Steps whose enum value is below 13 are asked for with acquisition index 0; later
+			// Steps before stack are asked for with acquisition index 0; stack and later
 			// steps use -1.
-			if ((int)step < 13) { nb_acq = 0; }
+			if (step < ERallazoProcessStep.stack) { nb_acq = 0; }
 			if (basket != null)
 			{
 				filename = Commons.UiContext.Observation.Process.GetFilename(basket.Header.Id, step, nb_acq, order);
