@@ -292,17 +292,17 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
 
                 // The order numbers are read after the copy, so they are the ones picked in the
                 // dialog, which may differ from the ones before.
-                int order_toto = process.ParamsEshel.CalibrationDetection.Primary.Order;
-                int order_top = process.ParamsEshel.CalibrationDetection.Secondary.Order;
+                int order_primary = process.ParamsEshel.CalibrationDetection.Primary.Order;
+                int order_secondary = process.ParamsEshel.CalibrationDetection.Secondary.Order;
 
                 // sauvegarder les réglages de calibration "automatique"
                 var ref_process = Commons.UiContext.Observation?.Process as ObsProcess_eShel;
                 // Only the Automatic flag of the CalibrationX settings for these two orders is
                 // copied; other CalibrationX settings made in the dialog are not kept.
-                ref_process.ParamsEshel.CalibrationX(order_toto).Automatic =
-                    process.ParamsEshel.CalibrationX(order_toto).Automatic;
-                ref_process.ParamsEshel.CalibrationX(order_top).Automatic =
-                    process.ParamsEshel.CalibrationX(order_top).Automatic;
+                ref_process.ParamsEshel.CalibrationX(order_primary).Automatic =
+                    process.ParamsEshel.CalibrationX(order_primary).Automatic;
+                ref_process.ParamsEshel.CalibrationX(order_secondary).Automatic =
+                    process.ParamsEshel.CalibrationX(order_secondary).Automatic;
 
                 Commons.UiContext.Observation.Save();
                 Commons.NotifyDataChanged(null);

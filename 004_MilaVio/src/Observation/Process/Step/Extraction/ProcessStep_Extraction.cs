@@ -369,14 +369,14 @@ namespace MilaVio.Observation.Process.Step.Extraction
             int y2 = height / 2 + wide_y / 2;
             // The order bounds are shifted by one before being passed to IsisEshel.l_opt. Both
             // ends are inclusive, so the result holds MaxX - MinX + 1 values.
-            int orders_min_scarlet = order.MinX + 1;
-            int orders_max_scarlet = order.MaxX + 1;
+            int xmin = order.MinX + 1;
+            int xmax = order.MaxX + 1;
 
-            int res_len = orders_max_scarlet - orders_min_scarlet + 1;
+            int res_len = xmax - xmin + 1;
             double[,] result = new double[2, res_len];
 
             imageResult = new RallazoImageProcess();
-            if (!IsisEshel.l_opt(img_i, width, height, y1, y2, orders_min_scarlet, orders_max_scarlet, result))
+            if (!IsisEshel.l_opt(img_i, width, height, y1, y2, xmin, xmax, result))
                 return false;
 
             imageResult.Init(res_len, 1);

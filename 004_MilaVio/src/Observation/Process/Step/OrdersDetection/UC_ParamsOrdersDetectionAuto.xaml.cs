@@ -121,8 +121,8 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
 
             // A field that does not parse leaves the stored value unchanged, so an invalid box
             // silently keeps the last good value.
-            if (RallazoConvert.TryParse(textbox_boundariesCoef.Text, out double dummyValue))
-                Parameters.BoundsDetectionCoefficient = dummyValue;
+            if (RallazoConvert.TryParse(textbox_boundariesCoef.Text, out double doubleValue))
+                Parameters.BoundsDetectionCoefficient = doubleValue;
 
             if (int.TryParse(textbox_nextColumnMaxOffset.Text, out int intValue))
                 Parameters.NextPointYOffsetTolerance = intValue;

@@ -621,10 +621,10 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
         public static void DisplayOrderColumn(int order, RallazoImageProcess spectrum, bool brush_alternance, UserControl_WorkshopProfil uc_display)
         {
-            var lend = spectrum.PixelLambdaStart_Angstrom;
+            var ldeb = spectrum.PixelLambdaStart_Angstrom;
             var lfin = spectrum.PixelLambdaEnd_Angstrom;
-            var mid = (lend + lfin) / 2.0;
-            var len = lfin - lend;
+            var mid = (ldeb + lfin) / 2.0;
+            var len = lfin - ldeb;
             var ann = uc_display.SetAnnotationColumn(8, 3000 + order, mid, len, RallazoStrings.OrderNumber, "", 0, Brushes.Silver);
             OxyColor color = OxyColors.Silver;
             ann.Fill = OxyColor.FromArgb(100, color.R, color.G, color.B);            
