@@ -259,10 +259,10 @@ namespace MilaVio.Observation.Process.Step.OrderExtraction
 			// messages and number formats match.
 			System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = MilaVio.Config.RallazoConfig.INSTANCE.Language;
 			ObsProcess process = (ObsProcess)e.Argument;
-			BasketImageId bmId_State_Work_Next_Curr= BasketImageId.GetId(m_runBasketClass, 1, m_runImgIndex);
+			BasketImageId basketimg= BasketImageId.GetId(m_runBasketClass, 1, m_runImgIndex);
 			// The context is duplicated so that changing OrderAll below does not alter the shared
 			// UI order state.
-			ProcessExecContext ctx = ProcessExecContext.GetContext(ERallazoProcessStep.ordersSeparation, bmId_State_Work_Next_Curr, this.Commons.UiContext.Order).Duplicate();
+			ProcessExecContext ctx = ProcessExecContext.GetContext(ERallazoProcessStep.ordersSeparation, basketimg, this.Commons.UiContext.Order).Duplicate();
 
 			ctx.Order.OrderAll = this.Commons.UiContext.Order.OrderAll; //pour gérer bouton Compute all
             
