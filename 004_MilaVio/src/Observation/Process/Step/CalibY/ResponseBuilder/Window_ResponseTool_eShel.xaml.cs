@@ -694,15 +694,15 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             var gp0 = new ProfilGroupDefinition();
             gp0.GroupId = 1;
             gp0.Label = RallazoStrings.ProfilGroupIR;
-            gp0.ProfilIds.Add(3);
-            gp0.ProfilIds.Add(4);
+            gp0.ProfilIds.Add((int)ESpectrumId.Response);
+            gp0.ProfilIds.Add((int)ESpectrumId.Response_smooth);
             uc_display.SetCurvesGroup(gp0);
 
             var gp1 = new ProfilGroupDefinition();
             gp1.GroupId = 2;
             gp1.Label = RallazoStrings.ProfilGroupRefResult;
-            gp1.ProfilIds.Add(2);
-            gp1.ProfilIds.Add(5);
+            gp1.ProfilIds.Add((int)ESpectrumId.Reference);
+            gp1.ProfilIds.Add((int)ESpectrumId.source_result);
             uc_display.SetCurvesGroup(gp1);
         }
 
