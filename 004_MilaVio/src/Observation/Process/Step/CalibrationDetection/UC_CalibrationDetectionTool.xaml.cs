@@ -280,12 +280,12 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                         }
 
                         // detected lines
-                        int possible_ui_buttons_index_thickness = 5;
+                        int lines_button_id = 5;
                         // The radio button chooses between raw detected line positions and
                         // identified reference lines. Identified pixels are shifted by one before
                         // plotting and labelled with their matched lambda.
-                        if (ucAdvance.radiobutton_detectedLines.IsChecked.HasValue && ucAdvance.radiobutton_detectedLines.IsChecked.Value) for (int index = 0; index < single_results.LinesFound.Length; index ++) ucProfil.SetAnnotationAxialLine(possible_ui_buttons_index_thickness, possible_ui_buttons_index++, true, single_results.LinesFound[index], -1, LineStyle.Dash, true, RallazoStrings.UC_CalibX_eShel_Advance_LinesFound, single_results.LinesFound[index].ToString ("0.###"), false, Brushes.LightSkyBlue);
-                        else for (int index = 0; index < single_results.ReferenceLine_Identified_Pixel.Length; index++) ucProfil.SetAnnotationAxialLine(possible_ui_buttons_index_thickness, possible_ui_buttons_index++, true, single_results.ReferenceLine_Identified_Pixel[index] - 1, -1, LineStyle.Dash, true, RallazoStrings.UC_CalibX_eShel_Advance_LinesFound, single_results.ReferenceLine_lambda_found[index].ToString("0.###"), false, Brushes.LightSkyBlue);
+                        if (ucAdvance.radiobutton_detectedLines.IsChecked.HasValue && ucAdvance.radiobutton_detectedLines.IsChecked.Value) for (int index = 0; index < single_results.LinesFound.Length; index ++) ucProfil.SetAnnotationAxialLine(lines_button_id, possible_ui_buttons_index++, true, single_results.LinesFound[index], -1, LineStyle.Dash, true, RallazoStrings.UC_CalibX_eShel_Advance_LinesFound, single_results.LinesFound[index].ToString ("0.###"), false, Brushes.LightSkyBlue);
+                        else for (int index = 0; index < single_results.ReferenceLine_Identified_Pixel.Length; index++) ucProfil.SetAnnotationAxialLine(lines_button_id, possible_ui_buttons_index++, true, single_results.ReferenceLine_Identified_Pixel[index] - 1, -1, LineStyle.Dash, true, RallazoStrings.UC_CalibX_eShel_Advance_LinesFound, single_results.ReferenceLine_lambda_found[index].ToString("0.###"), false, Brushes.LightSkyBlue);
                     }
                 }
                 // An exception raised anywhere above is swallowed, so a partial display can remain
