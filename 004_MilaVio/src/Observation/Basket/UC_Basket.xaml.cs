@@ -278,7 +278,7 @@ namespace MilaVio.Observation.Basket
                     BasketHeaderPolarimetry pola_head = DataSource.Header as BasketHeaderPolarimetry;
                     if (pola_head != null)
                     {
-                        seq_item.SetDeviceParam(new RotatorParams() { Angle_deg = ((double)pola_head.ANGLE/2.0d)});
+                        seq_item.SetDeviceParam(new RotatorParams() { Angle_deg = (pola_head.ANGLE/2.0d)});
                     }
                 }
                 Sequence.Observation.AcqSource_ItemObsBasket acq_src = new Sequence.Observation.AcqSource_ItemObsBasket(seq_item, Observation, new PreviewMode());
