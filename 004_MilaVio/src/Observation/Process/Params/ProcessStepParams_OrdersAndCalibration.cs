@@ -186,7 +186,7 @@ namespace MilaVio.Observation.Process.Params
       // The search window extends from the order's central wavelength toward each neighbour's
       // centre, scaled by Range_pct. For example, with centres 6000, 6100 and 6200 Å and Range_pct
       // 50, r is 0.5, y0 is 6075 and y1 is 6125.
-      double r = (double)GetAutoDetectionParameters(order).Range_pct/100.0;
+      double r = GetAutoDetectionParameters(order).Range_pct/100.0;
       double y0 = x1 - (x1-x0)*r/2;
       double y1 = x1 + (x2-x1)*r/2;
       // Min and Max keep the window ordered whichever way central wavelength runs with order
