@@ -202,19 +202,19 @@ namespace MilaVio.Observation.Definition.Context
         public int Minutes
         {
             // Remainder after whole hours. For example, (37.5 - 30) / 0.25 = 30 m.
-            get { return (int)Math.Abs((m_degree - (double)Hours * DegPerHour)/DegPerMinute); }
+            get { return (int)Math.Abs((m_degree - Hours * DegPerHour)/DegPerMinute); }
         }
 
         public int Seconds
         {
-            get { return (int)Math.Abs((m_degree - (double)Hours * DegPerHour - Minutes * DegPerMinute)/ DegPerSecond); }
+            get { return (int)Math.Abs((m_degree - Hours * DegPerHour - Minutes * DegPerMinute)/ DegPerSecond); }
         }
 
         public int MilliSeconds
         {
             // Each unit subtracts all the larger units first, so every field holds only its own
             // remainder.
-            get { return (int)Math.Abs((m_degree - (double)Hours * DegPerHour - Minutes * DegPerMinute - Seconds * DegPerSecond) / DegPerMillis); }
+            get { return (int)Math.Abs((m_degree - Hours * DegPerHour - Minutes * DegPerMinute - Seconds * DegPerSecond) / DegPerMillis); }
         }
 
 
