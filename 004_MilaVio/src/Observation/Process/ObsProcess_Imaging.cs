@@ -693,7 +693,7 @@ namespace MilaVio.Observation.Process
 
             // This status update runs even for an unknown basket, and a failure is stored as
             // NotComputed.
-            Results.STATUS_MGR.Update(ERallazoProcessStep.registration, param.toProcessBasketId, iBasket, (bool)e.Result ? (ERallazoStatus) (PARAMS_IMG.Registration.GetStatus()) : ERallazoStatus.NotComputed,
+            Results.STATUS_MGR.Update(ERallazoProcessStep.registration, param.toProcessBasketId, iBasket, (bool)e.Result ? PARAMS_IMG.Registration.GetStatus() : ERallazoStatus.NotComputed,
                                       DateTime.Now, false);
 
         }

@@ -1218,7 +1218,7 @@ namespace MilaVio.Observation.Process
             }
             // The image is binned horizontally by bin and vertically by 1. TrackOrder therefore
             // works on the same X scale as the rescaled points.
-            RallazoImageAcq imgDebinned = img.Bin((Int32)bin, (Int32)1);
+            RallazoImageAcq imgDebinned = img.Bin(bin, 1);
 
             ResultsEshel.Orders.Clear();
 
@@ -1257,7 +1257,7 @@ namespace MilaVio.Observation.Process
 
             // The order identifier is built from the image centre column and 20% of the height.
             // Example: a 2000x1000 flat gives (1000, 200).
-            OrderIdentifier oi = new OrderIdentifier(true, ParamsEshel.Orders.Detection.OrderReference.Order, (Int32)(img.Width / 2), (Int32)(img.Height * 0.2));
+            OrderIdentifier oi = new OrderIdentifier(true, ParamsEshel.Orders.Detection.OrderReference.Order, img.Width / 2, (Int32)(img.Height * 0.2));
             if (!ParamsEshel.Orders.Detection.OrderReference.IsSet)
             {
                 tracer.Error(ERallazoProcessStep.ordersDetection, RallazoStrings.ReferenceOrderNotSet, true);

@@ -227,7 +227,7 @@ namespace MilaVio.Observation.Process.Status
         /// </summary>
         public bool FillBasketWithImages(int nb_image)
         {
-            if ((int)ElementType.Value != (int)EProcessStatusType.Basket)
+            if (ElementType.Value != EProcessStatusType.Basket)
                 return false;
 
             var found = false;
