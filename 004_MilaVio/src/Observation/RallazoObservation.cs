@@ -194,8 +194,7 @@ namespace MilaVio.Observation
         public ERallazoStatus GetStatus_SourceData()
         {
             var list = new List<String>();
-            var status = GetStatus_SourceData(ref list);
-            return status;
+            return GetStatus_SourceData(ref list);
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace MilaVio.Observation.Definition.Context
         // readable line of text
         public string GetLine()
         {
-            string line = Name;
-            return line;
+            return Name;
         }
 
         /// <summary>

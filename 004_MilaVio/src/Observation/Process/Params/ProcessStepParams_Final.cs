@@ -61,8 +61,7 @@ namespace MilaVio.Observation.Process.Params
         /// <returns></returns>
         public static ProcessStepParams_Final Default()
         {
-            var p = new ProcessStepParams_Final();
-            return p;
+            return new ProcessStepParams_Final();
         }
 
         /// <summary>

@@ -437,8 +437,7 @@ namespace MilaVio.Observation.Process.Params
 
     public static ProcessStepParams_CalibX_Echelle Default()
     {
-      ProcessStepParams_CalibX_Echelle result = new ProcessStepParams_CalibX_Echelle();
-      return result;
+      return new ProcessStepParams_CalibX_Echelle();
     }
 
     #region base class
