@@ -249,14 +249,14 @@ namespace MilaVio.Observation.Output
 
             // The series starts empty; UpdateModel(key, ...) fills its points from the spectrum.
             m_plotModel.Series.Add(serie);
-            OxyplotSpectrumData toto = new OxyplotSpectrumData
+            OxyplotSpectrumData spectrumData = new OxyplotSpectrumData
             {
                 Line_Series = serie,
                 Spectrum = spectrum,
                 IncludeForAutoScale = autoScale,
             };
 
-            m_dicSpectrum.Add(key, toto);
+            m_dicSpectrum.Add(key, spectrumData);
         }
 
         /// <summary>
@@ -334,13 +334,13 @@ namespace MilaVio.Observation.Output
                 Title = legend,
             };
 
-            OxyplotLineData toto = new OxyplotLineData
+            OxyplotLineData lineData = new OxyplotLineData
             {
                 lineSerie = serie,
                 PT1 = pt1,
                 PT2 = pt2
             };
-            m_dicLine.Add(key, toto);
+            m_dicLine.Add(key, lineData);
 
             m_plotModel.Series.Add(serie);
 
@@ -558,8 +558,8 @@ namespace MilaVio.Observation.Output
                         // The screen position is converted using the first stored curve's axes;
                         // every spectrum is bound to the same two axes. Any failure is swallowed
                         // so a mouse move never throws into the plot.
-                        DataPoint toto = m_dicSpectrum.Values.First().Line_Series.InverseTransform(e.Position);
-                        OxyMouseArgs myArgs = new OxyMouseArgs(toto, e.Position);
+                        DataPoint dataPoint = m_dicSpectrum.Values.First().Line_Series.InverseTransform(e.Position);
+                        OxyMouseArgs myArgs = new OxyMouseArgs(dataPoint, e.Position);
 
                         MouseMoved(sender, myArgs);
                     }
