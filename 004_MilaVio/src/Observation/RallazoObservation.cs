@@ -336,8 +336,7 @@ namespace MilaVio.Observation
                 var file = new FileInfo(filename);
                 var doc = new XmlDocument();
                 doc.Load(file.FullName);
-                XmlNode root = doc;
-                var bOk = this.ReadXml(root);
+                var bOk = this.ReadXml(doc);
                 if (!bOk)
                     return false;
 

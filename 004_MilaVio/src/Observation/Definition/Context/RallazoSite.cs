@@ -84,13 +84,11 @@ namespace MilaVio.Observation.Definition.Context
 				if (Latitude.Degrees != 0)
 				{
 
-					string s_lat = Latitude.Degrees.ToString();
-					stb.Append(", latitude: " + s_lat);
+					stb.Append(", latitude: " + Latitude.Degrees.ToString());
 				}
 				if (Longitude.Degrees != 0)
 				{
-					string s_long = Longitude.Degrees.ToString();
-					stb.Append(", longitude: " + s_long);
+					stb.Append(", longitude: " + Longitude.Degrees.ToString());
 				}
 				if (Altitude != 0)
 				{
@@ -262,8 +260,7 @@ namespace MilaVio.Observation.Definition.Context
 				// loading.
 				doc.XmlResolver = null;
 				doc.Load(p_inFileName.FullName);
-				XmlNode node_root = doc;
-				if (!ReadXml(node_root)) ret_b = false;
+				if (!ReadXml(doc)) ret_b = false;
 				return ret_b;
 			}
 			catch (Exception ex)
