@@ -156,8 +156,7 @@ namespace MilaVio.Observation.Definition.Context
                     while (!sr.EndOfStream)
                     {
                         RallazoObserver observer = new RallazoObserver();
-                        string test = sr.ReadLine();
-                        observer.ReadFromLine(test);
+                        observer.ReadFromLine(sr.ReadLine());
 
                         if (observer.Name.Length > 0)
                         {

@@ -524,8 +524,7 @@ namespace MilaVio.Observation.Process.Params
 
         public override ProcessParams Duplicate()
         {
-            ProcessParams pd = base.Duplicate();
-            return pd as ProcessParams_Imaging;
+            return base.Duplicate() as ProcessParams_Imaging;
         }
 
         #region Status
