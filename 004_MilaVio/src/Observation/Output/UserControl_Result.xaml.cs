@@ -43,8 +43,7 @@ namespace MilaVio.Observation.Output
                         break;                  
                     case Process.ERallazoProcessType.eShel:
                     case Process.ERallazoProcessType.Whoppshel:
-                        UC_Output_eShel uc_result = new UC_Output_eShel();
-                        m_ucResult = uc_result;
+                        m_ucResult = new UC_Output_eShel();
                         break;                   
                     case Process.ERallazoProcessType.Image:
                         m_ucResult = new UC_ResultGeneric();
