@@ -881,8 +881,8 @@ namespace MilaVio.Observation.Process
 		{
 			// Neighbours are weighted so the four edge neighbours together carry 1/sqrt(2) (about
 			// 0.707) of the result and the four diagonal ones carry the remaining 0.293.
-			double diag = 1 / Math.Sqrt(2);
-			double other = 1 - diag;
+			double aroundWeight = 1 / Math.Sqrt(2);
+			double diagWeight = 1 - aroundWeight;
 			foreach (int pix in Results.HotPixelsIndexes.Values)
 			{
 				// The flat index is split into row and column. With a width of 100, index 250
@@ -934,8 +934,8 @@ namespace MilaVio.Observation.Process
 				{
 					// Each group is averaged before weighting. Edge values 10,10,10,10 and
 					// diagonal values 20,20,20,20 give 10*0.707 + 20*0.293, which is about 12.93.
-					double val1 = valAround * diag / nAround;
-					double val2 = valDiag * other / nDiag;
+					double val1 = valAround * aroundWeight / nAround;
+					double val2 = valDiag * diagWeight / nDiag;
 					double val = val1 + val2;
 					image.DATA[pix] = val;
 				}
