@@ -57,7 +57,7 @@ namespace MilaVio.Observation.Process.Params
 
         public static ProcessStepParams_CalibrationX_TwoPass Default()
         {
-            var aui = new ProcessStepParams_CalibrationX_TwoPass();
+            var defaults = new ProcessStepParams_CalibrationX_TwoPass();
                 
             // The UVEX line set is used only when the catalogue holds it; otherwise the reference
             // lines stay empty.
@@ -65,12 +65,12 @@ namespace MilaVio.Observation.Process.Params
             {
                 // The catalogue entry is duplicated, so this default does not share that set with
                 // the catalogue.
-                aui.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.UVEX].Duplicate();
+                defaults.ReferenceLines = AutoCalibrationParams.INSTANCE[AutoCalibrationParams.UVEX].Duplicate();
             }
             // First-pass central wavelength in angstroms.
-            aui.AutoDetection.FirstPassCentralWavelenght_ang = 5500;
+            defaults.AutoDetection.FirstPassCentralWavelenght_ang = 5500;
 
-            return aui;
+            return defaults;
         }
 
         public override bool IsEqual(object obj)
@@ -135,8 +135,8 @@ namespace MilaVio.Observation.Process.Params
                 RallazoXmlTools.SetAttribute(param_node, "Version", "1.0", true);
 
                 // Algo parameters
-                var smoothing_node = RallazoXmlTools.FindNode(param_node, "AutoDetection", true);
-                this.AutoDetection.Write(smoothing_node);
+                var auto_detection_node = RallazoXmlTools.FindNode(param_node, "AutoDetection", true);
+                this.AutoDetection.Write(auto_detection_node);
                 var ref_line_node = RallazoXmlTools.FindNode(param_node, "ReferenceLines", true);
                 this.ReferenceLines.WriteXml(ref_line_node);
             }
