@@ -17,7 +17,7 @@ namespace MilaVio.Observation.Output
     {
         private UcCommons m_commons; 
         private Basket.RallazoBasket m_basketObject;
-        private static bool _tempOnTwo;       
+        private static bool _showCalibrationFrame;       
         public UcCommons Commons { 
             get => m_commons;
             set
@@ -259,9 +259,9 @@ namespace MilaVio.Observation.Output
             Img.RallazoImageAcq image = new Img.RallazoImageAcq();
             // Each call toggles the static flag, so repeated clicks alternate between the
             // calibration frame and the object frame, across all instances.
-            _tempOnTwo = !_tempOnTwo;
+            _showCalibrationFrame = !_showCalibrationFrame;
 
-            image.Load(obsProcessAlpy.GetFilename(observation.Baskets[_tempOnTwo ? BasketId.Calibration1 : BasketId.Object1].Header.Id, Process.Common.ERallazoProcessStep.geometry, 0, -1), true);
+            image.Load(obsProcessAlpy.GetFilename(observation.Baskets[_showCalibrationFrame ? BasketId.Calibration1 : BasketId.Object1].Header.Id, Process.Common.ERallazoProcessStep.geometry, 0, -1), true);
             // The first two calibration coefficients are used as the start and step of a linear
             // wavelength axis in angstroms.
             image.PixelLambdaStart_Angstrom = c[0];
