@@ -135,7 +135,7 @@ namespace MilaVio.Observation.Process.Dispersion {
             RallazoImageProcess imgTemp = new RallazoImageProcess(m_img);
             imgTemp.DATA = arData;
             if (imgTemp.Width != arData.Length) {
-                imgTemp.Width = (int)arData.Length;
+                imgTemp.Width = arData.Length;
             }
             ucProfil.SetImage(id, imgTemp, header, brushId);
         }

@@ -208,7 +208,7 @@ namespace MilaVio.Observation.Process.Geometry
             if (IMAGE_INDEX != index) {
 
                 if (index >= BASKET.Count) {
-                    index = (int)BASKET.Count;
+                    index = BASKET.Count;
                 }
                 if (IMAGE_INDEX != index) {
                     IMAGE_INDEX = index;

@@ -218,7 +218,7 @@ namespace MilaVio.Observation.Process.Master
       double stdDev = stats.Item2;
       // Pixels at or above mean + p_nbSigma * stdDev are hot. Example: mean 100, stdDev 10,
       // p_nbSigma 3 gives 130.
-      double threshold = avg + ((double)p_nbSigma) * stdDev;
+      double threshold = avg + p_nbSigma * stdDev;
       for (int i = 0; i < p_img.DATA.Length; i++)
       {
         if (p_img.DATA[i] >= threshold)
