@@ -117,8 +117,7 @@ namespace MilaVio.Observation.Process.Params
         {
             // The cast yields null unless base.Duplicate returns a ProcessParams_eShel.
             // CreateInstance is overridden above to build that type.
-            ProcessParams_eShel params_eShel = base.Duplicate() as ProcessParams_eShel;
-            return params_eShel;
+            return base.Duplicate() as ProcessParams_eShel;
         }
 
         public void NotifyReload()
