@@ -304,8 +304,7 @@ namespace MilaVio.Observation
             try
             {
                 var doc      = RallazoXmlTools.CreateXmlDoc();
-                XmlNode root = doc;
-                XmlWrite(root);
+                XmlWrite(doc);
 
                 // The old file is deleted before writing. If doc.Save then fails, the previous
                 // file is lost.

@@ -284,10 +284,9 @@ namespace MilaVio.Observation.Process.Params
                 }
 
                 XmlDocument xmlDoc = RallazoXmlTools.CreateXmlDoc();
-                XmlNode xmlNode = xmlDoc;
                 // The document itself is passed in, so the ProcessParams node becomes the root
                 // element.
-                if (XmlWrite(xmlNode))
+                if (XmlWrite(xmlDoc))
                 {
                     xmlDoc.Save(DefaultFileName.FullName);
                     return true;
