@@ -207,31 +207,31 @@ namespace FITS
                 int nbits = bitpix.KEYVAL_INT;
                 switch (nbits)
                 {
-                    case 8:
+                    case FitsConst.BITPIX_BYTE:
                         {
                             if (!ReadDataUnit_Image08i(stream, header, buffer))
                                 return false;
                             break;
                         }
-                    case 16:
+                    case FitsConst.BITPIX_SHORT:
                         {
                             if (!ReadDataUnit_Image16i(stream, header, buffer))
                                 return false;
                             break;
                         }
-                    case 32:
+                    case FitsConst.BITPIX_LONG:
                         {
                             if (!ReadDataUnit_Image32i(stream, header, buffer))
                                 return false;
                             break;
                         }
-                    case -32:
+                    case FitsConst.BITPIX_FLOAT:
                         {
                             if (!ReadDataUnit_Image32r(stream, header, buffer))
                                 return false;
                             break;
                         }
-                    case -64:
+                    case FitsConst.BITPIX_DOUBLE:
                         {
                             if (!ReadDataUnit_Image64r(stream, header, buffer))
                                 return false;
@@ -426,31 +426,31 @@ namespace FITS
             int nbits = bitpix.KEYVAL_INT;
             switch (nbits)
             {
-                case 8:
+                case FitsConst.BITPIX_BYTE:
                     {
                         if (!ReadDataUnit_Image08i(stream, header, buffer))
                             return false;
                         break;
                     }
-                case 16:
+                case FitsConst.BITPIX_SHORT:
                     {
                         if (!ReadDataUnit_Image16i(stream, header, buffer))
                             return false;
                         break;
                     }
-                case 32:
+                case FitsConst.BITPIX_LONG:
                     {
                         if (!ReadDataUnit_Image32i(stream, header, buffer))
                             return false;
                         break;
                     }
-                case -32:
+                case FitsConst.BITPIX_FLOAT:
                     {
                         if (!ReadDataUnit_Image32r(stream, header, buffer))
                             return false;
                         break;
                     }
-                case -64:
+                case FitsConst.BITPIX_DOUBLE:
                     {
                         if (!ReadDataUnit_Image64r(stream, header, buffer))
                             return false;

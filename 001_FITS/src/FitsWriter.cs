@@ -19,15 +19,15 @@ namespace FITS
 
                 int range = maxd - mind;
 
-                int bitpix = 32;
+                int bitpix = FitsConst.BITPIX_LONG;
                 if (range <= UInt16.MaxValue)
-                    bitpix = 16;
+                    bitpix = FitsConst.BITPIX_SHORT;
 
                 // Assure certain params are included
                 header.SetKey(new FitsKey("BITPIX", bitpix, ""));
 
                 int bzero = 0;
-                if (bitpix == 16)
+                if (bitpix == FitsConst.BITPIX_SHORT)
                 {
                     if (maxd > Int16.MaxValue)
                         bzero = maxd - Int16.MaxValue;
@@ -48,11 +48,11 @@ namespace FITS
                 {
                     file_output.Write(header_array, 0, header_array.Length);
 
-                    if (bitpix == 32)
+                    if (bitpix == FitsConst.BITPIX_LONG)
                     {
                         res = writeFits32(file_output, data);
                     }
-                    else if (bitpix == 16)
+                    else if (bitpix == FitsConst.BITPIX_SHORT)
                     {
                         ushort[] data16 = new ushort[data.Length];
                         for (int i = 0; i < data.Length; i++)
@@ -81,7 +81,7 @@ namespace FITS
 
 
                 // Assure certain params are included
-                header.SetKey(new FitsKey("BITPIX", -32, "")); // image type is 32bit single precision floating
+                header.SetKey(new FitsKey("BITPIX", FitsConst.BITPIX_FLOAT, "")); // image type is 32bit single precision floating
                 header.SetKey("BSCALE", 1);
                 header.SetKey("BZERO", 0);
 
