@@ -319,7 +319,7 @@ namespace FITS
                     break;
                 case FitsKeyType.BOOLEAN:
                     // Booleans are right-aligned like numbers, so T or F lands in column 30.
-                    sb.Append(s_valueIndicator + ((KEYVAL_BOOL) ? "T" : "F").PadLeft(20, ' '));
+                    sb.Append(s_valueIndicator + ((KEYVAL_BOOL) ? "T" : "F").PadLeft(s_numeric_value_len, ' '));
                     break;
                 case FitsKeyType.FLAG:
                     break;
