@@ -512,7 +512,7 @@ namespace FITS
                 return false;
 
             // complete bloc with spaces
-            long remaining = (long)(FitsHeader.s_fitsDataBlockLen * Math.Ceiling((double)byteCount / (double)FitsHeader.s_fitsDataBlockLen));
+            long remaining = (long)(FitsHeader.s_fitsDataBlockLen * Math.Ceiling((double)byteCount / FitsHeader.s_fitsDataBlockLen));
             return ToDataSize(remaining, out byteCount);
         }
 
