@@ -161,13 +161,10 @@ namespace FITS.FitsDefinitions
             {
                 return "";
             }
-            // Parameter names are crossed over: sMinDigit receives GetTDispAttribute's m and
-            // sExponent receives its e. So "e" here holds the minimum digit count and "m" the
-            // exponent digits.
             int w = int.Parse(sWidth);
             int d = int.Parse(sDigit);
-            int m = int.Parse(sExponent);
-            int e = int.Parse(sMinDigit);
+            int e = int.Parse(sExponent);
+            int m = int.Parse(sMinDigit);
 
             string res = "";
             long valInt;
@@ -185,7 +182,7 @@ namespace FITS.FitsDefinitions
                 case TDISP_Hexadecimal:
                     if (ConvertToInt64(value, tformType, out valInt))
                     {
-                        res = GetDisplayStringInteger(valInt, sType, w, e);
+                        res = GetDisplayStringInteger(valInt, sType, w, m);
                     }
                     else
                     {
@@ -201,7 +198,7 @@ namespace FITS.FitsDefinitions
                     double valReal;
                     if (ConvertToDouble(value, tformType, out valReal))
                     {
-                        res = GetDisplayStringReal(valReal, sType, w, d, m);
+                        res = GetDisplayStringReal(valReal, sType, w, d, e);
                     }
                     else
                     {
