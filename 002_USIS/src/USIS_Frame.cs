@@ -148,7 +148,7 @@ namespace USIS
         /// </summary>
         private static byte dtohex(byte v)
         {
-            return (byte)((v > 9) ? (byte)('A' + (v - 10)) : (byte)('0' + v));
+            return (v > 9) ? (byte)('A' + (v - 10)) : (byte)('0' + v);
         }
 
         /// <summary>
