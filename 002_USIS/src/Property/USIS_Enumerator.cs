@@ -269,10 +269,8 @@ namespace USIS.Property
         /// </summary>
         public override byte[] GetAnswerFrameBytes(EUSIS_Command command, EUSIS_Attribute attribute, string error_code, EUSIS_Status status = EUSIS_Status.Ok)
         {
-            string value = "";
             // Nothing selected answers an empty value.
-            value = Selection ?? "";
-            return USIS_ReplyMessage.Create(command, UsisName, attribute, error_code, status, value.ToString()).GetFrameBytes();
+            return USIS_ReplyMessage.Create(command, UsisName, attribute, error_code, status, Selection ?? "").GetFrameBytes();
 
         }
 

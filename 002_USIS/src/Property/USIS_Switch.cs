@@ -89,8 +89,7 @@ namespace USIS.Property
 
 		public override byte[] GetAnswerFrameBytes( EUSIS_Command command, EUSIS_Attribute attribute, string error_code, EUSIS_Status status = EUSIS_Status.Ok )
 		{
-			string text = State ? "1" : "0";
-			return USIS_ReplyMessage.Create( command, UsisName, attribute, error_code, status, text.ToString() ).GetFrameBytes();
+			return USIS_ReplyMessage.Create( command, UsisName, attribute, error_code, status, State ? "1" : "0" ).GetFrameBytes();
 		}
 
 		public override string ToString()

@@ -150,7 +150,7 @@ namespace USIS.Property
 				// text.
 				default: error_code = "?" ; break ;
 			}
-			return USIS_ReplyMessage.Create( command, UsisName, attribute, error_code, status, text.ToString() ).GetFrameBytes();
+			return USIS_ReplyMessage.Create( command, UsisName, attribute, error_code, status, text ).GetFrameBytes();
 		}
 
 		public override USIS_Property CreateInstance()
