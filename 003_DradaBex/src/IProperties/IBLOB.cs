@@ -62,8 +62,8 @@ namespace DradaBex.IProperties
                     return false;
                 }
 
-                using (MemoryStream decompressedFileStream = new MemoryStream(BLOB))
-                using (ZLibStream decompressionStream = new ZLibStream(decompressedFileStream, CompressionMode.Decompress))
+                using (MemoryStream compressedStream = new MemoryStream(BLOB))
+                using (ZLibStream decompressionStream = new ZLibStream(compressedStream, CompressionMode.Decompress))
                 using (MemoryStream output = new MemoryStream())
                 {
                     byte[] chunk = new byte[81920];
