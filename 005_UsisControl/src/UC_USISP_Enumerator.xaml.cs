@@ -107,16 +107,16 @@ namespace UsisControl
             var value = Data.Clone() as USIS_Enumerator;
             value.SelectedIndex = combobox_selected.SelectedIndex;
             TargetParameterChanged?.Invoke(this, value);
-            // Attribute index 0 carries the selected entry; the same index is used for
+            // The Value attribute carries the selected entry; the same attribute is used for
             // calibration.
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set, Data.UsisName, 0, value.GetAttributeValue(0)));
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Set, Data.UsisName, EUSIS_Attribute.Value, value.GetAttributeValue(EUSIS_Attribute.Value)));
         }
 
         private void button_calibrate_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             var value = Data.Clone() as USIS_Enumerator;
             value.SelectedIndex = combobox_selected.SelectedIndex;
-            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib, Data.UsisName, 0, value.GetAttributeValue(0)));
+            OrderRequest?.Invoke(this, USIS_OrderMessage.Create(EUSIS_Command.Calib, Data.UsisName, EUSIS_Attribute.Value, value.GetAttributeValue(EUSIS_Attribute.Value)));
         }
 
         private void textbox_calibration_value_TextChanged(object sender, TextChangedEventArgs e)
