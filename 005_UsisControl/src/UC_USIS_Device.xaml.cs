@@ -213,15 +213,15 @@ namespace UsisControl
                     return;
                 }
 
-                List<object> xx = new List<object>(listbox_com.Items.Count);
+                List<object> kept_items = new List<object>(listbox_com.Items.Count);
                 for (int i = 1; i < listbox_com.Items.Count; i++)
                 {
-                    xx.Add(listbox_com.Items[i]);
+                    kept_items.Add(listbox_com.Items[i]);
                 }
                 listbox_com.Items.Clear();
-                foreach (object x in xx)
+                foreach (object item in kept_items)
                 {
-                    listbox_com.Items.Add(x);
+                    listbox_com.Items.Add(item);
                 }
                 listbox_com.Items.Add(message_label);
             }
