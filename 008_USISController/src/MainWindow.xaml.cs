@@ -210,8 +210,7 @@ namespace USIS_Controller
 
             var v = Assembly.GetExecutingAssembly().GetName().Version;
             Title = string.Format("USIS Controller v{0}.{1}", v.Major, v.Minor);
-            var icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(Properties.Resources.Usis.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            this.Icon = icon;
+            this.Icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(Properties.Resources.Usis.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 
             // Init runs here even when the constructor skipped it because the file did not yet
             // exist.
