@@ -527,9 +527,9 @@ namespace USIS_Controller
                     {
                         ucProperties.AddProperty(prop, false);
                     }
-                    catch (Exception e3)
+                    catch (Exception ex)
                     {
-                        System.Console.WriteLine("Error USIS device:" + Device.Device.Name + " Property:" + prop.UiName + " error: " + e3.Message);
+                        System.Console.WriteLine("Error USIS device:" + Device.Device.Name + " Property:" + prop.UiName + " error: " + ex.Message);
                     }
                 }
             }
