@@ -100,12 +100,11 @@ namespace Thorlabs.MotionControl.Tools.Common
                 // Interrogate each value in the enum
                 foreach (var t in type.GetEnumValues())
                 {
-                    //  STHT 17593 - was it not trimming modasc so description not matching? Is fixed
                     var result = t.ToString();
                     // Get the value using reflection
                     GetStringFromAttribute(type.GetField(t.ToString()), ref result);
 
-                    //  STHT 17593 Ensure no exception if same value appears twice      
+                    // Ensure no exception if same value appears twice
                     if (!dictionary.ContainsKey((T)t))
                     {
                         // Add it to the dictionary
@@ -156,7 +155,6 @@ namespace Thorlabs.MotionControl.Tools.Common
                 // Interrogate each value in the enum
                 foreach (var t in type.GetEnumValues())
                 {
-                    //  STHT 17593 - wasn't trimming modascs so result in enum ends in D, which trimmed description didn't, so  not match
                     var value = t.ToString();
 
                     // Get description from the attribute
