@@ -195,9 +195,9 @@ namespace Thorlabs.MotionControl.Tools.Common
         /// plane-angle ones is preceded by a narrow no-break space. Example: 12.5 m shows as
         /// "12.5", a narrow space, then "m", while angles give "12.5°".
         /// </summary>
-        public static string GetDigitalReadout(decimal value, string formatString_TODO, SIUnitQuantity quantity, bool includeSymbol)
+        public static string GetDigitalReadout(decimal value, string formatString, SIUnitQuantity quantity, bool includeSymbol)
         {
-            var result = value.ToString(formatString_TODO);
+            var result = value.ToString(formatString);
 
             if (!includeSymbol)
             {
