@@ -95,7 +95,7 @@ namespace Ralritras.MotionControl.Tools.Common
         private static AccessLevelType GetHighestAccessLevel(AccessLevelType al1, AccessLevelType al2)
         {
             // Relies on the enum order LS < LA < LX.
-            return (int)al1 > (int)al2 ? al1 : al2;
+            return al1 > al2 ? al1 : al2;
         }
 
         /// <summary>
