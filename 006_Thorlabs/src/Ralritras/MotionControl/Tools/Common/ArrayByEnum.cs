@@ -72,9 +72,9 @@ namespace Ralritras.MotionControl.Tools.Common
         public override string ToString()
         {
             String S = "{";
-            foreach (T T in this)
+            foreach (T item in this)
             {
-                S += T + ",";
+                S += item + ",";
             }
             // Remove the last character, except if there are no items
             if (S != "{") S = S.Remove(S.Length-1);
