@@ -225,7 +225,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
                     nextItems = new List<EventLoggerEntry>();
                     for (; count > 0; count--)
                     {
-                        nextItems.Add((EventLoggerEntry)_queue.Dequeue());
+                        nextItems.Add(_queue.Dequeue());
                     }
 
                     //Clear event 
