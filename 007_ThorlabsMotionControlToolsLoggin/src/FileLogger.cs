@@ -143,8 +143,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 }
                 _running = true;
 
-                ThreadStart ts = Execute;
-                _thread = new Thread(ts);
+                _thread = new Thread(Execute);
                 _thread.Name = LoggerName;
                 _thread.Start();
             }
