@@ -284,8 +284,8 @@ namespace Thorlabs.MotionControl.Tools.Logging
                         string strFileBaseName = Path.GetFileNameWithoutExtension(_filePath);
                         // The archive name is base_yyyyMMdd-HHmmss.ext, next to the live file.
                         string strArchiveFileName = string.Format("{0}_{1:yyyyMMdd-HHmmss}{2}", strFileBaseName, DateTime.Now, strFileExtension);
-                        string strArchivefilename = Path.Combine(fileInfo.DirectoryName, strArchiveFileName);
-                        File.Move(_filePath, strArchivefilename);
+                        string strArchiveFilePath = Path.Combine(fileInfo.DirectoryName, strArchiveFileName);
+                        File.Move(_filePath, strArchiveFilePath);
 
                         // if the maximum number of files has been set, delete old ones
                         if (_maxFileCount != null)
