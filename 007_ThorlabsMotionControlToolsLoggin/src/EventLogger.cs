@@ -417,7 +417,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 eventEntry.Type == EventCatagory.Diagnostic ||
                 eventEntry.Type == EventCatagory.DiagnosticExt ||
                 !Settings.UpdateChoke ||
-                _lastUpdate != eventEntry.Recorded.Ticks/10000000)
+                _lastUpdate != eventEntry.Recorded.Ticks/TimeSpan.TicksPerSecond)
             {
                 // Every category except Timing flushes at once. Timing entries flush only when the
                 // choke is off or their second differs from the last flush. Within the same second
@@ -451,7 +451,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
                     _eventUpdateQueue = null;
                     // Uses the time passed in: the entry's timestamp when flushed by an append, or
                     // the current time when flushed by the timer.
-                    _lastUpdate = t.Ticks/10000000;
+                    _lastUpdate = t.Ticks/TimeSpan.TicksPerSecond;
                 }
             }
 
