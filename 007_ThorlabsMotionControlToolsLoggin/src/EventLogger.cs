@@ -264,30 +264,30 @@ namespace Thorlabs.MotionControl.Tools.Logging
             // limit, every later call for any category rescans the list.
             if (Settings.LogBufferLimit > 0 && _currentErrorCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.Error).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.Error).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentWarningCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.Warning).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.Warning).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentDiagnosticCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.Diagnostic).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.Diagnostic).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentDiagnosticExtCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.DiagnosticExt).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.DiagnosticExt).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentCommsTxCount > Settings.LogBufferLimit)
@@ -295,30 +295,30 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 // Tx and Rx entries are matched by description prefix, not by type, so an entry of
                 // any type whose text starts with "Tx:" or "Rx:" is trimmed under these limits as
                 // well.
-                var t1 = _eventList.Where(item => item.Description.StartsWith("Tx:")).ToList();
+                var matching = _eventList.Where(item => item.Description.StartsWith("Tx:")).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentCommsRxCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Description.StartsWith("Rx:")).ToList();
+                var matching = _eventList.Where(item => item.Description.StartsWith("Rx:")).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentInformationCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.Info).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.Info).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             if (Settings.LogBufferLimit > 0 && _currentNonErrorCount > Settings.LogBufferLimit)
             {
-                var t1 = _eventList.Where(item => item.Type == EventCatagory.Header || item.Type == EventCatagory.Timing).ToList();
+                var matching = _eventList.Where(item => item.Type == EventCatagory.Header || item.Type == EventCatagory.Timing).ToList();
                 toBeRemoved.AddRange(
-                    t1.Take(t1.Count - Settings.LogBufferLimit));
+                    matching.Take(matching.Count - Settings.LogBufferLimit));
             }
 
             // Contains is a linear search, so this costs up to list length times removal count
