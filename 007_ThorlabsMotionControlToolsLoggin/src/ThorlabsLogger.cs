@@ -275,12 +275,10 @@ namespace Thorlabs.MotionControl.Tools.Logging
         /// <returns>A new LogEntry instance with settings uses for Thorlabs Logging</returns>
         public LogEntry CreateBaseLogEntry(int eventId, System.Diagnostics.TraceEventType severity, int priority)
         {
-            LogEntry logEntry;
-
             // ExtendedProperties starts as the shared LogProperties instance.
             // AddAdditionalInformation never adds to that instance; it assigns a new dictionary or
             // leaves it as it is.
-            logEntry = new LogEntry
+            return new LogEntry
                 {
                     Categories = Categories,
                     EventId = eventId,
@@ -288,8 +286,6 @@ namespace Thorlabs.MotionControl.Tools.Logging
                     Priority = priority,
                     Severity = severity,
                 };
-
-            return logEntry;
         }
 
         /// <summary>
