@@ -835,9 +835,8 @@ namespace Thorlabs.MotionControl.Tools.Logging
             }
 
             Categories = categories;
-            var aname = invokingAssembly.GetName();
             // Only the simple name is kept, without version or culture.
-            InvokingAssemblyName = aname.Name;
+            InvokingAssemblyName = invokingAssembly.GetName().Name;
             HideInvokingAssemblyName = false;
         }
 
