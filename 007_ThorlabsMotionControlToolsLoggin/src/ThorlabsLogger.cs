@@ -365,11 +365,11 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 // Built in a fresh dictionary so LogProperties is never written to. If it gets any
                 // entry, it is merged with ExtendedProperties into a new dictionary. Otherwise
                 // ExtendedProperties stays as CreateBaseLogEntry set it.
-                var ld = new Dictionary<string, object>();
-                AddInstanceProperties(ld);
-                if(ld.Count > 0)
+                var instanceProperties = new Dictionary<string, object>();
+                AddInstanceProperties(instanceProperties);
+                if(instanceProperties.Count > 0)
                 {
-                    logEntry.ExtendedProperties = MergeDictionaries(logEntry.ExtendedProperties, ld);
+                    logEntry.ExtendedProperties = MergeDictionaries(logEntry.ExtendedProperties, instanceProperties);
                 }
             }
 
