@@ -24,7 +24,7 @@ static class RunningContextSetup
         typeof(RallazoRunningContext).GetField("m_dicProcessParameters", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(context, new Dictionary<RallazoProcessId, ProcessParams>());
         context.ProcessInventory = new RallazoProcessInventory();
-        Assert.True(context.ProcessInventory.Robot());
+        Assert.True(context.ProcessInventory.Load());
         context.Session = new RallazoSession { ProcessId = processId };
         Assert.True(context.Session.SetWorkingFolder(sessionFolder));
         s_instance.SetValue(null, context);

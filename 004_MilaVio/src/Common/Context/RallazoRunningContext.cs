@@ -54,7 +54,7 @@ namespace MilaVio.Common.Context
 
         /// <summary>
         /// UiGlobalContext must exist before Init runs, because the ActiveBasket setter reads it.
-        /// ProcessInventory must also exist before Init calls Robot on it.
+        /// ProcessInventory must also exist before Init calls Load on it.
         /// </summary>
         private RallazoRunningContext()
         {
@@ -102,10 +102,10 @@ namespace MilaVio.Common.Context
                 ObservationSites.Reset();
             }
 
-            if (!DeviceInventory.Robot())
+            if (!DeviceInventory.Load())
                 DeviceInventory.Reset();
 
-            ProcessInventory.Robot();
+            ProcessInventory.Load();
 
             SequenceLibrary.Instance.Init();
 

@@ -78,7 +78,7 @@ namespace MilaVio.Device.Software
         /// Clears all four lists and reloads them from disk. Returns whether at least one
         /// instrument file was read successfully.
         /// </summary>
-        public bool Robot()
+        public bool Load()
         {
             bool r_bAtLeastOneReadInstrument = false;
 

@@ -695,7 +695,7 @@ namespace MilaVio.Observation.Definition.Context
       }
     }
 
-    public bool Robot()
+    public bool Load()
     {
       DicProcess.Clear();
 
@@ -736,7 +736,7 @@ namespace MilaVio.Observation.Definition.Context
         xmlDoc.Load(ProcessFileName.FullName);
         // The dictionary is cleared only after the XML has loaded without throwing. If the file
         // cannot be parsed, the outer catch returns false and the dictionary keeps whatever it
-        // held, which is empty when called from Robot.
+        // held, which is empty when called from Load.
         DicProcess.Clear();
 
         var parentNode = RallazoXmlTools.FindNode(xmlDoc, @"Processes", false);
@@ -746,7 +746,7 @@ namespace MilaVio.Observation.Definition.Context
         double processDefinitionVersion;
         RallazoXmlTools.ReadAttribute(parentNode, @"Version", out processDefinitionVersion);
         // A file whose Version attribute is below the current format version is copied aside and
-        // rejected, so Robot falls back to CreateNewProcess and rebuilds the catalogue with
+        // rejected, so Load falls back to CreateNewProcess and rebuilds the catalogue with
         // defaults. A file at the current or a newer version is read as is.
         if (processDefinitionVersion < s_processDefinitionVersion)
         {
@@ -773,7 +773,7 @@ namespace MilaVio.Observation.Definition.Context
           try
           {
             // An entry that fails to parse, or whose ID was already read, is skipped and makes the
-            // whole read return false. Entries added before it stay in the dictionary, and Robot
+            // whole read return false. Entries added before it stay in the dictionary, and Load
             // then rebuilds everything with defaults.
             if (process.ReadXml(nodeProcess, true) && !DicProcess.ContainsKey(process.ID))
             {
