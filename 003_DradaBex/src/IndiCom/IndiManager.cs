@@ -20,7 +20,7 @@ namespace DradaBex.IndiCom
         /// <summary>
         /// TextReceived calls of this instance run one at a time.
         /// </summary>
-        private object s_lock = new object();
+        private object m_lock = new object();
 
         /// <summary>
         /// Stored on TcpManager, so the level is lost when Start replaces TcpManager unless it is
@@ -77,7 +77,7 @@ namespace DradaBex.IndiCom
         /// </summary>
         public void Stop()
         {
-            lock (s_lock)
+            lock (m_lock)
             {
                 // Disconnect socket
                 TcpManager.Stop(); // Note Stop() does not raise Disconnect event
@@ -154,7 +154,7 @@ namespace DradaBex.IndiCom
         /// </summary>
         private void OnIndiCommunicationError(object sender, string message)
         {
-            lock (s_lock)
+            lock (m_lock)
             {
                 foreach (var device_name in new List<string>(Devices.Keys))
                     RemoveDevice(device_name);
@@ -220,7 +220,7 @@ namespace DradaBex.IndiCom
         {
             // Runs on the read thread. Chunks may end in the middle of an element, so each is
             // added to MessageBuffer and GetFragments decides which complete fragments to parse.
-            lock (s_lock)
+            lock (m_lock)
             {
                 MessageBuffer.Add(text);
 
@@ -475,7 +475,7 @@ namespace DradaBex.IndiCom
             if (Devices.ContainsKey(device_name))
                 return Devices[device_name];
 
-            Devices.Add(device_name, new IndiDeviceBase { Name = device_name, Lock = s_lock });
+            Devices.Add(device_name, new IndiDeviceBase { Name = device_name, Lock = m_lock });
             var device = Devices[device_name];
             // Wires the device's outgoing requests to TextToSend before NewDevice, so handlers can
             // send at once.

@@ -28,7 +28,7 @@ namespace DradaBex.IndiCom
 		/// Started and stopped on each GetFragments call but never reset, so the logged elapsed
 		/// time is the running total of all calls.
 		/// </summary>
-		Stopwatch s_stopwatch = new Stopwatch();
+		Stopwatch m_stopwatch = new Stopwatch();
 
 		public bool LogStopwatch;
 
@@ -60,8 +60,8 @@ namespace DradaBex.IndiCom
 		/// <summary>
 		/// Chunk and position where the pending fragment starts, -1 while none is pending.
 		/// </summary>
-		int s_start_list_index = -1;
-		int s_start_index = -1;
+		int m_start_list_index = -1;
+		int m_start_index = -1;
 
 		/// <summary>
 		/// Scans only the last chunk, starting from its first character; earlier chunks are taken
@@ -272,7 +272,7 @@ namespace DradaBex.IndiCom
 		/// </summary>
 		public bool GetFragments(List<string> sources, out string[] fragments)
 		{
-			s_stopwatch.Start();
+			m_stopwatch.Start();
 			List<string> list_ret = new List<string>();
 
 			while (true)
@@ -282,7 +282,7 @@ namespace DradaBex.IndiCom
 				{
 					break;
 				}
-				if (!ParseFragment(sources, ref s_start_list_index, ref s_start_index, out end_index))
+				if (!ParseFragment(sources, ref m_start_list_index, ref m_start_index, out end_index))
 				{
 					// fragment not finished, nothing to read
 					break;
@@ -293,16 +293,16 @@ namespace DradaBex.IndiCom
 				StringBuilder sb = new StringBuilder();
 
 				// Start and end in the same chunk: take only the span between them.
-				if (sources.Count - 1 == s_start_list_index)
+				if (sources.Count - 1 == m_start_list_index)
 				{
-					sb.Append(sources[s_start_list_index].Substring(s_start_index, end_index - s_start_index + 1));
+					sb.Append(sources[m_start_list_index].Substring(m_start_index, end_index - m_start_index + 1));
 				}
 				else
 				{
 					// Otherwise join the tail of the start chunk, the whole middle chunks and the
 					// head of the last chunk up to end_index.
-					sb.Append(sources[s_start_list_index].Substring(s_start_index));
-					for (int i = s_start_list_index + 1; i < sources.Count - 1; i++)
+					sb.Append(sources[m_start_list_index].Substring(m_start_index));
+					for (int i = m_start_list_index + 1; i < sources.Count - 1; i++)
 					{
 						sb.Append(sources[i]);
 					}
@@ -326,16 +326,16 @@ namespace DradaBex.IndiCom
 				}
 
 				// reset fragment position
-				s_start_list_index = s_start_index = -1;
+				m_start_list_index = m_start_index = -1;
 		
 		  }
 
 			fragments = list_ret.ToArray();
-			s_stopwatch.Stop();
+			m_stopwatch.Stop();
 			if (LogStopwatch)
 			{
 				// The counter only advances while logging is on.
-				IndiLogger.LogInfo(string.Format("GetFragments: Counter:{0} Found:{1}, elapsed:{2}ms", ++m_get_fragment_count, fragments.Length, s_stopwatch.ElapsedMilliseconds));
+				IndiLogger.LogInfo(string.Format("GetFragments: Counter:{0} Found:{1}, elapsed:{2}ms", ++m_get_fragment_count, fragments.Length, m_stopwatch.ElapsedMilliseconds));
 			}
 
 
