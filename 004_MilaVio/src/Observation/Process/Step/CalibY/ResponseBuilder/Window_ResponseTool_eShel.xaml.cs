@@ -352,14 +352,14 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                 // The visibility toggle of each display group is saved before RemoveAll clears the
                 // plot, and it is reapplied after the curves and buttons are rebuilt. Without
                 // this, the user's show and hide choices would reset on every recompute.
-                var bstate = uc_display.GetButtonState(1, out bool state1);
-                var bstate2 = uc_display.GetButtonState(2, out bool state2);
-                var bstate3 = uc_display.GetButtonState(3, out bool state3);
-                var bstate4 = uc_display.GetButtonState(4, out bool state4);
-                var bstate5 = uc_display.GetButtonState(5, out bool state5);
-                var bstatet = uc_display.GetButtonState(7, out bool statet);
-                var bstateb = uc_display.GetButtonState(6, out bool stateb);
-                var bstateo = uc_display.GetButtonState(8, out bool stateo);
+                var bstate = uc_display.GetButtonState((int)ESpectrumId.Source, out bool state1);
+                var bstate2 = uc_display.GetButtonState((int)ESpectrumId.Reference, out bool state2);
+                var bstate3 = uc_display.GetButtonState((int)ESpectrumId.Response, out bool state3);
+                var bstate4 = uc_display.GetButtonState((int)ESpectrumId.Response_smooth, out bool state4);
+                var bstate5 = uc_display.GetButtonState((int)ESpectrumId.source_result, out bool state5);
+                var bstatet = uc_display.GetButtonState((int)ESpectrumId.telluric, out bool statet);
+                var bstateb = uc_display.GetButtonState((int)ESpectrumId.balmer, out bool stateb);
+                var bstateo = uc_display.GetButtonState((int)ESpectrumId.order, out bool stateo);
                 uc_display.RemoveAll();
 
                 OxyplotContent.Annotations_Balmer.Clear();
@@ -499,28 +499,28 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                                 // plus the order number) so that each order's curve stays distinct
                                 // within its group. This holds only while order numbers stay below
                                 // 100.
-                                uc_display.SetGroupedSpectrum(1, 100 + num_order, result.m_spectrum_source_bounded, m_source_data.Name, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum((int)ESpectrumId.Source, 100 + num_order, result.m_spectrum_source_bounded, m_source_data.Name, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
-                                uc_display.CreateSpectrumButton(2, label_reference.Content.ToString());
+                                uc_display.CreateSpectrumButton((int)ESpectrumId.Reference, label_reference.Content.ToString());
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.Response, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(3, 200 + num_order, result.m_spectrum_response, RallazoStrings.Win_IrTools_RiCurve, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum((int)ESpectrumId.Response, 200 + num_order, result.m_spectrum_response, RallazoStrings.Win_IrTools_RiCurve, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.Response_smooth, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(4, 300 + num_order, result.ResponseSpectrum, RallazoStrings.Win_IrTools_RiCurveSmoothed, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum((int)ESpectrumId.Response_smooth, 300 + num_order, result.ResponseSpectrum, RallazoStrings.Win_IrTools_RiCurveSmoothed, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
 
                                 brsh = ResponseEditorColors.Default.Get(ESpectrumId.source_result, order_alt, use_globalp);
-                                uc_display.SetGroupedSpectrum(5, 400 + num_order, result.m_spectrum_source_corrected, RallazoStrings.Win_IrTools_SourceCorrected, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
+                                uc_display.SetGroupedSpectrum((int)ESpectrumId.source_result, 400 + num_order, result.m_spectrum_source_corrected, RallazoStrings.Win_IrTools_SourceCorrected, MilaVio.Common.Units.EAduUnit.Unknown, brsh);
                             }
 
                             if (checkbox_telluric_bands.IsChecked.Value)
                             {
-                                uc_display.ManageAnnotationButton(7, RallazoStrings.WndRIB_TelluricBands, -1);
+                                uc_display.ManageAnnotationButton((int)ESpectrumId.telluric, RallazoStrings.WndRIB_TelluricBands, -1);
                             }
 
                             if (checkbox_balmer_lines.IsChecked.Value)
                             {
-                                uc_display.ManageAnnotationButton(6, RallazoStrings.WndRIB_BalmerLines, -1);
+                                uc_display.ManageAnnotationButton((int)ESpectrumId.balmer, RallazoStrings.WndRIB_BalmerLines, -1);
                             }
 
                             // The order column and its label are drawn only for even orders, so
@@ -550,7 +550,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                             // Telluric annotations use ids from 2000 plus the range index, so they
                             // never collide with Balmer ids (from 1000) or order ids (from 3000
                             // and 3500).
-                            var ann = uc_display.SetAnnotationColumn(7, 2000 + i, mid, len, str, str, 270, Brushes.Ivory);
+                            var ann = uc_display.SetAnnotationColumn((int)ESpectrumId.telluric, 2000 + i, mid, len, str, str, 270, Brushes.Ivory);
                             ann.TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom;
                             ann.TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Right;
                             ann.Selectable = false;
@@ -567,36 +567,36 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
 
                 DisplayReferenceSpectrum();
 
-                if (bstate && uc_display.GetButton(1, out ToggleButton button_) == true)
+                if (bstate && uc_display.GetButton((int)ESpectrumId.Source, out ToggleButton button_) == true)
                 {
                     button_.IsChecked = state1;
                 }
-                if (bstate2 && uc_display.GetButton(2, out ToggleButton button2) == true)
+                if (bstate2 && uc_display.GetButton((int)ESpectrumId.Reference, out ToggleButton button2) == true)
                 {
                     button2.IsChecked = state2;
                 }
-                if (bstate3 && uc_display.GetButton(3, out ToggleButton button3) == true)
+                if (bstate3 && uc_display.GetButton((int)ESpectrumId.Response, out ToggleButton button3) == true)
                 {
                     button3.IsChecked = state3;
                 }
-                if (bstate4 && uc_display.GetButton(4, out ToggleButton button4) == true)
+                if (bstate4 && uc_display.GetButton((int)ESpectrumId.Response_smooth, out ToggleButton button4) == true)
                 {
                     button4.IsChecked = state4;
                 }
-                if (bstate5 && uc_display.GetButton(5, out ToggleButton button5) == true)
+                if (bstate5 && uc_display.GetButton((int)ESpectrumId.source_result, out ToggleButton button5) == true)
                 {
                     button5.IsChecked = state5;
                 }
 
-                if (bstatet && uc_display.GetButton(7, out ToggleButton buttont) == true)
+                if (bstatet && uc_display.GetButton((int)ESpectrumId.telluric, out ToggleButton buttont) == true)
                 {
                     buttont.IsChecked = statet;
                 }
-                if (bstateb && uc_display.GetButton(6, out ToggleButton buttonb) == true)
+                if (bstateb && uc_display.GetButton((int)ESpectrumId.balmer, out ToggleButton buttonb) == true)
                 {
                     buttonb.IsChecked = stateb;
                 }
-                if (bstateo && uc_display.GetButton(8, out ToggleButton buttonor) == true)
+                if (bstateo && uc_display.GetButton((int)ESpectrumId.order, out ToggleButton buttonor) == true)
                 {
                     buttonor.IsChecked = stateo;
                 }
@@ -625,12 +625,12 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             var lfin = spectrum.PixelLambdaEnd_Angstrom;
             var mid = (ldeb + lfin) / 2.0;
             var len = lfin - ldeb;
-            var ann = uc_display.SetAnnotationColumn(8, 3000 + order, mid, len, RallazoStrings.OrderNumber, "", 0, Brushes.Silver);
+            var ann = uc_display.SetAnnotationColumn((int)ESpectrumId.order, 3000 + order, mid, len, RallazoStrings.OrderNumber, "", 0, Brushes.Silver);
             OxyColor color = OxyColors.Silver;
             ann.Fill = OxyColor.FromArgb(100, color.R, color.G, color.B);            
             ann.Stroke = OxyColors.Transparent;
 
-            var label = uc_display.SetAnnotationAxialLine(8, 3500 + order, true, mid, 1, (LineStyle)11, false, RallazoStrings.OrderNumber, $"#{order}", false, brush_alternance? Brushes.Silver : Brushes.Transparent);
+            var label = uc_display.SetAnnotationAxialLine((int)ESpectrumId.order, 3500 + order, true, mid, 1, (LineStyle)11, false, RallazoStrings.OrderNumber, $"#{order}", false, brush_alternance? Brushes.Silver : Brushes.Transparent);
             label.TextLinePosition = 0.85;
             label.TextVerticalAlignment = OxyPlot.VerticalAlignment.Middle;
             label.TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Center;
@@ -657,7 +657,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                 {
                     string name = line_def.NAME;
                     Brush brush = ResponseEditorColors.C(125, 160, 238, 160);
-                    var ann = uc_display.SetAnnotationColumn(6, key, line_def.LINE, width, "Balmer", name, 270.0, brush);
+                    var ann = uc_display.SetAnnotationColumn((int)ESpectrumId.balmer, key, line_def.LINE, width, "Balmer", name, 270.0, brush);
                     ann.TextVerticalAlignment = OxyPlot.VerticalAlignment.Top;
                     ann.TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Right;
                     ann.Selectable = false;
@@ -683,7 +683,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
                 // requested. This relies on UpdateProcessParameters having set that window.
                 ref_spc.Bound(ResponseCalculatorParameters.Parameters[-1].CropThresholdLow, ResponseCalculatorParameters.Parameters[-1].CropThresholdHigh);
             }
-            uc_display.SetGroupedSpectrum(2, 500, ref_spc, label_reference.Content.ToString(), MilaVio.Common.Units.EAduUnit.Unknown, ResponseEditorColors.C(10, 10, 10));
+            uc_display.SetGroupedSpectrum((int)ESpectrumId.Reference, 500, ref_spc, label_reference.Content.ToString(), MilaVio.Common.Units.EAduUnit.Unknown, ResponseEditorColors.C(10, 10, 10));
         }
         
         /// <summary>
@@ -953,7 +953,7 @@ namespace MilaVio.Observation.Process.Step.CalibY.ResponseBuilder
             if (IsInitialized == false)
                 return;
 
-            if (uc_display.GetButton(8, out ToggleButton button_or) == true)
+            if (uc_display.GetButton((int)ESpectrumId.order, out ToggleButton button_or) == true)
             {
                 button_or.IsChecked = show;
             }
