@@ -188,7 +188,7 @@ namespace MilaVio.Img
                     }
                 }
 
-                Average = Sum / (double)Count;
+                Average = Sum / Count;
 
                 Array.Sort<T>(mediane);
                 // Mean holds the middle element of the sorted values, which is the median and not
@@ -324,7 +324,7 @@ namespace MilaVio.Img
             }
 
             // When the image capacity is NaN, 65535 is used for scaling instead.
-            int maxPixelAduCapacityInt = (int)UInt16.MaxValue;
+            int maxPixelAduCapacityInt = UInt16.MaxValue;
             if (!double.IsNaN(Image.MaxPixelAduCapacity))
                 maxPixelAduCapacityInt = (int)Image.MaxPixelAduCapacity;
             // Scales the mean gradient by area * capacity / total brightness, so a brighter image

@@ -94,7 +94,7 @@ namespace MilaVio.Img
             {
                 // Tick step for the spectral colour axis: the calibrated range divided by 600, at
                 // least 5 Å, e.g. 4000–7000 Å gives 5 and 4000–10000 Å gives 10.
-                double l_step = (double)System.Math.Max((profil.PixelLambdaEnd_Angstrom - profil.PixelLambdaStart_Angstrom) / 600, 5);
+                double l_step = System.Math.Max((profil.PixelLambdaEnd_Angstrom - profil.PixelLambdaStart_Angstrom) / 600, 5);
                 // Display specter
                 OxyplotModel.SetHorizontalAxisVisibleSpectralColor(l_step);
             }
