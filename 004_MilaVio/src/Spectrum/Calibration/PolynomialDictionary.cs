@@ -71,8 +71,7 @@ namespace MilaVio.Spectrum.Calibration
 
                 XmlDocument doc = RallazoXmlTools.CreateXmlDoc();
 
-                XmlNode node = (XmlNode)doc;
-                if (!WriteXml(node))
+                if (!WriteXml(doc))
                 {
                     result = false;
                 }
@@ -319,8 +318,7 @@ namespace MilaVio.Spectrum.Calibration
                 XmlDocument doc = new XmlDocument();
                 doc.Load(CONFIG_FILENAME);
 
-                XmlNode node = (XmlNode)doc;
-                if (!ReadXml(node))
+                if (!ReadXml(doc))
                 {
                     result = false;
                 }
