@@ -144,8 +144,7 @@ namespace MilaVio.Img.WorkingTools
 
         public string GetToolName()
         {
-            string toolName = "Smile tool";
-            return toolName;
+            return "Smile tool";
         }
 
         public void SetDataContext(RallazoImageAcq p_image, Observation.RallazoObservation p_obs)

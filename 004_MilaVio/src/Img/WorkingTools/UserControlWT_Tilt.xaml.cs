@@ -103,8 +103,7 @@ namespace MilaVio.Img.WorkingTools
 
         public string GetToolName()
         {
-            string toolName = "TiltTool";
-            return toolName;
+            return "TiltTool";
         }
 
         public void SetDataContext(RallazoImageAcq p_image, Observation.RallazoObservation p_obs)
