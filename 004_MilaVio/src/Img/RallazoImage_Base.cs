@@ -56,7 +56,7 @@ namespace MilaVio.Img
         }
         public virtual void Init(RallazoImage_Characteristics p_infos)
         {
-            var defaultValue = RallazoConstants_Units.InchSize_mm / 96;
+            var defaultValue = RallazoConstants_Units.InchSize_mm / RallazoConstants_Units.defaultPPP;
             this.Height = p_infos.Height;
             this.Width = p_infos.Width;
             var size = checked(this.Height * this.Width);
