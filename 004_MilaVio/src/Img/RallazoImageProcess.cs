@@ -423,8 +423,8 @@ namespace MilaVio.Img
 			if (start_pix == end_pix)
 				return;
 
-			double start_val = System.Convert.ToDouble(start_pix == 0 ? DATA[end_pix] : DATA[start_pix]);
-			double end_val = System.Convert.ToDouble(end_pix == DATA.Length ? DATA[start_pix] : DATA[end_pix]);
+			double start_val = start_pix == 0 ? DATA[end_pix] : DATA[start_pix];
+			double end_val = end_pix == DATA.Length ? DATA[start_pix] : DATA[end_pix];
 			// The line through (start_pix, start_val) and (end_pix, end_val) replaces the values
 			// from start_pix up to end_pix, leaving end_pix itself untouched.
 			double A = (end_val - start_val) / (end_pix - start_pix);
@@ -490,8 +490,8 @@ namespace MilaVio.Img
 
 			// NaN marks an end beyond the spectrum; a given intensity then replaces it by the
 			// value on the line between the two supplied points.
-			double val_start = (pix_start < 0 ? Double.NaN : System.Convert.ToDouble(DATA[start_pix]));
-			double val_end = (pix_end >= DATA.Length ? Double.NaN : System.Convert.ToDouble(DATA[end_pix]));
+			double val_start = (pix_start < 0 ? Double.NaN : DATA[start_pix]);
+			double val_end = (pix_end >= DATA.Length ? Double.NaN : DATA[end_pix]);
 			Common.Tools.RallazoLinearFunction predictVal = new Common.Tools.RallazoLinearFunction(start_ang, end_ang,
 				start_intensity, end_intensity);
 			if (!Double.IsNaN(start_intensity))
