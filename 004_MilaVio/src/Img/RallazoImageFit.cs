@@ -147,7 +147,7 @@ namespace MilaVio.Img {
 					// fails or none matched.
 					if(!success) {
 						RallazoLogger.LogInfo("using CSHarpFITIO for " + fileinfo.Name, LogLevel.Basic);
-						success = SelveNiaFitsMgr<T>.Save(this, fileinfo, overwrite);
+						success = CSharpFitsMgr<T>.Save(this, fileinfo, overwrite);
 					}
 				}
 				catch(Exception e) {
@@ -327,7 +327,7 @@ namespace MilaVio.Img {
 					if(m_fitsSource != FitsSource.CSharpFitsIO) {
 						RallazoLogger.LogInfo("FIT read failed, using CSharpFITIO for " + filename, LogLevel.Basic, false);
 					}
-					return SelveNiaFitsMgr<T>.Load(this, filename, traceError);
+					return CSharpFitsMgr<T>.Load(this, filename, traceError);
 				}
 			}
 			return success;

@@ -11,7 +11,7 @@ using MilaVio.Config;
 namespace MilaVio.Img
 {
     [ExcludeFromCodeCoverage]
-    internal class SelveNiaFitsMgr<T> where T : struct
+    internal class CSharpFitsMgr<T> where T : struct
     {
         #region save
 
