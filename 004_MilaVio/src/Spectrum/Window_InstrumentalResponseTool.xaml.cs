@@ -147,7 +147,7 @@ namespace MilaVio.Spectrum
         enum EImgId
         {
             /// <summary>
-            /// These values double as profile ids for the plot. SetProfilsGroups and RemoveImage(5)
+            /// These values double as profile ids for the plot. SetProfilsGroups and RemoveImage
             /// depend on the exact numbers.
             /// </summary>
             source = 1,
@@ -502,9 +502,8 @@ namespace MilaVio.Spectrum
             }
             else
             {
-                // Id 5 is EImgId.result. This drops a stale corrected spectrum when applying the
-                // curve fails.
-                ucImg.RemoveImage(5);
+                // This drops a stale corrected spectrum when applying the curve fails.
+                ucImg.RemoveImage((int)EImgId.result);
             }
 
             button_createRI.IsEnabled = true;
