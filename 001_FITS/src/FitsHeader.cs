@@ -506,7 +506,7 @@ namespace FITS
             // Negative BITPIX marks floating point, so only its magnitude gives the bits per
             // value. The long arithmetic keeps the product from overflowing before the range
             // check.
-            long bitCount = (long)byteCount * Math.Abs((long)key.KEYVAL_INT);
+            long bitCount = byteCount * Math.Abs((long)key.KEYVAL_INT);
 
             if (!ToDataSize(bitCount / 8, out byteCount))
                 return false;
