@@ -640,8 +640,8 @@ namespace MilaVio.Device.Camera
 							Image.m_header.SetKey("ROTATION", 90);
 						}
 
-						Image.m_header.SetKey("SENSOR_X", (int)this.CCDSizeX);
-						Image.m_header.SetKey("SENSOR_Y", (int)this.CCDSizeY);
+						Image.m_header.SetKey("SENSOR_X", this.CCDSizeX);
+						Image.m_header.SetKey("SENSOR_Y", this.CCDSizeY);
 
 						p_outResults.dtStarted = StartDate;
 						// The end time is derived from the duration the driver reports, not from

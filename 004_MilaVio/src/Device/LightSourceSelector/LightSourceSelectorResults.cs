@@ -16,7 +16,7 @@ namespace MilaVio.Device.LightSourceSelector
 
         protected override IDeviceResults CreateInstance()
         {
-            return (IDeviceResults)new LightSourceSelectorResults();
+            return new LightSourceSelectorResults();
         }
         public override IDeviceResults Duplicate()
         {

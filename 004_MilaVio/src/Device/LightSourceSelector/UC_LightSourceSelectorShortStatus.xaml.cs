@@ -16,7 +16,7 @@ namespace MilaVio.Device.LightSourceSelector
         {
             get
             {
-                return RallazoDeviceContext.Instance.LightSourceSelector as RallazoDevice_LightSourceSelector;
+                return RallazoDeviceContext.Instance.LightSourceSelector;
             }
         }
 

@@ -210,7 +210,7 @@ namespace MilaVio.Device.USIS
                     {
                         // A property defined by the sequence is locked unless the define
                         // checkboxes are shown, where the user can release it.
-                        if ((p as USIS_Property).IsDefinedInAcqusitionSequence && !_display_define_checkbox)
+                        if (p.IsDefinedInAcqusitionSequence && !_display_define_checkbox)
                             ctrl.IsEnabled = false;
                         else
                             ctrl.IsEnabled = true;
@@ -222,7 +222,7 @@ namespace MilaVio.Device.USIS
 
                         // Property names are the keys; two properties with the same name would
                         // make Add throw.
-                        m_dicUcProperties.Add((p as USIS_Property).Name, ctrl);
+                        m_dicUcProperties.Add(p.Name, ctrl);
                         grid_properties.Children.Add(ctrl);
                     }
                 }

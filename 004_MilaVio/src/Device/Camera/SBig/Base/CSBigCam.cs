@@ -170,7 +170,7 @@ namespace MilaVio.Device.Camera.SBig.Base
         private bool FindReadoutInfo(SBigDrv.READOUT_BINNING_MODE mode, out SBigDrv.ReadoutInfo info)
         {
             info = new SBigDrv.ReadoutInfo();
-            for (int i = 0; m_ccdInfo.readoutInfo != null && i < Math.Min((int)m_ccdInfo.readoutModes, m_ccdInfo.readoutInfo.Length); i++)
+            for (int i = 0; m_ccdInfo.readoutInfo != null && i < Math.Min(m_ccdInfo.readoutModes, m_ccdInfo.readoutInfo.Length); i++)
             {
                 if (m_ccdInfo.readoutInfo[i].mode == (ushort)mode)
                 {
