@@ -409,7 +409,7 @@ namespace MilaVio.Img
                     else if (val < 0)
                         val = 0;
 
-                    if (p_bmp.Format.BitsPerPixel == ((byte)32))
+                    if (p_bmp.Format.BitsPerPixel == 32)
                     {
                         *(src) = (byte)(val * arCoefBlue[j]);
                         src += 1;
@@ -422,7 +422,7 @@ namespace MilaVio.Img
                         src += 2;
 
                     }
-                    else if (p_bmp.Format.BitsPerPixel == ((byte)64))
+                    else if (p_bmp.Format.BitsPerPixel == 64)
                     {
                         *(ushort*)(src) = (ushort)(val * arCoefBlue[j]);
                         src += 2;
@@ -573,8 +573,8 @@ namespace MilaVio.Img
             {
                 PixelFormat pf = GetPixelFormat();
                 // A bitmap needs at least 1x1, so an empty image gets a single pixel.
-                int aduWidth = Width > 0 ? Width : (int)1;
-                int aduHeight = Height > 0 ? Height : (int)1;
+                int aduWidth = Width > 0 ? Width : 1;
+                int aduHeight = Height > 0 ? Height : 1;
                 p_outBmp = new WriteableBitmap(
                     aduWidth,
                     aduHeight,

@@ -127,7 +127,7 @@ namespace MilaVio.Img.WorkingTools
                             int bin_y = step_extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
 
                             this.ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(
-                                step_extraction.SpectrumArea / (double)bin_y,
+                                step_extraction.SpectrumArea / bin_y,
                                 Display.CurrentImage.Width));
                         }
                         break;
@@ -157,7 +157,7 @@ namespace MilaVio.Img.WorkingTools
                     {
                         int bin_y = paramProcessAlpy.Extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
                         ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(
-                            paramProcessAlpy.Extraction.SpectrumArea / (double)bin_y,
+                            paramProcessAlpy.Extraction.SpectrumArea / bin_y,
                             Display.CurrentImage.Width));
                     }
                 }
@@ -168,7 +168,7 @@ namespace MilaVio.Img.WorkingTools
                     {
                         int bin_y = paramProcessLisa.Extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
                         ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(
-                            paramProcessLisa.Extraction.SpectrumArea / (double)bin_y,
+                            paramProcessLisa.Extraction.SpectrumArea / bin_y,
                             Display.CurrentImage.Width));
                     }
                 }

@@ -125,7 +125,7 @@ namespace MilaVio.Img.WorkingTools {
                         // When the extraction area refers to unbinned pixels, it is divided by the
                         // vertical binning to match the displayed image rows.
                         int binning = extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
-                        ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(extraction.SpectrumArea / (double)binning, Display.CurrentImage.Width));
+                        ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(extraction.SpectrumArea / binning, Display.CurrentImage.Width));
                         break;
                     case ERallazoProcessType.Polarimetry:
                         ProcessParams_Polarimetry polarimetry = processParams as ProcessParams_Polarimetry;
@@ -142,14 +142,14 @@ namespace MilaVio.Img.WorkingTools {
                 ProcessParams_Alpy alpy = RallazoRunningContext.Instance.PARAMS_ALPY;
                 if (alpy != null) {
                     int binning = alpy.Extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
-                    ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(alpy.Extraction.SpectrumArea / (double)binning, Display.CurrentImage.Width));
+                    ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(alpy.Extraction.SpectrumArea / binning, Display.CurrentImage.Width));
                 }
             }
             else if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Lisa, this.Observation)) {
                 ProcessParams_Alpy lisa = RallazoRunningContext.Instance.PARAMS_LISA;
                 if (lisa != null) {
                     int binning = lisa.Extraction.IsBin1Reference ? Display.CurrentImage.BinningY : 1;
-                    ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(lisa.Extraction.SpectrumArea / (double)binning, Display.CurrentImage.Width));
+                    ObservationAreas.Add(RallazoAreaInt.CreateFromHorizontalArea(lisa.Extraction.SpectrumArea / binning, Display.CurrentImage.Width));
                 }
             }
             else if (RallazoRunningContext.Instance.IsContextType(ERallazoProcessType.Polarimetry, this.Observation)) {
