@@ -109,7 +109,7 @@ namespace MilaVio.Common.Tools.AuDela
             }
             // The output takes its characteristics from the reference image p_in, while its pixels
             // are resampled from p_tmp1.
-            p_out.Init((RallazoImage_Characteristics)p_in);
+            p_out.Init(p_in);
             bool flag2 = true;
             if (p_mode == ERegiTrans.TT_REGITRANS_NEVER)
             {
@@ -175,7 +175,7 @@ namespace MilaVio.Common.Tools.AuDela
                 p_outImg = new RallazoImageAcq();
                 return false;
             }
-            double num = 1.0 / ((double)oversampling);
+            double num = 1.0 / oversampling;
             double p_refResidualMinValue = double.MaxValue;
             // Each axis is searched from -p_delta/2 to +p_delta/2 in steps of 1/oversampling.
             // p_delta 1 with oversampling 4 gives 0, ±0.25, ±0.5, which is 5 values per axis and
@@ -225,7 +225,7 @@ namespace MilaVio.Common.Tools.AuDela
                     // The same index is used for the translated image and the comparison image. It
                     // is built as column times Height plus row.
                     int index = (i * p_imgToTranslate.Height) + j;
-                    num3 = (double)p_outImgTranslated.DATA[index] - (double)p_imgToCompare.DATA[index];
+                    num3 = p_outImgTranslated.DATA[index] - p_imgToCompare.DATA[index];
                     num += num3 * num3;
                     // Squared terms are never negative, so once the running sum passes the best
                     // value this shift can't win. Returning early skips the rest of the image
@@ -271,7 +271,7 @@ namespace MilaVio.Common.Tools.AuDela
             rallazoImg = p_img1.GetSubImage(area);
             p_img = p_img2.GetSubImage(area);
             RallazoImageAcq p_outImgTranslated = new RallazoImageAcq(rallazoImg);
-            double num = 1.0 / ((double)oversampling);
+            double num = 1.0 / oversampling;
             double p_refResidualMinValue = double.MaxValue;
             double p_refResMinVal_TransX = 0.0;
             double p_refResMinVal_TransY = 0.0;

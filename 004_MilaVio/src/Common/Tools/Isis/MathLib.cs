@@ -208,7 +208,7 @@ namespace MilaVio.Common.Tools.Isis
 
         private double intPower(double x, int const_val)
         {
-            return Math.Pow(x, (double)const_val);
+            return Math.Pow(x, const_val);
         }
 
 
@@ -244,7 +244,7 @@ namespace MilaVio.Common.Tools.Isis
                         sum = 0;
                         for (s = 0; s <= K - 1; s++)
                         {
-                            sum = sum + a[(int)s, (int)K] * a[(int)s, (int)i];
+                            sum = sum + a[(int)s, K] * a[(int)s, i];
                         }
                         double T;
                         T = a[K, i] - sum;
@@ -272,19 +272,19 @@ namespace MilaVio.Common.Tools.Isis
             {
                 sum = 0;
                 for (s = 0; s <= K - 1; s++)
-                    sum = sum + a[(int)s, (int)K] * b[(int)s];
+                    sum = sum + a[(int)s, K] * b[(int)s];
                 double dsum = sum;
 
-                b[(int)K] = (b[(int)K] - dsum) / a[K, K];
+                b[K] = (b[K] - dsum) / a[K, K];
             }
 
             for (i = 0; i < order; i++)
             {
                 K = order - i - 1;
-                b[(int)K] = b[(int)K] / a[K, K];
-                double dummy = -b[(int)K];
+                b[K] = b[K] / a[K, K];
+                double dummy = -b[K];
                 for (s = 0; s <= K - 1; s++)
-                    b[(int)s] = b[(int)s] + dummy * a[(int)s, (int)K];
+                    b[(int)s] = b[(int)s] + dummy * a[(int)s, K];
             }
 
             return (0);
@@ -758,7 +758,7 @@ namespace MilaVio.Common.Tools.Isis
 
                 do
                 {
-                    j = (int)(k + i) >> 1;
+                    j = (k + i) >> 1;
 
                     if (u < x[j - 1])
                     {

@@ -45,11 +45,11 @@ namespace MilaVio.Common.Tools.Isis
             {
                 double j = i - a;
                 gauss[i] = Math.Exp((j * j) / c);
-                b += (double)gauss[i];
+                b += gauss[i];
             }
             for (int k = 0; k < ngauss; k++)
             {
-                gauss[k] = (double)(((1.0 / b)) * (double)gauss[k]);
+                gauss[k] = ((1.0 / b)) * gauss[k];
             }
             double[] lfyi = new double[n];
             for (int l = 0; l < n; l++)
