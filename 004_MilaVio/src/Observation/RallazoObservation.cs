@@ -579,7 +579,7 @@ namespace MilaVio.Observation
             header.SetKey("BSS_INST", this.Context.Instrument.Name);
             header.SetKey("BSS_COSM", "none");
             header.SetKey("BSS_TELL", "none");
-            header.SetKey("BSS_VHEL", (Int32)0);
+            header.SetKey("BSS_VHEL", 0);
             header.SetKey("BSS_NORM", "none");
             header.SetKey("GEO_LONG", this.Context.Site.Longitude.Degrees);
             header.SetKey("GEO_LAT", this.Context.Site.Latitude.Degrees);

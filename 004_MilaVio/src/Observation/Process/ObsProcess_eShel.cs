@@ -1231,7 +1231,7 @@ namespace MilaVio.Observation.Process
             {
                 ProcessStepResults_OrderDetection po = new ProcessStepResults_OrderDetection(arPoint[i]);
 
-                if (!ProcessStep_OrdersDetection.TrackOrder(imgDebinned, (Int32)bin, arPoint, i, ParamsEshel.Orders.Detection.NextPointHeightSearch, ParamsEshel.Orders.Detection.BoundsDetectionCoefficient, ParamsEshel.Orders.Detection.NextPointYOffsetTolerance, out po))
+                if (!ProcessStep_OrdersDetection.TrackOrder(imgDebinned, bin, arPoint, i, ParamsEshel.Orders.Detection.NextPointHeightSearch, ParamsEshel.Orders.Detection.BoundsDetectionCoefficient, ParamsEshel.Orders.Detection.NextPointYOffsetTolerance, out po))
                 {
                     success_true = false;
                 }

@@ -162,11 +162,11 @@ namespace MilaVio.Observation.Process.Step.CalibXeShel
             // Wavelength bounds are evaluated a further margin inside the restricted range, 110
             // and 1889 in the example above, so the lines chosen stay clear of the edges.
             result.FullRange.MinLambda = CalibX_auto.polynome(
-                (double)(firstPixel + marginPixels),
+                firstPixel + marginPixels,
                 result.LimitedRange.PixelToLambdaCoefficients);
 
             result.FullRange.MaxLambda = CalibX_auto.polynome(
-                (double)(lastPixel - marginPixels),
+                lastPixel - marginPixels,
                 result.LimitedRange.PixelToLambdaCoefficients);
 
             result.FullRange.ReferenceLine_lambda

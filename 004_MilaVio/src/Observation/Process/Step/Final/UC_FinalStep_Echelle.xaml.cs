@@ -132,7 +132,7 @@ namespace MilaVio.Observation.Process.Step.Final
 								    ERallazoProcessStep.echelleFinal);
 
 			ProcessStepParams_Final_Echelle parameters
-													= process.ParamsEshel.Final as ProcessStepParams_Final_Echelle;
+													= process.ParamsEshel.Final;
 
 			checkbox_merging.IsChecked				= parameters.Merge;
 			label_merge_file.IsEnabled				= label_merging_filename.IsEnabled
@@ -321,7 +321,7 @@ namespace MilaVio.Observation.Process.Step.Final
 											= merge;
 
 			ProcessStepParams_Final_Echelle parameters
-											= ((ObsProcess_eShel)Commons.UiContext.Observation.Process).ParamsEshel.Final as ProcessStepParams_Final_Echelle;
+											= ((ObsProcess_eShel)Commons.UiContext.Observation.Process).ParamsEshel.Final;
 			// Only a real change of the merge option resets the final-step status, saves the
 			// observation and notifies listeners, so repeated clicks on the same state do nothing.
 			if (parameters.Merge			!= merge)

@@ -212,7 +212,7 @@ namespace MilaVio.Observation.Process.Step.OrdersDetection
 
             process_eshel.ParamsEshel.CalibrationDetection = m_ucwtOrders.ProcessEshel.ParamsEshel.CalibrationDetection.Duplicate() as ProcessStepParams_CalibrationDetection_eShel;
 
-            process_eshel.ResultsEshel.Orders = m_ucwtOrders.ResultsOrdersDetection.Duplicate() as ProcessStepResults_Orders;
+            process_eshel.ResultsEshel.Orders = m_ucwtOrders.ResultsOrdersDetection.Duplicate();
 
             // Resetting the status marks the detection as needing a recompute after the parameters
             // change.

@@ -188,7 +188,7 @@ namespace MilaVio.Observation.Process.Step.Stack
             ProcessExecContext ctxt;
             if (Commons.UiContext.Observation.Process.ProcessIdentifier.IsEchelle())
             {
-                ProcessParams prmstk = po.Params as ProcessParams;
+                ProcessParams prmstk = po.Params;
 
                 ObsProcess_eShel po_eShel = Commons.UiContext.Observation.Process as ObsProcess_eShel;
 
@@ -205,7 +205,7 @@ namespace MilaVio.Observation.Process.Step.Stack
             else
             {
                 // The -1 image index here selects the whole basket.
-                ctxt = ProcessExecContext.GetContext(ERallazoProcessStep.stack, Basket.BasketImageId.GetId((po.Params as ProcessParams).BASKET_IMAGE_ID.Basket_Id, -1));
+                ctxt = ProcessExecContext.GetContext(ERallazoProcessStep.stack, Basket.BasketImageId.GetId(po.Params.BASKET_IMAGE_ID.Basket_Id, -1));
             }
             
             try
@@ -246,7 +246,7 @@ namespace MilaVio.Observation.Process.Step.Stack
         private void button_ComputeClicked(Object sender, BasketImageEventArgs e)
         {
             ObsProcess po = Commons.UiContext.Observation.GetComputeProcess();
-            ProcessParams prmstk = po.Params as ProcessParams;
+            ProcessParams prmstk = po.Params;
 
             // A copy is stored so later changes to the event's ID do not reach the running
             // process.
