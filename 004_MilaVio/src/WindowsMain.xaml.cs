@@ -159,7 +159,7 @@ namespace MilaVio
                 }
             }
 
-            Icon = (System.Windows.Media.ImageSource)RallazoRunningContext.IconApp;
+            Icon = RallazoRunningContext.IconApp;
 
             //icon for devices windows
             foreach (IWindow_Device l_w in m_dicDeviceWindows.Values)
@@ -167,7 +167,7 @@ namespace MilaVio
                 l_w.Icon = RallazoRunningContext.IconApp;
             }
 
-            m_winCrop.Icon = (System.Windows.Media.ImageSource)RallazoRunningContext.IconApp;
+            m_winCrop.Icon = RallazoRunningContext.IconApp;
 
             // main window position
             this.Left = RallazoConfig.INSTANCE.WindowsMain_Left;
@@ -489,7 +489,7 @@ namespace MilaVio
                 if (m_winSequenceEditor == null)
                 {
                     m_winSequenceEditor = RallazoRunningContext.Instance.WinSeqsEditor;
-                    m_winSequenceEditor.Icon = (System.Windows.Media.ImageSource)RallazoRunningContext.IconApp;
+                    m_winSequenceEditor.Icon = RallazoRunningContext.IconApp;
                 }
 
                 if (m_winSequenceEditor.IsVisible == false)

@@ -14,7 +14,7 @@ namespace MilaVio.Resources.Style
 
             // Splits the control's width evenly between its items; an empty tab control divides by
             // zero and gives Infinity.
-            var width = tab.ActualWidth / (double)tab.Items.Count;
+            var width = tab.ActualWidth / tab.Items.Count;
 
             // Keeps 2 units per tab for borders, floored at 0: 302 wide with 3 items gives 98.67.
             return Math.Max(0, width - 2);

@@ -232,7 +232,7 @@ namespace MilaVio.Spectrum.Calibration
             }
 
             // Removal uses names, so Init is needed afterwards to rebuild the list items.
-            foreach (ui_list_item selected in this.listview_library.SelectedItems as System.Collections.IList)
+            foreach (ui_list_item selected in this.listview_library.SelectedItems)
             {
                 Library.Remove(selected.Name);
             }
