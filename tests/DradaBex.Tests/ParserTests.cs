@@ -48,4 +48,17 @@ public class ParserTests
         Assert.True(blob.DecompressBLOB(out var bytes));
         Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
     }
+
+    [Fact]
+    public void SetNumberWithoutSendStoresTheValueOnly()
+    {
+        var device = new DradaBex.Device.IndiDeviceBase { Name = "D" };
+        var sent = new List<string>();
+        device.MessageToSend += (s, m) => sent.Add(m);
+        device.SetNumber("CCD_BINNING", "HOR_BIN", 2, send: false);
+        Assert.Equal(2, device.GetNumber("CCD_BINNING", "HOR_BIN"));
+        Assert.Empty(sent);
+        device.SetNumber("CCD_BINNING", "HOR_BIN", 3);
+        Assert.Contains(">3</oneNumber>", Assert.Single(sent));
+    }
 }

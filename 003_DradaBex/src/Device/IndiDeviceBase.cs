@@ -225,7 +225,8 @@ namespace DradaBex.Device
        
         /// <summary>
         /// A missing vector is created with only its name set, and the new value is then stored
-        /// locally before the message is built. A known member keeps its limits and format.
+        /// locally before the message is built. A known member keeps its limits and format. With
+        /// send false the value is only stored, and no message is raised.
         /// </summary>
         public void SetNumber(string vector_name, string property_name, double value, bool send = true) 
         {
@@ -251,7 +252,7 @@ namespace DradaBex.Device
                 }
                 var val = new XElement("newNumberVector", new XAttribute("device", this.Name), new XAttribute("name", v.Name), nnvs).ToString();
                 var e = MessageToSend;
-                if (e != null) e(this, val);
+                if (e != null && send) e(this, val);
             }
         }
         public bool GetNumberVector(string vector_name, out INumberVectorProperty vector)
