@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using DradaBex.Device;
 using DradaBex.IndiCom;
 using DradaBex.IProperties;
@@ -41,6 +43,27 @@ public class SimulatorTests : IClassFixture<IndiServer>
             Assert.Equal("indi_simulator_ccd", exec.text);
         }
         finally { manager.Stop(); }
+    }
+
+    [Fact]
+    public void StartAfterStartAsyncWaitsForItsOwnAnswer()
+    {
+        // A listener that queues one connection and leaves the next one unanswered.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start(0);
+        int port = ((IPEndPoint)silent.LocalEndpoint).Port;
+        using var queued = new TcpClient();
+        queued.Connect(IPAddress.Loopback, port);
+        var manager = new IndiManager();
+        try
+        {
+            manager.StartAsync("127.0.0.1", m_server.Port);
+            Assert.True(Wait.Until(() => manager.Devices.ContainsKey(Ccd)));
+            // The answer to the first start is not taken for this one.
+            Assert.False(manager.Start("127.0.0.1", port, 1, out var status));
+            Assert.Equal("No answer", status?.ErrorInfo.Message);
+        }
+        finally { manager.Stop(); silent.Stop(); }
     }
 
     [Fact]

@@ -117,6 +117,9 @@ namespace DradaBex.IndiCom
 
             TextToSend += TcpManager.SendText;
 
+            // A result left signaled by an earlier start (StartAsync, or a wait that timed out)
+            // must not answer for this one.
+            m_waitComStartStatus.Reset();
             TcpManager.Start(address, port, wait_s, this, DebugLogFilename);
 
             if (wait_s > 0)
