@@ -189,10 +189,14 @@ namespace DradaBex.IndiCom
             {
                 duration = (int)(DateTime.Now - starting).TotalMilliseconds;
 
-                if (Devices.ContainsKey(id))
+                // The read thread adds devices and Stop clears them under m_lock.
+                IndiDeviceBase device;
+                lock (m_lock)
+                    Devices.TryGetValue(id, out device);
+                if (device != null)
                 {
                     // Must be created explicitly for its properties to be saved into the .xml
-                    camera = new IndiCCD { DeviceBase = Devices[id] };
+                    camera = new IndiCCD { DeviceBase = device };
                     if ( camera != null )
                     {
                         camera.EnableBLOB(true); // Default state 
