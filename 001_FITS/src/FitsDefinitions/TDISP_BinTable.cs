@@ -53,7 +53,7 @@ namespace FITS.FitsDefinitions
                     result = (int)value;
                     break;
                 case TFORM_BinTable.TYPE.Array64:
-                    result = (int)value;
+                    result = (long)value;
                     break;
                 case TFORM_BinTable.TYPE.Bit:
                     result = (byte)value;
@@ -104,7 +104,7 @@ namespace FITS.FitsDefinitions
                     result = (int)value;
                     break;
                 case TFORM_BinTable.TYPE.Array64:
-                    result = (int)value;
+                    result = (long)value;
                     break;
                 case TFORM_BinTable.TYPE.Bit:
                     result = (byte)value;
