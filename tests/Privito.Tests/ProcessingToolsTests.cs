@@ -74,6 +74,18 @@ public class ProcessingToolsTests
         Assert.Equal((4, 34, 3, 27), (crop.Left, crop.Right, crop.Bottom, crop.Top));
     }
 
+    /// <summary>Update clips a 40x30 area inward on every side: a higher top is kept at 29, a lower one taken.</summary>
+    [Fact]
+    public void Area_update_clips_every_border_inward()
+    {
+        var area = new RallazoAreaInt();
+        area.Init(40, 30);
+        area.Update(2, 45, 35, -1);
+        Assert.Equal((2, 39, 0, 29), (area.Left, area.Right, area.Bottom, area.Top));
+        area.Update(3, 37, 25, 1);
+        Assert.Equal((3, 37, 1, 25), (area.Left, area.Right, area.Bottom, area.Top));
+    }
+
     /// <summary>
     /// Optimal extraction of a 20x10 frame over rows 400 to 500 (the default area, past its top) fails and builds no
     /// spectrum, while rows 2 to 8 give one 20 pixels wide (ProcessStep_Extraction is internal).

@@ -129,8 +129,8 @@ namespace MilaVio.Common.Units
 		/// </summary>
 		public void UpdateLeft(Int32 p_left)
 		{
-			// Left, Top and Bottom only ever grow and Right only ever shrinks, so repeated calls
-			// never lower Left. Calling Update with smaller values leaves those borders unchanged.
+			// Left and Bottom only ever grow and Right and Top only ever shrink, so repeated calls
+			// clip the area inward. Calling Update with values outside it leaves those borders unchanged.
 			if (this.Left < p_left)
 				this.Left = p_left;
 		}
@@ -147,7 +147,7 @@ namespace MilaVio.Common.Units
 		/// </summary>
 		public void UpdateTop(Int32 p_top)
 		{
-			if (this.Top < p_top)
+			if (this.Top > p_top)
 				this.Top = p_top;
 		}
 		/// <summary>
