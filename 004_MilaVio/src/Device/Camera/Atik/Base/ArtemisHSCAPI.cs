@@ -138,11 +138,11 @@ namespace MilaVio.Device.Camera.Atik.Base
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern float ArtemisExposureTimeRemaining(IntPtr hCam);
 		/// <summary>
-		/// When the return type is string, the runtime marshals the returned native pointer into a
-		/// managed string and frees that pointer with CoTaskMemFree.
+		/// The returned text is owned by the driver, so it comes back as a pointer that the public
+		/// wrapper copies into a managed string without freeing it.
 		/// </summary>
-		[DllImport("ArtemisHSC.dll", SetLastError = true)]
-		public static extern string ArtemisLastStartTime(IntPtr hCam);
+		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisLastStartTime", SetLastError = true)]
+		private static extern IntPtr _ArtemisLastStartTime(IntPtr hCam);
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern int ArtemisLastStartTimeMilliseconds(IntPtr hCam);
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
@@ -299,6 +299,11 @@ namespace MilaVio.Device.Camera.Atik.Base
 		public static IntPtr ArtemisConnect(int Device)
 		{
 			return ArtemisHSCAPI._ArtemisConnect(Device);
+		}
+
+		public static string ArtemisLastStartTime(IntPtr hCam)
+		{
+			return Marshal.PtrToStringAnsi(ArtemisHSCAPI._ArtemisLastStartTime(hCam));
 		}
 
 		/// <summary>
