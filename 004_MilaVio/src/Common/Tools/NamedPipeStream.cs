@@ -32,7 +32,7 @@ namespace MilaVio.Common.Tools
                                     : p_mode == ServerMode.OutboundOnly ? PipeDirection.Out
                                     : PipeDirection.InOut;
             return new NamedPipeStream(new NamedPipeServerStream(p_pipeName, direction, NamedPipeServerStream.MaxAllowedServerInstances,
-                PipeTransmissionMode.Byte, PipeOptions.Asynchronous));
+                PipeTransmissionMode.Message, PipeOptions.Asynchronous));
         }
 
         /// <summary>
@@ -50,6 +50,8 @@ namespace MilaVio.Common.Tools
         }
 
         public bool IsConnected { get { return m_pipe.IsConnected; } }
+
+        public bool IsMessageComplete { get { return m_pipe.IsMessageComplete; } }
 
         public void Disconnect()
         {

@@ -188,8 +188,8 @@ namespace MilaVio.Common.Tools
                             Buffer.BlockCopy(buffer, 0, p_outData, tempData.Length, bytesRead);
                         }
 
-                        // Loop until done reading.
-                    } while (bytesRead >= buffer.Length);
+                        // Loop until the whole message is read.
+                    } while (!m_pipeStream.IsMessageComplete);
 
                     return true;
                 }
