@@ -68,9 +68,9 @@ namespace MilaVio.Algorithms.AutomaticCalibration.UI
             {
                 foreach (LineAssociationData line in Result.Combination.Lines)
                 {
-                    // When "only associated" is checked, no rows are added in either branch, so
-                    // the list stays empty.
-                    if (!onlyAssociated)
+                    // When "only associated" is checked, only lines matched to a detected line
+                    // (Distance no longer MaxValue) are added.
+                    if (!onlyAssociated || line.Distance < Double.MaxValue)
                     {
                         UiIdentificationResult associatedLine = new UiIdentificationResult();
                         associatedLine.Index = i++;
