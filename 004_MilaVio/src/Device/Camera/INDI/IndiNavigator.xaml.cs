@@ -108,7 +108,7 @@ namespace MilaVio.Device.Camera.INDI
             this.listbox_devices.Items.Clear();
             foreach (var item in this.Device)
             {
-                if (!this.FilterCameraOnly)
+                if (!this.FilterCameraOnly || item.GetNumberVector("CCD_EXPOSURE", out _))
                 {
                     var itemUi = new ListBoxItem() { Content = item.Name, DataContext = item };
                     int index = this.listbox_devices.Items.Add(itemUi);
