@@ -142,8 +142,9 @@ namespace MilaVio.Device.Camera.INDI
             listbox_devices.Items.Clear();
             foreach (IndiDeviceBase item in Device)
             {
-                // When FilterCameraOnly is true, no device is added, so the list stays empty.
-                if (!FilterCameraOnly)
+                // When FilterCameraOnly is true, only devices with a CCD_EXPOSURE vector (cameras)
+                // are added.
+                if (!FilterCameraOnly || item.GetNumberVector("CCD_EXPOSURE", out _))
                 {
                     var b = new ListBoxItem()
                     {
