@@ -108,8 +108,8 @@ namespace MilaVio.Observation.Process.Step.Final
 
 			RallazoObservation observation				= Commons.UiContext.Observation;
 
-			ObsProcess_eShel process				= (ObsProcess_eShel)observation.Process;
-			ProcessResults_Echelle results			= process.Results as ProcessResults_Echelle;
+			ObsProcess_eShel process				= observation.Process as ObsProcess_eShel;
+			ProcessResults_Echelle results			= process?.Results as ProcessResults_Echelle;
 
 			FileInfo fiPreviousStep;
 			FileInfo fiRootName;
@@ -130,6 +130,8 @@ namespace MilaVio.Observation.Process.Step.Final
 									basket.Header.Name, fiPreviousStep, /*PreviousStepOk*/true, 
 														fiRootName	  ,	/*RootNameAccess*/true,
 								    ERallazoProcessStep.echelleFinal);
+			// Only echelle processes have the merge option.
+			if (process is null) return;
 
 			ProcessStepParams_Final_Echelle parameters
 													= process.ParamsEshel.Final;
