@@ -294,6 +294,7 @@ namespace MilaVio
       private void button_automatic_Click_1(object sender, RoutedEventArgs e)
       {
         // The same automatic control instance is reused, so its state survives between visits.
+        ucGeometryAuto.SetSource(OBSERVATION);
         ClientFrame.Content = ucGeometryAuto;
       }
       //###############################################################################################################################

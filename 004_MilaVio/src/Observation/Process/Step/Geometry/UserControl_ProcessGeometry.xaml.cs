@@ -241,6 +241,7 @@ namespace MilaVio.Observation.Process.Step.Geometry
 
         private void button_automatic_Click_1(object sender, RoutedEventArgs e)
         {
+            ucGeometryAuto.SetSource(this.Commons.UiContext.Observation);
             this.Commons.Viewer.Content = ucGeometryAuto;
         }
 
