@@ -73,6 +73,7 @@ namespace MilaVio.Observation.Process.Step.Polarimetry
         public void SetContext (UiContext_Observation context, object basket)
             {
             this.Commons.UiContext = context;
+            this.OBSERVATION = context.Observation;
 
             this.DataContext = basket;
 
