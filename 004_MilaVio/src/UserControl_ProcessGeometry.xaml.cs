@@ -199,15 +199,15 @@ namespace MilaVio
       //###############################################################################################################################
       private void Compute(EnumRallazoImageClass basket, int index)
       {
+        ObsProcess process = OBSERVATION.GetComputeProcess(true);
+        // When the process refuses to start, nothing runs and the fields keep the values of the
+        // run in progress.
+        if (!process.StartProcess())
+          return;
         // The worker and the completion handler read these fields, so they must be set before the
         // worker starts.
         m_runBasketClass = basket;
         m_runImgIndex = index;
-        ObsProcess process = OBSERVATION.GetComputeProcess(true);
-        // When the process refuses to start, nothing runs and the fields keep the values just
-        // written.
-        if (!process.StartProcess())
-          return;
         BackgroundWorker bw = new BackgroundWorker();
         bw.DoWork += Compute;
         bw.RunWorkerCompleted += ProcessFinished;
