@@ -16,6 +16,7 @@ using MilaVio.Observation.Process.Results;
 using MilaVio.Observation.Process.Step.CalibX;
 using MilaVio.Observation.Process.Step.CalibXeShel;
 using MilaVio.Common.Tools;
+using MilaVio.Common.Log;
 using System.Threading;
 
 namespace MilaVio.Observation.Process.Step.CalibrationDetection
@@ -288,11 +289,11 @@ namespace MilaVio.Observation.Process.Step.CalibrationDetection
                         else for (int index = 0; index < single_results.ReferenceLine_Identified_Pixel.Length; index++) ucProfil.SetAnnotationAxialLine(lines_button_id, possible_ui_buttons_index++, true, single_results.ReferenceLine_Identified_Pixel[index] - 1, -1, LineStyle.Dash, true, RallazoStrings.UC_CalibX_eShel_Advance_LinesFound, single_results.ReferenceLine_lambda_found[index].ToString("0.###"), false, Brushes.LightSkyBlue);
                     }
                 }
-                // An exception raised anywhere above is swallowed, so a partial display can remain
+                // An exception raised anywhere above is logged, and a partial display can remain
                 // on screen.
                 ucProfil.uc_display_curve.OxyplotModel.RefreshDisplay();
             }
-            catch { }
+            catch (Exception ex) { RallazoLogger.LogError("UI Display error: " + ex.Message, LogLevel.Basic, false); }
         }
 
         #region callbacks
