@@ -230,11 +230,6 @@ namespace MilaVio.Observation.Process.Extraction
 
 		private void button_compute_Click(EnumRallazoImageClass basket, int index)
 		{
-            // ProcessFinished reads these fields to choose the basket and output file, so they
-            // always describe the latest run started.
-            m_runBasketClass = basket;
-            m_runImgIndex = index;
-
 			// StartProcess is paired with EndProcess at the end of Compute; on failure no worker
 			// starts.
 			ObsProcess process = OBSERVATION.GetComputeProcess(true);
@@ -244,6 +239,10 @@ namespace MilaVio.Observation.Process.Extraction
 			{
 				return;
 			}
+            // ProcessFinished reads these fields to choose the basket and output file, so they
+            // always describe the latest run started.
+            m_runBasketClass = basket;
+            m_runImgIndex = index;
 
 			//on avance dans un autre thread
             BackgroundWorker _worker = new BackgroundWorker();
