@@ -5,6 +5,7 @@ using MilaVio.Common.Com;
 using MilaVio.Common.Context;
 using MilaVio.Device;
 using MilaVio.Device.Camera;
+using MilaVio.Device.LightSourceSelector.eShelCalibration;
 using MilaVio.Device.LightSourceSelector.eShelCalibration.eShelPF0012;
 using MilaVio.Device.LightSourceSelector.NullLightSourceSelector;
 using MilaVio.Device.Rotator;
@@ -134,6 +135,14 @@ public class DevicesAndSequencesTests
         ((ConnexionParameters_SerialPort)item.ConnexionParameters).Port = "/dev/privito-no-such-port";
         Assert.False(unit.Connect(item));
         Assert.False(unit.Connected);
+    }
+
+    /// <summary>An action of the eShel calibration unit is named as its settings panel labels it: the mirror or its lamp.</summary>
+    [Fact]
+    public void EshelCalibrationActionsAreNamedAfterTheirMirrorOrLamp()
+    {
+        Assert.Equal("Mirror", new eshelCalibration_Action().Name());
+        Assert.Equal("Thorium", new eshelCalibration_Action(EnumEshelCalibration_Action.Thorium).Name());
     }
 
     /// <summary>A sequence item saved with a second camera reads into that camera's own identifier; new camera params stay on camera 1.</summary>

@@ -21,21 +21,20 @@ namespace MilaVio.Device.eShelCalibration
         public eshelCalibration_Action(EnumEshelCalibration_Action sourceType) : base(sourceType) { }
 
         /// <summary>
-        /// Each action maps to an image class label: Led shows Object, Mirror shows Dark, Thorium
-        /// shows Calibration and Tungsten shows Flat.
+        /// Each action shows the name of its mirror or lamp: LED, Mirror, Thorium or Tungsten.
         /// </summary>
         public override string Name()
         {
             string name = "";
             switch (Value)
             {
-                case EnumEshelCalibration_Action.Led: name = RallazoStrings.ERallazoImageClass_Object;
+                case EnumEshelCalibration_Action.Led: name = "LED";
                     break;
-                case EnumEshelCalibration_Action.Mirror: name = RallazoStrings.ERallazoImageClass_Dark;
+                case EnumEshelCalibration_Action.Mirror: name = RallazoStrings.UC_eShelCalib_Mirror;
                     break;
-                case EnumEshelCalibration_Action.Thorium: name = RallazoStrings.ERallazoImageClass_Calibration;
+                case EnumEshelCalibration_Action.Thorium: name = "Thorium";
                     break;
-                case EnumEshelCalibration_Action.Tungsten: name = RallazoStrings.ERallazoImageClass_Flat;
+                case EnumEshelCalibration_Action.Tungsten: name = "Tungsten";
                     break;
             }
             // A value outside the four cases gives an empty name.

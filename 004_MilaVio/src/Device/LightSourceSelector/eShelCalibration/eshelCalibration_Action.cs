@@ -29,19 +29,19 @@ namespace MilaVio.Device.LightSourceSelector.eShelCalibration
             switch (this.Value)
             {
                 case EnumEshelCalibration_Action.Led:
-                    name = RallazoStrings.ERallazoImageClass_Object;
+                    name = "LED";
                     break;
 
                 case EnumEshelCalibration_Action.Mirror:
-                    name = RallazoStrings.ERallazoImageClass_Dark;
+                    name = RallazoStrings.UC_eShelCalib_Mirror;
                     break;
 
                 case EnumEshelCalibration_Action.Thorium:
-                    name = RallazoStrings.ERallazoImageClass_Calibration;
+                    name = "Thorium";
                     break;
 
                 case EnumEshelCalibration_Action.Tungsten:
-                    name = RallazoStrings.ERallazoImageClass_Flat;
+                    name = "Tungsten";
                     break;
             }
             return name;
