@@ -10,6 +10,7 @@ using MilaVio.Common.Tools.Isis;
 using MilaVio.Common.Units;
 using MilaVio.Img.GraphicalInterface;
 using MilaVio.Observation.Process.Params;
+using MilaVio.Observation.Process.Step.CalibX.Manual;
 using MilaVio.Resources.Localization;
 
 namespace MilaVio.Img.WorkingTools
@@ -166,6 +167,17 @@ namespace MilaVio.Img.WorkingTools
             var ar_XStart = new List<Double>(listbox_lineIdf.Items.Count);
             var ar_YStart = new List<Double>(listbox_lineIdf.Items.Count);
             var ar_Weights = new List<Double>(listbox_lineIdf.Items.Count);
+            foreach (ListBoxItem item in listbox_lineIdf.Items)
+            {
+                UC_ReferencePoint line = item.Content as UC_ReferencePoint;
+                if (line.LINE_IDENTIFIER.IsValid())
+                {
+                    // Pixels are one-based for the fit, as in the other calibration tools.
+                    ar_XStart.Add(line.LINE_IDENTIFIER.Pixel + 1);
+                    ar_YStart.Add(line.LINE_IDENTIFIER.WaveLength);
+                    ar_Weights.Add(1.0);
+                }
+            }
 
             // A polynomial of order n needs at least n + 1 reference points. For example, order 2
             // needs 3 points.
@@ -185,7 +197,7 @@ namespace MilaVio.Img.WorkingTools
             
             // fitPoly writes the coefficients into m_arCoefs and returns the residual through
             // sigma.
-            if(lib.fitPoly(ar_XStart.Count, order, ar_YStart.ToArray(), ar_XStart.ToArray(), ar_Weights.ToArray(), m_arCoefs, ref sigma))
+            if(lib.fitPoly(ar_XStart.Count, order, ar_XStart.ToArray(), ar_YStart.ToArray(), ar_Weights.ToArray(), m_arCoefs, ref sigma))
             {
                 SetCoefs(m_arCoefs);
             }
