@@ -75,8 +75,8 @@ namespace MilaVio.Observation.Output
             p_fi = new System.IO.FileInfo(RallazoRunningContext.Instance.Session.Folder?.ToString() + "\\" + RallazoFileDlg.GetValidFileName(Commons.UiContext.Observation.Name) + ".csv");
 
             PolarimetryCSV csvData = new PolarimetryCSV();
-            // False is returned only when the CSV data cannot be built; cancelling the dialog
-            // still returns true.
+            // False is returned when the CSV data cannot be built, the dialog is cancelled or the
+            // file cannot be saved.
             if (!csvData.Init(Commons.UiContext.Observation))
             {
                 return false;
@@ -84,10 +84,10 @@ namespace MilaVio.Observation.Output
 
             if (RallazoFileDlg.ShowDialog(false, RallazoFileDlg.Filter_CSV, true, p_fi.FullName, out p_fi))
             {
-                csvData.SaveToFile(p_fi.FullName, show);
+                return csvData.SaveToFile(p_fi.FullName, show);
             }
 
-            return true;
+            return false;
         }
 
         private void button_Export_Click(object sender, RoutedEventArgs e)
@@ -102,8 +102,7 @@ namespace MilaVio.Observation.Output
 
             if (ExportCSV(out fi, false))
             {
-                // Because a cancelled dialog still returns true, the editor can be started on the
-                // default path even when no file was saved.
+                // The editor is started only on a file that was saved.
                 System.Diagnostics.Process.Start(RallazoConfig.INSTANCE.LogExternalEditor, fi.FullName);
             }
         }
