@@ -2711,7 +2711,9 @@ namespace MilaVio.Observation.Process
                     tracer.Info(ERallazoProcessStep.echelleFinal, String.Format(RallazoStrings.ProcessStepComputed_Final_ZipCreated, fi_1.Name));
                 }
 
-                if (ParamsEshel.Final.Merge)
+                // Only a run over all orders writes the merged file; a run over one order leaves it
+                // as it is.
+                if (ParamsEshel.Final.Merge && context.Order.OrderAll)
                 {
                     double pixelLambdaStep = minPixelStep;
                     try
