@@ -2,6 +2,7 @@ using MilaVio.Algorithms.AutomaticCalibration.Parameters;
 using MilaVio.Algorithms.AutomaticCalibration.Process;
 using MilaVio.Algorithms.AutomaticCalibration.Process.Detection;
 using MilaVio.Common.Context;
+using MilaVio.Common.Log;
 using MilaVio.Img;
 using MilaVio.Observation;
 using MilaVio.Observation.Common;
@@ -10,6 +11,7 @@ using MilaVio.Observation.Process;
 using MilaVio.Observation.Process.Common;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Observation.Process.Step.CalibX;
+using MilaVio.Spectrum.Calibration;
 using Xunit;
 
 namespace Privito.Tests;
@@ -159,6 +161,33 @@ public class WavelengthCalibrationTests : SessionFolderTests
                 foreach (int x in new[] { 300, W / 2, 1700 })
                     Assert.Equal(Lambda(order, x), CalibX_auto.polynome(x - echelle.ResultsEshel.Orders[order].MinX + 1, calibration.PixelToLambdaCoefficients), d / order / 2);
             Assert.Equal(lamp.Keys, echelle.ResultsEshel.CalibrationX.Keys.Order());
+        }
+    }
+
+    /// <summary>
+    /// The set-line calibration whose stored polynomial is empty: the identity, shifted so that the line measured on the
+    /// lamp falls on its reference wavelength.
+    /// </summary>
+    [Fact]
+    public void Set_line_with_an_empty_stored_polynomial_puts_the_line_on_its_reference_wavelength()
+    {
+        var lamp = new RallazoImageProcess();
+        lamp.Init(100, 1);
+        for (int x = 0; x < 100; x++)
+            lamp.DATA[x] = 10 + 1000 * SyntheticFrames.Gauss(x, 50.3, 2);
+        var setLine = new ProcessStepParams_CalibrationX_SetLine { PolynomialId = "privito-tests-empty", SearchAreaStart = 40, SearchAreaEnd = 60, ReferenceLineWavelength = 6562.8 };
+        var parameters = new ProcessStepParams_CalibrationX_SingleOrder(EWavelengthCalibrationMethod.set_line, setLine, false);
+        PolynomialDictionary.INSTANCE[setLine.PolynomialId] = new double[0];
+        try
+        {
+            object[] args = { lamp, null, parameters, new RallazoLogger(), null, null, null };
+            Assert.True((bool)typeof(CalibX_auto).Assembly.GetType("MilaVio.Observation.Process.Step.CalibX.ProcessStepCalibX")
+                .GetMethod("GetCalibrationCoefficients_SetLine").Invoke(null, args));
+            Assert.Equal(6562.8, CalibX_auto.polynome((double)args[5], (double[])args[4]), 6);
+        }
+        finally
+        {
+            PolynomialDictionary.INSTANCE.Remove(setLine.PolynomialId);
         }
     }
 

@@ -115,17 +115,17 @@ namespace MilaVio.Observation.Process.Step.CalibX
             {
                 return false;
             }
-            // Only the constant term is shifted so the polynomial maps the measured position onto
-            // the reference wavelength, e.g. computed 6560.2 and reference 6562.8 give delta 2.6
-            // added to coefficient 0, keeping the dispersion unchanged.
-            double _computed_lambda = CalibX_auto.polynome(line_position, polynomial);
-            double delta = _set_line_parameters.ReferenceLineWavelength - _computed_lambda;
             // An empty polynomial becomes the identity lambda = x before the shift, so the result
             // is a pure offset.
             if(polynomial.Length == 0)
             {
                 polynomial = new double[] { 0, 1 };
             }
+            // Only the constant term is shifted so the polynomial maps the measured position onto
+            // the reference wavelength, e.g. computed 6560.2 and reference 6562.8 give delta 2.6
+            // added to coefficient 0, keeping the dispersion unchanged.
+            double _computed_lambda = CalibX_auto.polynome(line_position, polynomial);
+            double delta = _set_line_parameters.ReferenceLineWavelength - _computed_lambda;
             polynomial[0] = polynomial[0] + delta;
             tracer.LogText(new LogItemProcess(ERallazoProcessStep.calibX, string.Format(RallazoStrings.SetLineCalibrationCoefficients, RallazoConvert.PolynomialCoefficientsToString(polynomial, 2, polynomial.Length))));
             return true;
