@@ -339,6 +339,7 @@ namespace MilaVio.Observation.Process.Dispersion
                 {
                     string[] retVal = System.IO.File.ReadLines(file.FullName).ToArray();
                     int i = 0;
+                    CalibCoefs = new double[5];
 
                     foreach (string strPoly in retVal)
                     {
@@ -347,10 +348,9 @@ namespace MilaVio.Observation.Process.Dispersion
                         // whatever the user's locale is.
                         if (double.TryParse(strPoly, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out val))
                         {
-                            // Lines that do not parse are skipped, and values beyond the current
-                            // array length are dropped. If nothing has been computed yet the array
-                            // is empty, so nothing loads. Slots the file does not reach keep their
-                            // previous values.
+                            // Lines that do not parse are skipped, and values beyond the five
+                            // slots of an order-4 fit are dropped. Slots the file does not reach
+                            // stay 0.
                             if (i < CalibCoefs.Length)
                                 CalibCoefs[i++] = val;
                         }
