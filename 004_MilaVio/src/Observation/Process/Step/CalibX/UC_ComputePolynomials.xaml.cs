@@ -451,11 +451,12 @@ namespace MilaVio.Observation.Process.Step.CalibX
                 if (RallazoFileDlg.ShowDialog(true, RallazoFileDlg.Filter_All, false, RallazoRunningContext.Instance.Session.Folder.FullName + "\\", out file))
 				{
 					int i = 0;
+					CalibCoefs = new double[5];
 					foreach(string textData in File.ReadLines(file.FullName))
 					{	
 						double dataConverted;
-						// Non-numeric lines are skipped; values beyond the array length are
-						// ignored, and unread coefficients keep their old values.
+						// Non-numeric lines are skipped; values beyond the five slots of an
+						// order-4 fit are ignored, and unread coefficients stay 0.
 						if(double.TryParse(textData, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dataConverted))
 						{
 							if(i < CalibCoefs.Length) { CalibCoefs[i] = dataConverted; ++i; }

@@ -428,11 +428,11 @@ namespace MilaVio.Observation.Process.Step.CalibX.Manual
                 if (RallazoFileDlg.ShowDialog(true, RallazoFileDlg.Filter_All, false, RallazoRunningContext.Instance.Session.Folder.FullName + @"\", out FileInfo fi))
                 {
                     int cnt = 0;
+                    CalibCoefs = new double[5];
                     foreach (var line in File.ReadLines(fi.FullName))
                     {
-                        // Lines that do not parse are skipped. Values past the array length are
-                        // dropped, so at most CalibCoefs.Length coefficients are loaded. Before
-                        // the first compute the array is empty and nothing loads.
+                        // Lines that do not parse are skipped. Values past the five slots of an
+                        // order-4 fit are dropped, and slots the file does not reach stay 0.
                         if (double.TryParse(line, NumberStyles.Any, CultureInfo.InvariantCulture, out double value) && cnt < CalibCoefs.Length)
                             CalibCoefs[cnt++] = value;
                     }
