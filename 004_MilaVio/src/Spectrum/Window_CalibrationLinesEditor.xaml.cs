@@ -281,9 +281,8 @@ namespace MilaVio.Spectrum
             {
                 return;
             }
-            // Takes the stored set itself, not a copy, so later add or remove replaces its Lines
-            // array rather than editing it in place; the stored set is unchanged.
-            LineSetObservation = item.DataContext as LinesSet;
+            // Takes a copy of the stored set, so later add or remove leaves the stored set unchanged.
+            LineSetObservation = (item.DataContext as LinesSet).Duplicate();
             // Selecting item 0 again shows that the chosen set has become the observation's
             // working set.
             combobox_change_lines.SelectedIndex = 0;
