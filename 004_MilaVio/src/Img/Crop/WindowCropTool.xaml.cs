@@ -348,7 +348,7 @@ namespace MilaVio.Img.Crop
                         // crope it
                         image_acq.Crop(crop_area);
                         image_acq.Save(fi_target, false, false) ;
-                        new_basket.Add(fi_target.FullName);
+                        new_basket.Add(fi_target.Name);
 
                         Logger.Info(string.Format(RallazoStrings.WndCrop_FileAddedToObservation, fi_target.Name));
                     }
