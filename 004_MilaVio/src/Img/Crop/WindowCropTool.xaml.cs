@@ -614,7 +614,7 @@ namespace MilaVio.Img.Crop
             string target = (listbox_new_files.SelectedItem as ListBoxItem).Content as string ;
             FileInfo fi = (listbox_new_files.SelectedItem as ListBoxItem).DataContext as FileInfo ;
 
-            string fullname_target = fi.Directory.FullName + "\\" + target + fi.Extension ;
+            string fullname_target = RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + target + fi.Extension ;
 
             ShowFile(fullname_target) ;
         }
