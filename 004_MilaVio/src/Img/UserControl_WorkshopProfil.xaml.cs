@@ -653,10 +653,11 @@ namespace MilaVio.Img
                 }
 
                 // HDU numbering starts at 1 and is passed to Load as is.
-                int hdu = 1;
+                int hdu = 0;
                 string s = "";
                 foreach (var h in headers)
                 {
+                    hdu++;
                     string extname = "";
                     FitsKey fkey;
                     if (h.GetKey("EXTNAME", out fkey))
@@ -691,7 +692,7 @@ namespace MilaVio.Img
                             }
                             // The label combines file name, HDU number, EXTNAME and XTENSION. The
                             // loop stops at the first acceptable header.
-                            s = string.Format("{0} #{1} {2} {3}", fi.Name, hdu++, extname, xtension);
+                            s = string.Format("{0} #{1} {2} {3}", fi.Name, hdu, extname, xtension);
                             break;
                         }
                     }
