@@ -148,12 +148,21 @@ namespace MilaVio.Img
         }
 
         /// <summary>
-        /// Notifies with the stored Area; the text typed into the box is not parsed back into it.
+        /// Parses the four boxes back into Area (Right is Left plus Width, Bottom is Top minus
+        /// Height) and notifies; while any box does not hold an integer, nothing changes.
         /// </summary>
         private void textbox_workingArea_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!m_bLocalUpdate)
+            int left, top, width, height;
+            if (!m_bLocalUpdate && int.TryParse(textbox_workingAreaStartX.Text, out left) && int.TryParse(textbox_workingAreaStartY.Text, out top)
+                && int.TryParse(textbox_workingAreaWidth.Text, out width) && int.TryParse(textbox_workingAreaHeight.Text, out height))
+            {
+                Area.Left = left;
+                Area.Right = left + width;
+                Area.Top = top;
+                Area.Bottom = top - height;
                 NotifyAreaChanged();
+            }
         }
         #endregion // events handling
     }
