@@ -155,21 +155,25 @@ namespace MilaVio.Config
 
 
         /// <summary>
-        /// Every keystroke replaces the stored folder, so partial paths are stored while typing.
+        /// Every keystroke replaces the stored folder, so partial paths are stored while typing;
+        /// an empty box leaves the stored folder as it was.
         /// </summary>
         private void textbox_folderSession_TextChanged(object sender, TextChangedEventArgs e)
         {
-            RallazoConfig.INSTANCE.SessionDefaultFolder = new DirectoryInfo(textbox_folderSession.Text);
+            if (textbox_folderSession.Text.Length > 0)
+                RallazoConfig.INSTANCE.SessionDefaultFolder = new DirectoryInfo(textbox_folderSession.Text);
         }
 
         private void textbox_folderLibrary_TextChanged(object sender, TextChangedEventArgs e)
         {
-            RallazoConfig.INSTANCE.LibraryDefaultFolder = new DirectoryInfo(textbox_folderLibrary.Text);
+            if (textbox_folderLibrary.Text.Length > 0)
+                RallazoConfig.INSTANCE.LibraryDefaultFolder = new DirectoryInfo(textbox_folderLibrary.Text);
         }
 
         private void textbox_folderContext_TextChanged(object sender, TextChangedEventArgs e)
         {
-            RallazoConfig.INSTANCE.UserContextFolder = new DirectoryInfo(textbox_folderContext.Text);
+            if (textbox_folderContext.Text.Length > 0)
+                RallazoConfig.INSTANCE.UserContextFolder = new DirectoryInfo(textbox_folderContext.Text);
         }
 
 
