@@ -122,6 +122,7 @@ public class CommonTests
             Assert.Equal(5, ConfigDocumentSettings.ReadSetting("Speed", 0));
             Assert.Equal(DayOfWeek.Friday, ConfigDocumentSettings.ReadSetting("Day", DayOfWeek.Monday));
             Assert.Equal(3, ConfigDocumentSettings.ReadSetting("Bad", 3));
+            Assert.Equal(DayOfWeek.Monday, ConfigDocumentSettings.ReadSetting("Bad", DayOfWeek.Monday));  // no such member: default
             Assert.Equal("x", ConfigDocumentSettings.ReadSetting("Missing", "x"));
 
             ConfigDocumentSettings.RemoveSetting("Speed");

@@ -15,9 +15,9 @@ namespace Thorlabs.MotionControl.Tools.Common
 		}
 
         /// <summary>
-        /// Enum types are handled by Enum.Parse, which throws on an unknown name instead of
-        /// returning false. Any other struct needs a public static Parse(string), which is found by
-        /// reflection. Failures in that Parse are swallowed and reported as false.
+        /// Enum types are handled by Enum.TryParse, which returns false on an unknown name. Any
+        /// other struct needs a public static Parse(string), which is found by reflection.
+        /// Failures in that Parse are swallowed and reported as false.
         /// </summary>
         static bool Parse<T>(string str, out T result) where T : struct
         {
@@ -25,8 +25,7 @@ namespace Thorlabs.MotionControl.Tools.Common
 
             if (t.BaseType == typeof(Enum))
             {
-                result = (T)Enum.Parse(typeof(T), str);
-                return true;
+                return Enum.TryParse(str, out result);
             }
 
             var mi = t.GetMethod("Parse", new[] { typeof(string)});
