@@ -63,6 +63,58 @@ public class CommonTests
         }
     }
 
+    class Display : IErrorLoggerDisplay
+    {
+        public readonly List<string> Shown = new List<string>();
+        public void DisplayErrorLog(string title) { }
+        public void DisplayErrorLog() { }
+        public void DisplayMessage(string title, string detail = null, bool includeErrors = true, bool flagErrors = true) { }
+        public void DisplayError(string functionName, Exception ex, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
+        public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
+    }
+
+    [Fact]
+    public void ErrorLogger_DisplaysErrorsOnlyOnTheThreadThatInitialisedIt()
+    {
+        // ErrorLogger is static: a fresh domain, so that a thread of this test initialises it
+        var domain = AppDomain.CreateDomain("display", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(ErrorLoggerDisplayJob);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void ErrorLoggerDisplayJob()
+    {
+        var display = new Display();
+        Exception failure = null;
+        var main = new Thread(() =>     // unnamed, as is the worker
+        {
+            try
+            {
+                ErrorLogger.ErrorLoggerDisplay = display;
+                var worker = new Thread(() => ErrorLogger.DisplayError("Jog", "blocked"));
+                worker.Start();
+                worker.Join();
+                ErrorLogger.DisplayError("Home", "limit switch not found");
+                Assert.Equal(new[] { "Home" }, display.Shown);
+                Assert.Equal(new[] { "Jog: blocked" }, ErrorLogger.ErrorList.Select(e => e.Description));
+            }
+            catch (Exception e)
+            {
+                failure = e;
+            }
+        });
+        main.Start();
+        main.Join();
+        if (failure != null)
+            throw new Exception(failure.Message);  // xunit's own exceptions do not cross domains
+    }
+
     [Fact]
     public void UserSettings_PersistAndPreInitEntriesReachTheDefaultLogger()
     {

@@ -37,9 +37,9 @@ namespace Thorlabs.MotionControl.Tools.Common
         static Timer _watchDog;
 
         /// <summary>
-        /// Name of the thread that initialized the logger.
+        /// Id of the thread that initialized the logger.
         /// </summary>
-        static readonly string _mainThreadName;
+        static readonly int _mainThreadId;
 
         /// <summary>
         /// Lock used to synchronise access to the event lists.
@@ -68,9 +68,9 @@ namespace Thorlabs.MotionControl.Tools.Common
             // against.
             EnableConsole = false;
             Settings = new ErrorLogSettings();
-            // Only the thread name is stored, so any other thread with the same name, including
-            // two unnamed threads whose names are both null, counts as the main thread.
-            _mainThreadName = Thread.CurrentThread.Name;
+            // The thread id is stored, so no other thread counts as the main thread, whatever its
+            // name.
+            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             // The timer fires every second, starting one second after creation, and flushes any
             // queued display updates that the choke held back. It runs on a thread-pool thread and
             // takes the lock while flushing.
@@ -597,7 +597,7 @@ namespace Thorlabs.MotionControl.Tools.Common
         {
             // Calls from any thread other than the one that initialised the logger are only
             // recorded as errors and are never shown. This keeps the display off other threads.
-            if (_mainThreadName != Thread.CurrentThread.Name)
+            if (_mainThreadId != Thread.CurrentThread.ManagedThreadId)
             {
                 ErrorLogger.RecordError(Logging.Logging.EventGroupId(10), functionName, ex, pars, details);
                 return;
@@ -617,7 +617,7 @@ namespace Thorlabs.MotionControl.Tools.Common
         {
             // The same thread rule applies as in the exception overload, under a different event
             // group.
-            if (_mainThreadName != Thread.CurrentThread.Name)
+            if (_mainThreadId != Thread.CurrentThread.ManagedThreadId)
             {
                 ErrorLogger.RecordError(Logging.Logging.EventGroupId(11), functionName, error, pars, details);
                 return;
