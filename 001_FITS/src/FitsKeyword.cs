@@ -673,9 +673,9 @@ namespace FITS
         /// <param name="max">output array max (stored as integer)</param>
         public static void ComputeMinMax(int[] data, out int min, out int max)
         {
-            // Both results start at 0, so min is never above 0 and max is never below 0. For {5,
-            // 9} the result is min 0 and max 9. A null or empty array gives 0 and 0.
-            min = max = 0;
+            // Both results start at the first value. For {5, 9} the result is min 5 and max 9. A
+            // null or empty array gives 0 and 0.
+            min = max = data != null && data.Length > 0 ? data[0] : 0;
             if (data == null)
                 return;
             int dataLength = data.Length;
@@ -700,9 +700,9 @@ namespace FITS
         /// <param name="max">output array max</param>
         public static void ComputeMinMax(int[] data, out double min, out double max)
         {
-            // This uses the same zero start and reverse walk as the integer overload, but returns
-            // the results as doubles.
-            min = max = 0;
+            // This uses the same first-value start and reverse walk as the integer overload, but
+            // returns the results as doubles.
+            min = max = data != null && data.Length > 0 ? data[0] : 0;
             if (data == null)
                 return;
             int dataLength = data.Length;
