@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using MilaVio.Common.Com;
 using MilaVio.Device.USIS;
 using MilaVio.Device.USIS.Com;
@@ -41,5 +43,23 @@ public class UsisControllerTests
             Assert.Equal((EUSIS_Command.System, "REBOOT"), (stand_in.Orders[1].Command, stand_in.Orders[1].Property));
         }
         finally { link.Disconnect(); }
+    }
+
+    /// <summary>A write the device never answers is reported failed, so Run stops at it, even when the model already holds the value.</summary>
+    [Fact]
+    public void UnansweredWriteFails()
+    {
+        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Templates", "USIS_Demo.yaml"), out USIS_Device[] read));
+        var usis = new RallazoDevice_USIS() { Device = read[0] };
+        var silent = new TcpListener(IPAddress.Loopback, 0);   // takes the link, answers nothing
+        silent.Start();
+        var link = new USIS_IpComMgr();
+        Assert.True(link.Connect(new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = ((IPEndPoint)silent.LocalEndpoint).Port }));
+        usis.CommunicationManager = link;
+        try
+        {
+            Assert.False(usis.RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.Set, "EXPTIME", EUSIS_Attribute.Value, "1"), false));
+        }
+        finally { link.Disconnect(); silent.Stop(); }
     }
 }

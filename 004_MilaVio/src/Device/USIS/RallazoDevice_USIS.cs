@@ -270,7 +270,9 @@ namespace MilaVio.Device.USIS
             }
           }
 
-          sucess = property.IsValidValue(order_message.Value);
+          // Succeeds only when the last order or read was answered and the device model, updated
+          // from the replies, holds the requested value.
+          sucess = reply != null && property.IsValidValue(order_message.Value);
 
           // After a stop, an order is sent on the same property, the result counts as success, and
           // the flag is cleared for the next request.
