@@ -181,6 +181,7 @@ namespace MilaVio.Device.Camera.INDI
 
         private void button_cancel_Click(object sender, RoutedEventArgs e)
         {
+            this.IndiManager.Stop();
             this.DialogResult = false;
         }
 

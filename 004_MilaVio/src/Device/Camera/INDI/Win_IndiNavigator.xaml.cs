@@ -240,6 +240,8 @@ namespace MilaVio.Device.Camera.INDI
         /// <param name="e"></param>
         private void button_cancel_Click(object sender, RoutedEventArgs e)
         {
+            // stop connection
+            IndiManager.Stop();
             DialogResult = false;
         }
 
