@@ -31,7 +31,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
         private Timer _watchDog;
 
         private IEventLoggerDisplay _eventLoggerDisplay;
-        readonly string _mainThreadName;
+        readonly int _mainThreadId;
         private FileLogger _fileLogger;
         private int _totalErrorCount;
         private int _currentErrorCount;
@@ -52,9 +52,8 @@ namespace Thorlabs.MotionControl.Tools.Logging
         {
             EnableConsole = false;
             Settings = new EventLogSettings();
-            // Compared by name in DisplayError. If the creating thread has no name, this is null
-            // and every other unnamed thread counts as the main thread too.
-            _mainThreadName = Thread.CurrentThread.Name;
+            // Compared by id in DisplayError, so no other thread counts as the creating thread.
+            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             _watchDog = new Timer((o) => ProcessEventQueue(DateTime.Now), null, 1000, 1000);
             _fileLogger = null;
             _totalErrorCount = 0;
@@ -72,7 +71,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
         {
             EnableConsole = false;
             Settings = new EventLogSettings();
-            _mainThreadName = Thread.CurrentThread.Name;
+            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             _watchDog = new Timer((o) => ProcessEventQueue(DateTime.Now), null, 1000, 1000);
             _fileLogger = new FileLogger(loggerName, fileName, autoStart, maxFileCount);
             _totalErrorCount = 0;
@@ -90,7 +89,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
         {
             EnableConsole = false;
             Settings = new EventLogSettings();
-            _mainThreadName = Thread.CurrentThread.Name;
+            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             _watchDog = new Timer((o) => ProcessEventQueue(DateTime.Now), null, 1000, 1000);
             _fileLogger = fileLogger;
             _totalErrorCount = 0;
@@ -757,7 +756,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
         {
             // Calls from a thread other than the one that created the logger are only recorded, so
             // the display is touched only on the creating thread.
-            if (_mainThreadName != Thread.CurrentThread.Name)
+            if (_mainThreadId != Thread.CurrentThread.ManagedThreadId)
             {
                 RecordError(Logging.EventGroupId(10), functionName, ex, pars, details);
             }
@@ -769,7 +768,7 @@ namespace Thorlabs.MotionControl.Tools.Logging
 
         public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null)
         {
-            if (_mainThreadName != Thread.CurrentThread.Name)
+            if (_mainThreadId != Thread.CurrentThread.ManagedThreadId)
             {
                 RecordError(Logging.EventGroupId(11), functionName, error, pars, details);
             }

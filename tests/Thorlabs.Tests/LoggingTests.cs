@@ -44,6 +44,37 @@ public class LoggingTests
         Assert.Contains(" \tb = 2", lines);
     }
 
+    class Display : IEventLoggerDisplay
+    {
+        public readonly List<string> Shown = new List<string>();
+        public void DisplayEventLog(string title) { }
+        public void DisplayEventLog() { }
+        public void DisplayMessage(string title, string detail = null, bool includeErrors = true, bool flagErrors = true) { }
+        public void DisplayError(string functionName, Exception ex, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
+        public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
+    }
+
+    [Fact]
+    public void EventLogger_DisplaysErrorsOnlyOnTheThreadThatCreatedIt()
+    {
+        var display = new Display();
+        EventLogger logger = null;
+        var main = new Thread(() =>     // unnamed, as is the worker
+        {
+            logger = EventLogManager.CreateLogger("t0", TempFile("threads.log"), false);
+            logger.EventLoggerDisplay = display;
+            var worker = new Thread(() => logger.DisplayError("Jog", "blocked"));
+            worker.Start();
+            worker.Join();
+            logger.DisplayError("Home", "limit switch not found");
+        });
+        main.Start();
+        main.Join();
+        EventLogManager.StopLogger("t0", true);
+        Assert.Equal(new[] { "Home" }, display.Shown);
+        Assert.Equal(new[] { "Jog: blocked" }, logger.ErrorList.Select(e => e.Description));
+    }
+
     [Fact]
     public void CreateLogger_OverwritesOrAppends_AndBufferKeepsNewest()
     {
