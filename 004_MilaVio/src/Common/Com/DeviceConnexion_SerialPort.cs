@@ -17,20 +17,20 @@ namespace MilaVio.Common.Com
         /// </summary>
         public bool GetStream(out Stream stream)
         {
-            _serialPort.PortName = Parameters.Port;
-            _serialPort.BaudRate = Parameters.Baudrate;
-            _serialPort.RtsEnable = true;
-            _serialPort.DtrEnable = true;
-
             try
             {
+                _serialPort.PortName = Parameters.Port;
+                _serialPort.BaudRate = Parameters.Baudrate;
+                _serialPort.RtsEnable = true;
+                _serialPort.DtrEnable = true;
+
                 _serialPort.Open();
                 stream = _serialPort.BaseStream;
                 return true;
             }
             catch(Exception ex)
             {
-                // Opening a port that is already open also lands here.
+                // Naming or opening a port that is already open also lands here.
                 RallazoLogger.LogError("Opening serial port failed: " + ex.Message);
                 stream = null;
                 return false;
