@@ -119,6 +119,19 @@ public class DeviceTests
         Assert.Equal(new RallazoDevice_LightSourceSelector().GetFilename(1), simulator.GetFilename(1));
     }
 
+    /// <summary>An old sequence file names the filter-wheel node after its class; a complete one is read as a success.</summary>
+    [Fact]
+    public void OldFormatFilterWheelNodeIsRead()
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml("<Devices><FilterWheelParams Slot=\"3\" IsSlotDefined=\"0\" /></Devices>");
+
+        Assert.True(DeviceParams.CreateFromXmlNode(doc.DocumentElement.FirstChild, out IDeviceParams read));
+        var wheel = Assert.IsType<FilterWheelParams>(read);
+        Assert.Equal(3, wheel.FILTER);
+        Assert.False(wheel.IsDefined_Filter);
+    }
+
     [Fact]
     public void SavedClassThatNoLongerResolvesFailsTheRead()
     {

@@ -204,9 +204,8 @@ namespace MilaVio.Device.FilterWheel
             }
             else
             {
-                // An old-format read is reported as false even when every attribute below is
-                // found.
-                readSuccess = false;
+                // An old-format node is no failure in itself; only a missing slot below makes
+                // the read false.
 
                 // find root node and test for version attribute
                 foundNode = RallazoXmlTools.FindNode(node, s_xmlNodeHeader, false);
