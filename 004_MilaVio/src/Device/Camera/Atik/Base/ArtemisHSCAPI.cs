@@ -186,7 +186,7 @@ namespace MilaVio.Device.Camera.Atik.Base
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern int ArtemisSetSubSample(IntPtr hCam, bool bSub);
 		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisPeripheral", SetLastError = true)]
-		private static extern ARTEMISERROR _ArtemisPeripheral(IntPtr hCam, int PeripheralID, byte[] pSendData, ref byte[] pRecvData);
+		private static extern ARTEMISERROR _ArtemisPeripheral(IntPtr hCam, int PeripheralID, byte[] pSendData, [In][Out] byte[] pRecvData);
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern ARTEMISERROR ArtemisSetUpADC(IntPtr hCam, int param);
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
