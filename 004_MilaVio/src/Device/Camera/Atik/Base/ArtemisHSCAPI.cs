@@ -224,7 +224,7 @@ namespace MilaVio.Device.Camera.Atik.Base
 		[DllImport("ArtemisHSC.dll", SetLastError = true)]
 		public static extern int ArtemisSendMessage(int msg, int unit);
 		[DllImport("ArtemisHSC.dll", EntryPoint = "ArtemisSendPeripheralMessage", SetLastError = true)]
-		public static extern int _ArtemisSendPeripheralMessage(int peripheral, ref byte[] send, ref byte[] recv, int unit);
+		public static extern int _ArtemisSendPeripheralMessage(int peripheral, byte[] send, [In][Out] byte[] recv, int unit);
 		/// <summary>
 		/// The buffer is marshalled [In, Out], so text written by the driver is copied back into
 		/// the StringBuilder. Its size is set by the wrapper.
