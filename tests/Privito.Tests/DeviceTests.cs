@@ -119,9 +119,9 @@ public class DeviceTests
         Assert.Equal(new RallazoDevice_LightSourceSelector().GetFilename(1), simulator.GetFilename(1));
     }
 
-    /// <summary>An old sequence file names the filter-wheel node after its class; a complete one is read as a success.</summary>
+    /// <summary>An old sequence file names a device node after its class, or the light source after the older calibration name; a complete one is read as a success.</summary>
     [Fact]
-    public void OldFormatFilterWheelNodeIsRead()
+    public void OldFormatDeviceNodesAreRead()
     {
         var doc = new XmlDocument();
         doc.LoadXml("<Devices><FilterWheelParams Slot=\"3\" IsSlotDefined=\"0\" /></Devices>");
@@ -130,6 +130,10 @@ public class DeviceTests
         var wheel = Assert.IsType<FilterWheelParams>(read);
         Assert.Equal(3, wheel.FILTER);
         Assert.False(wheel.IsDefined_Filter);
+
+        doc.LoadXml("<Devices><eShelCalibrationParams LightSource=\"Flat\" /></Devices>");
+        Assert.True(DeviceParams.CreateFromXmlNode(doc.DocumentElement.FirstChild, out read));
+        Assert.Equal(ELightSource.Flat, Assert.IsType<LightSourceSelectorParams>(read).LightSource);
     }
 
     [Fact]

@@ -115,8 +115,8 @@ namespace MilaVio.Device.LightSourceSelector
             {
                 XmlNode xmlNode;
                 // When base reading fails the node is looked for under this class header, or under
-                // the older calibration name, and the source is still read; the result then stays
-                // false.
+                // the older calibration name, and the source is read from it as from the current
+                // format.
                 bool retour = base.ReadXml(node);
                 if (!retour)
                 {
@@ -126,6 +126,7 @@ namespace MilaVio.Device.LightSourceSelector
                         xmlNode = RallazoXmlTools.FindNode(node, "eShelCalibrationParams", false);
                         if (xmlNode == null) { return false; }
                     }
+                    retour = true;
                 }
                 else
                 {

@@ -143,7 +143,6 @@ namespace MilaVio.Device.USIS
                 foundNode = RallazoXmlTools.FindNode(node, "DeviceParam", false);
             else
             {
-                readSuccess = false;
                 foundNode = node.Name == s_xmlNodeHeader ? node : RallazoXmlTools.FindNode(node, s_xmlNodeHeader, false);
             }
             if (foundNode == null)
