@@ -832,10 +832,6 @@ namespace MilaVio.Observation.Definition.Context
 
       try
       {
-        // delete previous file if exists
-        if (ProcessFileName.Exists)
-          ProcessFileName.Delete();
-
         XmlDocument xmlDoc = RallazoXmlTools.CreateXmlDoc();
         var parentNode = RallazoXmlTools.FindNode(xmlDoc, @"Processes", true);
         // The version is written with format "0.0", for example "11.0". It must stay in step with
@@ -853,6 +849,10 @@ namespace MilaVio.Observation.Definition.Context
           if (refP.Results != null)
             refP.Results.SaveDefault();
         }
+
+        // delete previous file if exists, once the new document is built
+        if (ProcessFileName.Exists)
+          ProcessFileName.Delete();
 
         xmlDoc.Save(ProcessFileName.FullName);
       }
