@@ -7,6 +7,10 @@ using MilaVio.Observation.Process.Step.Master;
 using MilaVio.Observation.Process.Step.Registration;
 using MilaVio.Observation.Process.Params;
 using MilaVio.Common.Units;
+using MilaVio.Observation.Basket;
+using MilaVio.Observation.Common;
+using MilaVio.Observation.Process;
+using MilaVio.Observation.Process.Common;
 using Xunit;
 
 namespace Privito.Tests
@@ -264,6 +268,26 @@ namespace Privito.Tests
             Assert.True((bool)stack.GetMethod("StackImages").Invoke(null, args));
             Assert.True(((RallazoImageProcess)args[2]).m_header.GetKey("EXPTIME", out FITS.FitsKey exptime));
             Assert.Equal(120, exptime.KEYVAL_DOUBLE);
+        }
+    }
+
+    /// <summary>
+    /// eShel stacking on an observation whose baskets hold no frame yet (it runs on the session's
+    /// running context, so with the other session tests).
+    /// </summary>
+    [Collection("session file")]
+    public class EchelleStackTests : SessionFolderTests
+    {
+        public EchelleStackTests() : base("privito-stack-", RallazoProcessId.eShel) { }
+
+        [Fact]
+        public void Echelle_FailedStack_RecordsTheOrderAsFailed()
+        {
+            var eshel = (ObsProcess_eShel)CreateObservation(RallazoProcessId.eShel, "Ech").Process;
+            eshel.ParamsEshel.Orders.Min = eshel.ParamsEshel.Orders.Max = 40;
+
+            Assert.False(eshel.ProcessStack(new ProcessExecContext()));
+            Assert.Equal(ERallazoStatus.failureFinished, eshel.Results.STATUS_MGR.GetStatus(new List<object> { ERallazoProcessStep.stack, 40, BasketId.Object1 }));
         }
     }
 }

@@ -1807,7 +1807,7 @@ namespace MilaVio.Observation.Process
                                     RallazoImageProcess stack_image_result = null;
                                     if (!Observation.Process.Step.Stack.ProcessStack.StackImages(images, tracer, out stack_image_result))
                                     {
-                                        success_true = false;
+                                        success_true = successOrderComputation_true = false;
                                     }
 
                                     if (!ResultsEshel.DicBasketOrderSpectrum.ContainsKey(basket.Header.Id))
