@@ -63,24 +63,13 @@ public class CommonTests
         }
     }
 
-    class Display : IErrorLoggerDisplay
+    /// <summary>Runs the job in a domain of its own, which is unloaded afterwards.</summary>
+    static void RunInFreshDomain(string name, CrossAppDomainDelegate job)
     {
-        public readonly List<string> Shown = new List<string>();
-        public void DisplayErrorLog(string title) { }
-        public void DisplayErrorLog() { }
-        public void DisplayMessage(string title, string detail = null, bool includeErrors = true, bool flagErrors = true) { }
-        public void DisplayError(string functionName, Exception ex, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
-        public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
-    }
-
-    [Fact]
-    public void ErrorLogger_DisplaysErrorsOnlyOnTheThreadThatInitialisedIt()
-    {
-        // ErrorLogger is static: a fresh domain, so that a thread of this test initialises it
-        var domain = AppDomain.CreateDomain("display", null, AppDomain.CurrentDomain.SetupInformation);
+        var domain = AppDomain.CreateDomain(name, null, AppDomain.CurrentDomain.SetupInformation);
         try
         {
-            domain.DoCallBack(ErrorLoggerDisplayJob);
+            domain.DoCallBack(job);
         }
         finally
         {
@@ -88,9 +77,16 @@ public class CommonTests
         }
     }
 
+    [Fact]
+    public void ErrorLogger_DisplaysErrorsOnlyOnTheThreadThatInitialisedIt()
+    {
+        // ErrorLogger is static: a fresh domain, so that a thread of this test initialises it
+        RunInFreshDomain("display", ErrorLoggerDisplayJob);
+    }
+
     static void ErrorLoggerDisplayJob()
     {
-        var display = new Display();
+        var display = new RecordingDisplay();
         Exception failure = null;
         var main = new Thread(() =>     // unnamed, as is the worker
         {
@@ -150,15 +146,7 @@ public class CommonTests
     public void ConfigDocumentSettings_WritesReadsAndRemovesAppSettings()
     {
         // Mono loads the config file once per domain (its RefreshSection does nothing): a fresh domain
-        var domain = AppDomain.CreateDomain("config", null, AppDomain.CurrentDomain.SetupInformation);
-        try
-        {
-            domain.DoCallBack(ConfigDocumentSettingsJob);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        RunInFreshDomain("config", ConfigDocumentSettingsJob);
     }
 
     static void ConfigDocumentSettingsJob()
@@ -329,4 +317,17 @@ public class CommonTests
         Assert.Equal(new[] { "App.config", "Ralritras.MotionControl.Main.log", "RalritrasDefaultSettings.xml" },
             archive.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
     }
+}
+
+/// <summary>A display for both loggers that records the function name of each error it is asked to show.</summary>
+class RecordingDisplay : IErrorLoggerDisplay, IEventLoggerDisplay
+{
+    public readonly List<string> Shown = new List<string>();
+    public void DisplayErrorLog(string title) { }
+    public void DisplayErrorLog() { }
+    public void DisplayEventLog(string title) { }
+    public void DisplayEventLog() { }
+    public void DisplayMessage(string title, string detail = null, bool includeErrors = true, bool flagErrors = true) { }
+    public void DisplayError(string functionName, Exception ex, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
+    public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
 }

@@ -44,20 +44,10 @@ public class LoggingTests
         Assert.Contains(" \tb = 2", lines);
     }
 
-    class Display : IEventLoggerDisplay
-    {
-        public readonly List<string> Shown = new List<string>();
-        public void DisplayEventLog(string title) { }
-        public void DisplayEventLog() { }
-        public void DisplayMessage(string title, string detail = null, bool includeErrors = true, bool flagErrors = true) { }
-        public void DisplayError(string functionName, Exception ex, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
-        public void DisplayError(string functionName, string error = null, Dictionary<string, object> pars = null, string details = null) => Shown.Add(functionName);
-    }
-
     [Fact]
     public void EventLogger_DisplaysErrorsOnlyOnTheThreadThatCreatedIt()
     {
-        var display = new Display();
+        var display = new RecordingDisplay();
         EventLogger logger = null;
         var main = new Thread(() =>     // unnamed, as is the worker
         {
