@@ -121,12 +121,12 @@ namespace Thorlabs.MotionControl.Tools.Logging
                 {
                     string dir = Path.GetDirectoryName(_filePath);
                     // GetDirectoryName returns null for a root path; that case is turned into a
-                    // failure return.
+                    // failure return. A bare file name (empty folder) is written in the current folder.
                     if (dir == null)
                     {
                         throw new DirectoryNotFoundException(_filePath);
                     }
-                    if (!Directory.Exists(dir))
+                    if (dir.Length > 0 && !Directory.Exists(dir))
                     {
                         Directory.CreateDirectory(dir);
                     }

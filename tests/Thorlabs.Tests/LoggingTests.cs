@@ -88,6 +88,18 @@ public class LoggingTests
         logger.RecordWarning(4, "fourth", "x");
         EventLogManager.StopLogger("t2", true);
         Assert.Equal(new[] { "fourth: x" }, File.ReadAllLines(file).Select(l => l.Split('\t').Last()));
+
+        var folder = Path.GetDirectoryName(TempFile("bare.log"));                        // a bare file name goes in the current folder
+        Directory.CreateDirectory(folder);
+        var current = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = folder;
+        try
+        {
+            EventLogManager.CreateLogger("t2", "bare.log", false).RecordWarning(5, "fifth", "x");
+            EventLogManager.StopLogger("t2", true);
+        }
+        finally { Environment.CurrentDirectory = current; }
+        Assert.Single(File.ReadAllLines(Path.Combine(folder, "bare.log")));
     }
 
     [Fact]
