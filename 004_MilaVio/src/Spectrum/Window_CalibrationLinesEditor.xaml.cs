@@ -242,12 +242,10 @@ namespace MilaVio.Spectrum
             {
                 return;
             }
-            if (!default_params[-1].ContainsKey(ERallazoProcessStep.ordersDetection))
+            if (!default_params[-1].ContainsKey(ERallazoProcessStep.echelleCalibDetection))
             {
                 return;
             }
-            // The entry looked up is not the key checked above; if it is absent the indexer
-            // throws.
             ProcessStepParams_CalibrationDetection_eShel calib_params = default_params[-1][ERallazoProcessStep.echelleCalibDetection] as ProcessStepParams_CalibrationDetection_eShel;
             if (calib_params == null)
             {
