@@ -44,7 +44,7 @@ namespace MilaVio.Sequence
                 this.textbox_seqName.IsEnabled = false;
                 this.listbox_sequenceItem.IsEnabled = false;
             }
-            ucDevicesParams.ShowDeviceSelection = true;
+            ucDevicesParams.ShowDeviceSelection = !this.ReadOnly;
             ucDevicesParams.ShowDefineCheckBox = true;
             ucDevicesParams.OnParamChanged += ucDevicesParams_OnParamChanged;
             this.Title = Localization.RallazoStrings.WndSeqEditor_Title;
@@ -98,17 +98,17 @@ namespace MilaVio.Sequence
                 ObsProcessDefinition proc = RallazoRunningContext.Instance.ProcessInventory.GetProcess(seqObs.PROCESS_TYPE);
                 label_processVal.Content = proc.Name;
                 // Device selection is offered for every imaging, polarimetry and spectroscopy
-                // process; an unknown process type hides it.
+                // process unless the editor is read-only; an unknown process type hides it.
                 switch (seqObs.PROCESS_TYPE.Type)
                 {
                     case ERallazoProcessType.Unknown:
                         ucDevicesParams.ShowDeviceSelection = false; break;
                     default:
-                        ucDevicesParams.ShowDeviceSelection = true; break;
+                        ucDevicesParams.ShowDeviceSelection = !this.ReadOnly; break;
                 }
             }
             else
-                ucDevicesParams.ShowDeviceSelection = true;
+                ucDevicesParams.ShowDeviceSelection = !this.ReadOnly;
 
             // Items appear in the order dicSequence.Values returns them. Raise and lower swap
             // entries by list index, so that order has to match the keys 0..n-1.
