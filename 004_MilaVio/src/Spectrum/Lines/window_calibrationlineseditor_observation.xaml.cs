@@ -212,8 +212,9 @@ namespace MilaVio.Spectrum.Lines
             if (dlg.ShowDialog().Value == false)
                 return;
 
-            // The selected set replaces the working copy directly.
-            LineSetObservation = dlg.LinesSet;
+            // A copy of the selected set replaces the working copy, so the stored set stays apart
+            // from the observation.
+            LineSetObservation = dlg.LinesSet.Duplicate();
             Refresh();
         }
 
