@@ -261,10 +261,14 @@ namespace MilaVio.Img.Crop
                 ).ContinueWith((t) =>
                 {
                     // The continuation runs on a pool thread, so cursor, IsEnabled and the event
-                    // handlers must be marshalled back to the UI thread.
+                    // handlers must be marshalled back to the UI thread. A failed crop is logged and
+                    // no observation is announced.
                     Dispatcher.Invoke(() =>
                     {
-                        ObservationCreated?.Invoke(this, new_observation_name);
+                        if (t.IsFaulted)
+                            Logger.Error(t.Exception.InnerException.Message);
+                        else
+                            ObservationCreated?.Invoke(this, new_observation_name);
                         Cursor = previous_cursor;
                         IsEnabled = true;
                     }
