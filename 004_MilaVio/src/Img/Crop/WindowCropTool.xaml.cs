@@ -576,10 +576,10 @@ namespace MilaVio.Img.Crop
         {
             // import the observation in case of not loaded, verify that the observation exist ;
             BasketId basket_id = (combobox_basket.SelectedItem as ComboBoxItem)?.DataContext as BasketId ;
-            if (basket_id == null)
+            if (basket_id == null || Observation.Baskets[basket_id].Count == 0)
                 return ;
 
-            // Only the first file of the basket is shown; an empty basket throws.
+            // Only the first file of the basket is shown; an empty basket shows nothing.
             string filename = RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + Observation.Baskets[basket_id][0] ;
 
             ShowFile(filename);
