@@ -339,8 +339,8 @@ namespace MilaVio.Img.Crop
                     RallazoImageAcq image_acq = new RallazoImageAcq();
 
                     // The target name is the source base name plus "_crop", in the session folder.
-                    // For "m42-001.fit" it gives "m42-001_crop.fit", and an existing file with
-                    // that name is overwritten.
+                    // For "m42-001.fit" it gives "m42-001_crop.fit"; an existing file with that
+                    // name is not overwritten, and the file is then left out.
                     FileInfo fi_target = new FileInfo(RallazoRunningContext.Instance.Session.Folder.FullName + "\\" + fi_source.Name.Substring(0, fi_source.Name.Length - fi_source.Extension.Length) + "_crop" + fi_source.Extension);
 
                     if (!image_acq.Load(full_source_filename, true))
@@ -351,7 +351,11 @@ namespace MilaVio.Img.Crop
                     {
                         // crope it
                         image_acq.Crop(crop_area);
-                        image_acq.Save(fi_target, false, false) ;
+                        if (!image_acq.Save(fi_target, false, false))
+                        {
+                            Logger.Error(string.Format(RallazoStrings.WndCrop_FileCroppedSaveError, fi_target.Name));
+                            continue;
+                        }
                         new_basket.Add(fi_target.Name);
 
                         Logger.Info(string.Format(RallazoStrings.WndCrop_FileAddedToObservation, fi_target.Name));
