@@ -62,4 +62,31 @@ public class UsisControllerTests
         }
         finally { link.Disconnect(); silent.Stop(); }
     }
+
+    /// <summary>A stop order given while Run waits on a property write ends Run: the remaining properties are not written.</summary>
+    [Fact]
+    public void StopDuringAWriteEndsRun()
+    {
+        Assert.True(USIS_Device.ReadDevice_Yaml(Path.Combine(AppContext.BaseDirectory, "Templates", "USIS_Demo.yaml"), out USIS_Device[] read));
+        var usis = new RallazoDevice_USIS() { Device = read[0] };
+        using var stand_in = new UsisDeviceServer(usis.Device.Duplicate());
+        stand_in.Start();
+        var link = new USIS_IpComMgr();
+        link.FramesReceived += (EventHandler<USIS_Frame[]>)Delegate.CreateDelegate(typeof(EventHandler<USIS_Frame[]>), usis, "OnUsisFramesReceived");
+        Assert.True(link.Connect(new ConnexionParameters_IP() { IpAddress = "127.0.0.1", Port = stand_in.Port }));
+        usis.CommunicationManager = link;
+        // the user stops all while the device applies the first write (EXPTIME); FILTER would be written next
+        stand_in.Device.Properties["EXPTIME"].DataUpdated += (s, e) => usis.RequestOrder(USIS_OrderMessage.Create(EUSIS_Command.Stop, "ALL", EUSIS_Attribute.Value, ""), false);
+        var run_params = new UsisParams();
+        foreach (string name in new[] { "EXPTIME", "FILTER" })
+            run_params.Properties.Add(name, usis.Device.Properties[name].Clone());
+        run_params.Properties["EXPTIME"].Update(USIS_OrderMessage.Create(EUSIS_Command.Set, "EXPTIME", EUSIS_Attribute.Value, "2"));
+        try
+        {
+            usis.Run(run_params);
+            lock (stand_in.Device)
+                Assert.Equal(new[] { (EUSIS_Command.Set, "EXPTIME"), (EUSIS_Command.Stop, "EXPTIME") }, stand_in.Orders.Select(o => (o.Command, o.Property)));
+        }
+        finally { link.Disconnect(); }
+    }
 }

@@ -208,6 +208,7 @@ namespace MilaVio.Device.USIS
         }
 
         _requestInProgress = true;
+        StopRequest = false;
       }
 
       try
@@ -274,13 +275,12 @@ namespace MilaVio.Device.USIS
           // from the replies, holds the requested value.
           sucess = reply != null && property.IsValidValue(order_message.Value);
 
-          // After a stop, an order is sent on the same property, the result counts as success, and
-          // the flag is cleared for the next request.
+          // After a stop, an order is sent on the same property and the result counts as success;
+          // the flag stays set so that Run stops too, and the next request clears it.
           if (StopRequest)
           {
             RequestReply(USIS_OrderMessage.Create(EUSIS_Command.Stop, order_message.Property, order_message.Attribute), out reply);
             sucess = true;
-            StopRequest = false;
           }
         }
 
