@@ -78,6 +78,7 @@ namespace UsisControl
             try
             {
                 byte[] bytes = new byte[1024];
+                byte[] pending = new byte[0];
 
                 while (Listen)
                 {
@@ -93,20 +94,24 @@ namespace UsisControl
                             continue;
                         }
 
-                        byte[] instant_bytes = new byte[length];
-                        Buffer.BlockCopy(bytes, 0, instant_bytes, 0, length);
+                        // Bytes left after the last whole frame of the previous read come first.
+                        byte[] instant_bytes = new byte[pending.Length + length];
+                        Buffer.BlockCopy(pending, 0, instant_bytes, 0, pending.Length);
+                        Buffer.BlockCopy(bytes, 0, instant_bytes, pending.Length, length);
                         var hex = BitConverter.ToString(bytes, 0, length);
                         OnDataReceived(this, Encoding.ASCII.GetString(bytes, 0, length));
 
                         int index = 0;
+                        int frame_end = 0;
 
                         USIS_Frame frame;
                         bool complete;
 
-                        // Each read is parsed as a fresh buffer from index 0, so a frame split
-                        // across two reads is dropped rather than joined.
-                        if (USIS_Frame.Read(instant_bytes, length, ref index, out frame, out complete))
+                        // Every whole frame is answered in turn; the bytes after the last one are
+                        // kept for the next read, so a frame split across two reads is joined.
+                        while (USIS_Frame.Read(instant_bytes, instant_bytes.Length, ref index, out frame, out complete))
                         {
+                            frame_end = index;
                             if (!complete)
                             {
                                 continue;
@@ -137,6 +142,8 @@ namespace UsisControl
 
                         }
 
+                        pending = new byte[instant_bytes.Length - frame_end];
+                        Buffer.BlockCopy(instant_bytes, frame_end, pending, 0, pending.Length);
                     }
                     catch (Exception)
                     {
