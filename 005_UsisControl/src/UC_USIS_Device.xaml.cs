@@ -22,6 +22,7 @@ namespace UsisControl
     public partial class UC_USIS_Device : UserControl
     {
         private System.IO.Stream _stream;
+        private Task _listener;
         private static object locker_listen = new object();
 
         private bool _listen;
@@ -175,7 +176,7 @@ namespace UsisControl
             {
                 Console.WriteLine("UC_USIS_Device::TcpConnect " + ex.Message);
             }
-            Task.Run(ListenerFunction);
+            _listener = Task.Run(ListenerFunction);
         }
 
         private void OnDataReceived(object sender, string text)
@@ -268,7 +269,7 @@ namespace UsisControl
 
         /// <summary>
         /// Clearing Listen only ends the listener loop after its current read returns; the
-        /// connection itself stays open.
+        /// connection itself stays open, and no new one is made until that listener has ended.
         /// </summary>
         private void button_connexion_Click(object sender, RoutedEventArgs e)
         {
@@ -277,7 +278,7 @@ namespace UsisControl
                 Listen = false;
                 return;
             }
-            else
+            else if (_listener == null || _listener.IsCompleted)
             {
                 TcpConnect();
             }
