@@ -124,6 +124,7 @@ namespace MilaVio.Device.USIS.Simulator
             Console.WriteLine("Client connected");
 
             byte[] rc_buffer = new byte[1024];
+            byte[] pending = new byte[0];
 
             while (m_listening)
             {
@@ -138,34 +139,42 @@ namespace MilaVio.Device.USIS.Simulator
                         continue;
                     }
 
-                    var received_done = new byte[read_count];
-                    Buffer.BlockCopy(rc_buffer, 0, received_done, 0, read_count);
+                    // Bytes left after the last whole frame of the previous read come first.
+                    var received_done = new byte[pending.Length + read_count];
+                    Buffer.BlockCopy(pending, 0, received_done, 0, pending.Length);
+                    Buffer.BlockCopy(rc_buffer, 0, received_done, pending.Length, read_count);
 
                     OnDataReceived(Encoding.ASCII.GetString(rc_buffer, 0, read_count));
 
                     int len = 0;
-                    // Each read is parsed as a single frame; a frame split over two reads, or two
-                    // frames in one read, is not reassembled here.
-                    bool var = USIS_Frame.Read(received_done, read_count, ref len, out USIS_Frame frame, out bool base_res);
-                    if (var && base_res)
+                    int frame_end = 0;
+                    // Every whole frame is answered in turn; the bytes after the last one are kept
+                    // for the next read, so a frame split over two reads is joined.
+                    while (USIS_Frame.Read(received_done, received_done.Length, ref len, out USIS_Frame frame, out bool base_res))
                     {
-                        var message = new USIS_OrderMessage();
-                        if (message.FromFrameSegments(frame.Segments) == true)
+                        frame_end = len;
+                        if (base_res)
                         {
-                            if (DEVICE.Device.FindProperty(message.Property, out USIS_Property property) == false)
-                                OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Alert);
-                            else
+                            var message = new USIS_OrderMessage();
+                            if (message.FromFrameSegments(frame.Segments) == true)
                             {
-                                // Set and Calib get a Busy answer and only then update the
-                                // device; other commands get an Ok answer with no change.
-                                var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib ? EUSIS_Status.Busy : EUSIS_Status.Ok;
+                                if (DEVICE.Device.FindProperty(message.Property, out USIS_Property property) == false)
+                                    OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Alert);
+                                else
+                                {
+                                    // Set and Calib get a Busy answer and only then update the
+                                    // device; other commands get an Ok answer with no change.
+                                    var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib ? EUSIS_Status.Busy : EUSIS_Status.Ok;
 
-                                OnDataToSend(property, message.Command, message.Attribute, "C00", status);
-                                if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
-                                    DEVICE.Device.Update(message);
+                                    OnDataToSend(property, message.Command, message.Attribute, "C00", status);
+                                    if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
+                                        DEVICE.Device.Update(message);
+                                }
                             }
                         }
                     }
+                    pending = new byte[received_done.Length - frame_end];
+                    Buffer.BlockCopy(received_done, frame_end, pending, 0, pending.Length);
                 }
                 catch (Exception ex)
                 {
