@@ -667,13 +667,12 @@ namespace MilaVio.Img
                     else if (hdu == 1)
                         extname = "PRIMARY";
                     // A header without XTENSION, such as a primary HDU, is treated as an image.
-                    // The comparison is exact and case-sensitive.
                     string xtension = "image";
                     if (h.GetKey("XTENSION", out fkey))
                     {
                         xtension = fkey.KEYVAL_STR;
                     }
-                    if (xtension == "image")
+                    if (h.IsHduTypeImage())
                     {
                         int noAxis = 0;
                         if (h.GetKey("NAXIS", out fkey))
