@@ -717,11 +717,11 @@ namespace MilaVio.Img
                     l0 = spectrum.PixelLambdaStart_Angstrom;
                     l = (spectrum.PixelLambdaEnd_Angstrom + l0) / 2;
 
-                    // Without calibration, the mid wavelength is truncated and used directly as a
-                    // pixel index. For example, 4000 to 7000 Å gives l = 5500 and index 5500.
+                    // iLambda is the reference curve's pixel at l. Without calibration, l is
+                    // already its middle pixel and is truncated to an index.
                     int iLambda = (int)l;
-                    if (img.HasCalibration)
-                        iLambda = img.GetPixelIndexForLambda(l);
+                    if (spectrum.HasCalibration)
+                        iLambda = spectrum.GetPixelIndexForLambda(l);
 
                     double iMaxSpectrum = spectrum.DATA[iLambda];
                     double c = 1;
@@ -732,10 +732,10 @@ namespace MilaVio.Img
                         // the value becomes 50.
                         c = img.DATA[iLambda] / iMaxSpectrum;
                     }
-                    // When l falls strictly inside the added image's wavelength range, this ratio
-                    // replaces the one above. The added profile is then sampled at the same
-                    // wavelength as the reference curve.
-                    if (l > img.PixelLambdaStart_Angstrom && l < img.PixelLambdaEnd_Angstrom)
+                    // When both are calibrated and l falls strictly inside the added image's
+                    // wavelength range, this ratio replaces the one above. The added profile is
+                    // then sampled at the same wavelength as the reference curve.
+                    if (img.HasCalibration && spectrum.HasCalibration && l > img.PixelLambdaStart_Angstrom && l < img.PixelLambdaEnd_Angstrom)
                     { // If the calibration of the two files is the same we divide the outset profil at the same wavelength as the first curve
                         c = img.DATA[img.GetPixelIndexForLambda(l)] / iMaxSpectrum;
                     }
