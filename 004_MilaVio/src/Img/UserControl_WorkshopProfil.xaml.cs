@@ -39,7 +39,8 @@ namespace MilaVio.Img
         /// <summary>
         /// These dictionaries share one id space: m_dicButton holds one toggle button per id,
         /// whether the id came from a single curve, a spectrum group or an annotation group.
-        /// Whichever call creates the button first decides its Checked and Unchecked handlers.
+        /// Whichever call creates the button first decides its Checked and Unchecked handlers,
+        /// until SetCurve takes the id over for a curve.
         /// </summary>
         Dictionary<int, ProfilGroupDefinition> m_lstGroupProfil = new Dictionary<int, ProfilGroupDefinition>();
         Dictionary<string, IRallazoWorkingToolsSpectrum> m_dicToolsExternals = new Dictionary<string, IRallazoWorkingToolsSpectrum>();
@@ -375,6 +376,17 @@ namespace MilaVio.Img
             {
                 firstAdd = false;
                 button = this.m_dicButton[id];
+                // A spectrum or annotation button with this id is taken over by the curve: its
+                // handlers read an int DataContext, so they give way to the curve handlers.
+                if (!(button.DataContext is RallazoImageProcessEventArgs))
+                {
+                    button.Unchecked -= UncheckSpectrum;
+                    button.Checked -= CheckSpectrum;
+                    button.Unchecked -= UncheckLines;
+                    button.Checked -= CheckLines;
+                    button.Unchecked += UncheckCurve;
+                    button.Checked += CheckCurve;
+                }
                 button.DataContext = args;
             }
 
