@@ -753,9 +753,13 @@ namespace MilaVio.Img
                     }
                     img.Div(c);
                 }
-                // The new profile's id and colour index both equal the button count before the
-                // add. For example, with 3 buttons it gets id 3 and brush 3 (Chocolate).
-                SetCurve(m_dicButton.Count, img, s, m_dicButton.Count, EAduUnit.Unknown);
+                // The new profile's colour index equals the button count before the add, and its
+                // id is the first unused one from that count. For example, with 3 buttons it gets
+                // brush 3 (Chocolate) and id 3, or 4 when a button already has id 3.
+                int newId = m_dicButton.Count;
+                while (m_dicButton.ContainsKey(newId))
+                    newId++;
+                SetCurve(newId, img, s, m_dicButton.Count, EAduUnit.Unknown);
             }
             catch (Exception ex)
             {
