@@ -272,7 +272,7 @@ namespace Privito.Tests
     }
 
     /// <summary>
-    /// eShel stacking on an observation whose baskets hold no frame yet (it runs on the session's
+    /// eShel stacking on an observation whose frames are not extracted yet (it runs on the session's
     /// running context, so with the other session tests).
     /// </summary>
     [Collection("session file")]
@@ -288,6 +288,18 @@ namespace Privito.Tests
 
             Assert.False(eshel.ProcessStack(new ProcessExecContext()));
             Assert.Equal(ERallazoStatus.failureFinished, eshel.Results.STATUS_MGR.GetStatus(new List<object> { ERallazoProcessStep.stack, 40, BasketId.Object1 }));
+        }
+
+        [Fact]
+        public void Echelle_StackBeforeExtraction_Fails()
+        {
+            var obs = CreateObservation(RallazoProcessId.eShel, "Ech");
+            foreach (var basket in obs.Baskets.Values)
+                basket.Add("frame.fit");
+            var eshel = (ObsProcess_eShel)obs.Process;
+            eshel.ParamsEshel.Orders.Min = eshel.ParamsEshel.Orders.Max = 40;
+
+            Assert.False(eshel.ProcessStack(new ProcessExecContext()));
         }
     }
 }

@@ -1845,9 +1845,8 @@ namespace MilaVio.Observation.Process
                             }
                             catch (Exception exc)
                             {
-                                // Exceptions are logged but do not clear success_true, so the step
-                                // can still report success.
                                 RallazoLogger.LogError("eShel stacking error : " + exc.Message);
+                                success_true = false;
                             }
                         }
 
