@@ -152,6 +152,7 @@ public class ObservationTypesTests : SessionFolderTests
         var res = new ProcessResults_ImagingColor();
         res.InitStatusManager(true);
         Assert.NotNull(res.STATUS_MGR.Get(ERallazoProcessStep.CMOS));
+        Assert.True(res.STATUS_MGR.Get(ERallazoProcessStep.CMOS).Children.ContainsKey(BasketId.Object4));
     }
 
     [Fact]

@@ -67,7 +67,7 @@ namespace MilaVio.Observation.Process.Results
                 STATUS_MGR.Get(ERallazoProcessStep.preprocess).AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
                 STATUS_MGR.Get(ERallazoProcessStep.registration).AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
                 STATUS_MGR.Get(ERallazoProcessStep.stack).AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
-                STATUS_MGR.Get(ERallazoProcessStep.stack).AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
+                STATUS_MGR.Get(ERallazoProcessStep.CMOS)?.AddChild(BasketId.GetId(EnumRallazoImageClass.Object, i), stp_master.Clone());
 
                 var id = BasketId.GetId(EnumRallazoImageClass.Object, i);
                 // An id already present (a second call) keeps its stack.
