@@ -16,6 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using USIS;
+using MilaVio.Device.USIS.Com;
 
 namespace MilaVio.Device.USIS.Simulator
 {
@@ -124,7 +125,8 @@ namespace MilaVio.Device.USIS.Simulator
             Console.WriteLine("Client connected");
 
             byte[] rc_buffer = new byte[1024];
-            byte[] pending = new byte[0];
+            // Keeps the bytes of a frame split over two reads until the rest arrives.
+            var frames_buffer = new USIS_BufferMgr();
 
             while (m_listening)
             {
@@ -139,42 +141,31 @@ namespace MilaVio.Device.USIS.Simulator
                         continue;
                     }
 
-                    // Bytes left after the last whole frame of the previous read come first.
-                    var received_done = new byte[pending.Length + read_count];
-                    Buffer.BlockCopy(pending, 0, received_done, 0, pending.Length);
-                    Buffer.BlockCopy(rc_buffer, 0, received_done, pending.Length, read_count);
+                    frames_buffer.Add(rc_buffer, read_count);
 
                     OnDataReceived(Encoding.ASCII.GetString(rc_buffer, 0, read_count));
 
-                    int len = 0;
-                    int frame_end = 0;
-                    // Every whole frame is answered in turn; the bytes after the last one are kept
-                    // for the next read, so a frame split over two reads is joined.
-                    while (USIS_Frame.Read(received_done, received_done.Length, ref len, out USIS_Frame frame, out bool base_res))
+                    // Every whole, valid frame received so far is answered in turn.
+                    frames_buffer.ExtractUSIS_Frame(out USIS_Frame[] frames);
+                    foreach (USIS_Frame frame in frames)
                     {
-                        frame_end = len;
-                        if (base_res)
+                        var message = new USIS_OrderMessage();
+                        if (message.FromFrameSegments(frame.Segments) == true)
                         {
-                            var message = new USIS_OrderMessage();
-                            if (message.FromFrameSegments(frame.Segments) == true)
+                            if (DEVICE.Device.FindProperty(message.Property, out USIS_Property property) == false)
+                                OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Alert);
+                            else
                             {
-                                if (DEVICE.Device.FindProperty(message.Property, out USIS_Property property) == false)
-                                    OnDataToSend(new USIS_Value(), message.Command, message.Attribute, "KeyNotFound", EUSIS_Status.Alert);
-                                else
-                                {
-                                    // Set and Calib get a Busy answer and only then update the
-                                    // device; other commands get an Ok answer with no change.
-                                    var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib ? EUSIS_Status.Busy : EUSIS_Status.Ok;
+                                // Set and Calib get a Busy answer and only then update the
+                                // device; other commands get an Ok answer with no change.
+                                var status = message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib ? EUSIS_Status.Busy : EUSIS_Status.Ok;
 
-                                    OnDataToSend(property, message.Command, message.Attribute, "C00", status);
-                                    if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
-                                        DEVICE.Device.Update(message);
-                                }
+                                OnDataToSend(property, message.Command, message.Attribute, "C00", status);
+                                if (message.Command == EUSIS_Command.Set || message.Command == EUSIS_Command.Calib)
+                                    DEVICE.Device.Update(message);
                             }
                         }
                     }
-                    pending = new byte[received_done.Length - frame_end];
-                    Buffer.BlockCopy(received_done, frame_end, pending, 0, pending.Length);
                 }
                 catch (Exception ex)
                 {
